@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Globalization;
+
+namespace App.Metadata
+{
+	internal sealed partial class ByteReader
+	{
+		byte[] _buffer;
+		int _position;
+		int _length;
+
+		public ByteReader( Stream stream )
+		{
+			_length = ( int ) stream.Length;
+			_position = 0;
+
+			_buffer = new byte[ _length ];
+			stream.Read( _buffer, 0, _length );
+		}
+
+		public ByteReader( BinaryReader reader, int length )
+		{
+			_buffer = reader.ReadBytes( length );
+			_position = 0;
+			_length = length;
+		}
+
+		/// <summary>
+		/// The length is read as a compressed integer at position, and the reader is left just
+		/// after it.
+		/// </summary>
+		public ByteReader( byte[ ] buffer, int position )
+		{
+			_buffer = buffer;
+			_position = position;
+
+			_length = this.ReadCompressedInt( );
+		}
+
+		public ByteReader( byte[ ] buffer )
+		{
+			_position = 0;
+			_buffer = buffer;
+			_length = _buffer == null ? 0 : _buffer.Length;
+		}
+
+		public bool ReadBoolean( )
+		{
+			return _buffer[ _position++ ] != 0;
+		}
+
+		public char ReadChar( )
+		{
+			return ( char ) this.ReadUInt16( );
+		}
+
+		public float ReadSingle( )
+		{
+			return BitConverter.ToSingle( this.ReadBytes( 4 ), 0 );
+		}
+
+		public double ReadDouble( )
+		{
+			return BitConverter.ToDouble( this.ReadBytes( 8 ), 0 );
+		}
+
+		/// <summary>
+		/// The top bits of the first byte set the size: 0 gives one byte, 10 gives two, 11 gives
+		/// four; for example 0x81 0x02 gives 0x102, and 0xFF on its own gives -1.
+		/// </summary>
+		public int ReadCompressedInt( )
+		{
+			int value = _buffer[ _position++ ];
+
+			// 1byte
+			if ( ( value & 0x80 ) == 0  )
+			{
+				return value;
+			}
+
+			// 2byte
+			if ( ( value & 0x40 ) == 0 )
+			{
+				int byte0 = ( value & ~0xC0 ) << 8;
+				int byte1 = _buffer[ _position++ ];
+				return byte0 | byte1;
+			}
+
+			// e.g. 0xFF = -1
+			if ( value == 0xFF )
+			{
+				return -1;
+			}
+
+			// 4 byte
+			int byte3 = ( value & ~0xC0 ) << 24;
+			int byte2 = _buffer[ _position++ ] << 16;
+			int byte1_a = _buffer[ _position++ ] << 8;
+			int byte0_a = _buffer[ _position++ ];
+
+			return byte3 | byte2 | byte1_a | byte0_a;
+		}
+
+		/// <summary>
+		/// Little-endian: the first byte is the low-order byte.
+		/// </summary>
+		public Int16 ReadInt16( )
+		{
+			int byte0 = _buffer[ _position++ ];
+			int byte1 = _buffer[ _position++ ];
+			return ( Int16 ) ( byte0 | byte1 << 8 );
+		}
+
+		public SByte ReadSByte( )
+		{
+			return ( SByte ) this.ReadByte( );
+		}
+
+		public Byte ReadByte( )
+		{
+			return _buffer[ _position++ ];
+		}
+
+		public int Position
+		{
+			get
+			{
+				return _position;
+			}
+			set
+			{
+				// Positions are not checked; the reads index the buffer directly.
+				_position = value;
+			}
+		}
+
+		public int Length
+		{
+			get
+			{
+				return _length;
+			}
+			set
+			{
+				_length = value;
+			}
+		}
+
+        public override string ToString()
+        {
+            return "Position: " + this.Position.ToString( "X8", CultureInfo.InvariantCulture ) + " - " + "Length: " + this.Length.ToString( "X8", CultureInfo.InvariantCulture );
+        }
+    }
+}

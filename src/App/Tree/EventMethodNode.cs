@@ -1,0 +1,51 @@
+using System.Drawing;
+
+using Configuration2;
+using Reflector.CodeModel;
+
+namespace App.Tree
+{
+    /// <summary>
+    /// Tree node for one event accessor method.
+    /// </summary>
+    internal sealed class EventMethodNode : ReferenceNode
+    {
+		public IMethodDeclaration GetMethodDeclaration()
+		{
+			// The cast throws unless the bound value is a method declaration; only Bind sets it
+			// here.
+			return (IMethodDeclaration)this.cbb();
+		}
+
+		public void Bind(IMethodDeclaration value)
+		{
+			this.cbc(value);
+			this.Text = MemberNameFormatter.bbo(value);
+			// The icon and the text colour both come from the method's visibility, and the same
+			// image is used when the node is selected.
+			int imageIndex = VisibilityColorizer.bbw((IMemberReference)value);
+			this.ImageIndex = imageIndex;
+			this.SelectedImageIndex = imageIndex;
+			this.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor((IMemberReference)value));
+		}
+
+        public override string GetLabel()
+        {
+            return "Method Declaration";
+        }
+
+		#region Overrides
+		public override void Activate()
+		{
+			this.btr();
+		}
+
+		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)
+		{
+			ILanguageWriter languageWriter = language.GetWriter(formatter, configuration);
+			// Writes the accessor as an ordinary method declaration.
+			languageWriter.WriteMethodDeclaration(this.GetMethodDeclaration());
+		}
+		#endregion
+    }
+}

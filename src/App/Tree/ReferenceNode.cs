@@ -1,0 +1,9 @@
+namespace App.Tree
+{
+	/// <summary>
+	/// Empty base type.
+	/// </summary>
+	internal class ReferenceNode : ServiceTreeNode
+	{
+	}
+}

@@ -1,0 +1,16 @@
+namespace CodeTransforms
+{
+    /// <summary>
+    /// Every member has an empty body, so calls to Write have no effect.
+    /// </summary>
+    internal sealed class LogWriter
+    {
+        public LogWriter()
+        {
+        }
+
+        public static void Write(string message)
+        {
+        }
+    }
+}

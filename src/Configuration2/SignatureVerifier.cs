@@ -1,0 +1,46 @@
+using System;
+using System.Runtime.InteropServices;
+using Diagnostics;
+using SmartAssembly.SmartExceptionsCore;
+
+namespace Configuration2
+{
+	[TypeId(397)]
+	internal sealed class SignatureVerifier
+	{
+		public SignatureVerifier()
+		{
+			try
+			{
+			}
+			catch (Exception e)
+			{
+				ExceptionReporter.Report(e, 3935, this);
+				throw;
+			}
+		}
+
+		[TypeId(398)]
+		private sealed class SignatureNative
+		{
+			/// <summary>
+			/// Returns whether the file's strong-name signature verified; wasVerified reports
+			/// whether verification actually ran.
+			/// </summary>
+			[DllImport("mscoree.dll", EntryPoint = "StrongNameSignatureVerificationEx", CharSet = CharSet.Unicode)]
+			internal static extern bool StrongNameSignatureVerificationEx(string filePath, byte forceVerification, ref byte wasVerified);
+
+			public SignatureNative()
+			{
+				try
+				{
+				}
+				catch (Exception e)
+				{
+					ExceptionReporter.Report(e, 3937, this);
+					throw;
+				}
+			}
+		}
+	}
+}

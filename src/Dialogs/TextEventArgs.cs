@@ -1,0 +1,23 @@
+using System;
+using System.Windows.Forms;
+
+using Reflector;
+using Reflector.CodeModel;
+
+namespace Dialogs
+{
+	/// <summary>
+	/// Event data carrying action link text and a handled flag, which starts out false.
+	/// </summary>
+	internal sealed class TextEventArgs : EventArgs
+	{
+		private string text = null;
+		private bool handled = false;
+
+		public TextEventArgs(string actionLink)
+		{
+			text = actionLink;
+			handled = false;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using SmartAssembly.SmartExceptionsCore;
+
+namespace Reflector.CodeModel
+{
+	/// <summary>
+	/// Copies Length bytes from Source to Destination.
+	/// </summary>
+	[TypeId(754)]
+	public interface IMemoryCopyStatement : IStatement, IHasIlOffset
+	{
+		IExpression Destination { get; set; }
+		IExpression Source { get; set; }
+		IExpression Length { get; set; }
+	}
+}
