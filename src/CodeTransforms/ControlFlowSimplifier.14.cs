@@ -69,7 +69,7 @@ namespace CodeTransforms
 				{
 					// The catch reports every local plus this and the argument, then rethrows, so
 					// the caller still sees the original exception.
-					Diagnostics.ExceptionReporter.ReportNine(ex, 9603, addressOfExpression, fieldReferenceExpression, field, fieldDeclaration, literalExpression, array, @string, (object)this, (object)expression);
+					Diagnostics.ExceptionReporter.Report(ex, 9603, addressOfExpression, fieldReferenceExpression, field, fieldDeclaration, literalExpression, array, @string, (object)this, (object)expression);
 					throw;
 				}
 			}
@@ -81,7 +81,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportOne(ex, 9604, (object)this);
+					Diagnostics.ExceptionReporter.Report(ex, 9604, (object)this);
 					throw;
 				}
 			}
@@ -261,7 +261,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportMany(ex, 9605, new object[] { num, expressionStatement, assignExpression, variableReferenceExpression, objectCreateExpression, (object)flag, (object)num2, expressionStatement2, assignExpression2, propertyReferenceExpression, memberInitializerExpression, fieldReferenceExpression, memberInitializerExpression2, (object)num3, expressionStatement3, assignExpression3, variableReferenceExpression2, objectCreateExpression2, (object)flag2, (object)num4, expressionStatement4, methodInvokeExpression, methodReferenceExpression, typeReference, (object)this, (object)block });
+					Diagnostics.ExceptionReporter.Report(ex, 9605, new object[] { num, expressionStatement, assignExpression, variableReferenceExpression, objectCreateExpression, (object)flag, (object)num2, expressionStatement2, assignExpression2, propertyReferenceExpression, memberInitializerExpression, fieldReferenceExpression, memberInitializerExpression2, (object)num3, expressionStatement3, assignExpression3, variableReferenceExpression2, objectCreateExpression2, (object)flag2, (object)num4, expressionStatement4, methodInvokeExpression, methodReferenceExpression, typeReference, (object)this, (object)block });
 					throw;
 				}
 			}
@@ -273,7 +273,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportOne(ex, 9606, (object)this);
+					Diagnostics.ExceptionReporter.Report(ex, 9606, (object)this);
 					throw;
 				}
 			}
@@ -342,7 +342,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportTen(ex, 9607, constructorDeclaration, (object)num, expressionStatement, methodInvokeExpression, methodReferenceExpression, method, baseReferenceExpression, thisReferenceExpression, (object)this, (object)block);
+					Diagnostics.ExceptionReporter.Report(ex, 9607, constructorDeclaration, (object)num, expressionStatement, methodInvokeExpression, methodReferenceExpression, method, baseReferenceExpression, thisReferenceExpression, (object)this, (object)block);
 					throw;
 				}
 			}
@@ -354,7 +354,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportOne(ex, 9608, (object)this);
+					Diagnostics.ExceptionReporter.Report(ex, 9608, (object)this);
 					throw;
 				}
 			}
@@ -495,7 +495,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportMany(ex, 9609, new object[] { statement, methodReturnStatement, (object)num, conditionStatement, methodReturnStatement2, (object)num2, labeledStatement, (object)num3, labeledStatement2, conditionStatement2, methodReturnStatement3, expression, (object)num4, conditionStatement3, tryCatchFinallyStatement, lockStatement, usingStatement, (object)this, (object)block });
+					Diagnostics.ExceptionReporter.Report(ex, 9609, new object[] { statement, methodReturnStatement, (object)num, conditionStatement, methodReturnStatement2, (object)num2, labeledStatement, (object)num3, labeledStatement2, conditionStatement2, methodReturnStatement3, expression, (object)num4, conditionStatement3, tryCatchFinallyStatement, lockStatement, usingStatement, (object)this, (object)block });
 					throw;
 				}
 			}
@@ -507,7 +507,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportOne(ex, 9610, (object)this);
+					Diagnostics.ExceptionReporter.Report(ex, 9610, (object)this);
 					throw;
 				}
 			}
@@ -694,7 +694,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportMany(ex, 9611, new object[] { methodReferenceExpression, method, declaringType, parameterType, methodReference, (object)num, parameterDeclaration, methodInvokeExpression, methodDeclaration, value, parameters, array, propertyDeclaration, propertyIndexerExpression, propertyReferenceExpression, propertyReferenceExpression2, obj, text, (object)this, (object)expression });
+					Diagnostics.ExceptionReporter.Report(ex, 9611, new object[] { methodReferenceExpression, method, declaringType, parameterType, methodReference, (object)num, parameterDeclaration, methodInvokeExpression, methodDeclaration, value, parameters, array, propertyDeclaration, propertyIndexerExpression, propertyReferenceExpression, propertyReferenceExpression2, obj, text, (object)this, (object)expression });
 					throw;
 				}
 			}
@@ -713,7 +713,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportFour(ex, 9613, binaryExpression, (object)this, (object)binaryOperator, (object)arguments);
+					Diagnostics.ExceptionReporter.Report(ex, 9613, binaryExpression, (object)this, (object)binaryOperator, (object)arguments);
 					throw;
 				}
 			}
@@ -725,7 +725,7 @@ namespace CodeTransforms
 				}
 				catch (System.Exception ex)
 				{
-					Diagnostics.ExceptionReporter.ReportOne(ex, 9615, (object)this);
+					Diagnostics.ExceptionReporter.Report(ex, 9615, (object)this);
 					throw;
 				}
 			}

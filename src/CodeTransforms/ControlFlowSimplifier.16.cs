@@ -102,7 +102,7 @@ namespace CodeTransforms
             } catch (Exception exception) {
                 // Every local is passed along, so the report shows how far the pattern match got
                 // before the failure.
-                ExceptionReporter.aeg(exception, 9631, get, set, revert, getBody, setBody, getStmt, getField, setExprStmt, setAssign, setArgument, setField, this, A_1);
+                ExceptionReporter.Report(exception, 9631, get, set, revert, getBody, setBody, getStmt, getField, setExprStmt, setAssign, setArgument, setField, this, A_1);
                 throw;
             }
         }
@@ -111,7 +111,7 @@ namespace CodeTransforms
         {
             try{
             }catch (Exception exception1) {
-                ExceptionReporter.adw(exception1, 9635, this);
+                ExceptionReporter.Report(exception1, 9635, this);
                 throw;
             }
         }
@@ -140,7 +140,7 @@ namespace CodeTransforms
                 }
                 return base.__n427bafa0eb2d58c146d4ac58(A_1);
             } catch (Exception exception) {
-                ExceptionReporter.adx(exception, 9636, this, A_1);
+                ExceptionReporter.Report(exception, 9636, this, A_1);
                 throw;
             }
         }
@@ -184,7 +184,7 @@ namespace CodeTransforms
                 }
                 return base.__nca3e4ea9cdec91ae783cdcc9(A_1);
             } catch (Exception exception) {
-                ExceptionReporter.aeb(exception, 9637, reference, method, type, type2, this, A_1);
+                ExceptionReporter.Report(exception, 9637, reference, method, type, type2, this, A_1);
                 throw;
             }
         }
@@ -210,7 +210,7 @@ namespace CodeTransforms
                 }
                 return false;
             } catch (Exception exception) {
-                ExceptionReporter.adz(exception, 9641, num, this, A_1, A_2);
+                ExceptionReporter.Report(exception, 9641, num, this, A_1, A_2);
                 throw;
             }
         }
@@ -262,7 +262,7 @@ namespace CodeTransforms
                 }
                 return false;
             } catch (Exception exception) {
-                ExceptionReporter.aeb(exception, 9642, expression, expression2, type, this, A_1, A_2);
+                ExceptionReporter.Report(exception, 9642, expression, expression2, type, this, A_1, A_2);
                 throw;
             }
         }
@@ -288,7 +288,7 @@ namespace CodeTransforms
                 }
                 return typeArray;
             } catch (Exception exception) {
-                ExceptionReporter.adz(exception, 9643, typeArray, num2, A_0, A_1);
+                ExceptionReporter.Report(exception, 9643, typeArray, num2, A_0, A_1);
                 throw;
             }
         }
@@ -361,7 +361,7 @@ namespace CodeTransforms
                 // without a null check.
                 return new IMethodDeclaration[0];
             } catch (Exception exception) {
-                ExceptionReporter.aed(exception, 9644, reference, declaration, list, num, declaration2, num2, declarationArray, A_0);
+                ExceptionReporter.Report(exception, 9644, reference, declaration, list, num, declaration2, num2, declarationArray, A_0);
                 throw;
             }
         }
@@ -370,7 +370,7 @@ namespace CodeTransforms
         {
             try{
             }catch (Exception exception1) {
-                ExceptionReporter.adw(exception1, 9645, this);
+                ExceptionReporter.Report(exception1, 9645, this);
                 throw;
             }
         }
@@ -412,7 +412,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.adz(exception, 9648, right, this, A_1, A_2);
+                    ExceptionReporter.Report(exception, 9648, right, this, A_1, A_2);
                     throw;
                 }
             }
@@ -463,7 +463,7 @@ namespace CodeTransforms
                     }
                     return null;
                 } catch (Exception exception) {
-                    ExceptionReporter.aec(exception, 9649, exprEl, pVal, elVal, expression2, this, A_1, A_2);
+                    ExceptionReporter.Report(exception, 9649, exprEl, pVal, elVal, expression2, this, A_1, A_2);
                     throw;
                 }
             }
@@ -484,7 +484,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9650, expression, this, A_1);
+                    ExceptionReporter.Report(exception, 9650, expression, this, A_1);
                     throw;
                 }
             }
@@ -507,7 +507,7 @@ namespace CodeTransforms
                     }
                     return null;
                 } catch (Exception exception) {
-                    ExceptionReporter.adz(exception, 9651, type, type2, this, A_1);
+                    ExceptionReporter.Report(exception, 9651, type, type2, this, A_1);
                     throw;
                 }
             }
@@ -541,7 +541,7 @@ namespace CodeTransforms
                     }
                     return false;
                 } catch (Exception exception) {
-                    ExceptionReporter.aeb(exception, 9652, expression, exprEl, elVal, this, A_1, A_2);
+                    ExceptionReporter.Report(exception, 9652, expression, exprEl, elVal, this, A_1, A_2);
                     throw;
                 }
             }
@@ -575,7 +575,7 @@ namespace CodeTransforms
                     }
                     return num;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9653, num, this, A_1);
+                    ExceptionReporter.Report(exception, 9653, num, this, A_1);
                     throw;
                 }
             }
@@ -584,7 +584,7 @@ namespace CodeTransforms
         {
             try{
             }catch (Exception exception1) {
-                ExceptionReporter.adw(exception1, 9654, this);
+                ExceptionReporter.Report(exception1, 9654, this);
                 throw;
             }
         }
@@ -624,7 +624,7 @@ namespace CodeTransforms
                     this.currentMember = declaration;
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9656, declaration, this, A_1);
+                    ExceptionReporter.Report(exception, 9656, declaration, this, A_1);
                     throw;
                 }
             }
@@ -640,7 +640,7 @@ namespace CodeTransforms
                     this.currentMember = declaration;
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9658, declaration, this, A_1);
+                    ExceptionReporter.Report(exception, 9658, declaration, this, A_1);
                     throw;
                 }
             }
@@ -656,7 +656,7 @@ namespace CodeTransforms
                     this.currentMember = declaration;
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9659, declaration, this, A_1);
+                    ExceptionReporter.Report(exception, 9659, declaration, this, A_1);
                     throw;
                 }
             }
@@ -682,7 +682,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.aea(exception, 9660, reference, num, type, this, A_1);
+                    ExceptionReporter.Report(exception, 9660, reference, num, type, this, A_1);
                     throw;
                 }
             }
@@ -701,7 +701,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.adx(exception, 9661, this, A_1);
+                    ExceptionReporter.Report(exception, 9661, this, A_1);
                     throw;
                 }
             }
@@ -720,7 +720,7 @@ namespace CodeTransforms
                     A_1.Expression = this.hwe(A_1.Expression, type);
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9664, type, this, A_1);
+                    ExceptionReporter.Report(exception, 9664, type, this, A_1);
                     throw;
                 }
             }
@@ -741,7 +741,7 @@ namespace CodeTransforms
                     A_1.Target = this.hwe(A_1.Target, null);
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9666, num, this, A_1);
+                    ExceptionReporter.Report(exception, 9666, num, this, A_1);
                     throw;
                 }
             }
@@ -765,7 +765,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.adz(exception, 9667, num, type, this, A_1);
+                    ExceptionReporter.Report(exception, 9667, num, type, this, A_1);
                     throw;
                 }
             }
@@ -804,7 +804,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.aeb(exception, 9668, reference, method, num, type, this, A_1);
+                    ExceptionReporter.Report(exception, 9668, reference, method, num, type, this, A_1);
                     throw;
                 }
             }
@@ -848,7 +848,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.aeb(exception, 9670, reference, num, type, num2, this, A_1);
+                    ExceptionReporter.Report(exception, 9670, reference, num, type, num2, this, A_1);
                     throw;
                 }
             }
@@ -869,7 +869,7 @@ namespace CodeTransforms
                     this.currentReturnType = type;
                     return expression;
                 } catch (Exception exception) {
-                    ExceptionReporter.adz(exception, 9672, type, expression, this, A_1);
+                    ExceptionReporter.Report(exception, 9672, type, expression, this, A_1);
                     throw;
                 }
             }
@@ -896,7 +896,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9679, num, this, A_1);
+                    ExceptionReporter.Report(exception, 9679, num, this, A_1);
                     throw;
                 }
             }
@@ -940,7 +940,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9680, val, this, A_1);
+                    ExceptionReporter.Report(exception, 9680, val, this, A_1);
                     throw;
                 }
             }
@@ -982,7 +982,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9681, val, this, A_1);
+                    ExceptionReporter.Report(exception, 9681, val, this, A_1);
                     throw;
                 }
             }
@@ -1010,7 +1010,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9682, val, this, A_1);
+                    ExceptionReporter.Report(exception, 9682, val, this, A_1);
                     throw;
                 }
             }
@@ -1053,7 +1053,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.aea(exception, 9683, num, num2, num3, this, A_1);
+                    ExceptionReporter.Report(exception, 9683, num, num2, num3, this, A_1);
                     throw;
                 }
             }
@@ -1076,7 +1076,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9684, num, this, A_1);
+                    ExceptionReporter.Report(exception, 9684, num, this, A_1);
                     throw;
                 }
             }
@@ -1099,7 +1099,7 @@ namespace CodeTransforms
                     }
                     return A_1;
                 } catch (Exception exception) {
-                    ExceptionReporter.ady(exception, 9685, num, this, A_1);
+                    ExceptionReporter.Report(exception, 9685, num, this, A_1);
                     throw;
                 }
             }

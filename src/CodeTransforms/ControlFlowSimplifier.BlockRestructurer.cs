@@ -477,7 +477,7 @@ namespace CodeTransforms
 					locals[57] = expression8;
 					locals[58] = this;
 					locals[59] = block;
-					ExceptionReporter.aeg(ex, 9450, locals);
+					ExceptionReporter.Report(ex, 9450, locals);
 					throw;
 				}
 			}
@@ -489,7 +489,7 @@ namespace CodeTransforms
 				}
 				catch (Exception e)
 				{
-					ExceptionReporter.adw(e, 9456, this);
+					ExceptionReporter.Report(e, 9456, this);
 					throw;
 				}
 			}
@@ -508,7 +508,7 @@ namespace CodeTransforms
 						}
 						catch (Exception p)
 						{
-							ExceptionReporter.adw(p, 9457, this);
+							ExceptionReporter.Report(p, 9457, this);
 							throw;
 						}
 					}
@@ -521,7 +521,7 @@ namespace CodeTransforms
 					}
 					catch (Exception e)
 					{
-						ExceptionReporter.adw(e, 9463, this);
+						ExceptionReporter.Report(e, 9463, this);
 						throw;
 					}
 				}
@@ -540,7 +540,7 @@ namespace CodeTransforms
 					}
 					catch (Exception p)
 					{
-						ExceptionReporter.adw(p, 9916, this);
+						ExceptionReporter.Report(p, 9916, this);
 						throw;
 					}
 				}
@@ -555,7 +555,7 @@ namespace CodeTransforms
 				}
 				catch (Exception e)
 				{
-					ExceptionReporter.adw(e, 9922, this);
+					ExceptionReporter.Report(e, 9922, this);
 					throw;
 				}
 			}
@@ -580,7 +580,7 @@ namespace CodeTransforms
 				}
 				catch (Exception e)
 				{
-					ExceptionReporter.ady(e, 9900, this, variable, statement);
+					ExceptionReporter.Report(e, 9900, this, variable, statement);
 					throw;
 				}
 			}
@@ -595,7 +595,7 @@ namespace CodeTransforms
 				}
 				catch (Exception e)
 				{
-					ExceptionReporter.ady(e, 9901, this, variable, expression);
+					ExceptionReporter.Report(e, 9901, this, variable, expression);
 					throw;
 				}
 			}
@@ -624,7 +624,7 @@ namespace CodeTransforms
 				}
 				catch (Exception p)
 				{
-					ExceptionReporter.ady(p, 9905, (object) isTarget, this, value);
+					ExceptionReporter.Report(p, 9905, (object) isTarget, this, value);
 					throw;
 				}
 			}
@@ -639,7 +639,7 @@ namespace CodeTransforms
 					}
 					catch (Exception p)
 					{
-						ExceptionReporter.adw(p, 9915, this);
+						ExceptionReporter.Report(p, 9915, this);
 						throw;
 					}
 				}
@@ -658,7 +658,7 @@ namespace CodeTransforms
 				}
 				catch (Exception e)
 				{
-					ExceptionReporter.adw(e, 9885, this);
+					ExceptionReporter.Report(e, 9885, this);
 					throw;
 				}
 			}

@@ -34,7 +34,7 @@ namespace Configuration2
 			}
 			catch(Exception exception)
 			{
-				ExceptionReporter.ady( exception, 0x64e, this, manager, languageManager );
+				ExceptionReporter.Report( exception, 0x64e, this, manager, languageManager );
 				throw;
 			}
 		}
@@ -49,7 +49,7 @@ namespace Configuration2
 				}
 				catch(Exception exception)
 				{
-					ExceptionReporter.adw( exception, 0x64f, this );
+					ExceptionReporter.Report( exception, 0x64f, this );
 					throw;
 				}
 			}
@@ -129,7 +129,7 @@ namespace Configuration2
 			}
 			catch(Exception exception)
 			{
-				ExceptionReporter.ady( exception, 0x650, configuration, selectedIndex, this );
+				ExceptionReporter.Report( exception, 0x650, configuration, selectedIndex, this );
 				throw;
 			}
 		}
@@ -222,7 +222,7 @@ namespace Configuration2
 			}
 			catch ( Exception exception )
             {
-                ExceptionReporter.adz( exception, 0x651, configuration, index, value, this );
+                ExceptionReporter.Report( exception, 0x651, configuration, index, value, this );
                 throw;
             }
       
@@ -323,7 +323,7 @@ namespace Configuration2
 			}
 			catch ( Exception exception )
             {
-                ExceptionReporter.aec( exception, 0x652, languageLabel, firstChoiceLabel, secondChoiceLabel, thirdChoiceLabel, valueLabel, this, e );
+                ExceptionReporter.Report( exception, 0x652, languageLabel, firstChoiceLabel, secondChoiceLabel, thirdChoiceLabel, valueLabel, this, e );
                 throw;
             }
 		}

@@ -32,7 +32,7 @@ namespace Configuration2
 			}
 			catch(Exception exception)
 			{
-				ExceptionReporter.adx( exception,0x35b, this, manager );
+				ExceptionReporter.Report( exception,0x35b, this, manager );
 				throw;
 			}
 		}
@@ -47,7 +47,7 @@ namespace Configuration2
                 }
                 catch(Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x35c, this);
+                    ExceptionReporter.Report(exception, 0x35c, this);
                     throw;
                 }
             }
@@ -83,7 +83,7 @@ namespace Configuration2
 			}
 			catch(Exception exception)
             {
-                ExceptionReporter.ady(exception, 0x35d, configuration, selectedIndex, this);
+                ExceptionReporter.Report(exception, 0x35d, configuration, selectedIndex, this);
                 throw;
             }
            
@@ -118,7 +118,7 @@ namespace Configuration2
 			}
             catch (Exception exception)
             {
-                ExceptionReporter.ady(exception, 0x35e, configuration, value, this);
+                ExceptionReporter.Report(exception, 0x35e, configuration, value, this);
                 throw;
             }
         }
@@ -177,7 +177,7 @@ namespace Configuration2
             }
             catch(Exception exception)
             {
-                ExceptionReporter.ady(exception, 0x35f, choiceLabel, this, e);
+                ExceptionReporter.Report(exception, 0x35f, choiceLabel, this, e);
                 throw;
             }
         }

@@ -91,6 +91,10 @@ namespace Reflector
 		event EventHandler DropDown;
 	}
 
+	public interface ICommandBarSeparator : ICommandBarItem, INotifyPropertyChanged
+	{
+	}
+
 	/// <summary>
 	/// Every value is stored and returned as a string, so the caller converts numbers and flags
 	/// both ways. Listeners learn of changes through INotifyPropertyChanged.
@@ -139,6 +143,8 @@ namespace Reflector
 
 	public interface ILanguageManager
 	{
+		event EventHandler ActiveLanguageChanged;
+
 		Reflector.CodeModel.ILanguage ActiveLanguage { get; set; }
 
 		ILanguageCollection Languages { get; }
@@ -146,6 +152,14 @@ namespace Reflector
 		void RegisterLanguage(Reflector.CodeModel.ILanguage language);
 
 		void UnregisterLanguage(Reflector.CodeModel.ILanguage language);
+	}
+
+	/// <summary>
+	/// Raised by command bar items and configurations when one of their properties changes.
+	/// </summary>
+	public interface INotifyPropertyChanged
+	{
+		event PropertyChangedEventHandler PropertyChanged;
 	}
 
 	/// <summary>

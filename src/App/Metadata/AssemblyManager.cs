@@ -30,7 +30,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1376, this, value);
+                    ExceptionReporter.Report(exception, 0x1376, this, value);
                     throw;
                 }
             }
@@ -44,7 +44,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1377, this, value);
+                    ExceptionReporter.Report(exception, 0x1377, this, value);
                     throw;
                 }
             }
@@ -62,7 +62,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1378, this, value);
+                    ExceptionReporter.Report(exception, 0x1378, this, value);
                     throw;
                 }
             }
@@ -76,7 +76,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1379, this, value);
+                    ExceptionReporter.Report(exception, 0x1379, this, value);
                     throw;
                 }
             }
@@ -97,7 +97,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.adw(exception, 0x137A, this);
+                ExceptionReporter.Report(exception, 0x137A, this);
                 throw;
             }
         }
@@ -134,7 +134,7 @@ namespace App.Metadata
 			}
 			catch (Exception exception)
 			{
-                ExceptionReporter.adz(exception, 0x137B, index, this, reference, status);
+                ExceptionReporter.Report(exception, 0x137B, index, this, reference, status);
 				throw;
 			}
 		}
@@ -151,7 +151,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.ady(exception, 0x137C, this, assembly, fileName);
+                ExceptionReporter.Report(exception, 0x137C, this, assembly, fileName);
                 throw;
             }
         }
@@ -200,7 +200,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.adz(exception, 0x137D, assembly, index, this, file);
+                ExceptionReporter.Report(exception, 0x137D, assembly, index, this, file);
                 throw;
             }
         }
@@ -225,7 +225,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.ady(exception, 0x137E, disposable, this, assembly);
+                ExceptionReporter.Report(exception, 0x137E, disposable, this, assembly);
                 throw;
             }
         }
@@ -240,7 +240,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x137F, this);
+                    ExceptionReporter.Report(exception, 0x137F, this);
                     throw;
                 }
             }
@@ -256,7 +256,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x1380, this);
+                    ExceptionReporter.Report(exception, 0x1380, this);
                     throw;
                 }
             }
@@ -269,7 +269,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1381, this, value);
+                    ExceptionReporter.Report(exception, 0x1381, this, value);
                     throw;
                 }
             }
@@ -285,7 +285,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x1382, this);
+                    ExceptionReporter.Report(exception, 0x1382, this);
                     throw;
                 }
             }
@@ -298,7 +298,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1383, this, value);
+                    ExceptionReporter.Report(exception, 0x1383, this, value);
                     throw;
                 }
             }
@@ -314,7 +314,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x1384, this);
+                    ExceptionReporter.Report(exception, 0x1384, this);
                     throw;
                 }
             }
@@ -327,7 +327,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1385, this, value);
+                    ExceptionReporter.Report(exception, 0x1385, this, value);
                     throw;
                 }
             }
@@ -349,7 +349,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.adx(exception, 0x1386, this, e);
+                ExceptionReporter.Report(exception, 0x1386, this, e);
                 throw;
             }
         }
@@ -366,7 +366,7 @@ namespace App.Metadata
             }
             catch (Exception exception)
             {
-                ExceptionReporter.adx(exception, 0x1387, this, e);
+                ExceptionReporter.Report(exception, 0x1387, this, e);
                 throw;
             }
         }
@@ -391,7 +391,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1391, this, owner);
+                    ExceptionReporter.Report(exception, 0x1391, this, owner);
                     throw;
                 }
             }
@@ -404,7 +404,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adw(exception, 0x1392, this);
+                    ExceptionReporter.Report(exception, 0x1392, this);
                     throw;
                 }
             }
@@ -419,7 +419,7 @@ namespace App.Metadata
                     }
                     catch (Exception exception)
                     {
-                        ExceptionReporter.adw(exception, 0x1393, this);
+                        ExceptionReporter.Report(exception, 0x1393, this);
                         throw;
                     }
                 }
@@ -434,7 +434,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.ady(exception, 0x1394, this, array, index);
+                    ExceptionReporter.Report(exception, 0x1394, this, array, index);
                     throw;
                 }
             }
@@ -449,7 +449,7 @@ namespace App.Metadata
                     }
                     catch (Exception exception)
                     {
-                        ExceptionReporter.adw(exception, 0x1395, this);
+                        ExceptionReporter.Report(exception, 0x1395, this);
                         throw;
                     }
                 }
@@ -465,7 +465,7 @@ namespace App.Metadata
                     }
                     catch (Exception exception)
                     {
-                        ExceptionReporter.adw(exception, 0x1396, this);
+                        ExceptionReporter.Report(exception, 0x1396, this);
                         throw;
                     }
                 }
@@ -486,7 +486,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1397, index, this);
+                    ExceptionReporter.Report(exception, 0x1397, index, this);
                     throw;
                 }
             }
@@ -501,7 +501,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1398, this, assembly);
+                    ExceptionReporter.Report(exception, 0x1398, this, assembly);
                     throw;
                 }
             }
@@ -517,7 +517,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x1399, this, assembly);
+                    ExceptionReporter.Report(exception, 0x1399, this, assembly);
                     throw;
                 }
             }
@@ -535,7 +535,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x139a, this, index);
+                    ExceptionReporter.Report(exception, 0x139a, this, index);
                     throw;
                 }
             }
@@ -550,7 +550,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.ady(exception, 0x139b, this, index, value);
+                    ExceptionReporter.Report(exception, 0x139b, this, index, value);
                     throw;
                 }
             }
@@ -563,7 +563,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x139c, this, assembly);
+                    ExceptionReporter.Report(exception, 0x139c, this, assembly);
                     throw;
                 }
             }
@@ -576,7 +576,7 @@ namespace App.Metadata
                 }
                 catch (Exception exception)
                 {
-                    ExceptionReporter.adx(exception, 0x139d, this, assembly);
+                    ExceptionReporter.Report(exception, 0x139d, this, assembly);
                     throw;
                 }
             }
@@ -591,7 +591,7 @@ namespace App.Metadata
                     }
                     catch (Exception exception)
                     {
-                        ExceptionReporter.adx(exception, 0x139e, this, index);
+                        ExceptionReporter.Report(exception, 0x139e, this, index);
                         throw;
                     }
                 }
@@ -605,7 +605,7 @@ namespace App.Metadata
                     }
                     catch (Exception exception)
                     {
-                        ExceptionReporter.ady(exception, 0x139f, this, index, value);
+                        ExceptionReporter.Report(exception, 0x139f, this, index, value);
                         throw;
                     }
                 }

@@ -428,7 +428,7 @@ namespace App.Metadata
 			string path = Path.Combine(directory, fileName);
 			// The existence check uses the normalized path, while the module and the error message
 			// keep the combined path.
-			if (!File.Exists(PathUtilities.NormalizePath(path)))
+			if (!File.Exists(PathUtilities.ExpandPath(path)))
 			{
 				throw new IOException(string.Format(CultureInfo.InvariantCulture, ResourceManager.manager.GetString("Reflector.CodeModel.Memory.Exceptions.FileNotFound"), new object[] { path }));
 			}

@@ -38,7 +38,7 @@ namespace App.Metadata {
 			keyPair = AssemblyWriter.ReadKeyFile(keyFile);
 			stream = new FileStream
 				(
-					PathUtilities.NormalizePath(fileName),
+					PathUtilities.ExpandPath(fileName),
 					FileMode.Create,
 					FileAccess.ReadWrite,
 					FileShare.None
@@ -280,7 +280,7 @@ namespace App.Metadata {
 		{
 			byte[] data; FileStream stream;
 			data = null;
-			fileName = PathUtilities.NormalizePath(fileName);
+			fileName = PathUtilities.ExpandPath(fileName);
 			if(fileName != null && fileName.Length > 0)
 			{
 				if(!File.Exists(fileName))

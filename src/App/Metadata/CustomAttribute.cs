@@ -41,7 +41,7 @@ namespace App.Metadata
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report4(ex, 5129, this, module, constructor, (System.Object)blobIndex);
+				ExceptionReporter.Report(ex, 5129, this, module, constructor, (System.Object)blobIndex);
 				throw;
 			}
 		}
@@ -61,7 +61,7 @@ namespace App.Metadata
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 5130, this, constructor, arguments);
+				ExceptionReporter.Report(ex, 5130, this, constructor, arguments);
 				throw;
 			}
 		}
@@ -85,7 +85,7 @@ namespace App.Metadata
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report5(ex, 5131, this, module, constructor, arguments, data);
+				ExceptionReporter.Report(ex, 5131, this, module, constructor, arguments, data);
 				throw;
 			}
 		}
@@ -100,7 +100,7 @@ namespace App.Metadata
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 5132, this);
+					ExceptionReporter.Report(ex, 5132, this);
 					throw;
 				}
 			}
@@ -112,7 +112,7 @@ namespace App.Metadata
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 5133, this, value);
+					ExceptionReporter.Report(ex, 5133, this, value);
 					throw;
 				}
 			}
@@ -295,7 +295,7 @@ namespace App.Metadata
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.ReportMany(ex, 5134, new object[] { blobIndex, reader, end, fixedArguments, namedArguments, parameters, fixedIndex, namedIndex, snippetExpression, fixedCount, namedCount, data, dataReader, dataParameters, dataFixedArguments, dataNamedArguments, dataFixedIndex, dataNamedIndex, dataSnippetExpression, dataFixedCount, dataNamedCount, expressionCollection, fallbackArguments, this });
+					ExceptionReporter.Report(ex, 5134, new object[] { blobIndex, reader, end, fixedArguments, namedArguments, parameters, fixedIndex, namedIndex, snippetExpression, fixedCount, namedCount, data, dataReader, dataParameters, dataFixedArguments, dataNamedArguments, dataFixedIndex, dataNamedIndex, dataSnippetExpression, dataFixedCount, dataNamedCount, expressionCollection, fallbackArguments, this });
 					throw;
 				}
 			}
@@ -309,7 +309,7 @@ namespace App.Metadata
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 5143, this);
+				ExceptionReporter.Report(ex, 5143, this);
 				throw;
 			}
 		}

@@ -131,7 +131,7 @@ namespace App.Metadata
 			m_types = null;
 			m_attributes = null;
 
-			stream = new System.IO.FileStream(PathUtilities.ResolvePath(location), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+			stream = new System.IO.FileStream(PathUtilities.ExpandPath(location), System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			try
 			{
 				// The PE headers are read first because they set the CLI header RVA that

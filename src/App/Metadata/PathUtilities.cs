@@ -1,13 +1,24 @@
+using System;
+
 namespace App.Metadata
 {
 	/// <summary>
-	/// Only a public constructor is shown here; ExpandPath is called from AssemblyLocator2, so the
-	/// class is partial or defined beyond this file.
+	/// Paths in the settings and in assembly lists may hold environment variables such as
+	/// %SystemRoot%; they are expanded only where a file is opened or tested, so the stored form
+	/// keeps them.
 	/// </summary>
 	internal sealed class PathUtilities
 	{
 		public PathUtilities()
 		{
+		}
+
+		/// <summary>
+		/// The path with each %NAME% replaced by the value of that environment variable.
+		/// </summary>
+		public static string ExpandPath(string path)
+		{
+			return Environment.ExpandEnvironmentVariables(path);
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace App.Metadata {
             try {
                 return this.metadata;
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5091, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5091, this);
                 // Each accessor rethrows after reporting, so callers still see the original
                 // exception.
                 throw;
@@ -32,7 +32,7 @@ namespace App.Metadata {
             try {
                 return this.resources;
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5092, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5092, this);
                 throw;
             }
         }
@@ -41,7 +41,7 @@ namespace App.Metadata {
             try {
                 return this.strongNameSignature;
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5093, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5093, this);
                 throw;
             }
         }
@@ -52,7 +52,7 @@ namespace App.Metadata {
                 // here.
                 return ((this.flags & 2) > 0);
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5094, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5094, this);
                 throw;
             }
         } // Methods
@@ -76,7 +76,7 @@ namespace App.Metadata {
                 this.exportAddressTableJumps = new DirectoryEntry(0, 0);
                 this.managedNativeHeader = new DirectoryEntry(0, 0);
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5085, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5085, this);
                 throw;
             }
         }
@@ -100,7 +100,7 @@ namespace App.Metadata {
                 this.exportAddressTableJumps = new DirectoryEntry(A_1);
                 this.managedNativeHeader = new DirectoryEntry(A_1);
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adx(exception, 5086, this, A_1);
+                Diagnostics.ExceptionReporter.Report(exception, 5086, this, A_1);
                 throw;
             }
         }
@@ -124,7 +124,7 @@ namespace App.Metadata {
                 this.exportAddressTableJumps.Write(A_1);
                 this.managedNativeHeader.Write(A_1);
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adx(exception, 5087, this, A_1);
+                Diagnostics.ExceptionReporter.Report(exception, 5087, this, A_1);
                 throw;
             }
         }
@@ -146,7 +146,7 @@ namespace App.Metadata {
                 return this.version;
             }
             catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adw(exception, 5410, this);
+                Diagnostics.ExceptionReporter.Report(exception, 5410, this);
                 throw;
             }
         }
@@ -163,7 +163,7 @@ namespace App.Metadata {
                 this.version = A_1;
                 this.flags = 0;
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adx(exception, 5406, this, A_1);
+                Diagnostics.ExceptionReporter.Report(exception, 5406, this, A_1);
                 throw;
             }
         }
@@ -200,7 +200,7 @@ namespace App.Metadata {
                     throw new InvalidOperationException(b.StringTable.adu(0xdc44));
                 }
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.adz(exception, 5407, num2, trimChars, this, A_1);
+                Diagnostics.ExceptionReporter.Report(exception, 5407, num2, trimChars, this, A_1);
                 throw;
             }
         }
@@ -223,7 +223,7 @@ namespace App.Metadata {
                 A_1.Write(bytes);
                 A_1.Write(this.flags);
             } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.ady(exception, 5408, bytes, this, A_1);
+                Diagnostics.ExceptionReporter.Report(exception, 5408, bytes, this, A_1);
                 throw;
             }
         }

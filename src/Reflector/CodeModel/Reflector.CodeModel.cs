@@ -15,6 +15,33 @@ namespace Reflector.CodeModel
 	}
 
 	/// <summary>
+	/// Only compared and switched on, never stored as a number, so the order is free.
+	/// </summary>
+	public enum BinaryOperator
+	{
+		Add,
+		Subtract,
+		Multiply,
+		Divide,
+		Modulus,
+		ShiftLeft,
+		ShiftRight,
+		IdentityEquality,
+		IdentityInequality,
+		ValueEquality,
+		ValueInequality,
+		BitwiseOr,
+		BitwiseAnd,
+		BitwiseExclusiveOr,
+		BooleanOr,
+		BooleanAnd,
+		LessThan,
+		LessThanOrEqual,
+		GreaterThan,
+		GreaterThanOrEqual
+	}
+
+	/// <summary>
 	/// Values are implicit, starting with Finally at 0, so code that stores or casts them as
 	/// numbers depends on this order.
 	/// </summary>
@@ -96,6 +123,10 @@ namespace Reflector.CodeModel
 		Reflector.CodeModel.IBlockStatement Body { get; set; }
 
 		Reflector.CodeModel.IMethodDeclaration CapturedMethodDeclaration { get; set; }
+	}
+
+	public interface IArgumentListExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
+	{
 	}
 
 	public interface IArgumentReferenceExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
@@ -228,6 +259,10 @@ namespace Reflector.CodeModel
 
 	public interface IAssemblyManager
 	{
+		event EventHandler AssemblyLoaded;
+
+		event EventHandler AssemblyUnloaded;
+
 		Reflector.CodeModel.IAssembly LoadFile(string location);
 
 		void SaveFile(Reflector.CodeModel.IAssembly value, string location);
@@ -310,6 +345,10 @@ namespace Reflector.CodeModel
 		Reflector.CodeModel.IExpression Listener { get; set; }
 	}
 
+	public interface IBaseReferenceExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
+	{
+	}
+
 	public interface IBinaryExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
 	{
 		Reflector.CodeModel.IExpression Right { get; set; }
@@ -327,6 +366,10 @@ namespace Reflector.CodeModel
 	public interface IBlockStatement : Reflector.CodeModel.IStatement, Reflector.CodeModel.IHasIlOffset
 	{
 		Reflector.CodeModel.IStatementCollection Statements { get; }
+	}
+
+	public interface IBreakStatement : Reflector.CodeModel.IStatement, Reflector.CodeModel.IHasIlOffset
+	{
 	}
 
 	public interface ICanCastExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
@@ -418,6 +461,10 @@ namespace Reflector.CodeModel
 		Reflector.CodeModel.IMethodInvokeExpression Initializer { get; set; }
 	}
 
+	public interface IContinueStatement : Reflector.CodeModel.IStatement, Reflector.CodeModel.IHasIlOffset
+	{
+	}
+
 	public interface ICustomAttribute
 	{
 		Reflector.CodeModel.IMethodReference Constructor { get; set; }
@@ -449,6 +496,18 @@ namespace Reflector.CodeModel
 	public interface ICustomAttributeProvider
 	{
 		Reflector.CodeModel.ICustomAttributeCollection Attributes { get; }
+	}
+
+	public interface IDebugBreakStatement : Reflector.CodeModel.IStatement, Reflector.CodeModel.IHasIlOffset
+	{
+	}
+
+	public interface IDefaultCase : Reflector.CodeModel.ISwitchCase
+	{
+	}
+
+	public interface IDefaultConstructorConstraint : Reflector.CodeModel.IType, IComparable
+	{
 	}
 
 	public interface IDelegateCreateExpression : Reflector.CodeModel.IExpression, Reflector.CodeModel.IHasIlOffset
@@ -640,6 +699,13 @@ namespace Reflector.CodeModel
 		int IndexOf(Reflector.CodeModel.IExceptionHandler value);
 
 		Reflector.CodeModel.IExceptionHandler this[int index] { get; set; }
+	}
+
+	/// <summary>
+	/// Root of every expression node; the IL offset members come from IHasIlOffset.
+	/// </summary>
+	public interface IExpression : Reflector.CodeModel.IHasIlOffset
+	{
 	}
 
 	/// <summary>

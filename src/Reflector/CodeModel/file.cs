@@ -178,6 +178,21 @@ namespace Reflector.CodeModel
 	}
 	
 	/// <summary>
+	/// The values 0 to 6 are the access values of the method flags (masked with 7), and they
+	/// order from least to most visible after PrivateScope.
+	/// </summary>
+	public enum MethodVisibility
+	{
+		PrivateScope,
+		Private,
+		FamilyAndAssembly,
+		Assembly,
+		Family,
+		FamilyOrAssembly,
+		Public
+	}
+	
+	/// <summary>
 	/// Ascending is zero, so an unset direction means ascending.
 	/// </summary>
 	public enum OrderDirection
@@ -193,6 +208,35 @@ namespace Reflector.CodeModel
 	{
 		Public = 0x00,
 		Private = 0x01,
+	}
+	
+	/// <summary>
+	/// The values 0 to 7 are the visibility values of the type flags (masked with 7).
+	/// </summary>
+	public enum TypeVisibility
+	{
+		Private,
+		Public,
+		NestedPublic,
+		NestedPrivate,
+		NestedFamily,
+		NestedAssembly,
+		NestedFamilyAndAssembly,
+		NestedFamilyOrAssembly
+	}
+	
+	/// <summary>
+	/// Only compared and switched on, never stored as a number, so the order is free.
+	/// </summary>
+	public enum UnaryOperator
+	{
+		Negate,
+		BooleanNot,
+		BitwiseNot,
+		PreIncrement,
+		PreDecrement,
+		PostIncrement,
+		PostDecrement
 	}
 }
 namespace Fusion
@@ -449,6 +493,7 @@ namespace Configuration2
 }
 namespace Ui
 {
+	using Dialogs;
 	using Reflector.CodeModel;
 	using System;
 	using System.Drawing;

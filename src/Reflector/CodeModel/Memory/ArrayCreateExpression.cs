@@ -72,7 +72,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report7(ex, 7193, expression, firstOffset, current, startIlOffset, enumerator, disposable, this);
+					ExceptionReporter.Report(ex, 7193, expression, firstOffset, current, startIlOffset, enumerator, disposable, this);
 					throw;
 				}
 			}
@@ -88,7 +88,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7194, this);
+					ExceptionReporter.Report(ex, 7194, this);
 					throw;
 				}
 			}
@@ -100,7 +100,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7195, this, value);
+					ExceptionReporter.Report(ex, 7195, this, value);
 					throw;
 				}
 			}
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7196, this);
+					ExceptionReporter.Report(ex, 7196, this);
 					throw;
 				}
 			}
@@ -128,7 +128,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7197, this, value);
+					ExceptionReporter.Report(ex, 7197, this, value);
 					throw;
 				}
 			}
@@ -148,7 +148,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7198, this);
+					ExceptionReporter.Report(ex, 7198, this);
 					throw;
 				}
 			}
@@ -204,7 +204,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report4(ex, 7199, arrayCreateExpression, index, this, obj);
+				ExceptionReporter.Report(ex, 7199, arrayCreateExpression, index, this, obj);
 				throw;
 			}
 		}
@@ -220,7 +220,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7200, this);
+				ExceptionReporter.Report(ex, 7200, this);
 				throw;
 			}
 		}
@@ -269,7 +269,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report4(ex, 7201, stringWriter, index, result, this);
+				ExceptionReporter.Report(ex, 7201, stringWriter, index, result, this);
 				throw;
 			}
 		}
@@ -281,7 +281,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7202, this);
+				ExceptionReporter.Report(ex, 7202, this);
 				throw;
 			}
 		}

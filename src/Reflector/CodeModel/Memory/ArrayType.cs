@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 using Reflector.CodeModel;
 
 namespace Reflector.CodeModel.Memory
@@ -58,7 +59,7 @@ namespace Reflector.CodeModel.Memory
 			{
 				// The reference check above skips the delegated comparison when both sides are the
 				// same instance.
-				return DiagnosticsContext.AreEqual(this, that);
+				return AssemblyUtilities.TypeEquals(this, that);
 			}
 
 			return false;
@@ -69,7 +70,7 @@ namespace Reflector.CodeModel.Memory
 			IArrayType that = obj as IArrayType;
 			if (that != null)
 			{
-				return DiagnosticsContext.Compare(this, that);
+				return AssemblyUtilities.CompareTypes(this, that);
 			}
 
 			return -1;
@@ -77,7 +78,7 @@ namespace Reflector.CodeModel.Memory
 
 		public override string ToString()
 		{
-			return DiagnosticsContext.GetBrackets(this);
+			return AssemblyUtilities.GetBrackets(this);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -232,7 +233,7 @@ namespace Reflector.CodeModel.Memory
 				if (this.assemblyManager.Comparer != null)
 					return this.assemblyManager.Comparer.Equals(this, assemblyReference);
 				else
-					return DiagnosticsContext.Compare(this, assemblyReference);
+					return AssemblyUtilities.Equals(this, assemblyReference);
 			}
 			return false;
 		}
@@ -246,7 +247,7 @@ namespace Reflector.CodeModel.Memory
 		}
 		public override string ToString()
 		{
-			return DiagnosticsContext.Interpret(this);
+			return AssemblyUtilities.ToString(this);
 		}
 		/// <summary>
 		/// Ordering accepts any assembly reference, and it accepts loaded assemblies too. Any other
@@ -256,7 +257,7 @@ namespace Reflector.CodeModel.Memory
 		{
 			IAssemblyReference reference = obj as IAssemblyReference;
 			if (reference != null)
-				return DiagnosticsContext.CompareTo(this, reference);
+				return AssemblyUtilities.CompareTo(this, reference);
 			throw new ArgumentException(ExceptionMessages.ResourceManager.GetString("ObjectCannotBeCompared"), ExceptionMessages.ResourceManager.GetString("ObjectArgument"));
 		}
 	}

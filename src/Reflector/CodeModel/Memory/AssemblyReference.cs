@@ -2,6 +2,7 @@ using System;
 using System.Configuration.Assemblies;
 using System.IO;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -159,7 +160,7 @@ namespace Reflector.CodeModel.Memory
 				if (assemblyManager.Comparer != null)
 					return assemblyManager.Comparer.Equals(this, assemblyReference);
 				else
-					return DiagnosticsContext.Compare(this, assemblyReference);
+					return AssemblyUtilities.Equals(this, assemblyReference);
 			}
 			return false;
 		}
@@ -172,13 +173,13 @@ namespace Reflector.CodeModel.Memory
 		}
 		public override string ToString()
 		{
-			return DiagnosticsContext.Interpret(this);
+			return AssemblyUtilities.ToString(this);
 		}
 		public int CompareTo(object obj)
 		{
 			IAssemblyReference reference = obj as IAssemblyReference;
 			if (reference != null)
-				return DiagnosticsContext.CompareTo(this, reference);
+				return AssemblyUtilities.CompareTo(this, reference);
 			throw new ArgumentException(ExceptionMessages.ResourceManager.GetString("ObjectCannotBeCompared"), ExceptionMessages.ResourceManager.GetString("ObjectArgument"));
 		}
 
@@ -235,6 +236,30 @@ namespace Reflector.CodeModel.Memory
 				}
 				// Leftover bytes, fewer than 64, stay buffered for the next Update or for Final.
 				if (count > 0) Buffer.BlockCopy(buffer, offset, this.data, index, count);
+			}
+			/// <summary>
+			/// Pads the message with a one bit, zeros and the message length in bits (big-endian),
+			/// so that the last block is full, and returns the 20-byte digest.
+			/// </summary>
+			private byte[] Final()
+			{
+				long bitCount = this.bytecountlo * 8;
+				int index = (int)(this.bytecountlo & 0x3fL);
+				int padLength = (index < 56) ? (56 - index) : (120 - index);
+				byte[] padding = new byte[padLength + 8];
+				padding[0] = 0x80;
+				for (int i = 0; i < 8; i++)
+				{
+					padding[padLength + i] = (byte)(bitCount >> (56 - (8 * i)));
+				}
+				this.Update(padding, 0, padding.Length);
+				byte[] hash = new byte[20];
+				WordsToBytes(hash, this.digest, 5);
+				return hash;
+			}
+			public byte[] GetHash()
+			{
+				return this.data;
 			}
 			/// <summary>
 			/// One SHA-1 compression of a 64-byte block. There are 80 rounds, unrolled five at a

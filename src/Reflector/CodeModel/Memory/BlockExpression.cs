@@ -32,7 +32,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7382, this);
+					ExceptionReporter.Report(ex, 7382, this);
 					throw;
 				}
 			}
@@ -70,7 +70,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report4(ex, 7383, blockExpression, index, this, obj);
+				ExceptionReporter.Report(ex, 7383, blockExpression, index, this, obj);
 				throw;
 			}
 		}
@@ -87,7 +87,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7384, this);
+				ExceptionReporter.Report(ex, 7384, this);
 				throw;
 			}
 		}
@@ -127,7 +127,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report4(ex, 7385, stringWriter, index, result, this);
+				ExceptionReporter.Report(ex, 7385, stringWriter, index, result, this);
 				throw;
 			}
 		}
@@ -178,7 +178,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report6(ex, 7386, offset, expression, startIlOffset, enumerator, disposable, this);
+					ExceptionReporter.Report(ex, 7386, offset, expression, startIlOffset, enumerator, disposable, this);
 					throw;
 				}
 			}
@@ -191,7 +191,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7387, this);
+				ExceptionReporter.Report(ex, 7387, this);
 				throw;
 			}
 		}

@@ -31,7 +31,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7407, this);
+					ExceptionReporter.Report(ex, 7407, this);
 					throw;
 				}
 			}
@@ -43,7 +43,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7408, this, value);
+					ExceptionReporter.Report(ex, 7408, this, value);
 					throw;
 				}
 			}
@@ -59,7 +59,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7409, this);
+					ExceptionReporter.Report(ex, 7409, this);
 					throw;
 				}
 			}
@@ -71,7 +71,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7410, this, value);
+					ExceptionReporter.Report(ex, 7410, this, value);
 					throw;
 				}
 			}
@@ -90,7 +90,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report2(ex, 7411, this, offset);
+				ExceptionReporter.Report(ex, 7411, this, offset);
 				throw;
 			}
 		}
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report5(ex, 7412, offset, offsets, index, this, from);
+				ExceptionReporter.Report(ex, 7412, offset, offsets, index, this, from);
 				throw;
 			}
 		}
@@ -136,7 +136,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7413, this);
+				ExceptionReporter.Report(ex, 7413, this);
 				throw;
 			}
 		}
@@ -163,7 +163,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 7414, castExpression, this, obj);
+				ExceptionReporter.Report(ex, 7414, castExpression, this, obj);
 				throw;
 			}
 		}
@@ -178,7 +178,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7415, this);
+				ExceptionReporter.Report(ex, 7415, this);
 				throw;
 			}
 		}
@@ -198,7 +198,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report2(ex, 7416, array, this);
+				ExceptionReporter.Report(ex, 7416, array, this);
 				throw;
 			}
 		}
@@ -223,7 +223,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7417, startIlOffset, this);
+					ExceptionReporter.Report(ex, 7417, startIlOffset, this);
 					throw;
 				}
 			}
@@ -236,7 +236,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7418, this);
+				ExceptionReporter.Report(ex, 7418, this);
 				throw;
 			}
 		}

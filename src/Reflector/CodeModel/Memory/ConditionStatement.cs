@@ -18,7 +18,7 @@ namespace Reflector.CodeModel.Memory
                 {
                     // Every accessor reports the failure with its own numeric id and the object
                     // involved, then rethrows the original exception unchanged.
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d3a, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d3a, this);
                     throw;
                 }
             }
@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d3b, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d3b, this, value);
                     throw;
                 }
             }
@@ -49,7 +49,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d3c, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d3c, this);
                     throw;
                 }
             }
@@ -64,7 +64,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d3d, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d3d, this, value);
                     throw;
                 }
             }
@@ -80,7 +80,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d3e, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d3e, this);
                     throw;
                 }
             }
@@ -95,7 +95,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d3f, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d3f, this, value);
                     throw;
                 }
             }
@@ -135,7 +135,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d40, statement, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d40, statement, this, obj);
                 throw;
             }
         }
@@ -152,7 +152,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d41, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d41, this);
                 throw;
             }
         }
@@ -183,7 +183,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d42, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d42, writer, str, this);
                 throw;
             }
             finally

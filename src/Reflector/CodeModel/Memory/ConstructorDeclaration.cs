@@ -18,7 +18,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d74, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d74, this);
                     throw;
                 }
             }
@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d75, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d75, this, value);
                     throw;
                 }
             }

@@ -18,7 +18,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d77, statement, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d77, statement, this, obj);
                 throw;
             }
         }
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d78, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d78, this);
                 throw;
             }
         }
@@ -53,7 +53,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d79, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d79, writer, str, this);
                 throw;
             }
             finally

@@ -15,7 +15,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d7b, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d7b, this);
                     throw;
                 }
             }
@@ -30,7 +30,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d7c, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d7c, this, value);
                     throw;
                 }
             }
@@ -50,7 +50,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d7d, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d7d, this);
                     throw;
                 }
             }

@@ -21,7 +21,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d90, statement, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d90, statement, this, obj);
                 throw;
             }
         }
@@ -36,7 +36,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d91, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d91, this);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d92, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d92, this, value);
                     throw;
                 }
             }
@@ -67,7 +67,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d93, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d93, this);
                     throw;
                 }
             }
@@ -81,7 +81,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d94, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d94, this);
                 throw;
             }
         }
@@ -99,7 +99,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d95, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d95, writer, str, this);
                 throw;
             }
             finally

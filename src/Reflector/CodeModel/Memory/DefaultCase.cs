@@ -18,7 +18,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d97, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d97, this);
                     throw;
                 }
             }
@@ -30,7 +30,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d98, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d98, this, value);
                     throw;
                 }
             }
@@ -62,7 +62,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d99, case2, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d99, case2, this, obj);
                 throw;
             }
         }
@@ -75,7 +75,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d9a, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d9a, this);
                 throw;
             }
         }
@@ -96,7 +96,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d9b, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d9b, writer, str, this);
                 throw;
             }
             finally

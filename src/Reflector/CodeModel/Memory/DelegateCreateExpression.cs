@@ -20,7 +20,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1da1, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1da1, this);
                     throw;
                 }
             }
@@ -32,7 +32,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1da2, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1da2, this, value);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1da3, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1da3, this);
                     throw;
                 }
             }
@@ -60,7 +60,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1da4, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1da4, this, value);
                     throw;
                 }
             }
@@ -76,7 +76,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1da5, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1da5, this);
                     throw;
                 }
             }
@@ -88,7 +88,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1da6, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1da6, this, value);
                     throw;
                 }
             }
@@ -117,7 +117,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception2)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception2, 0x1daa, startIlOffset, this);
+                    Diagnostics.ExceptionReporter.Report(exception2, 0x1daa, startIlOffset, this);
                     throw;
                 }
             }
@@ -156,7 +156,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1da7, expression, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1da7, expression, this, obj);
                 throw;
             }
         }
@@ -173,7 +173,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1da8, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1da8, this);
                 throw;
             }
         }
@@ -198,7 +198,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1da9, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1da9, writer, str, this);
                 throw;
             }
             finally

@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report4(exception2, 0x1db2, expression, num, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1db2, expression, num, this, obj);
                 throw;
             }
         }
@@ -61,7 +61,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1db3, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1db3, this);
                 throw;
             }
         }
@@ -76,7 +76,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1dac, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1dac, this);
                     throw;
                 }
             }
@@ -88,7 +88,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1dad, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1dad, this, value);
                     throw;
                 }
             }
@@ -111,7 +111,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1db1, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1db1, this);
                     throw;
                 }
             }
@@ -127,7 +127,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1dae, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1dae, this);
                     throw;
                 }
             }
@@ -139,7 +139,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1daf, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1daf, this, value);
                     throw;
                 }
             }
@@ -193,7 +193,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception2)
                 {
-                    Diagnostics.ExceptionReporter.Report6(exception2, 0x1db0, startIlOffset, expression, num2, enumerator, disposable, this);
+                    Diagnostics.ExceptionReporter.Report(exception2, 0x1db0, startIlOffset, expression, num2, enumerator, disposable, this);
                     throw;
                 }
             }

@@ -19,7 +19,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1db5, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1db5, this);
                     throw;
                 }
             }
@@ -31,7 +31,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1db6, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1db6, this, value);
                     throw;
                 }
             }
@@ -47,7 +47,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1db7, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1db7, this);
                     throw;
                 }
             }
@@ -59,7 +59,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1db8, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1db8, this, value);
                     throw;
                 }
             }
@@ -94,7 +94,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1db9, statement, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1db9, statement, this, obj);
                 throw;
             }
         }
@@ -109,7 +109,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1dba, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1dba, this);
                 throw;
             }
         }
@@ -134,7 +134,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1dbb, writer, str, this);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1dbb, writer, str, this);
                 throw;
             }
             finally

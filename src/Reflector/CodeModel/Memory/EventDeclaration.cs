@@ -1,6 +1,7 @@
 using System;
 using Diagnostics;
 using Internal;
+using App.Metadata;
 using Reflector;
 using Reflector.CodeModel;
 using SmartAssembly.SmartExceptionsCore;
@@ -42,7 +43,7 @@ namespace Reflector.CodeModel.Memory
                 {
                     // Every member reports the exception with its own numeric id and then
                     // rethrows, so callers still see the original exception.
-                    ExceptionReporter.adw(ex, 7718, this);
+                    ExceptionReporter.Report(ex, 7718, this);
                     throw;
                 }
             }
@@ -55,7 +56,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7719, this, value);
+                    ExceptionReporter.Report(e, 7719, this, value);
                     throw;
                 }
             }
@@ -79,7 +80,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7721, this);
+                    ExceptionReporter.Report(ex, 7721, this);
                     throw;
                 }
             }
@@ -92,7 +93,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7722, this, value);
+                    ExceptionReporter.Report(e, 7722, this, value);
                     throw;
                 }
             }
@@ -108,7 +109,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7723, this);
+                    ExceptionReporter.Report(ex, 7723, this);
                     throw;
                 }
             }
@@ -121,7 +122,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7724, this, value);
+                    ExceptionReporter.Report(e, 7724, this, value);
                     throw;
                 }
             }
@@ -137,7 +138,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7725, this);
+                    ExceptionReporter.Report(ex, 7725, this);
                     throw;
                 }
             }
@@ -150,7 +151,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7726, this, value);
+                    ExceptionReporter.Report(e, 7726, this, value);
                     throw;
                 }
             }
@@ -166,7 +167,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7727, this);
+                    ExceptionReporter.Report(ex, 7727, this);
                     throw;
                 }
             }
@@ -181,7 +182,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception x)
                 {
-                    ExceptionReporter.adx(x, 7728, this, (object) value);
+                    ExceptionReporter.Report(x, 7728, this, (object) value);
                     throw;
                 }
             }
@@ -197,7 +198,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7729, this);
+                    ExceptionReporter.Report(ex, 7729, this);
                     throw;
                 }
             }
@@ -210,7 +211,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception x)
                 {
-                    ExceptionReporter.adx(x, 7730, this, (object) value);
+                    ExceptionReporter.Report(x, 7730, this, (object) value);
                     throw;
                 }
             }
@@ -226,7 +227,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7731, this);
+                    ExceptionReporter.Report(ex, 7731, this);
                     throw;
                 }
             }
@@ -239,7 +240,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7732, this, value);
+                    ExceptionReporter.Report(e, 7732, this, value);
                     throw;
                 }
             }
@@ -255,7 +256,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7733, this);
+                    ExceptionReporter.Report(ex, 7733, this);
                     throw;
                 }
             }
@@ -268,7 +269,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7734, this, value);
+                    ExceptionReporter.Report(e, 7734, this, value);
                     throw;
                 }
             }
@@ -284,7 +285,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7735, this);
+                    ExceptionReporter.Report(ex, 7735, this);
                     throw;
                 }
             }
@@ -297,7 +298,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7736, this, value);
+                    ExceptionReporter.Report(e, 7736, this, value);
                     throw;
                 }
             }
@@ -321,7 +322,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7737, this);
+                    ExceptionReporter.Report(ex, 7737, this);
                     throw;
                 }
             }
@@ -337,7 +338,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7738, this);
+                    ExceptionReporter.Report(ex, 7738, this);
                     throw;
                 }
             }
@@ -350,7 +351,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7739, this, value);
+                    ExceptionReporter.Report(e, 7739, this, value);
                     throw;
                 }
             }
@@ -358,7 +359,7 @@ namespace Reflector.CodeModel.Memory
 
         /// <summary>
         /// Reference identity short-circuits. Any other IEventReference is compared by
-        /// DiagnosticsContext.gyi, and non-event objects are simply unequal.
+        /// AssemblyUtilities.EventEquals, and non-event objects are simply unequal.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -374,14 +375,14 @@ namespace Reflector.CodeModel.Memory
 
             if (otherEvent != null)
             {
-                return (DiagnosticsContext.gyi(this, otherEvent));
+                return (AssemblyUtilities.EventEquals(this, otherEvent));
             }
 
             return false;
         }
         catch (Exception ex)
         {
-            ExceptionReporter.ady(ex, 7740, otherEvent, this, obj);
+            ExceptionReporter.Report(ex, 7740, otherEvent, this, obj);
             throw;
         }
     }
@@ -398,7 +399,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7741, this);
+                ExceptionReporter.Report(ex, 7741, this);
                 throw;
             }
         }
@@ -411,7 +412,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7742, this);
+                ExceptionReporter.Report(ex, 7742, this);
                 throw;
             }
         }
@@ -436,14 +437,14 @@ namespace Reflector.CodeModel.Memory
 
             if (otherEvent != null)
             {
-                return (DiagnosticsContext.gyj(this, otherEvent));
+                return (AssemblyUtilities.CompareEvents(this, otherEvent));
             }
 
             throw new NotSupportedException();
         }
         catch (Exception ex)
         {
-            ExceptionReporter.ady(ex, 7743, otherEvent, this, obj);
+            ExceptionReporter.Report(ex, 7743, otherEvent, this, obj);
             throw;
         }
     }
@@ -457,7 +458,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7744, this);
+                ExceptionReporter.Report(ex, 7744, this);
                 throw;
             }
         }

@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7762, this);
+                    ExceptionReporter.Report(ex, 7762, this);
                     throw;
                 }
             }
@@ -43,7 +43,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7763, this, value);
+                    ExceptionReporter.Report(e, 7763, this, value);
                     throw;
                 }
             }
@@ -59,7 +59,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7764, this);
+                    ExceptionReporter.Report(ex, 7764, this);
                     throw;
                 }
             }
@@ -75,7 +75,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7765, this, value);
+                    ExceptionReporter.Report(e, 7765, this, value);
                     throw;
                 }
             }
@@ -118,7 +118,7 @@ namespace Reflector.CodeModel.Memory
         }
         catch (Exception ex)
         {
-            ExceptionReporter.ady(ex, 7766, otherEvent, this, obj);
+            ExceptionReporter.Report(ex, 7766, otherEvent, this, obj);
             throw;
         }
     }
@@ -133,7 +133,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7767, this);
+                ExceptionReporter.Report(ex, 7767, this);
                 throw;
             }
         }
@@ -161,7 +161,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adx(ex, 7768, (object) ilOffset, this);
+                ExceptionReporter.Report(ex, 7768, (object) ilOffset, this);
                 throw;
             }
         }
@@ -174,7 +174,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7769, this);
+                ExceptionReporter.Report(ex, 7769, this);
                 throw;
             }
         }

@@ -7,6 +7,11 @@ namespace Reflector.CodeModel.Memory
 	/// </summary>
 	public abstract class Expression : IExpression, IHasIlOffset
 	{
+		/// <summary>
+		/// Opens the parameter list of a lambda in ToString; LambdaExpression closes it.
+		/// </summary>
+		internal const string LambdaSymbol = "(";
+
 		private int m_ilOffset = -1;
 
 		protected Expression()

@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception ex)
                 {
-                    ExceptionReporter.adw(ex, 7819, this);
+                    ExceptionReporter.Report(ex, 7819, this);
                     throw;
                 }
             }
@@ -38,7 +38,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7820, this, value);
+                    ExceptionReporter.Report(e, 7820, this, value);
                     throw;
                 }
             }
@@ -72,7 +72,7 @@ namespace Reflector.CodeModel.Memory
         }
         catch (Exception ex)
         {
-            ExceptionReporter.ady(ex, 7821, otherStatement, this, obj);
+            ExceptionReporter.Report(ex, 7821, otherStatement, this, obj);
             throw;
         }
     }
@@ -85,7 +85,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7822, this);
+                ExceptionReporter.Report(ex, 7822, this);
                 throw;
             }
         }
@@ -110,7 +110,7 @@ namespace Reflector.CodeModel.Memory
         }
         catch (Exception ex)
         {
-            ExceptionReporter.ady(ex, 7823, writer, text, this);
+            ExceptionReporter.Report(ex, 7823, writer, text, this);
             throw;
         }
     }
@@ -142,7 +142,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.ady(ex, 7824, result, termIlOffset, this);
+                ExceptionReporter.Report(ex, 7824, result, termIlOffset, this);
                 throw;
             }
         }
@@ -155,7 +155,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adw(ex, 7825, this);
+                ExceptionReporter.Report(ex, 7825, this);
                 throw;
             }
         }

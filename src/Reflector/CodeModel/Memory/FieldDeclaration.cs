@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using Diagnostics;
 using Internal;
+using App.Metadata;
 using Reflector;
 using Reflector.CodeModel;
 using SmartAssembly.SmartExceptionsCore;
@@ -33,7 +34,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7826, this );
+					ExceptionReporter.Report ( Ex, 7826, this );
 					throw;
 				}
 			}
@@ -45,7 +46,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7827, this, value );
+					ExceptionReporter.Report ( e, 7827, this, value );
 					throw;
 				}
 			}
@@ -66,7 +67,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7829, this );
+					ExceptionReporter.Report ( Ex, 7829, this );
 					throw;
 				}
 			}
@@ -78,7 +79,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7830, this, value );
+					ExceptionReporter.Report ( e, 7830, this, value );
 					throw;
 				}
 			}
@@ -94,7 +95,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7831, this );
+					ExceptionReporter.Report ( Ex, 7831, this );
 					throw;
 				}
 			}
@@ -106,7 +107,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7832, this, value );
+					ExceptionReporter.Report ( e, 7832, this, value );
 					throw;
 				}
 			}
@@ -122,7 +123,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7833, this );
+					ExceptionReporter.Report ( Ex, 7833, this );
 					throw;
 				}
 			}
@@ -134,7 +135,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7834, this, value );
+					ExceptionReporter.Report ( e, 7834, this, value );
 					throw;
 				}
 			}
@@ -152,7 +153,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7835, this );
+					ExceptionReporter.Report ( Ex, 7835, this );
 					throw;
 				}
 			}
@@ -166,7 +167,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7836, this, (object)value );
+					ExceptionReporter.Report ( e, 7836, this, (object)value );
 					throw;
 				}
 			}
@@ -182,7 +183,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7837, this );
+					ExceptionReporter.Report ( Ex, 7837, this );
 					throw;
 				}
 			}
@@ -196,7 +197,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception x )
 				{
-					ExceptionReporter.adx ( x, 7838, this, (object)value );
+					ExceptionReporter.Report ( x, 7838, this, (object)value );
 					throw;
 				}
 			}
@@ -212,7 +213,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7839, this );
+					ExceptionReporter.Report ( Ex, 7839, this );
 					throw;
 				}
 			}
@@ -224,7 +225,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception x )
 				{
-					ExceptionReporter.adx ( x, 7840, this, (object)value );
+					ExceptionReporter.Report ( x, 7840, this, (object)value );
 					throw;
 				}
 			}
@@ -240,7 +241,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7841, this );
+					ExceptionReporter.Report ( Ex, 7841, this );
 					throw;
 				}
 			}
@@ -252,7 +253,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception x )
 				{
-					ExceptionReporter.adx ( x, 7842, this, (object)value );
+					ExceptionReporter.Report ( x, 7842, this, (object)value );
 					throw;
 				}
 			}
@@ -268,7 +269,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7843, this );
+					ExceptionReporter.Report ( Ex, 7843, this );
 					throw;
 				}
 			}
@@ -280,7 +281,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception x )
 				{
-					ExceptionReporter.adx ( x, 7844, this, (object)value );
+					ExceptionReporter.Report ( x, 7844, this, (object)value );
 					throw;
 				}
 			}
@@ -296,7 +297,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7845, this );
+					ExceptionReporter.Report ( Ex, 7845, this );
 					throw;
 				}
 			}
@@ -308,7 +309,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception x )
 				{
-					ExceptionReporter.adx ( x, 7846, this, (object)value );
+					ExceptionReporter.Report ( x, 7846, this, (object)value );
 					throw;
 				}
 			}
@@ -324,7 +325,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7847, this );
+					ExceptionReporter.Report ( Ex, 7847, this );
 					throw;
 				}
 			}
@@ -336,7 +337,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7848, this, value );
+					ExceptionReporter.Report ( e, 7848, this, value );
 					throw;
 				}
 			}
@@ -357,7 +358,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7849, this );
+					ExceptionReporter.Report ( Ex, 7849, this );
 					throw;
 				}
 			}
@@ -373,7 +374,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7850, this );
+					ExceptionReporter.Report ( Ex, 7850, this );
 					throw;
 				}
 			}
@@ -385,7 +386,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7851, this, value );
+					ExceptionReporter.Report ( e, 7851, this, value );
 					throw;
 				}
 			}
@@ -393,7 +394,7 @@ namespace Reflector.CodeModel.Memory
 
 		/// <summary>
 		/// Identity is checked first. Other IFieldReference values are compared by
-		/// DiagnosticsContext.gyb, and non-field objects are unequal.
+		/// AssemblyUtilities.FieldEquals, and non-field objects are unequal.
 		/// </summary>
 		public override bool Equals ( object obj )
 		{
@@ -405,13 +406,13 @@ namespace Reflector.CodeModel.Memory
 
 				otherField = obj as IFieldReference;
 				if ( otherField != null )
-					return ( DiagnosticsContext.gyb ( this, otherField ) );
+					return ( AssemblyUtilities.FieldEquals( this, otherField ) );
 
 				return false;
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7852, otherField, this, obj );
+				ExceptionReporter.Report ( ex, 7852, otherField, this, obj );
 				throw;
 			}
 		}
@@ -426,7 +427,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7853, this );
+				ExceptionReporter.Report ( Ex, 7853, this );
 				throw;
 			}
 		}
@@ -439,7 +440,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7854, this );
+				ExceptionReporter.Report ( Ex, 7854, this );
 				throw;
 			}
 		}
@@ -458,13 +459,13 @@ namespace Reflector.CodeModel.Memory
 			{
 				otherField = obj as IFieldReference;
 				if (otherField != null)
-					return (DiagnosticsContext.gyc(this, otherField));
+					return (AssemblyUtilities.CompareFields(this, otherField));
 	
 				throw new NotSupportedException();
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7855, otherField, this, obj );
+				ExceptionReporter.Report ( ex, 7855, otherField, this, obj );
 				throw;
 			}
 		}
@@ -484,7 +485,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception Ex)
                 {
-                    ExceptionReporter.adw(Ex, 7856, this);
+                    ExceptionReporter.Report(Ex, 7856, this);
                     throw;
                 }
             }
@@ -496,7 +497,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception e)
                 {
-                    ExceptionReporter.adx(e, 7857, this, value);
+                    ExceptionReporter.Report(e, 7857, this, value);
                     throw;
                 }
             }
@@ -509,7 +510,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7858, this );
+				ExceptionReporter.Report ( Ex, 7858, this );
 				throw;
 			}
 		}

@@ -27,7 +27,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7876, this );
+					ExceptionReporter.Report ( Ex, 7876, this );
 					throw;
 				}
 			}
@@ -39,7 +39,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7877, this, value );
+					ExceptionReporter.Report ( e, 7877, this, value );
 					throw;
 				}
 			}
@@ -55,7 +55,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7878, this );
+					ExceptionReporter.Report ( Ex, 7878, this );
 					throw;
 				}
 			}
@@ -67,7 +67,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7879, this, value );
+					ExceptionReporter.Report ( e, 7879, this, value );
 					throw;
 				}
 			}
@@ -108,7 +108,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7880, otherExpression, this, obj );
+				ExceptionReporter.Report ( ex, 7880, otherExpression, this, obj );
 				throw;
 			}
 		}
@@ -123,7 +123,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7881, this );
+				ExceptionReporter.Report ( Ex, 7881, this );
 				throw;
 			}
 		}
@@ -153,7 +153,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7882, writer, text, this );
+				ExceptionReporter.Report ( ex, 7882, writer, text, this );
 				throw;
 			}
 		}
@@ -165,7 +165,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7883, this );
+				ExceptionReporter.Report ( Ex, 7883, this );
 				throw;
 			}
 		}

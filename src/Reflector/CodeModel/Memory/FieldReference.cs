@@ -1,6 +1,7 @@
 using System;
 using SmartAssembly.SmartExceptionsCore;
 using Internal;
+using App.Metadata;
 using Diagnostics;
 
 namespace Reflector.CodeModel.Memory
@@ -63,7 +64,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report5(ex, 7884, typeDeclaration, fieldDeclarationCollection, (System.Object)text, (System.Object)index, this);
+				ExceptionReporter.Report(ex, 7884, typeDeclaration, fieldDeclarationCollection, (System.Object)text, (System.Object)index, this);
 				throw;
 			}
 		}
@@ -78,7 +79,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7885, this);
+					ExceptionReporter.Report(ex, 7885, this);
 					throw;
 				}
 			}
@@ -90,7 +91,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7886, this, value);
+					ExceptionReporter.Report(ex, 7886, this, value);
 					throw;
 				}
 			}
@@ -106,7 +107,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7887, this);
+					ExceptionReporter.Report(ex, 7887, this);
 					throw;
 				}
 			}
@@ -118,7 +119,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7888, this, value);
+					ExceptionReporter.Report(ex, 7888, this, value);
 					throw;
 				}
 			}
@@ -134,7 +135,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7889, this);
+					ExceptionReporter.Report(ex, 7889, this);
 					throw;
 				}
 			}
@@ -146,7 +147,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7890, this, value);
+					ExceptionReporter.Report(ex, 7890, this, value);
 					throw;
 				}
 			}
@@ -162,7 +163,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 7891, this);
+					ExceptionReporter.Report(ex, 7891, this);
 					throw;
 				}
 			}
@@ -174,7 +175,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 7892, this, value);
+					ExceptionReporter.Report(ex, 7892, this, value);
 					throw;
 				}
 			}
@@ -192,13 +193,13 @@ namespace Reflector.CodeModel.Memory
 				fieldReference = (obj as Reflector.CodeModel.IFieldReference);
 				if (fieldReference != null)
 				{
-					return DiagnosticsContext.FieldEquals(this, fieldReference);
+					return AssemblyUtilities.FieldEquals(this, fieldReference);
 				}
 				return false;
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 7893, fieldReference, this, obj);
+				ExceptionReporter.Report(ex, 7893, fieldReference, this, obj);
 				throw;
 			}
 		}
@@ -215,7 +216,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7894, this);
+				ExceptionReporter.Report(ex, 7894, this);
 				throw;
 			}
 		}
@@ -228,7 +229,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7895, this);
+				ExceptionReporter.Report(ex, 7895, this);
 				throw;
 			}
 		}
@@ -241,7 +242,7 @@ namespace Reflector.CodeModel.Memory
 				fieldReference = (obj as Reflector.CodeModel.IFieldReference);
 				if (fieldReference != null)
 				{
-					return DiagnosticsContext.FieldCompare(this, fieldReference);
+					return AssemblyUtilities.CompareFields(this, fieldReference);
 				}
 				// Comparing against anything that is not a field reference is an error rather than
 				// an ordering.
@@ -249,7 +250,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 7896, fieldReference, this, obj);
+				ExceptionReporter.Report(ex, 7896, fieldReference, this, obj);
 				throw;
 			}
 		}
@@ -261,7 +262,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 7897, this);
+				ExceptionReporter.Report(ex, 7897, this);
 				throw;
 			}
 		}

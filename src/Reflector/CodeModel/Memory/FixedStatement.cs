@@ -38,7 +38,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception ex)
             {
-                ExceptionReporter.adx(ex, 7924, (object) startOffset, this);
+                ExceptionReporter.Report(ex, 7924, (object) startOffset, this);
                 throw;
             }
         }
@@ -54,7 +54,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7925, this );
+					ExceptionReporter.Report ( Ex, 7925, this );
 					throw;
 				}
 			}
@@ -69,7 +69,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7926, this, value );
+					ExceptionReporter.Report ( e, 7926, this, value );
 					throw;
 				}
 			}
@@ -85,7 +85,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7927, this );
+					ExceptionReporter.Report ( Ex, 7927, this );
 					throw;
 				}
 			}
@@ -100,7 +100,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7928, this, value );
+					ExceptionReporter.Report ( e, 7928, this, value );
 					throw;
 				}
 			}
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7929, this );
+					ExceptionReporter.Report ( Ex, 7929, this );
 					throw;
 				}
 			}
@@ -131,7 +131,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7930, this, value );
+					ExceptionReporter.Report ( e, 7930, this, value );
 					throw;
 				}
 			}
@@ -171,7 +171,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7931, otherStatement, this, obj );
+				ExceptionReporter.Report ( ex, 7931, otherStatement, this, obj );
 				throw;
 			}
 		}
@@ -185,7 +185,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7932, this );
+				ExceptionReporter.Report ( Ex, 7932, this );
 				throw;
 			}
 		}
@@ -214,7 +214,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7933, writer, text, this );
+				ExceptionReporter.Report ( ex, 7933, writer, text, this );
 				throw;
 			}
 		}
@@ -226,7 +226,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7934, this );
+				ExceptionReporter.Report ( Ex, 7934, this );
 				throw;
 			}
 		}

@@ -29,7 +29,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7946, this );
+					ExceptionReporter.Report ( Ex, 7946, this );
 					throw;
 				}
 			}
@@ -41,7 +41,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7947, this, value );
+					ExceptionReporter.Report ( e, 7947, this, value );
 					throw;
 				}
 			}
@@ -57,7 +57,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7948, this );
+					ExceptionReporter.Report ( Ex, 7948, this );
 					throw;
 				}
 			}
@@ -69,7 +69,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7949, this, value );
+					ExceptionReporter.Report ( e, 7949, this, value );
 					throw;
 				}
 			}
@@ -85,7 +85,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7950, this );
+					ExceptionReporter.Report ( Ex, 7950, this );
 					throw;
 				}
 			}
@@ -97,7 +97,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7951, this, value );
+					ExceptionReporter.Report ( e, 7951, this, value );
 					throw;
 				}
 			}
@@ -113,7 +113,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7952, this );
+					ExceptionReporter.Report ( Ex, 7952, this );
 					throw;
 				}
 			}
@@ -125,7 +125,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7953, this, value );
+					ExceptionReporter.Report ( e, 7953, this, value );
 					throw;
 				}
 			}
@@ -181,7 +181,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7954, otherStatement, this, obj );
+				ExceptionReporter.Report ( ex, 7954, otherStatement, this, obj );
 				throw;
 			}
 		}
@@ -196,7 +196,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7955, this );
+				ExceptionReporter.Report ( Ex, 7955, this );
 				throw;
 			}
 		}
@@ -248,7 +248,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.aea ( ex, 7956, writer, initStatement, incrStatement, text, this );
+				ExceptionReporter.Report ( ex, 7956, writer, initStatement, incrStatement, text, this );
 				throw;
 			}
 		}
@@ -260,7 +260,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7957, this );
+				ExceptionReporter.Report ( Ex, 7957, this );
 				throw;
 			}
 		}

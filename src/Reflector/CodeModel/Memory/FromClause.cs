@@ -27,7 +27,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7958, this );
+					ExceptionReporter.Report ( Ex, 7958, this );
 					throw;
 				}
 			}
@@ -39,7 +39,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7959, this, value );
+					ExceptionReporter.Report ( e, 7959, this, value );
 					throw;
 				}
 			}
@@ -55,7 +55,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception Ex )
 				{
-					ExceptionReporter.adw ( Ex, 7960, this );
+					ExceptionReporter.Report ( Ex, 7960, this );
 					throw;
 				}
 			}
@@ -67,7 +67,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch ( Exception e )
 				{
-					ExceptionReporter.adx ( e, 7961, this, value );
+					ExceptionReporter.Report ( e, 7961, this, value );
 					throw;
 				}
 			}
@@ -82,7 +82,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7962, this );
+				ExceptionReporter.Report ( Ex, 7962, this );
 				throw;
 			}
 		}
@@ -115,7 +115,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7963, otherClause, this, obj );
+				ExceptionReporter.Report ( ex, 7963, otherClause, this, obj );
 				throw;
 			}
 		}
@@ -139,7 +139,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception ex )
 			{
-				ExceptionReporter.ady ( ex, 7964, writer, text, this );
+				ExceptionReporter.Report ( ex, 7964, writer, text, this );
 				throw;
 			}
 		}
@@ -151,7 +151,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch ( Exception Ex )
 			{
-				ExceptionReporter.adw ( Ex, 7965, this );
+				ExceptionReporter.Report ( Ex, 7965, this );
 				throw;
 			}
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -86,7 +87,7 @@ namespace Reflector.CodeModel.Memory
 			IType type = obj as IType;
 			if (type != null)
 			{
-				return DiagnosticsContext.EqualsCore(this, type);
+				return AssemblyUtilities.TypeEquals(this, type);
 			}
 			return false;
 		}

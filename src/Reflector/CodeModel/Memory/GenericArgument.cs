@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 using Reflector.CodeModel;
 
 namespace Reflector.CodeModel.Memory
@@ -53,7 +54,7 @@ namespace Reflector.CodeModel.Memory
 			IType type = obj as IType;
 			if (type != null)
 			{
-				return DiagnosticsContext.gxw(this, type);
+				return AssemblyUtilities.TypeEquals(this, type);
 			}
 			return false;
 		}

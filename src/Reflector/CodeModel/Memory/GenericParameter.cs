@@ -1,6 +1,7 @@
 using System;
 using Reflector.CodeModel;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -108,8 +109,8 @@ namespace Reflector.CodeModel.Memory
 
 			IType type = obj as IType;
 			// Any IType is accepted here, not just generic parameters; the comparison is left to
-			// DiagnosticsContext.AreSame.
-			return type != null ? DiagnosticsContext.AreSame(this, type) : false;
+			// AssemblyUtilities.TypeEquals.
+			return type != null ? AssemblyUtilities.TypeEquals(this, type) : false;
 		}
 		public override int GetHashCode()
 		{

@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8113, this);
+					ExceptionReporter.Report(ex, 8113, this);
 					throw;
 				}
 			}
@@ -37,7 +37,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8114, this, value);
+					ExceptionReporter.Report(ex, 8114, this, value);
 					throw;
 				}
 			}
@@ -53,7 +53,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8115, this);
+					ExceptionReporter.Report(ex, 8115, this);
 					throw;
 				}
 			}
@@ -65,7 +65,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8116, this, value);
+					ExceptionReporter.Report(ex, 8116, this, value);
 					throw;
 				}
 			}
@@ -98,7 +98,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 8117, memberInitializerExpression, this, obj);
+				ExceptionReporter.Report(ex, 8117, memberInitializerExpression, this, obj);
 				throw;
 			}
 		}
@@ -115,7 +115,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8118, this);
+				ExceptionReporter.Report(ex, 8118, this);
 				throw;
 			}
 		}
@@ -128,7 +128,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8119, this);
+				ExceptionReporter.Report(ex, 8119, this);
 				throw;
 			}
 		}
@@ -153,7 +153,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8120, startIlOffset, this);
+					ExceptionReporter.Report(ex, 8120, startIlOffset, this);
 					throw;
 				}
 			}
@@ -166,7 +166,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8121, this);
+				ExceptionReporter.Report(ex, 8121, this);
 				throw;
 			}
 		}

@@ -1,3 +1,4 @@
+using App.Metadata;
 using System;
 
 namespace Reflector.CodeModel.Memory
@@ -30,7 +31,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d44, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d44, this);
                     throw;
                 }
             }
@@ -42,7 +43,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d45, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d45, this, value);
                     throw;
                 }
             }
@@ -62,7 +63,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d46, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d46, this);
                     throw;
                 }
             }
@@ -74,7 +75,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d47, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d47, this, value);
                     throw;
                 }
             }
@@ -94,7 +95,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d48, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d48, this);
                     throw;
                 }
             }
@@ -122,7 +123,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d4a, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d4a, this);
                     throw;
                 }
             }
@@ -141,7 +142,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d4b, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d4b, this);
                     throw;
                 }
             }
@@ -153,7 +154,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d4c, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d4c, this, value);
                     throw;
                 }
             }
@@ -169,7 +170,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d4d, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d4d, this);
                     throw;
                 }
             }
@@ -181,7 +182,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d4e, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d4e, this, value);
                     throw;
                 }
             }
@@ -197,7 +198,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d4f, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d4f, this);
                     throw;
                 }
             }
@@ -209,7 +210,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d50, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d50, this, value);
                     throw;
                 }
             }
@@ -229,7 +230,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d51, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d51, this);
                     throw;
                 }
             }
@@ -245,7 +246,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d52, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d52, this);
                     throw;
                 }
             }
@@ -257,7 +258,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d53, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d53, this, value);
                     throw;
                 }
             }
@@ -273,7 +274,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d54, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d54, this);
                     throw;
                 }
             }
@@ -285,7 +286,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d55, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d55, this, value);
                     throw;
                 }
             }
@@ -301,7 +302,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d56, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d56, this);
                     throw;
                 }
             }
@@ -313,7 +314,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d57, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d57, this, value);
                     throw;
                 }
             }
@@ -329,7 +330,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d58, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d58, this);
                     throw;
                 }
             }
@@ -341,7 +342,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d59, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d59, this, value);
                     throw;
                 }
             }
@@ -361,7 +362,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d5a, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d5a, this);
                     throw;
                 }
             }
@@ -375,7 +376,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d5b, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d5b, this, value);
                     throw;
                 }
             }
@@ -391,7 +392,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d5c, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d5c, this);
                     throw;
                 }
             }
@@ -406,7 +407,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d5d, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d5d, this, value);
                     throw;
                 }
             }
@@ -422,7 +423,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d5e, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d5e, this);
                     throw;
                 }
             }
@@ -434,7 +435,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d5f, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d5f, this, value);
                     throw;
                 }
             }
@@ -450,7 +451,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d60, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d60, this);
                     throw;
                 }
             }
@@ -462,7 +463,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d61, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d61, this, value);
                     throw;
                 }
             }
@@ -478,7 +479,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d62, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d62, this);
                     throw;
                 }
             }
@@ -490,7 +491,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d63, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d63, this, value);
                     throw;
                 }
             }
@@ -506,7 +507,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d64, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d64, this);
                     throw;
                 }
             }
@@ -518,7 +519,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d65, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d65, this, value);
                     throw;
                 }
             }
@@ -535,7 +536,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d66, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d66, this);
                     throw;
                 }
             }
@@ -547,7 +548,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d67, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d67, this, value);
                     throw;
                 }
             }
@@ -563,7 +564,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d68, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d68, this);
                     throw;
                 }
             }
@@ -575,7 +576,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d69, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d69, this, value);
                     throw;
                 }
             }
@@ -591,7 +592,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d6a, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d6a, this);
                     throw;
                 }
             }
@@ -603,7 +604,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d6b, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d6b, this, value);
                     throw;
                 }
             }
@@ -623,7 +624,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d6c, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d6c, this);
                     throw;
                 }
             }
@@ -639,7 +640,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception)
                 {
-                    Diagnostics.ExceptionReporter.Report1(exception, 0x1d6d, this);
+                    Diagnostics.ExceptionReporter.Report(exception, 0x1d6d, this);
                     throw;
                 }
             }
@@ -651,7 +652,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (Exception exception3)
                 {
-                    Diagnostics.ExceptionReporter.Report2(exception3, 0x1d6e, this, value);
+                    Diagnostics.ExceptionReporter.Report(exception3, 0x1d6e, this, value);
                     throw;
                 }
             }
@@ -659,7 +660,7 @@ namespace Reflector.CodeModel.Memory
 
         /// <summary>
         /// Any IMethodReference, not only a declaration, may compare equal. The comparison is done
-        /// by DiagnosticsContext.AreEqual.
+        /// by AssemblyUtilities.MethodReferenceEquals.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -673,13 +674,13 @@ namespace Reflector.CodeModel.Memory
                 reference = obj as IMethodReference;
                 if (reference != null)
                 {
-                    return Internal.DiagnosticsContext.AreEqual(this, reference);
+                    return AssemblyUtilities.MethodReferenceEquals(this, reference);
                 }
                 return false;
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d6f, reference, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d6f, reference, this, obj);
                 throw;
             }
         }
@@ -695,7 +696,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d70, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d70, this);
                 throw;
             }
         }
@@ -704,11 +705,11 @@ namespace Reflector.CodeModel.Memory
         {
             try
             {
-                return Internal.DiagnosticsContext.Format(this);
+                return AssemblyUtilities.GetMethodReferenceText(this);
             }
             catch (Exception exception)
             {
-                Diagnostics.ExceptionReporter.Report1(exception, 0x1d71, this);
+                Diagnostics.ExceptionReporter.Report(exception, 0x1d71, this);
                 throw;
             }
         }
@@ -729,13 +730,13 @@ namespace Reflector.CodeModel.Memory
                 reference = obj as IMethodReference;
                 if (reference != null)
                 {
-                    return Internal.DiagnosticsContext.Compare(this, reference);
+                    return AssemblyUtilities.CompareMethodReferences(this, reference);
                 }
                 throw new NotSupportedException();
             }
             catch (Exception exception2)
             {
-                Diagnostics.ExceptionReporter.Report3(exception2, 0x1d72, reference, this, obj);
+                Diagnostics.ExceptionReporter.Report(exception2, 0x1d72, reference, this, obj);
                 throw;
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Globalization;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -31,7 +32,7 @@ namespace Reflector.CodeModel.Memory
 			methodRef = obj as IMethodReference;
 			if (methodRef != null)
 			{
-				return DiagnosticsContext.DeepCompareTo(this, methodRef);
+				return AssemblyUtilities.CompareMethodReferences(this, methodRef);
 			}
 			// Non-method objects, including null, are rejected with an exception rather than
 			// ordered.
@@ -67,7 +68,7 @@ namespace Reflector.CodeModel.Memory
 			methodReference = obj as IMethodReference;
 			if (methodReference != null)
 			{
-				if (!DiagnosticsContext.DeepEquals(this, methodReference))
+				if (!AssemblyUtilities.MethodReferenceEquals(this, methodReference))
 				{
 					return false;
 				}

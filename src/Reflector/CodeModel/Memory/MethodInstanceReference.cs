@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Internal;
+using App.Metadata;
 using Reflector.CodeModel;
 
 namespace Reflector.CodeModel.Memory
@@ -187,7 +188,7 @@ namespace Reflector.CodeModel.Memory
 			IMethodReference methodReference = obj as IMethodReference;
 			if (methodReference != null)
 			{
-				if (!DiagnosticsContext.gyd(this, methodReference))
+				if (!AssemblyUtilities.MethodReferenceEquals(this, methodReference))
 				{
 					return false;
 				}
@@ -273,7 +274,7 @@ namespace Reflector.CodeModel.Memory
 			IMethodReference methodReference = obj as IMethodReference;
 			if (methodReference != null)
 			{
-				return DiagnosticsContext.gyg(this, methodReference);
+				return AssemblyUtilities.CompareMethodReferences(this, methodReference);
 			}
 			throw new ArgumentException("NotMethodReference", "obj");
 		}

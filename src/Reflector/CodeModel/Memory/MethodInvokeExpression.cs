@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                     return this.method;
                 } catch (Exception exP_8237)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8237, 8237, this);
+                    ExceptionReporter.Report(exP_8237, 8237, this);
                     throw;
                 }
             }
@@ -38,7 +38,7 @@ namespace Reflector.CodeModel.Memory
                         this.method = value;
                 } catch (Exception exP_8238)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8238, 8238, this, value);
+                    ExceptionReporter.Report(exP_8238, 8238, this, value);
                     throw;
                 }
             }
@@ -59,7 +59,7 @@ namespace Reflector.CodeModel.Memory
                     return this.arguments;
                 } catch (Exception exP_8239)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8239, 8239, this);
+                    ExceptionReporter.Report(exP_8239, 8239, this);
                     throw;
                 }
             }
@@ -95,7 +95,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8240)
             {
-                ExceptionReporter.ExceptionTrace(exP_8240, 8240, expression, index, this, obj);
+                ExceptionReporter.Report(exP_8240, 8240, expression, index, this, obj);
                 throw;
             }
         }
@@ -111,7 +111,7 @@ namespace Reflector.CodeModel.Memory
                 return Method.GetHashCode();
             } catch (Exception exP_8241)
             {
-                ExceptionReporter.ExceptionTrace(exP_8241, 8241, this);
+                ExceptionReporter.Report(exP_8241, 8241, this);
                 throw;
             }
         }
@@ -145,7 +145,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8242)
             {
-                ExceptionReporter.ExceptionTrace(exP_8242, 8242, writer, i, result, this);
+                ExceptionReporter.Report(exP_8242, 8242, writer, i, result, this);
                 throw;
             }
         }
@@ -189,7 +189,7 @@ namespace Reflector.CodeModel.Memory
                     return startIlOffset;
                 } catch (Exception exP_8243)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8243, 8243, startIlOffset, localStartIlOffset, this);
+                    ExceptionReporter.Report(exP_8243, 8243, startIlOffset, localStartIlOffset, this);
                     throw;
                 }
             }

@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                     return this.method;
                 } catch (Exception exP_8245)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8245, 8245, this);
+                    ExceptionReporter.Report(exP_8245, 8245, this);
                     throw;
                 }
             }
@@ -36,7 +36,7 @@ namespace Reflector.CodeModel.Memory
                     this.method = value;
                 } catch (Exception exP_8246)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8246, 8246, this, value);
+                    ExceptionReporter.Report(exP_8246, 8246, this, value);
                     throw;
                 }
             }
@@ -53,7 +53,7 @@ namespace Reflector.CodeModel.Memory
                     return this.type;
                 } catch (Exception exP_8247)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8247, 8247, this);
+                    ExceptionReporter.Report(exP_8247, 8247, this);
                     throw;
                 }
             }
@@ -64,7 +64,7 @@ namespace Reflector.CodeModel.Memory
                     this.type = value;
                 } catch (Exception exP_8248)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8248, 8248, this, value);
+                    ExceptionReporter.Report(exP_8248, 8248, this, value);
                     throw;
                 }
             }
@@ -100,7 +100,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8249)
             {
-                ExceptionReporter.ExceptionTrace(exP_8249, 8249, expression, this, obj);
+                ExceptionReporter.Report(exP_8249, 8249, expression, this, obj);
                 throw;
             }
         }
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Method.GetHashCode();
             } catch (Exception exP_8250)
             {
-                ExceptionReporter.ExceptionTrace(exP_8250, 8250, this);
+                ExceptionReporter.Report(exP_8250, 8250, this);
                 throw;
             }
         }
@@ -151,7 +151,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8251)
             {
-                ExceptionReporter.ExceptionTrace(exP_8251, 8251, writer, result, this);
+                ExceptionReporter.Report(exP_8251, 8251, writer, result, this);
                 throw;
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -36,7 +37,7 @@ namespace Reflector.CodeModel.Memory
 				for (int i = 0; i < methods.Count; i++)
 				{
 					IMethodDeclaration methodDeclaration2 = methods[i];
-					if (DiagnosticsContext.MatchesDeclaration(this, methodDeclaration2))
+					if (AssemblyUtilities.MatchesDeclaration(this, methodDeclaration2))
 					{
 						// Returned through the weak reference's Target so the cached and uncached
 						// paths return the same thing.
@@ -162,7 +163,7 @@ namespace Reflector.CodeModel.Memory
             IMethodReference other = obj as IMethodReference;
             if (other != null)
             {
-                return DiagnosticsContext.MethodEquals(this, other);
+                return AssemblyUtilities.MethodReferenceEquals(this, other);
             }
             return false;
         }
@@ -185,7 +186,7 @@ namespace Reflector.CodeModel.Memory
             IMethodReference other = obj as IMethodReference;
             if (other != null)
             {
-                return DiagnosticsContext.CompareMethods(this, other);
+                return AssemblyUtilities.CompareMethodReferences(this, other);
             }
             else
             {

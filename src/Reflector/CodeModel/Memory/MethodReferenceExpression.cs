@@ -27,7 +27,7 @@ namespace Reflector.CodeModel.Memory
                     return this.field;
                 } catch (Exception exP_8294)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8294, 8294, this);
+                    ExceptionReporter.Report(exP_8294, 8294, this);
                     throw;
                 }
             }
@@ -41,7 +41,7 @@ namespace Reflector.CodeModel.Memory
                     }
                 } catch (Exception exP_8295)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8295, 8295, this, value);
+                    ExceptionReporter.Report(exP_8295, 8295, this, value);
                     throw;
                 }
             }
@@ -58,7 +58,7 @@ namespace Reflector.CodeModel.Memory
                     return this.target;
                 } catch (Exception exP_8296)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8296, 8296, this);
+                    ExceptionReporter.Report(exP_8296, 8296, this);
                     throw;
                 }
             }
@@ -72,7 +72,7 @@ namespace Reflector.CodeModel.Memory
                     }
                 } catch (Exception exP_8297)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8297, 8297, this, value);
+                    ExceptionReporter.Report(exP_8297, 8297, this, value);
                     throw;
                 }
             }
@@ -104,7 +104,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8298)
             {
-                ExceptionReporter.ExceptionTrace(exP_8298, 8298, expression, this, obj);
+                ExceptionReporter.Report(exP_8298, 8298, expression, this, obj);
                 throw;
             }
         }
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Method.GetHashCode();
             } catch (Exception exP_8299)
             {
-                ExceptionReporter.ExceptionTrace(exP_8299, 8299, this);
+                ExceptionReporter.Report(exP_8299, 8299, this);
                 throw;
             }
         }
@@ -161,7 +161,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8300)
             {
-                ExceptionReporter.ExceptionTrace(exP_8300, 8300, writer, i, result, this);
+                ExceptionReporter.Report(exP_8300, 8300, writer, i, result, this);
                 throw;
             }
         }
@@ -192,7 +192,7 @@ namespace Reflector.CodeModel.Memory
                     return startIlOffset;
                 } catch (Exception exP_8301)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8301, 8301, startIlOffset, localStartIlOffset, this);
+                    ExceptionReporter.Report(exP_8301, 8301, startIlOffset, localStartIlOffset, this);
                     throw;
                 }
             }
@@ -214,7 +214,7 @@ namespace Reflector.CodeModel.Memory
                 this.elidedOffsets.Add(offset);
             } catch (Exception exP_8302)
             {
-                ExceptionReporter.ExceptionTrace(exP_8302, 8302, this, offset);
+                ExceptionReporter.Report(exP_8302, 8302, this, offset);
                 throw;
             }
         }
@@ -234,7 +234,7 @@ namespace Reflector.CodeModel.Memory
                 return (int[])this.elidedOffsets.ToArray(typeof(int));
             } catch (Exception exP_8303)
             {
-                ExceptionReporter.ExceptionTrace(exP_8303, 8303, this);
+                ExceptionReporter.Report(exP_8303, 8303, this);
                 throw;
             }
         }
@@ -262,7 +262,7 @@ namespace Reflector.CodeModel.Memory
                 }
             } catch (Exception exP_8304)
             {
-                ExceptionReporter.ExceptionTrace(exP_8304, 8304, offset, offsets, j, this, from);
+                ExceptionReporter.Report(exP_8304, 8304, offset, offsets, j, this, from);
                 throw;
             }
         }

@@ -26,7 +26,7 @@ namespace Reflector.CodeModel.Memory
                     return this.expression;
                 } catch (Exception exP_8306)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8306, 8306, this);
+                    ExceptionReporter.Report(exP_8306, 8306, this);
                     throw;
                 }
             }
@@ -37,7 +37,7 @@ namespace Reflector.CodeModel.Memory
                     this.expression = value;
                 } catch (Exception exP_8307)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8307, 8307, this, value);
+                    ExceptionReporter.Report(exP_8307, 8307, this, value);
                     throw;
                 }
             }
@@ -68,7 +68,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8308)
             {
-                ExceptionReporter.ExceptionTrace(exP_8308, 8308, statement, this, obj);
+                ExceptionReporter.Report(exP_8308, 8308, statement, this, obj);
                 throw;
             }
         }
@@ -83,7 +83,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Expression.GetHashCode();
             } catch (Exception exP_8309)
             {
-                ExceptionReporter.ExceptionTrace(exP_8309, 8309, this);
+                ExceptionReporter.Report(exP_8309, 8309, this);
                 throw;
             }
         }
@@ -119,7 +119,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8310)
             {
-                ExceptionReporter.ExceptionTrace(exP_8310, 8310, writer, result, this);
+                ExceptionReporter.Report(exP_8310, 8310, writer, result, this);
                 throw;
             }
         }
@@ -149,7 +149,7 @@ namespace Reflector.CodeModel.Memory
                     return startIlOffset;
                 } catch (Exception exP_8311)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8311, 8311, startIlOffset, localStartIlOffset, this);
+                    ExceptionReporter.Report(exP_8311, 8311, startIlOffset, localStartIlOffset, this);
                     throw;
                 }
             }

@@ -43,7 +43,7 @@ namespace Reflector.CodeModel.Memory
                     return result;
                 } catch (Exception exP_8392)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8392, 8392, result, conditionOffset, expressionOffset, this);
+                    ExceptionReporter.Report(exP_8392, 8392, result, conditionOffset, expressionOffset, this);
                     throw;
                 }
             }
@@ -60,7 +60,7 @@ namespace Reflector.CodeModel.Memory
                     return this.condition;
                 } catch (Exception exP_8393)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8393, 8393, this);
+                    ExceptionReporter.Report(exP_8393, 8393, this);
                     throw;
                 }
             }
@@ -72,7 +72,7 @@ namespace Reflector.CodeModel.Memory
                         this.condition = value;
                 } catch (Exception exP_8394)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8394, 8394, this, value);
+                    ExceptionReporter.Report(exP_8394, 8394, this, value);
                     throw;
                 }
             }
@@ -89,7 +89,7 @@ namespace Reflector.CodeModel.Memory
                     return this.expression;
                 } catch (Exception exP_8395)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8395, 8395, this);
+                    ExceptionReporter.Report(exP_8395, 8395, this);
                     throw;
                 }
             }
@@ -101,7 +101,7 @@ namespace Reflector.CodeModel.Memory
                         this.expression = value;
                 } catch (Exception exP_8396)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8396, 8396, this, value);
+                    ExceptionReporter.Report(exP_8396, 8396, this, value);
                     throw;
                 }
             }
@@ -130,7 +130,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8397)
             {
-                ExceptionReporter.ExceptionTrace(exP_8397, 8397, expression, this, obj);
+                ExceptionReporter.Report(exP_8397, 8397, expression, this, obj);
                 throw;
             }
         }
@@ -146,7 +146,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Expression.GetHashCode() + this.Condition.GetHashCode();
             } catch (Exception exP_8398)
             {
-                ExceptionReporter.ExceptionTrace(exP_8398, 8398, this);
+                ExceptionReporter.Report(exP_8398, 8398, this);
                 throw;
             }
         }
@@ -177,7 +177,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8399)
             {
-                ExceptionReporter.ExceptionTrace(exP_8399, 8399, writer, result, this);
+                ExceptionReporter.Report(exP_8399, 8399, writer, result, this);
                 throw;
             }
         }

@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                     return this.type;
                 } catch (Exception exP_8401)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8401, 8401, this);
+                    ExceptionReporter.Report(exP_8401, 8401, this);
                     throw;
                 }
             }
@@ -37,7 +37,7 @@ namespace Reflector.CodeModel.Memory
                         this.type = value;
                 } catch (Exception exP_8402)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8402, 8402, this, value);
+                    ExceptionReporter.Report(exP_8402, 8402, this, value);
                     throw;
                 }
             }
@@ -54,7 +54,7 @@ namespace Reflector.CodeModel.Memory
                     return this.constructor;
                 } catch (Exception exP_8403)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8403, 8403, this);
+                    ExceptionReporter.Report(exP_8403, 8403, this);
                     throw;
                 }
             }
@@ -68,7 +68,7 @@ namespace Reflector.CodeModel.Memory
                     }
                 } catch (Exception exP_8404)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8404, 8404, this, value);
+                    ExceptionReporter.Report(exP_8404, 8404, this, value);
                     throw;
                 }
             }
@@ -87,7 +87,7 @@ namespace Reflector.CodeModel.Memory
                     return this.arguments;
                 } catch (Exception exP_8405)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8405, 8405, this);
+                    ExceptionReporter.Report(exP_8405, 8405, this);
                     throw;
                 }
             }
@@ -104,7 +104,7 @@ namespace Reflector.CodeModel.Memory
                     return this.initializer;
                 } catch (Exception exP_8406)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8406, 8406, this);
+                    ExceptionReporter.Report(exP_8406, 8406, this);
                     throw;
                 }
             }
@@ -115,7 +115,7 @@ namespace Reflector.CodeModel.Memory
                     this.initializer = value;
                 } catch (Exception exP_8407)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8407, 8407, this, value);
+                    ExceptionReporter.Report(exP_8407, 8407, this, value);
                     throw;
                 }
             }
@@ -161,7 +161,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8408)
             {
-                ExceptionReporter.ExceptionTrace(exP_8408, 8408, expression, index, this, obj);
+                ExceptionReporter.Report(exP_8408, 8408, expression, index, this, obj);
                 throw;
             }
         }
@@ -176,7 +176,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Constructor.GetHashCode();
             } catch (Exception exP_8409)
             {
-                ExceptionReporter.ExceptionTrace(exP_8409, 8409, this);
+                ExceptionReporter.Report(exP_8409, 8409, this);
                 throw;
             }
         }
@@ -231,7 +231,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8410)
             {
-                ExceptionReporter.ExceptionTrace(exP_8410, 8410, writer, index, i, result, this);
+                ExceptionReporter.Report(exP_8410, 8410, writer, index, i, result, this);
                 throw;
             }
         }
@@ -265,7 +265,7 @@ namespace Reflector.CodeModel.Memory
                     return startIlOffset;
                 } catch (Exception exP_8411)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8411, 8411, startIlOffset, localStartIlOffset, this);
+                    ExceptionReporter.Report(exP_8411, 8411, startIlOffset, localStartIlOffset, this);
                     throw;
                 }
             }

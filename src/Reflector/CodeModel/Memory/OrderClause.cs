@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                     return this.expression;
                 } catch (Exception exP_8422)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8422, 8422, this);
+                    ExceptionReporter.Report(exP_8422, 8422, this);
                     throw;
                 }
             }
@@ -36,7 +36,7 @@ namespace Reflector.CodeModel.Memory
                     this.expression = value;
                 } catch (Exception exP_8423)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8423, 8423, this, value);
+                    ExceptionReporter.Report(exP_8423, 8423, this, value);
                     throw;
                 }
             }
@@ -53,7 +53,7 @@ namespace Reflector.CodeModel.Memory
                     return this.direction;
                 } catch (Exception exP_8424)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8424, 8424, this);
+                    ExceptionReporter.Report(exP_8424, 8424, this);
                     throw;
                 }
             }
@@ -64,7 +64,7 @@ namespace Reflector.CodeModel.Memory
                     this.direction = value;
                 } catch (Exception exP_8425)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_8425, 8425, this, value);
+                    ExceptionReporter.Report(exP_8425, 8425, this, value);
                     throw;
                 }
             }
@@ -83,7 +83,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Expression.GetHashCode() + this.Direction.GetHashCode();
             } catch (Exception exP_8432)
             {
-                ExceptionReporter.ExceptionTrace(exP_8432, 8432, this);
+                ExceptionReporter.Report(exP_8432, 8432, this);
                 throw;
             }
         }
@@ -108,7 +108,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_8433)
             {
-                ExceptionReporter.ExceptionTrace(exP_8433, 8433, expression, this, obj);
+                ExceptionReporter.Report(exP_8433, 8433, expression, this, obj);
                 throw;
             }
         }
@@ -140,7 +140,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_8434)
             {
-                ExceptionReporter.ExceptionTrace(exP_8434, 8434, writer, result, this);
+                ExceptionReporter.Report(exP_8434, 8434, writer, result, this);
                 throw;
             }
         }

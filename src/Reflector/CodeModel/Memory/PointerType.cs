@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -42,7 +43,7 @@ namespace Reflector.CodeModel.Memory
 			IType that = obj as IType;
 			if (that != null)
 			{
-				return DiagnosticsContext.AreEqual(this, that);
+				return AssemblyUtilities.TypeEquals(this, that);
 			}
 
 			return false;

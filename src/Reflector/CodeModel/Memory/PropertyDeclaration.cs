@@ -2,6 +2,7 @@ using Reflector.CodeModel;
 using System;
 using Diagnostics;
 using Internal;
+using App.Metadata;
 namespace Reflector.CodeModel.Memory
 {
     /// <summary>
@@ -46,7 +47,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8462, this);
+                    ExceptionReporter.Report(ex, 8462, this);
                     throw;
                 }
             }
@@ -58,7 +59,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8463, this, value);
+                    ExceptionReporter.Report(ex, 8463, this, value);
                     throw;
                 }
             }
@@ -81,7 +82,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8465, this);
+                    ExceptionReporter.Report(ex, 8465, this);
                     throw;
                 }
             }
@@ -93,7 +94,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8466, this, value);
+                    ExceptionReporter.Report(ex, 8466, this, value);
                     throw;
                 }
             }
@@ -108,7 +109,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8467, this);
+                    ExceptionReporter.Report(ex, 8467, this);
                     throw;
                 }
             }
@@ -120,7 +121,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8468, this, value);
+                    ExceptionReporter.Report(ex, 8468, this, value);
                     throw;
                 }
             }
@@ -135,7 +136,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8469, this);
+                    ExceptionReporter.Report(ex, 8469, this);
                     throw;
                 }
             }
@@ -147,7 +148,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8470, this, value);
+                    ExceptionReporter.Report(ex, 8470, this, value);
                     throw;
                 }
             }
@@ -170,7 +171,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8471, this);
+                    ExceptionReporter.Report(ex, 8471, this);
                     throw;
                 }
             }
@@ -189,7 +190,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8472, this);
+                    ExceptionReporter.Report(ex, 8472, this);
                     throw;
                 }
             }
@@ -201,7 +202,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8473, this, value);
+                    ExceptionReporter.Report(ex, 8473, this, value);
                     throw;
                 }
             }
@@ -216,7 +217,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8474, this);
+                    ExceptionReporter.Report(ex, 8474, this);
                     throw;
                 }
             }
@@ -228,7 +229,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8475, this, value);
+                    ExceptionReporter.Report(ex, 8475, this, value);
                     throw;
                 }
             }
@@ -243,7 +244,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8476, this);
+                    ExceptionReporter.Report(ex, 8476, this);
                     throw;
                 }
             }
@@ -255,7 +256,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8477, this, value);
+                    ExceptionReporter.Report(ex, 8477, this, value);
                     throw;
                 }
             }
@@ -270,7 +271,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8478, this);
+                    ExceptionReporter.Report(ex, 8478, this);
                     throw;
                 }
             }
@@ -285,7 +286,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8479, this, value);
+                    ExceptionReporter.Report(ex, 8479, this, value);
                     throw;
                 }
             }
@@ -300,7 +301,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8480, this);
+                    ExceptionReporter.Report(ex, 8480, this);
                     throw;
                 }
             }
@@ -313,7 +314,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8481, this, value);
+                    ExceptionReporter.Report(ex, 8481, this, value);
                     throw;
                 }
             }
@@ -328,7 +329,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8482, this);
+                    ExceptionReporter.Report(ex, 8482, this);
                     throw;
                 }
             }
@@ -342,7 +343,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8483, this, value);
+                    ExceptionReporter.Report(ex, 8483, this, value);
                     throw;
                 }
             }
@@ -364,7 +365,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8484, this);
+                    ExceptionReporter.Report(ex, 8484, this);
                     throw;
                 }
             }
@@ -379,7 +380,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8485, this);
+                    ExceptionReporter.Report(ex, 8485, this);
                     throw;
                 }
             }
@@ -391,7 +392,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8486, this, value);
+                    ExceptionReporter.Report(ex, 8486, this, value);
                     throw;
                 }
             }
@@ -399,7 +400,7 @@ namespace Reflector.CodeModel.Memory
 
         /// <summary>
         /// Any IPropertyReference can compare equal to this object, not just another
-        /// PropertyDeclaration. DiagnosticsContext.EqualProperties decides the match.
+        /// PropertyDeclaration. AssemblyUtilities.PropertyEquals decides the match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -414,13 +415,13 @@ namespace Reflector.CodeModel.Memory
                 propertyReference = (obj as IPropertyReference);
                 if (propertyReference != null)
                 {
-                    return DiagnosticsContext.EqualProperties(this, propertyReference);
+                    return AssemblyUtilities.PropertyEquals(this, propertyReference);
                 }
                 return false;
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8487, propertyReference, this, obj);
+                ExceptionReporter.Report(ex, 8487, propertyReference, this, obj);
                 throw;
             }
         }
@@ -434,7 +435,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8488, this);
+                ExceptionReporter.Report(ex, 8488, this);
                 throw;
             }
         }
@@ -446,7 +447,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8489, this);
+                ExceptionReporter.Report(ex, 8489, this);
                 throw;
             }
         }
@@ -463,13 +464,13 @@ namespace Reflector.CodeModel.Memory
                 propertyReference = (obj as IPropertyReference);
                 if (propertyReference != null)
                 {
-                    return DiagnosticsContext.CompareProperties(this, propertyReference);
+                    return AssemblyUtilities.CompareProperties(this, propertyReference);
                 }
                 throw new NotSupportedException();
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8490, propertyReference, this, obj);
+                ExceptionReporter.Report(ex, 8490, propertyReference, this, obj);
                 throw;
             }
         }
@@ -481,7 +482,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8491, this);
+                ExceptionReporter.Report(ex, 8491, this);
                 throw;
             }
         }

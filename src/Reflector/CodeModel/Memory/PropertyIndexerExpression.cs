@@ -25,7 +25,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8509, this);
+                    ExceptionReporter.Report(ex, 8509, this);
                     throw;
                 }
             }
@@ -42,7 +42,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8510, this, value);
+                    ExceptionReporter.Report(ex, 8510, this, value);
                     throw;
                 }
             }
@@ -64,7 +64,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8511, this);
+                    ExceptionReporter.Report(ex, 8511, this);
                     throw;
                 }
             }
@@ -109,7 +109,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportFour(ex, 8512, propertyIndexerExpression, (object)num, this, obj);
+                ExceptionReporter.Report(ex, 8512, propertyIndexerExpression, (object)num, this, obj);
                 throw;
             }
         }
@@ -123,7 +123,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8513, this);
+                ExceptionReporter.Report(ex, 8513, this);
                 throw;
             }
         }
@@ -170,7 +170,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportFour(ex, 8514, stringWriter, (object)num, result, this);
+                ExceptionReporter.Report(ex, 8514, stringWriter, (object)num, result, this);
                 throw;
             }
         }
@@ -228,7 +228,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportSeven(ex, 8515, num, num2, expression, num3, enumerator, disposable, this);
+                    ExceptionReporter.Report(ex, 8515, num, num2, expression, num3, enumerator, disposable, this);
                     throw;
                 }
             }
@@ -241,7 +241,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8516, this);
+                ExceptionReporter.Report(ex, 8516, this);
                 throw;
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using SmartAssembly.SmartExceptionsCore;
 using Internal;
+using App.Metadata;
 using Diagnostics;
 
 namespace Reflector.CodeModel.Memory
@@ -40,13 +41,13 @@ namespace Reflector.CodeModel.Memory
 				propertyReference = (obj as Reflector.CodeModel.IPropertyReference);
 				if (propertyReference != null)
 				{
-					return DiagnosticsContext.PropertyEquals(this, propertyReference);
+					return AssemblyUtilities.PropertyEquals(this, propertyReference);
 				}
 				return false;
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 8517, propertyReference, this, obj);
+				ExceptionReporter.Report(ex, 8517, propertyReference, this, obj);
 				throw;
 			}
 		}
@@ -59,7 +60,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8518, this);
+				ExceptionReporter.Report(ex, 8518, this);
 				throw;
 			}
 		}
@@ -72,7 +73,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8519, this);
+				ExceptionReporter.Report(ex, 8519, this);
 				throw;
 			}
 		}
@@ -85,13 +86,13 @@ namespace Reflector.CodeModel.Memory
 				propertyReference = (obj as Reflector.CodeModel.IPropertyReference);
 				if (propertyReference != null)
 				{
-					return DiagnosticsContext.PropertyCompare(this, propertyReference);
+					return AssemblyUtilities.CompareProperties(this, propertyReference);
 				}
 				throw new System.NotSupportedException();
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 8520, propertyReference, this, obj);
+				ExceptionReporter.Report(ex, 8520, propertyReference, this, obj);
 				throw;
 			}
 		}
@@ -106,7 +107,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8521, this);
+					ExceptionReporter.Report(ex, 8521, this);
 					throw;
 				}
 			}
@@ -118,7 +119,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8522, this, value);
+					ExceptionReporter.Report(ex, 8522, this, value);
 					throw;
 				}
 			}
@@ -159,7 +160,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report5(ex, 8523, typeDeclaration, propertyDeclarationCollection, (System.Object)text, (System.Object)index, this);
+				ExceptionReporter.Report(ex, 8523, typeDeclaration, propertyDeclarationCollection, (System.Object)text, (System.Object)index, this);
 				throw;
 			}
 		}
@@ -174,7 +175,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8524, this);
+					ExceptionReporter.Report(ex, 8524, this);
 					throw;
 				}
 			}
@@ -186,7 +187,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8525, this, value);
+					ExceptionReporter.Report(ex, 8525, this, value);
 					throw;
 				}
 			}
@@ -202,7 +203,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8526, this);
+					ExceptionReporter.Report(ex, 8526, this);
 					throw;
 				}
 			}
@@ -214,7 +215,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8527, this, value);
+					ExceptionReporter.Report(ex, 8527, this, value);
 					throw;
 				}
 			}
@@ -230,7 +231,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8528, this);
+					ExceptionReporter.Report(ex, 8528, this);
 					throw;
 				}
 			}
@@ -242,7 +243,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8529, this, value);
+					ExceptionReporter.Report(ex, 8529, this, value);
 					throw;
 				}
 			}
@@ -265,7 +266,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8530, this);
+					ExceptionReporter.Report(ex, 8530, this);
 					throw;
 				}
 			}
@@ -278,7 +279,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8531, this);
+				ExceptionReporter.Report(ex, 8531, this);
 				throw;
 			}
 		}

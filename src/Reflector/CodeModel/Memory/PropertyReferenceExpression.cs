@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8532, (object)num, this);
+                    ExceptionReporter.Report(ex, 8532, (object)num, this);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8533, this);
+                    ExceptionReporter.Report(ex, 8533, this);
                     throw;
                 }
             }
@@ -63,7 +63,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8534, this, value);
+                    ExceptionReporter.Report(ex, 8534, this, value);
                     throw;
                 }
             }
@@ -78,7 +78,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8535, this);
+                    ExceptionReporter.Report(ex, 8535, this);
                     throw;
                 }
             }
@@ -93,7 +93,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8536, this, value);
+                    ExceptionReporter.Report(ex, 8536, this, value);
                     throw;
                 }
             }
@@ -127,7 +127,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8537, propertyReferenceExpression, this, obj);
+                ExceptionReporter.Report(ex, 8537, propertyReferenceExpression, this, obj);
                 throw;
             }
         }
@@ -141,7 +141,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8538, this);
+                ExceptionReporter.Report(ex, 8538, this);
                 throw;
             }
         }
@@ -155,7 +155,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8539, this);
+                ExceptionReporter.Report(ex, 8539, this);
                 throw;
             }
         }
@@ -166,7 +166,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8540, this);
+                ExceptionReporter.Report(ex, 8540, this);
                 throw;
             }
         }

@@ -31,7 +31,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8541, this);
+                    ExceptionReporter.Report(ex, 8541, this);
                     throw;
                 }
             }
@@ -46,7 +46,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8542, this);
+                    ExceptionReporter.Report(ex, 8542, this);
                     throw;
                 }
             }
@@ -58,7 +58,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8543, this, value);
+                    ExceptionReporter.Report(ex, 8543, this, value);
                     throw;
                 }
             }
@@ -73,7 +73,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8544, this);
+                    ExceptionReporter.Report(ex, 8544, this);
                     throw;
                 }
             }
@@ -85,7 +85,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8545, this, value);
+                    ExceptionReporter.Report(ex, 8545, this, value);
                     throw;
                 }
             }
@@ -99,7 +99,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8546, this);
+                ExceptionReporter.Report(ex, 8546, this);
                 throw;
             }
         }
@@ -151,7 +151,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportFour(ex, 8547, queryBody, (object)num, this, obj);
+                ExceptionReporter.Report(ex, 8547, queryBody, (object)num, this, obj);
                 throw;
             }
         }
@@ -195,7 +195,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportFour(ex, 8548, stringWriter, (object)num, result, this);
+                ExceptionReporter.Report(ex, 8548, stringWriter, (object)num, result, this);
                 throw;
             }
         }
@@ -207,7 +207,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8549, this);
+                ExceptionReporter.Report(ex, 8549, this);
                 throw;
             }
         }

@@ -24,7 +24,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8567, this);
+                    ExceptionReporter.Report(ex, 8567, this);
                     throw;
                 }
             }
@@ -36,7 +36,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8568, this, value);
+                    ExceptionReporter.Report(ex, 8568, this, value);
                     throw;
                 }
             }
@@ -51,7 +51,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8569, this);
+                    ExceptionReporter.Report(ex, 8569, this);
                     throw;
                 }
             }
@@ -63,7 +63,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8570, this, value);
+                    ExceptionReporter.Report(ex, 8570, this, value);
                     throw;
                 }
             }
@@ -78,7 +78,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8571, this);
+                ExceptionReporter.Report(ex, 8571, this);
                 throw;
             }
         }
@@ -109,7 +109,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8572, queryContinuation, this, obj);
+                ExceptionReporter.Report(ex, 8572, queryContinuation, this, obj);
                 throw;
             }
         }
@@ -142,7 +142,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8573, stringWriter, result, this);
+                ExceptionReporter.Report(ex, 8573, stringWriter, result, this);
                 throw;
             }
         }
@@ -154,7 +154,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8574, this);
+                ExceptionReporter.Report(ex, 8574, this);
                 throw;
             }
         }

@@ -23,7 +23,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8575, this);
+                    ExceptionReporter.Report(ex, 8575, this);
                     throw;
                 }
             }
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8576, this, value);
+                    ExceptionReporter.Report(ex, 8576, this, value);
                     throw;
                 }
             }
@@ -50,7 +50,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8577, this);
+                    ExceptionReporter.Report(ex, 8577, this);
                     throw;
                 }
             }
@@ -62,7 +62,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8578, this, value);
+                    ExceptionReporter.Report(ex, 8578, this, value);
                     throw;
                 }
             }
@@ -77,7 +77,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8579, this);
+                ExceptionReporter.Report(ex, 8579, this);
                 throw;
             }
         }
@@ -108,7 +108,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8580, queryExpression, this, obj);
+                ExceptionReporter.Report(ex, 8580, queryExpression, this, obj);
                 throw;
             }
         }
@@ -139,7 +139,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8581, stringWriter, result, this);
+                ExceptionReporter.Report(ex, 8581, stringWriter, result, this);
                 throw;
             }
         }
@@ -168,7 +168,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportThree(ex, 8582, (object)num, (object)num2, this);
+                    ExceptionReporter.Report(ex, 8582, (object)num, (object)num2, this);
                     throw;
                 }
             }
@@ -181,7 +181,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8583, this);
+                ExceptionReporter.Report(ex, 8583, this);
                 throw;
             }
         }

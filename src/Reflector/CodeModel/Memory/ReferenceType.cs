@@ -1,5 +1,6 @@
 using System;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -31,7 +32,7 @@ namespace Reflector.CodeModel.Memory
 			{
 				// Equality is delegated for any IType, so the two sides need not be the same
 				// class.
-				return DiagnosticsContext.AreEqual(this, that);
+				return AssemblyUtilities.TypeEquals(this, that);
 			}
 
 			return false;

@@ -21,7 +21,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8595, this);
+                    ExceptionReporter.Report(ex, 8595, this);
                     throw;
                 }
             }
@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8596, this, value);
+                    ExceptionReporter.Report(ex, 8596, this, value);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8597, this);
+                    ExceptionReporter.Report(ex, 8597, this);
                     throw;
                 }
             }
@@ -60,7 +60,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8598, this, value);
+                    ExceptionReporter.Report(ex, 8598, this, value);
                     throw;
                 }
             }
@@ -93,7 +93,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8599, removeEventStatement, this, obj);
+                ExceptionReporter.Report(ex, 8599, removeEventStatement, this, obj);
                 throw;
             }
         }
@@ -105,7 +105,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8600, this);
+                ExceptionReporter.Report(ex, 8600, this);
                 throw;
             }
         }
@@ -131,7 +131,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8601, (object)num, this);
+                    ExceptionReporter.Report(ex, 8601, (object)num, this);
                     throw;
                 }
             }
@@ -144,7 +144,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8602, this);
+                ExceptionReporter.Report(ex, 8602, this);
                 throw;
             }
         }

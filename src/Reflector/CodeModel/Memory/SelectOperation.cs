@@ -21,7 +21,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8629, this);
+                    ExceptionReporter.Report(ex, 8629, this);
                     throw;
                 }
             }
@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8630, this, value);
+                    ExceptionReporter.Report(ex, 8630, this, value);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8631, this);
+                ExceptionReporter.Report(ex, 8631, this);
                 throw;
             }
         }
@@ -74,7 +74,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8632, selectOperation, this, obj);
+                ExceptionReporter.Report(ex, 8632, selectOperation, this, obj);
                 throw;
             }
         }
@@ -87,7 +87,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8633, this);
+                ExceptionReporter.Report(ex, 8633, this);
                 throw;
             }
         }
@@ -98,7 +98,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8634, this);
+                ExceptionReporter.Report(ex, 8634, this);
                 throw;
             }
         }

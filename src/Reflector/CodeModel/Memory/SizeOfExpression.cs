@@ -21,7 +21,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8635, this);
+                    ExceptionReporter.Report(ex, 8635, this);
                     throw;
                 }
             }
@@ -33,7 +33,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8636, this, value);
+                    ExceptionReporter.Report(ex, 8636, this, value);
                     throw;
                 }
             }
@@ -58,7 +58,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8637, sizeOfExpression, this, obj);
+                ExceptionReporter.Report(ex, 8637, sizeOfExpression, this, obj);
                 throw;
             }
         }
@@ -70,7 +70,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8638, this);
+                ExceptionReporter.Report(ex, 8638, this);
                 throw;
             }
         }
@@ -83,7 +83,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8639, this);
+                ExceptionReporter.Report(ex, 8639, this);
                 throw;
             }
         }
@@ -95,7 +95,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8640, this);
+                ExceptionReporter.Report(ex, 8640, this);
                 throw;
             }
         }

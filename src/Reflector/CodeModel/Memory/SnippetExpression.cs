@@ -23,7 +23,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8641, this);
+					ExceptionReporter.Report(ex, 8641, this);
 					throw;
 				}
 			}
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8642, this, value);
+					ExceptionReporter.Report(ex, 8642, this, value);
 					throw;
 				}
 			}
@@ -63,7 +63,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 8643, snippetExpression, this, obj);
+				ExceptionReporter.Report(ex, 8643, snippetExpression, this, obj);
 				throw;
 			}
 		}
@@ -79,7 +79,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8644, this);
+				ExceptionReporter.Report(ex, 8644, this);
 				throw;
 			}
 		}
@@ -91,7 +91,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8645, this);
+				ExceptionReporter.Report(ex, 8645, this);
 				throw;
 			}
 		}

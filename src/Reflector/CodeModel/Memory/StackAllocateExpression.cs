@@ -23,7 +23,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8646, this);
+                    ExceptionReporter.Report(ex, 8646, this);
                     throw;
                 }
             }
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8647, this, value);
+                    ExceptionReporter.Report(ex, 8647, this, value);
                     throw;
                 }
             }
@@ -50,7 +50,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8648, this);
+                    ExceptionReporter.Report(ex, 8648, this);
                     throw;
                 }
             }
@@ -62,7 +62,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8649, this, (object)value);
+                    ExceptionReporter.Report(ex, 8649, this, (object)value);
                     throw;
                 }
             }
@@ -90,7 +90,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportThree(ex, 8650, (object)num, (object)num2, this);
+                    ExceptionReporter.Report(ex, 8650, (object)num, (object)num2, this);
                     throw;
                 }
             }
@@ -106,7 +106,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportOne(ex, 8651, this);
+                    ExceptionReporter.Report(ex, 8651, this);
                     throw;
                 }
             }
@@ -118,7 +118,7 @@ namespace Reflector.CodeModel.Memory
                 }
                 catch (System.Exception ex)
                 {
-                    ExceptionReporter.ReportTwo(ex, 8652, this, value);
+                    ExceptionReporter.Report(ex, 8652, this, value);
                     throw;
                 }
             }
@@ -151,7 +151,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportThree(ex, 8653, stackAllocateExpression, this, obj);
+                ExceptionReporter.Report(ex, 8653, stackAllocateExpression, this, obj);
                 throw;
             }
         }
@@ -164,7 +164,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8654, this);
+                ExceptionReporter.Report(ex, 8654, this);
                 throw;
             }
         }
@@ -176,7 +176,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (System.Exception ex)
             {
-                ExceptionReporter.ReportOne(ex, 8655, this);
+                ExceptionReporter.Report(ex, 8655, this);
                 throw;
             }
         }

@@ -115,7 +115,7 @@ namespace App.Metadata
             CorSymBinderSxS binder = null;
             
             if( filename != null ) {
-                filename = PathUtilities.fme( filename );
+                filename = PathUtilities.ExpandPath( filename );
                 // Symbols are looked for only beside the module, with the same base name and a
                 // .pdb extension; with no such file the method returns null and no binder is
                 // created.

@@ -3,6 +3,7 @@ namespace Reflector.CodeModel.Memory
 	using System.Globalization;
 	using System.IO;
 	using Internal;
+using App.Metadata;
 
 	/// <summary>
 	/// Type declaration; visibility and the modifier booleans are all packed into the single flags
@@ -373,9 +374,9 @@ namespace Reflector.CodeModel.Memory
 			ITypeReference type = obj as ITypeReference;
 			if (type != null)
 			{
-				// Ordering and equality are delegated to DiagnosticsContext, so any type
+				// Ordering and equality are delegated to AssemblyUtilities, so any type
 				// reference, not only another declaration, can be compared.
-				return DiagnosticsContext.Compare(this, type);
+				return AssemblyUtilities.CompareTypes(this, type);
 			}
 
 			// Non-type objects always sort before this declaration.
@@ -391,7 +392,7 @@ namespace Reflector.CodeModel.Memory
 			IType right = obj as IType;
 			if (right != null)
 			{
-				return DiagnosticsContext.Equals(this, right);
+				return AssemblyUtilities.TypeEquals(this, right);
 			}
 			return false;
 		}

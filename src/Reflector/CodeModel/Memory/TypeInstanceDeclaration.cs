@@ -49,7 +49,7 @@ namespace Reflector.CodeModel.Memory
          {
             // Failures are reported with the local state and then rethrown unchanged, so callers
             // still see the original exception. Every member in these files follows this pattern.
-            ExceptionReporter.ady(_Exception, 8814, reference, this, obj);
+            ExceptionReporter.Report(_Exception, 8814, reference, this, obj);
             throw;
          }
       }
@@ -80,7 +80,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.adw(_Exception, 8857, this);
+                  ExceptionReporter.Report(_Exception, 8857, this);
                   throw;
                }
             }
@@ -92,7 +92,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.adx(_Exception, 8858, this, value);
+                  ExceptionReporter.Report(_Exception, 8858, this, value);
                   throw;
                }
             }
@@ -108,7 +108,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.adw(_Exception, 8859, this);
+                  ExceptionReporter.Report(_Exception, 8859, this);
                   throw;
                }
             }
@@ -120,7 +120,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.adx(_Exception, 8860, this, value);
+                  ExceptionReporter.Report(_Exception, 8860, this, value);
                   throw;
                }
             }
@@ -179,7 +179,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.aec(_Exception, 8861, variables, source, copy, dynamicSource, enumerator, disposable, this);
+                  ExceptionReporter.Report(_Exception, 8861, variables, source, copy, dynamicSource, enumerator, disposable, this);
                   throw;
                }
             }
@@ -231,7 +231,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.aeb(_Exception, 8862, handlers, source, copy, enumerator, disposable, this);
+                  ExceptionReporter.Report(_Exception, 8862, handlers, source, copy, enumerator, disposable, this);
                   throw;
                }
             }
@@ -285,7 +285,7 @@ namespace Reflector.CodeModel.Memory
                }
                catch (Exception _Exception)
                {
-                  ExceptionReporter.aec(_Exception, 8863, instructions, source, copy, value, enumerator, disposable, this);
+                  ExceptionReporter.Report(_Exception, 8863, instructions, source, copy, value, enumerator, disposable, this);
                   throw;
                }
             }
@@ -311,7 +311,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 8815, reference, this, obj);
+            ExceptionReporter.Report(_Exception, 8815, reference, this, obj);
             throw;
          }
       }
@@ -327,7 +327,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8816, this);
+            ExceptionReporter.Report(_Exception, 8816, this);
             throw;
          }
       }
@@ -347,7 +347,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8817, this);
+               ExceptionReporter.Report(_Exception, 8817, this);
                throw;
             }
          }
@@ -361,7 +361,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8818, this, value);
+               ExceptionReporter.Report(_Exception, 8818, this, value);
                throw;
             }
          }
@@ -385,7 +385,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8819, this);
+               ExceptionReporter.Report(_Exception, 8819, this);
                throw;
             }
          }
@@ -405,7 +405,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8820, this);
+               ExceptionReporter.Report(_Exception, 8820, this);
                throw;
             }
          }
@@ -417,7 +417,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8821, this, value);
+               ExceptionReporter.Report(_Exception, 8821, this, value);
                throw;
             }
          }
@@ -437,7 +437,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8822, this);
+               ExceptionReporter.Report(_Exception, 8822, this);
                throw;
             }
          }
@@ -449,7 +449,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8823, this, value);
+               ExceptionReporter.Report(_Exception, 8823, this, value);
                throw;
             }
          }
@@ -469,7 +469,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8824, this);
+               ExceptionReporter.Report(_Exception, 8824, this);
                throw;
             }
          }
@@ -489,7 +489,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8825, this);
+               ExceptionReporter.Report(_Exception, 8825, this);
                throw;
             }
          }
@@ -501,7 +501,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8826, this, value);
+               ExceptionReporter.Report(_Exception, 8826, this, value);
                throw;
             }
          }
@@ -521,7 +521,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8827, this);
+               ExceptionReporter.Report(_Exception, 8827, this);
                throw;
             }
          }
@@ -533,7 +533,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8828, this, value);
+               ExceptionReporter.Report(_Exception, 8828, this, value);
                throw;
             }
          }
@@ -566,7 +566,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8830, this);
+               ExceptionReporter.Report(_Exception, 8830, this);
                throw;
             }
          }
@@ -586,7 +586,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8831, this);
+               ExceptionReporter.Report(_Exception, 8831, this);
                throw;
             }
          }
@@ -598,7 +598,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8832, this, value);
+               ExceptionReporter.Report(_Exception, 8832, this, value);
                throw;
             }
          }
@@ -631,7 +631,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8833, baseType, this);
+               ExceptionReporter.Report(_Exception, 8833, baseType, this);
                throw;
             }
          }
@@ -643,7 +643,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8834, this, value);
+               ExceptionReporter.Report(_Exception, 8834, this, value);
                throw;
             }
          }
@@ -675,7 +675,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.aea(_Exception, 8835, interfaces, result, index, substituted, this);
+               ExceptionReporter.Report(_Exception, 8835, interfaces, result, index, substituted, this);
                throw;
             }
          }
@@ -693,7 +693,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8836, this);
+               ExceptionReporter.Report(_Exception, 8836, this);
                throw;
             }
          }
@@ -736,7 +736,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.aec(_Exception, 8837, result, methods, index, method, argumentIndex, argument, this);
+               ExceptionReporter.Report(_Exception, 8837, result, methods, index, method, argumentIndex, argument, this);
                throw;
             }
          }
@@ -784,7 +784,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.aea(_Exception, 8838, result, fields, index, field, this);
+               ExceptionReporter.Report(_Exception, 8838, result, fields, index, field, this);
                throw;
             }
          }
@@ -837,7 +837,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.aec(_Exception, 8839, result, properties, index, property, parameterIndex, parameter, this);
+               ExceptionReporter.Report(_Exception, 8839, result, properties, index, property, parameterIndex, parameter, this);
                throw;
             }
          }
@@ -879,7 +879,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.aea(_Exception, 8840, result, events, index, eventDeclaration, this);
+               ExceptionReporter.Report(_Exception, 8840, result, events, index, eventDeclaration, this);
                throw;
             }
          }
@@ -895,7 +895,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8841, this);
+               ExceptionReporter.Report(_Exception, 8841, this);
                throw;
             }
          }
@@ -907,7 +907,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8842, this, value);
+               ExceptionReporter.Report(_Exception, 8842, this, value);
                throw;
             }
          }
@@ -923,7 +923,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8843, this);
+               ExceptionReporter.Report(_Exception, 8843, this);
                throw;
             }
          }
@@ -935,7 +935,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8844, this, value);
+               ExceptionReporter.Report(_Exception, 8844, this, value);
                throw;
             }
          }
@@ -951,7 +951,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8845, this);
+               ExceptionReporter.Report(_Exception, 8845, this);
                throw;
             }
          }
@@ -963,7 +963,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8846, this, value);
+               ExceptionReporter.Report(_Exception, 8846, this, value);
                throw;
             }
          }
@@ -979,7 +979,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8847, this);
+               ExceptionReporter.Report(_Exception, 8847, this);
                throw;
             }
          }
@@ -991,7 +991,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8848, this, value);
+               ExceptionReporter.Report(_Exception, 8848, this, value);
                throw;
             }
          }
@@ -1007,7 +1007,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8849, this);
+               ExceptionReporter.Report(_Exception, 8849, this);
                throw;
             }
          }
@@ -1019,7 +1019,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8850, this, value);
+               ExceptionReporter.Report(_Exception, 8850, this, value);
                throw;
             }
          }
@@ -1035,7 +1035,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8851, this);
+               ExceptionReporter.Report(_Exception, 8851, this);
                throw;
             }
          }
@@ -1047,7 +1047,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8852, this, value);
+               ExceptionReporter.Report(_Exception, 8852, this, value);
                throw;
             }
          }
@@ -1063,7 +1063,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8853, this);
+               ExceptionReporter.Report(_Exception, 8853, this);
                throw;
             }
          }
@@ -1075,7 +1075,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8854, this, value);
+               ExceptionReporter.Report(_Exception, 8854, this, value);
                throw;
             }
          }
@@ -1128,7 +1128,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.aea(_Exception, 8855, writer, arguments, index, text, this);
+            ExceptionReporter.Report(_Exception, 8855, writer, arguments, index, text, this);
             throw;
          }
       }
@@ -1140,7 +1140,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8856, this);
+            ExceptionReporter.Report(_Exception, 8856, this);
             throw;
          }
       }

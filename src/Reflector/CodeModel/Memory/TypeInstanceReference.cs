@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
@@ -221,7 +222,7 @@ namespace Reflector.CodeModel.Memory
 		internal static bool Equals(ITypeReference left, ITypeReference right)
 		{
 			// Generic arguments are compared only after the core check passes.
-			if (!DiagnosticsContext.EqualsCore(left, right))
+			if (!AssemblyUtilities.TypeEquals(left, right))
 			{
 				return false;
 			}

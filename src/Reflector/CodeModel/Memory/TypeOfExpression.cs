@@ -23,7 +23,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report1(ex, 8884, this);
+					ExceptionReporter.Report(ex, 8884, this);
 					throw;
 				}
 			}
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Report2(ex, 8885, this, value);
+					ExceptionReporter.Report(ex, 8885, this, value);
 					throw;
 				}
 			}
@@ -63,7 +63,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report3(ex, 8886, typeOfExpression, this, obj);
+				ExceptionReporter.Report(ex, 8886, typeOfExpression, this, obj);
 				throw;
 			}
 		}
@@ -79,7 +79,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8887, this);
+				ExceptionReporter.Report(ex, 8887, this);
 				throw;
 			}
 		}
@@ -92,7 +92,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8888, this);
+				ExceptionReporter.Report(ex, 8888, this);
 				throw;
 			}
 		}
@@ -104,7 +104,7 @@ namespace Reflector.CodeModel.Memory
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Report1(ex, 8889, this);
+				ExceptionReporter.Report(ex, 8889, this);
 				throw;
 			}
 		}

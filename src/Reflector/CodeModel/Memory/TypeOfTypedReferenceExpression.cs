@@ -26,7 +26,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8890, this);
+               ExceptionReporter.Report(_Exception, 8890, this);
                throw;
             }
          }
@@ -38,7 +38,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8891, this, value);
+               ExceptionReporter.Report(_Exception, 8891, this, value);
                throw;
             }
          }
@@ -66,7 +66,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 8892, other, this, obj);
+            ExceptionReporter.Report(_Exception, 8892, other, this, obj);
             throw;
          }
       }
@@ -79,7 +79,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8893, this);
+            ExceptionReporter.Report(_Exception, 8893, this);
             throw;
          }
       }
@@ -112,7 +112,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.ady(_Exception, 8894, offset, expressionOffset, this);
+               ExceptionReporter.Report(_Exception, 8894, offset, expressionOffset, this);
                throw;
             }
          }
@@ -127,7 +127,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8895, this);
+            ExceptionReporter.Report(_Exception, 8895, this);
             throw;
          }
       }

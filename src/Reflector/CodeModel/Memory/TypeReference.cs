@@ -3,12 +3,13 @@ using System.IO;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Internal;
+using App.Metadata;
 
 namespace Reflector.CodeModel.Memory
 {
 	/// <summary>
 	/// Describes a named type by namespace, name and generic arguments; the declaration it stands
-	/// for is looked up on demand through DiagnosticsContext.
+	/// for is looked up on demand through AssemblyUtilities.
 	/// </summary>
 	public sealed class TypeReference : ITypeReference
 	{
@@ -28,7 +29,7 @@ namespace Reflector.CodeModel.Memory
 		{
 			if ((_type == null) || ! _type.IsAlive)
 			{
-				object type = DiagnosticsContext.Resolve(this);
+				object type = AssemblyUtilities.ResolveType(this);
 				if (type == null)
 				{
 					return null;
@@ -137,7 +138,7 @@ namespace Reflector.CodeModel.Memory
 			{
 				// Anything that is not an ITypeReference, null included, sorts as less than this
 				// one.
-				return DiagnosticsContext.CompareReferences(this, other);
+				return AssemblyUtilities.CompareTypes(this, other);
 			}
 			else
 			{
@@ -150,7 +151,7 @@ namespace Reflector.CodeModel.Memory
 			IType other = obj as IType;
 			if (other != null)
 			{
-				return DiagnosticsContext.EqualReferences(this, other);
+				return AssemblyUtilities.TypeEquals(this, other);
 			}
 			else
 			{

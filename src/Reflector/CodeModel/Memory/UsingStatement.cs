@@ -27,7 +27,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8979, this);
+               ExceptionReporter.Report(_Exception, 8979, this);
                throw;
             }
          }
@@ -44,7 +44,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8980, this, value);
+               ExceptionReporter.Report(_Exception, 8980, this, value);
                throw;
             }
          }
@@ -60,7 +60,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8981, this);
+               ExceptionReporter.Report(_Exception, 8981, this);
                throw;
             }
          }
@@ -75,7 +75,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8982, this, value);
+               ExceptionReporter.Report(_Exception, 8982, this, value);
                throw;
             }
          }
@@ -110,7 +110,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 8983, other, this, obj);
+            ExceptionReporter.Report(_Exception, 8983, other, this, obj);
             throw;
          }
       }
@@ -125,7 +125,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8984, this);
+            ExceptionReporter.Report(_Exception, 8984, this);
             throw;
          }
       }
@@ -165,7 +165,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 8985, writer, text, this);
+            ExceptionReporter.Report(_Exception, 8985, writer, text, this);
             throw;
          }
       }
@@ -177,7 +177,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8986, this);
+            ExceptionReporter.Report(_Exception, 8986, this);
             throw;
          }
       }

@@ -27,7 +27,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8987, this);
+               ExceptionReporter.Report(_Exception, 8987, this);
                throw;
             }
          }
@@ -39,7 +39,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8988, this, value);
+               ExceptionReporter.Report(_Exception, 8988, this, value);
                throw;
             }
          }
@@ -55,7 +55,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 8989, this);
+               ExceptionReporter.Report(_Exception, 8989, this);
                throw;
             }
          }
@@ -67,7 +67,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8990, this, value);
+               ExceptionReporter.Report(_Exception, 8990, this, value);
                throw;
             }
          }
@@ -102,7 +102,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 8991, other, this, obj);
+            ExceptionReporter.Report(_Exception, 8991, other, this, obj);
             throw;
          }
       }
@@ -117,7 +117,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8992, this);
+            ExceptionReporter.Report(_Exception, 8992, this);
             throw;
          }
       }
@@ -140,7 +140,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adx(_Exception, 8993, parts, this);
+            ExceptionReporter.Report(_Exception, 8993, parts, this);
             throw;
          }
       }
@@ -170,7 +170,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 8994, offset, this);
+               ExceptionReporter.Report(_Exception, 8994, offset, this);
                throw;
             }
          }
@@ -185,7 +185,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 8995, this);
+            ExceptionReporter.Report(_Exception, 8995, this);
             throw;
          }
       }

@@ -41,7 +41,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_token;
                 } catch (Exception exP_9001)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9001, 9001, this);
+                    ExceptionReporter.Report(exP_9001, 9001, this);
                     throw;
                 }
             }
@@ -52,7 +52,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_token = value;
                 } catch (Exception exP_9002)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9002, 9002, this, value);
+                    ExceptionReporter.Report(exP_9002, 9002, this, value);
                     throw;
                 }
             }
@@ -69,7 +69,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_name;
                 } catch (Exception exP_9003)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9003, 9003, this);
+                    ExceptionReporter.Report(exP_9003, 9003, this);
                     throw;
                 }
             }
@@ -80,7 +80,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_name = value;
                 } catch (Exception exP_9004)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9004, 9004, this, value);
+                    ExceptionReporter.Report(exP_9004, 9004, this, value);
                     throw;
                 }
             }
@@ -97,7 +97,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_identifier;
                 } catch (Exception exP_9005)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9005, 9005, this);
+                    ExceptionReporter.Report(exP_9005, 9005, this);
                     throw;
                 }
             }
@@ -108,7 +108,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_identifier = value;
                 } catch (Exception exP_9006)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9006, 9006, this, value);
+                    ExceptionReporter.Report(exP_9006, 9006, this, value);
                     throw;
                 }
             }
@@ -125,7 +125,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_type;
                 } catch (Exception exP_9007)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9007, 9007, this);
+                    ExceptionReporter.Report(exP_9007, 9007, this);
                     throw;
                 }
             }
@@ -136,7 +136,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_type = value;
                 } catch (Exception exP_9008)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9008, 9008, this, value);
+                    ExceptionReporter.Report(exP_9008, 9008, this, value);
                     throw;
                 }
             }
@@ -153,7 +153,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_pinned;
                 } catch (Exception exP_9009)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9009, 9009, this);
+                    ExceptionReporter.Report(exP_9009, 9009, this);
                     throw;
                 }
             }
@@ -164,7 +164,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_pinned = value;
                 } catch (Exception exP_9010)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9010, 9010, this, value);
+                    ExceptionReporter.Report(exP_9010, 9010, this, value);
                     throw;
                 }
             }
@@ -181,7 +181,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_symbol;
                 } catch (Exception exP_9011)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9011, 9011, this);
+                    ExceptionReporter.Report(exP_9011, 9011, this);
                     throw;
                 }
             }
@@ -192,7 +192,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_symbol = value;
                 } catch (Exception exP_9012)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9012, 9012, this, value);
+                    ExceptionReporter.Report(exP_9012, 9012, this, value);
                     throw;
                 }
             }
@@ -209,7 +209,7 @@ namespace Reflector.CodeModel.Memory
                     return this.m_anonymous;
                 } catch (Exception exP_9013)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9013, 9013, this);
+                    ExceptionReporter.Report(exP_9013, 9013, this);
                     throw;
                 }
             }
@@ -220,7 +220,7 @@ namespace Reflector.CodeModel.Memory
                     this.m_anonymous = value;
                 } catch (Exception exP_9014)
                 {
-                    ExceptionReporter.ExceptionTrace(exP_9014, 9014, this, value);
+                    ExceptionReporter.Report(exP_9014, 9014, this, value);
                     throw;
                 }
             }
@@ -266,7 +266,7 @@ namespace Reflector.CodeModel.Memory
                 return false;
             } catch (Exception exP_9015)
             {
-                ExceptionReporter.ExceptionTrace(exP_9015, 9015, variable, identifier, pinned, this, obj);
+                ExceptionReporter.Report(exP_9015, 9015, variable, identifier, pinned, this, obj);
                 throw;
             }
         }
@@ -281,7 +281,7 @@ namespace Reflector.CodeModel.Memory
             		return this.m_dynamic;
             	} catch (Exception exP_9016)
             	{
-            		ExceptionReporter.ExceptionTrace(exP_9016, 9016, this);
+            		ExceptionReporter.Report(exP_9016, 9016, this);
             		throw;
             	}
             }
@@ -292,7 +292,7 @@ namespace Reflector.CodeModel.Memory
             		this.m_dynamic = value;
             	} catch (Exception exP_9017)
             	{
-            		ExceptionReporter.ExceptionTrace(exP_9017, 9017, this, value);
+            		ExceptionReporter.Report(exP_9017, 9017, this, value);
             		throw;
             	}
             }
@@ -309,7 +309,7 @@ namespace Reflector.CodeModel.Memory
                 return this.Name.GetHashCode();
             } catch (Exception exP_9018)
             {
-                ExceptionReporter.ExceptionTrace(exP_9018, 9018, this);
+                ExceptionReporter.Report(exP_9018, 9018, this);
                 throw;
             }
         }
@@ -344,7 +344,7 @@ namespace Reflector.CodeModel.Memory
                 return result;
             } catch (Exception exP_9019)
             {
-                ExceptionReporter.ExceptionTrace(exP_9019, 9019, writer, result, identifier, this);
+                ExceptionReporter.Report(exP_9019, 9019, writer, result, identifier, this);
                 throw;
             }
         }

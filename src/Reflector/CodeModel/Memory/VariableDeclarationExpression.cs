@@ -26,7 +26,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adw(_Exception, 9038, this);
+               ExceptionReporter.Report(_Exception, 9038, this);
                throw;
             }
          }
@@ -41,7 +41,7 @@ namespace Reflector.CodeModel.Memory
             }
             catch (Exception _Exception)
             {
-               ExceptionReporter.adx(_Exception, 9039, this, value);
+               ExceptionReporter.Report(_Exception, 9039, this, value);
                throw;
             }
          }
@@ -70,7 +70,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adz(_Exception, 9040, referenceExpression, declarationExpression, this, obj);
+            ExceptionReporter.Report(_Exception, 9040, referenceExpression, declarationExpression, this, obj);
             throw;
          }
       }
@@ -93,7 +93,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 9041, this);
+            ExceptionReporter.Report(_Exception, 9041, this);
             throw;
          }
       }
@@ -106,7 +106,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 9042, this);
+            ExceptionReporter.Report(_Exception, 9042, this);
             throw;
          }
       }
@@ -120,7 +120,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 9043, this);
+            ExceptionReporter.Report(_Exception, 9043, this);
             throw;
          }
       }

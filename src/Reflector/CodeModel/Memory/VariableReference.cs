@@ -22,7 +22,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adx(_Exception, 9044, this, variable);
+            ExceptionReporter.Report(_Exception, 9044, this, variable);
             throw;
          }
       }
@@ -35,7 +35,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 9045, this);
+            ExceptionReporter.Report(_Exception, 9045, this);
             throw;
          }
       }
@@ -65,7 +65,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 9046, other, this, obj);
+            ExceptionReporter.Report(_Exception, 9046, other, this, obj);
             throw;
          }
       }
@@ -84,7 +84,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.adw(_Exception, 9047, this);
+            ExceptionReporter.Report(_Exception, 9047, this);
             throw;
          }
       }
@@ -116,7 +116,7 @@ namespace Reflector.CodeModel.Memory
          }
          catch (Exception _Exception)
          {
-            ExceptionReporter.ady(_Exception, 9048, writer, text, this);
+            ExceptionReporter.Report(_Exception, 9048, writer, text, this);
             throw;
          }
       }

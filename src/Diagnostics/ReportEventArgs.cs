@@ -1,0 +1,8 @@
+using System;
+
+namespace Diagnostics
+{
+	internal sealed class ReportEventArgs : EventArgs
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Reflector.CodeModel
+{
+	public interface IThisReferenceExpression : IExpression, IHasIlOffset
+	{
+	}
+}
