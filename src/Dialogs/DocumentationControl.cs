@@ -104,7 +104,7 @@ namespace Dialogs
 			this.editor.Font = this.Font;
 			this.editor.TabStop = true;
 			this.editor.Dock = DockStyle.Fill;
-			this.editor.AddNavigatingHandler(new ProgressChangedHandler(this.OnNavigating));
+			this.editor.AddNavigatingHandler(new NavigatingHandler(this.OnNavigating));
 			this.editor.AddMessageHandler(new StatusChangedHandler(this.OnEditorMessage));
 			this.editor.ContextMenu = (ContextMenu)this.contextMenu;
 			// The last body is reapplied, so content survives a handle recreation.

@@ -91,7 +91,7 @@ namespace Dialogs
 			editor = new EditorControl();
 			editor.Dock = DockStyle.Fill;
 			editor.TabStop = false;
-			editor.AddNavigatingHandler(new ProgressChangedHandler(this.OnNavigating));
+			editor.AddNavigatingHandler(new NavigatingHandler(this.OnNavigating));
 			editor.TabStop = tabStop;
 			editor.ContextMenu = (System.Windows.Forms.ContextMenu) contextMenu;
 			editor.BackColor = Color.FromArgb(255, 255, 225);

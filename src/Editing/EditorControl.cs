@@ -4,7 +4,8 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Diagnostics;
-using mb;
+using System.Runtime.InteropServices.ComTypes;
+using IConnectionContainer = System.Runtime.InteropServices.ComTypes.IConnectionPointContainer;
 using SmartAssembly.SmartExceptionsCore;
 
 namespace Editing
@@ -12,7 +13,7 @@ namespace Editing
 	[TypeId(302)]
 	internal sealed partial class EditorControl : Control, IDocumentSink, ICommandSink
 	{
-		private ProgressChangedHandler navigatingHandler;
+		private NavigatingHandler navigatingHandler;
 
 		private StatusChangedHandler messageHandler;
 
@@ -28,7 +29,7 @@ namespace Editing
 
 		private string titleText = string.Empty;
 
-		public void AddNavigatingHandler(ProgressChangedHandler handler)
+		public void AddNavigatingHandler(NavigatingHandler handler)
 		{
 			try
 			{
@@ -205,17 +206,20 @@ namespace Editing
 			}
 		}
 
-		public void set_Body(string value)
+		public string Body
 		{
-			try
+			set
 			{
-				this.bodyHtml = value;
-				this.ApplyBody(this.bodyHtml);
-			}
-			catch (Exception e)
-			{
-				ExceptionReporter.Report(e, 2288, this, value);
-				throw;
+				try
+				{
+					this.bodyHtml = value;
+					this.ApplyBody(this.bodyHtml);
+				}
+				catch (Exception e)
+				{
+					ExceptionReporter.Report(e, 2288, this, value);
+					throw;
+				}
 			}
 		}
 
@@ -621,6 +625,18 @@ namespace Editing
 				ExceptionReporter.Report(e, 2305, document, documentBody, this, value);
 				throw;
 			}
+		}
+
+		/// <summary>
+		/// The loaded page, or null before the handle exists or while no page is loaded.
+		/// </summary>
+		private IDocumentHandle GetDocument()
+		{
+			if (this.hostSite == null)
+			{
+				return null;
+			}
+			return this.hostSite.GetDocument() as IDocumentHandle;
 		}
 
 		private void RunCommand(EditorCommand command)

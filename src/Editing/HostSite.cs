@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using Diagnostics;
-using mb;
+using Resources2;
 using SmartAssembly.SmartExceptionsCore;
 
 namespace Editing
@@ -355,6 +355,239 @@ namespace Editing
 				ExceptionReporter.Report(e, 2374, this, message, commandGroup, commandId);
 				throw;
 			}
+		}
+
+		/// <summary>
+		/// Gives the connection points of the browser's events.
+		/// </summary>
+		public System.Runtime.InteropServices.ComTypes.IConnectionPointContainer GetConnectionContainer()
+		{
+			return (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.editor;
+		}
+
+		public object GetDocument()
+		{
+			return this.editor.Document;
+		}
+
+		/// <summary>
+		/// Moves the browser to the given edges in the control's client area.
+		/// </summary>
+		public void SetBounds(int left, int top, int right, int bottom)
+		{
+			BorderRect rect = new BorderRect();
+			rect.Left = left;
+			rect.Top = top;
+			rect.Right = right;
+			rect.Bottom = bottom;
+			this.viewObject.SetObjectRects(rect, rect);
+		}
+
+		/// <summary>
+		/// Lets the active browser handle a key first; true when it did.
+		/// </summary>
+		public bool TranslateAccelerator(NativeMessage message)
+		{
+			return this.commandTarget != null && this.commandTarget.TranslateAccelerator(ref message) == 0;
+		}
+
+		/// <summary>
+		/// Deactivates and closes the browser without saving, and releases it.
+		/// </summary>
+		public void Close()
+		{
+			if (this.viewObject != null)
+			{
+				this.viewObject.InPlaceDeactivate();
+			}
+			if (this.inPlaceObject != null)
+			{
+				this.inPlaceObject.Close(1);
+				this.inPlaceObject.SetClientSite(null);
+			}
+			if (this.editor != null)
+			{
+				Marshal.ReleaseComObject(this.editor);
+			}
+			this.editor = null;
+			this.inPlaceObject = null;
+			this.viewObject = null;
+			this.commandTarget = null;
+		}
+
+		public int SaveObject()
+		{
+			return -2147467263;
+		}
+
+		public int GetContainer(out object container)
+		{
+			container = null;
+			return -2147467262;
+		}
+
+		public int ShowObject()
+		{
+			return 0;
+		}
+
+		public int OnShowWindow(bool show)
+		{
+			return 0;
+		}
+
+		public int RequestNewObjectLayout()
+		{
+			return -2147467263;
+		}
+
+		public int CanInPlaceActivate()
+		{
+			return 0;
+		}
+
+		public int OnInPlaceActivate()
+		{
+			return 0;
+		}
+
+		public int OnUIActivate()
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// The browser sits in the whole client area of the control, which is also its frame.
+		/// </summary>
+		public int GetWindowContext(out IInPlaceFrame frame, out IntPtr document, BorderRect position, BorderRect clip, IntPtr frameInfo)
+		{
+			Rectangle bounds = this.control.ClientRectangle;
+			frame = this;
+			document = IntPtr.Zero;
+			position.Left = clip.Left = bounds.Left;
+			position.Top = clip.Top = bounds.Top;
+			position.Right = clip.Right = bounds.Right;
+			position.Bottom = clip.Bottom = bounds.Bottom;
+			// OLEINPLACEFRAMEINFO: cb, fMDIApp, hwndFrame, haccel, cAccelEntries.
+			Marshal.WriteInt32(frameInfo, 4, 0);
+			Marshal.WriteIntPtr(frameInfo, 8, this.control.Handle);
+			Marshal.WriteIntPtr(frameInfo, 8 + IntPtr.Size, IntPtr.Zero);
+			Marshal.WriteInt32(frameInfo, 8 + (2 * IntPtr.Size), 0);
+			return 0;
+		}
+
+		public int Scroll(long extent)
+		{
+			return -2147467263;
+		}
+
+		public int OnUIDeactivate(bool undoable)
+		{
+			return 0;
+		}
+
+		public int OnInPlaceDeactivate()
+		{
+			return 0;
+		}
+
+		public int DiscardUndoState()
+		{
+			return -2147467263;
+		}
+
+		public int DeactivateAndUndo()
+		{
+			return -2147467263;
+		}
+
+		public int GetBorder(BorderRect border)
+		{
+			return -2147467263;
+		}
+
+		/// <summary>
+		/// The control's own context menu replaces the browser's; without one the browser shows
+		/// its default menu.
+		/// </summary>
+		public int ShowContextMenu(int id, ref Point point, object commandTarget, object context)
+		{
+			if (this.control.ContextMenu == null)
+			{
+				return 1;
+			}
+			this.control.ContextMenu.Show(this.control, this.control.PointToClient(point));
+			return 0;
+		}
+
+		public int GetHostInfo(IntPtr info)
+		{
+			return -2147467263;
+		}
+
+		public int ShowUI(int id, ICommandTarget activeObject, object commandTarget, IInPlaceFrame frame, IntPtr document)
+		{
+			return 0;
+		}
+
+		public int HideUI()
+		{
+			return 0;
+		}
+
+		public int UpdateUI()
+		{
+			return 0;
+		}
+
+		public int ResizeBorder(BorderRect rect, IInPlaceFrame frame, bool frameWindow)
+		{
+			return -2147467263;
+		}
+
+		public int GetOptionKeyPath(out IntPtr key, int reserved)
+		{
+			key = IntPtr.Zero;
+			return 1;
+		}
+
+		public int GetDropTarget(object dropTarget, out object target)
+		{
+			target = null;
+			return -2147467263;
+		}
+
+		public int GetExternal(out object external)
+		{
+			external = null;
+			return -2147467263;
+		}
+
+		public int TranslateUrl(int translate, string url, out IntPtr translated)
+		{
+			translated = IntPtr.Zero;
+			return 1;
+		}
+
+		public int FilterDataObject(object dataObject, out object filtered)
+		{
+			filtered = null;
+			return 1;
+		}
+
+		public int HandleInComingCall(int callType, IntPtr caller, int tickCount, IntPtr interfaceInfo)
+		{
+			return 0;
+		}
+
+		public int RetryRejectedCall(IntPtr callee, int tickCount, int rejectType)
+		{
+			return -1;
+		}
+
+		public int MessagePending(IntPtr callee, int tickCount, int pendingType)
+		{
+			return 2;
 		}
 	}
 }

@@ -11,5 +11,5 @@ namespace Editing
 	/// </summary>
 	internal delegate void StatusChangedHandler(object sender, MessageEventArgs e);
 
-	internal delegate void ProgressChangedHandler(object sender, NavigatingEventArgs e);
+	internal delegate void NavigatingHandler(object sender, NavigatingEventArgs e);
 }
