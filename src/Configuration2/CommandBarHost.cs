@@ -1086,7 +1086,7 @@ namespace Configuration2 {
                     if ((button != null) && (button.KeyBinding != Keys.None)) {
                         // The shortcut text is measured together with the item text, so long
                         // shortcuts widen the menu.
-                        text += ExceptionSink.cpn(button.KeyBinding);
+                        text += ExceptionSink.GetKeysText(button.KeyBinding);
                     }
                     TextMeasurer measurer = new TextMeasurer(graphics);
                     try {
@@ -1138,7 +1138,7 @@ namespace Configuration2 {
                         }
                         Reflector.ICommandBarButton button = item as Reflector.ICommandBarButton;
                         if ((button != null) && (button.KeyBinding != Keys.None)) {
-                            string shortcut = ExceptionSink.cpn(button.KeyBinding);
+                            string shortcut = ExceptionSink.GetKeysText(button.KeyBinding);
                             Size shortcutSize = measurer.MeasureText(shortcut, font);
                             Point shortcutPoint = new Point();
                             // The shortcut is right-aligned to leave the same right margin counted

@@ -84,6 +84,48 @@ namespace Configuration2
 			}
 		}
 
+		/// <summary>
+		/// Writes the sections to the file, creating its folder when it does not exist yet.
+		/// </summary>
+		public void Save(string fileName)
+		{
+			string directory = Path.GetDirectoryName(fileName);
+			if ((directory != null) && (directory.Length > 0) && !Directory.Exists(directory))
+			{
+				Directory.CreateDirectory(directory);
+			}
+			Stream stream = File.Create(fileName);
+			try
+			{
+				this.Save(stream);
+			}
+			finally
+			{
+				stream.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Writes each section as Load reads it: a header line between the begin and end markers,
+		/// the section's entries, and a blank line that ends the section. The stream stays open.
+		/// </summary>
+		public void Save(Stream stream)
+		{
+			StreamWriter writer = new StreamWriter(stream);
+			foreach (DictionaryEntry entry in this.configurations)
+			{
+				string sectionName = (string)entry.Key;
+				if (sectionName == ResourceManager.manager.GetString("Reflector.ConfigurationManager.UntitledSectionDisplayName"))
+				{
+					sectionName = ResourceManager.manager.GetString("Reflector.ConfigurationManager.UntitledSectionName");
+				}
+				writer.WriteLine(ResourceManager.manager.GetString("Reflector.ConfigurationManager.SectionBegin") + sectionName + ResourceManager.manager.GetString("Reflector.ConfigurationManager.SectionEnd"));
+				((ConfigurationStore)entry.Value).Save(writer);
+				writer.WriteLine();
+			}
+			writer.Flush();
+		}
+
 		public override string ToString()
 		{
 			string text = string.Empty;

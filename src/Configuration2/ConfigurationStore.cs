@@ -151,6 +151,26 @@ namespace Configuration2
             }
         }
 
+        /// <summary>
+        /// Writes one name:"value" line per entry, in the order Load reads them back.
+        /// </summary>
+        internal void Save(StreamWriter writer)
+        {
+            for (int i = 0; i < this.entries.Count; i++)
+            {
+                PropertyEntry entry = (PropertyEntry)this.entries[i];
+                writer.WriteLine(entry.Name + ":\"" + entry.Value + "\"");
+            }
+        }
+
+        private void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (this.PropertyChanged != null)
+            {
+                this.PropertyChanged(this, e);
+            }
+        }
+
         private System.Collections.ArrayList entries = new System.Collections.ArrayList(0);
 
         private sealed class PropertyEntry

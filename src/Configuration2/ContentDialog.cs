@@ -28,7 +28,7 @@ namespace Configuration2
             // already be set.
             b.Location = new Point(ClientSize.Width - 12 - 75, ClientSize.Height - 23 - 12);
             b.Size = new Size(75, 23);
-            b.Text = Localizer.Translate("&OK");
+            b.Text = Localizer.Localize("&OK");
             b.DialogResult = DialogResult.OK;
             Controls.Add(b);
             base.AcceptButton = b;

@@ -131,7 +131,7 @@ namespace Configuration2
 					{
 						// A bad size override shows an error but keeps the sizes already found,
 						// unless the first parse succeeded and the second did not.
-						MessageBox.Show(null, "尺寸是错误的.", AppInfo.GetText("AppName"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(null, "尺寸是错误的.", Localizer.Localize("AppName"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 				}
 

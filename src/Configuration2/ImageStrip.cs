@@ -2,7 +2,7 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using b;
+using Resources2;
 
 namespace Configuration2
 {
@@ -71,10 +71,12 @@ namespace Configuration2
 			return images[6];
 		}
 
-		[SpecialName]
-		public static Image get_Properties()
+		public static Image Properties
 		{
-			return images[7];
+			get
+			{
+				return images[7];
+			}
 		}
 
 		[SpecialName]
@@ -99,6 +101,46 @@ namespace Configuration2
 		public static Image GetIcon37()
 		{
 			return images[37];
+		}
+
+		public static Image GetBackIcon()
+		{
+			return images[0];
+		}
+
+		public static Image GetForwardIcon()
+		{
+			return images[3];
+		}
+
+		public static Image GetBrowseIcon()
+		{
+			return images[5];
+		}
+
+		public static Image GetRefreshIcon()
+		{
+			return images[8];
+		}
+
+		public static Image GetCodeIcon()
+		{
+			return images[9];
+		}
+
+		public static Image GetWebIcon()
+		{
+			return images[13];
+		}
+
+		public static Image bak()
+		{
+			return images[14];
+		}
+
+		public static Image bam()
+		{
+			return images[15];
 		}
 	}
 }

@@ -68,7 +68,7 @@ namespace Configuration2
 			catch (Win32Exception)
 			{
                 string text = string.Format(CultureInfo.InvariantCulture, "Could not find a Web browser to open '{0}'", url);
-				MessageBox.Show(null, text, AppInfo.axw("Reflector"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(null, text, Localizer.Localize("Reflector"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
 	}

@@ -184,7 +184,7 @@ namespace Configuration2
 		{
 			public ContextMenuBar()
 			{
-				m_items = new MenuItemCollection(this);
+				m_items = new MenuBarManager.MenuItemCollection(this);
 			}
 			#region ICommandBar Members
 
@@ -216,7 +216,7 @@ namespace Configuration2
 		{
 			public MainMenuBar()
 			{
-				m_items = new MenuItemCollection(this);
+				m_items = new MenuBarManager.MenuItemCollection(this);
 			}
 
 			#region ICommandBar Members
@@ -577,6 +577,12 @@ namespace Configuration2
 
 			#endregion
 
+			protected void NotifyPropertyChanged(PropertyChangedEventArgs e)
+			{
+				if (PropertyChanged != null)
+					PropertyChanged(this, e);
+			}
+
 			private object m_value = null;
 			private Image m_image = null;
 		}
@@ -635,7 +641,7 @@ namespace Configuration2
 
 			public SubMenuItem()
 			{
-				m_items = new MenuItemCollection(this);
+				m_items = new MenuBarManager.MenuItemCollection(this);
 			}
 
 			/// <summary>

@@ -59,12 +59,12 @@ namespace Dialogs
 			val6.FlatStyle=FlatStyle.System;
 			val6.Location=new Point(20, 190);
 			val6.Size=new Size(200, 16);
-			val6.Text=AppInfo.axw(Resources2.StringTable.adu(24153));
+			val6.Text=Localizer.Localize(Resources2.StringTable.adu(24153));
 			Controls.Add(val6);
 			System.Windows.Forms.Button val7=new System.Windows.Forms.Button();
 			val7.FlatStyle=FlatStyle.System;
 			val7.Location=new Point(230, 210);
-			val7.Text=AppInfo.axw(Resources2.StringTable.adu(42588));
+			val7.Text=Localizer.Localize(Resources2.StringTable.adu(42588));
 			val7.Size=new Size(75, 23);
 			val7.TabIndex=0;
 			val7.DialogResult=DialogResult.OK;

@@ -101,7 +101,7 @@ namespace Dialogs
 			Button cancelButton = new Button();
 			cancelButton.FlatStyle = FlatStyle.System;
 			cancelButton.Location = new Point(322, 405);
-			cancelButton.Text = AppInfo.FormatMnemonic( Resources.GetString( @"Dialog.Cancel" ) );
+			cancelButton.Text = Localizer.Localize( Resources.GetString( @"Dialog.Cancel" ) );
 			cancelButton.TabIndex = 6;
 			cancelButton.DialogResult = DialogResult.Cancel;
 			cancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;

@@ -52,7 +52,7 @@ namespace Dialogs
 			mAssemblies.FullRowSelect=true;
 			mAssemblies.HideSelection=false;
 			// The image list must hold indexes 151 and 166, which AssemblyListItem uses.
-			mAssemblies.SmallImageList=StaticHelper.azy();
+			mAssemblies.SmallImageList=StaticHelper.GetImageList();
 			Controls.Add(mAssemblies);
 			System.Windows.Forms.Button okButton=new System.Windows.Forms.Button();
 			okButton.FlatStyle=FlatStyle.System;
@@ -66,7 +66,7 @@ namespace Dialogs
 			cancelButton.FlatStyle=FlatStyle.System;
 			cancelButton.Location=new Point(319, 365);
 			cancelButton.Size=new Size(75, 23);
-			cancelButton.Text=AppInfo.axw(Resources2.StringTable.adu(13266));
+			cancelButton.Text=Localizer.Localize(Resources2.StringTable.adu(13266));
 			cancelButton.DialogResult=DialogResult.Cancel;
 			Controls.Add(cancelButton);
 			CancelButton=cancelButton;

@@ -508,7 +508,7 @@ namespace Dialogs
 			public SearchBox()
 			{
 				this.scope = SearchPanel.SearchScope.Names;
-				this.images = StaticHelper.GetImages();
+				this.images = StaticHelper.GetImageList();
 				this.textBox = new System.Windows.Forms.TextBox();
 				this.textBox.TabIndex = 1;
 				this.textBox.Dock = DockStyle.Fill;
@@ -780,7 +780,7 @@ namespace Dialogs
 				base.FullRowSelect = true;
 				base.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Clickable;
 				base.HideSelection = false;
-				base.SmallImageList = StaticHelper.GetImages();
+				base.SmallImageList = StaticHelper.GetImageList();
 			}
 
 			protected override void OnColumnClick(System.Windows.Forms.ColumnClickEventArgs e)

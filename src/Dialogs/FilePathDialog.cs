@@ -71,7 +71,7 @@ namespace Dialogs
 			Button okButton = new Button();
 			okButton.FlatStyle = FlatStyle.System;
 			okButton.Location = new Point(241, 112);
-			okButton.Text = AppInfo.ExpandText(ResourceManager.manager.GetString("Reflector.Filters.OK"));
+			okButton.Text = Localizer.Localize(ResourceManager.manager.GetString("Reflector.Filters.OK"));
 			okButton.TabIndex = 3;
 			// Setting DialogResult on OK and Cancel closes the modal dialog with that result
 			// without any click handlers.
@@ -99,7 +99,7 @@ namespace Dialogs
 		{
 			OpenFileDialog dialog = new OpenFileDialog();
 			dialog.Title = ResourceManager.manager.GetString("Reflector.PublicKeyFindForm.OpenFileDialogTitle");
-			dialog.Filter = AppInfo.ExpandText(ResourceManager.manager.GetString("FileDialogFilter.Key"));
+			dialog.Filter = Localizer.Localize(ResourceManager.manager.GetString("FileDialogFilter.Key"));
 			// The path changes only when the user confirms a file, so cancelling keeps any typed
 			// text.
 			if (dialog.ShowDialog(this) == DialogResult.OK)

@@ -48,7 +48,7 @@ namespace Dialogs
 
 		public void ShowMessage(string message)
 		{
-			MessageBox.Show(this, message, AppInfo.GetText("AppName"));
+			MessageBox.Show(this, message, Localizer.Localize("AppName"));
 		}
 
 		public IWindowCollection Windows

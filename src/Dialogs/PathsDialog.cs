@@ -74,7 +74,7 @@ namespace Dialogs
             Button okButton = new Button();
 	        okButton.FlatStyle = FlatStyle.System;
             okButton.Location = new Point(227, 258);
-            okButton.Text = AppInfo.FormatMnemonic( Resources.GetString( @"Dialog.OK" ) );
+            okButton.Text = Localizer.Localize( Resources.GetString( @"Dialog.OK" ) );
             okButton.Size = new Size(75, 23);
 			okButton.TabIndex = 4;
             okButton.DialogResult = DialogResult.OK;
@@ -84,7 +84,7 @@ namespace Dialogs
             Button cancelButton = new Button();
 	        cancelButton.FlatStyle = FlatStyle.System;
             cancelButton.Location = new Point(307, 258);
-            cancelButton.Text = AppInfo.FormatMnemonic( Resources.GetString( @"Dialog.Cancel" ) );
+            cancelButton.Text = Localizer.Localize( Resources.GetString( @"Dialog.Cancel" ) );
             cancelButton.Size = new Size(75, 23);
 			cancelButton.TabIndex = 5;
             this.Controls.Add( cancelButton );
@@ -179,7 +179,7 @@ namespace Dialogs
 			{
 				int i = this.addinListView.SelectedIndices[ 0 ];
                 string message = string.Format( System.Globalization.CultureInfo.InvariantCulture, Resources.GetString( @"Browser.AddInManagerBox.Remove.Message" ), this.addinListView.Items[ i ].Text );
-				if ( MessageBox.Show( this, message, AppInfo.FormatMnemonic( Resources.GetString( @"Dialog.List.RemoveItem.Title" ) ), MessageBoxButtons.YesNo, MessageBoxIcon.Warning ) == DialogResult.Yes )
+				if ( MessageBox.Show( this, message, Localizer.Localize( Resources.GetString( @"Dialog.List.RemoveItem.Title" ) ), MessageBoxButtons.YesNo, MessageBoxIcon.Warning ) == DialogResult.Yes )
 				{
 					// After removal index i points at the next item; if i now equals Count the
 					// last item was removed, so i-1 is selected. With three items and the last

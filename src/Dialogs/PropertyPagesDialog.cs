@@ -44,7 +44,7 @@ namespace Dialogs
 			int x=ClientSize.Width-12-75-6-75;
 			okButton.Location=new Point(x, ClientSize.Height-23-12);
 			okButton.Size=new Size(75, 23);
-			okButton.Text=AppInfo.axw(Resources2.StringTable.adu(42588));
+			okButton.Text=Localizer.Localize(Resources2.StringTable.adu(42588));
 			okButton.DialogResult=DialogResult.OK;
 			Controls.Add(okButton);
 			AcceptButton=okButton;
@@ -53,7 +53,7 @@ namespace Dialogs
 			x=ClientSize.Width-12-75;
 			cancelButton.Location=new Point(x, ClientSize.Height-23-12);
 			cancelButton.Size=new Size(75, 23);
-			cancelButton.Text=AppInfo.axw(Resources2.StringTable.adu(13266));
+			cancelButton.Text=Localizer.Localize(Resources2.StringTable.adu(13266));
 			cancelButton.DialogResult=DialogResult.Cancel;
 			Controls.Add(cancelButton);
 			CancelButton=cancelButton;

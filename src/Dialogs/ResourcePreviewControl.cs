@@ -135,7 +135,7 @@ namespace Dialogs
 							try {
 								ShowImage(new Bitmap(stream));
 							} catch (ArgumentException ex) {
-								MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 							break;
 
@@ -143,7 +143,7 @@ namespace Dialogs
 							try {
 								ShowImage(new Icon(stream).ToBitmap());
 							} catch (ArgumentOutOfRangeException ex) {
-								MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 							break;
 
@@ -491,10 +491,10 @@ namespace Dialogs
 							try {
 								Process.Start(fileName);
 							} catch (Win32Exception) {
-								MessageBox.Show(null, string.Format(CultureInfo.InvariantCulture, Resources2.StringTable.GetString(42447), (object)fileName), Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								MessageBox.Show(null, string.Format(CultureInfo.InvariantCulture, Resources2.StringTable.GetString(42447), (object)fileName), Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 						} catch (Exception ex) {
-							MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+							MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						}
 					}
 				}
@@ -533,9 +533,9 @@ namespace Dialogs
 						try {
 							result = dialog.ShowDialog();
 						} catch (ArgumentException ex) {
-							MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+							MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						} catch (InvalidOperationException ex) {
-							MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+							MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						}
 						if (result == DialogResult.OK) {
 							try {
@@ -544,9 +544,9 @@ namespace Dialogs
 									stream.Write(buffer, 0, buffer.Length);
 								}
 							} catch (UnauthorizedAccessException ex) {
-								MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							} catch (System.IO.IOException ex) {
-								MessageBox.Show(null, ex.Message, Configuration2.AppInfo.GetCaption(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 						}
 					}

@@ -40,20 +40,20 @@ namespace App.Tree {
             base.HotTracking = true;
             base.HideSelection = false;
             base.ShowLines = false;
-            base.ImageList = StaticHelper.azy();
+            base.ImageList = StaticHelper.GetImageList();
             registry = (IComposablePathRegistry) serviceProvider.GetService(typeof(IComposablePathRegistry));
             registry.AddRegistry(this);
             commandBarManager = (ICommandBarManager) serviceProvider.GetService(typeof(ICommandBarManager));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Assembly");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             // Until a node becomes active, the Assembly menu is the control's context menu.
             base.ContextMenu = (ContextMenu) commandBar;
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Module");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -66,16 +66,16 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.GetIcon6(), "serProperties", Keys.Control | Keys.F4, "serShowFileProperties");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Namespace");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, "serShowInAssemblyView", Keys.None, "serShowInAssemblyViewOnly");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Resource");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -85,14 +85,14 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenReferences", Keys.Control | Keys.R, "serOpenReferencedAssemblies");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Type");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Method");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -102,8 +102,8 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.GetIcon2(), "serOpenGraphEditor", Keys.F12, "serBuildGraphEditor");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.adu(19600));
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
@@ -112,8 +112,8 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenGraph", Keys.Control | Keys.M, "serOpenGraph");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Field");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -127,16 +127,16 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(19740), Keys.Control | Keys.T, StringTable.adu(19765));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Property");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, StringTable.adu(19827), Keys.Control | Keys.T, StringTable.adu(19860));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Event");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -147,16 +147,16 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenGraph", Keys.Control | Keys.M, "serOpenGraph");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Constructor");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, StringTable.adu(19971), Keys.None, StringTable.adu(20008));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedConstructor");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -169,8 +169,8 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20086), Keys.Control | Keys.T, StringTable.adu(20111));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedMethod");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -183,8 +183,8 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20181), Keys.Control | Keys.T, StringTable.adu(20210));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.adu(20247));
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -197,14 +197,14 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20280), Keys.Control | Keys.T, StringTable.adu(20305));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedField");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedProperty");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
         }
@@ -256,7 +256,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show("The selected assembly could not be found in any of the assembly directories.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected assembly could not be found in any of the assembly directories.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 typeReference = value as ITypeReference;
                 if (typeReference != null) {
@@ -273,7 +273,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.baz(typeReference) }), AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.baz(typeReference) }), Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 // Each of the four member checks can overwrite memberDeclaration, so the last
                 // matching interface in this order wins: method, field, property, event.
@@ -322,7 +322,7 @@ namespace App.Tree {
                             }
                         }
                     }
-                    MessageBox.Show("The selected member could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected member could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 resource = value as IResource;
                 if (resource != null) {
@@ -331,7 +331,7 @@ namespace App.Tree {
                         this.SelectNode(resourceNode);
                         return;
                     }
-                    MessageBox.Show("The selected resource could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected resource could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 module = value as IModule;
                 // A module with no owning assembly is skipped entirely, with no message.
@@ -344,7 +344,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show("The selected module could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected module could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
         }
@@ -494,7 +494,7 @@ namespace App.Tree {
                         Clipboard.SetDataObject(codeIdentifier.Identifier, true);
                     }
                     catch (SystemException exception) {
-                        MessageBox.Show(null, exception.Message, AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show(null, exception.Message, Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
             }

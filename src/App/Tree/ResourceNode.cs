@@ -74,11 +74,11 @@ namespace App.Tree
 			}
 			catch (ArgumentException exception)
 			{
-				MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			catch (InvalidOperationException exception)
 			{
-				MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			if (result == DialogResult.OK)
 			{
@@ -97,11 +97,11 @@ namespace App.Tree
 					}
 					catch (UnauthorizedAccessException exception)
 					{
-						MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 					catch (IOException exception)
 					{
-						MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 				}
 			}
