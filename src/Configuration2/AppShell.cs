@@ -18,6 +18,7 @@ using Reflector;
 using Reflector.CodeModel;
 using Resources2;
 using SmartAssembly.SmartExceptionsCore;
+using Ui;
 using VisualStudioAddinSetup;
 
 namespace Configuration2
@@ -1032,14 +1033,14 @@ namespace Configuration2
 
                 groups = new PathGroupCollection();
                 groups.LoadConfiguration(m_configurationManager);
-                this.UpdateTitle(groups.GetActiveGroup().Name);
+                this.UpdateTitle(groups.Selected.Name);
                 // An active group with files is loaded as is. An empty group instead opens a
                 // picker seeded with the built-in default groups.
-                if (groups.GetActiveGroup().GetFiles().Count > 0)
+                if (groups.Selected.Locations.Count > 0)
                 {
-                    for (fileIndex = 0; fileIndex < groups.GetActiveGroup().GetFiles().Count; fileIndex++)
+                    for (fileIndex = 0; fileIndex < groups.Selected.Locations.Count; fileIndex++)
                     {
-                        fileName = groups.GetActiveGroup().GetFiles()[fileIndex];
+                        fileName = groups.Selected.Locations[fileIndex];
                         assemblyManager.LoadFile(fileName);
                     }
                 }
@@ -1049,16 +1050,16 @@ namespace Configuration2
                     dialog = new PathsDialog();
                     // An unnamed active group is shown in the title by a fixed fallback string
                     // instead of an empty name.
-                    args = new object[] { (groups.GetActiveGroup().Name.Length == 0) ? StringTable.GetString(12993) : groups.GetActiveGroup().Name };
+                    args = new object[] { (groups.Selected.Name.Length == 0) ? StringTable.GetString(12993) : groups.Selected.Name };
                     dialog.Text = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(12956), args);
                     dialog.HeaderText = StringTable.GetString(13006);
                     dialog.Groups = selectedGroups;
                     if (dialog.ShowDialog(m_windowManager as IWin32Window) == DialogResult.OK)
                     {
                         selectedGroups = dialog.Groups;
-                        if (selectedGroups.GetActiveGroup() != null)
+                        if (selectedGroups.Selected != null)
                         {
-                            enumerator = selectedGroups.GetActiveGroup().GetFiles().GetEnumerator();
+                            enumerator = selectedGroups.Selected.Locations.GetEnumerator();
                             while (enumerator.MoveNext())
                             {
                                 selectedFile = enumerator.Current;
@@ -1089,12 +1090,12 @@ namespace Configuration2
                 assemblyManager = (IAssemblyManager) this.GetService(typeof(IAssemblyManager));
                 groups = new PathGroupCollection();
                 groups.LoadConfiguration(m_configurationManager);
-                groups.GetActiveGroup().GetFiles().Clear();
+                groups.Selected.Locations.Clear();
                 // The active group's file list is rebuilt from the assemblies now loaded, in load
                 // order, so LoadAssemblyList reopens them in the same order.
                 for (index = 0; index < ((ICollection) assemblyManager.Assemblies).Count; index++)
                 {
-                    groups.GetActiveGroup().GetFiles().Add(((IAssemblyLocation) assemblyManager.Assemblies[index]).Location);
+                    groups.Selected.Locations.Add(((IAssemblyLocation) assemblyManager.Assemblies[index]).Location);
                 }
                 groups.SaveConfiguration(m_configurationManager);
 

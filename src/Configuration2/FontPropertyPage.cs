@@ -5,6 +5,7 @@ using System.Globalization;
 
 using Reflector;
 using Dialogs;
+using Ui;
 
 namespace Configuration2
 {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Runtime.InteropServices;
+using Reflector;
 
 namespace Configuration2
 {
@@ -64,6 +66,90 @@ namespace Configuration2
 				return null;
 			}
 		}	
+
+		public PathGroup Selected
+		{
+			get
+			{
+				return this.selected;
+			}
+		}
+
+		public void Select( PathGroup group )
+		{
+			this.selected = group;
+		}
+
+		/// <summary>
+		/// Reads the groups from the settings: the section AssemblyLists names them under the keys
+		/// "0", "1" and so on, and the selected one under Selected; each group's files are in
+		/// its own section. Without a stored group an empty unnamed one is created, so a group is
+		/// always selected.
+		/// </summary>
+		public void LoadConfiguration( IConfigurationManager configurationManager )
+		{
+			this.Clear();
+			IConfiguration configuration = configurationManager[ "AssemblyLists" ];
+			for ( int i = 0; configuration.HasProperty( i.ToString() ); i++ )
+			{
+				PathGroup group = this.Add( configuration.GetProperty( i.ToString() ) );
+				IConfiguration files = configurationManager[ "AssemblyList:" + group.Name ];
+				for ( int j = 0; files.HasProperty( j.ToString() ); j++ )
+				{
+					group.Locations.Add( files.GetProperty( j.ToString() ) );
+				}
+			}
+			if ( this.addins.Count == 0 )
+			{
+				this.Add( string.Empty );
+			}
+			this.Select( this[ configuration.GetProperty( "Selected", string.Empty ) ] );
+			if ( this.selected == null )
+			{
+				this.Select( (PathGroup) this.addins[ 0 ] );
+			}
+		}
+
+		public void SaveConfiguration( IConfigurationManager configurationManager )
+		{
+			IConfiguration configuration = configurationManager[ "AssemblyLists" ];
+			configuration.Clear();
+			for ( int i = 0; i < this.addins.Count; i++ )
+			{
+				PathGroup group = (PathGroup) this.addins[ i ];
+				configuration.SetProperty( i.ToString(), group.Name );
+				IConfiguration files = configurationManager[ "AssemblyList:" + group.Name ];
+				files.Clear();
+				for ( int j = 0; j < group.Locations.Count; j++ )
+				{
+					files.SetProperty( j.ToString(), group.Locations[ j ] );
+				}
+			}
+			if ( this.selected != null )
+			{
+				configuration.SetProperty( "Selected", this.selected.Name );
+			}
+		}
+
+		/// <summary>
+		/// The built-in list offered when the active group is empty: the main assemblies of the
+		/// running framework, in a group named after its version.
+		/// </summary>
+		public static PathGroupCollection CreateDefault()
+		{
+			PathGroupCollection groups = new PathGroupCollection();
+			string directory = RuntimeEnvironment.GetRuntimeDirectory();
+			PathGroup group = groups.Add( RuntimeEnvironment.GetSystemVersion() );
+			foreach ( string name in new string[] { "mscorlib.dll", "System.dll", "System.Data.dll", "System.Drawing.dll", "System.Web.dll", "System.Windows.Forms.dll", "System.Xml.dll" } )
+			{
+				if ( File.Exists( Path.Combine( directory, name ) ) )
+				{
+					group.Locations.Add( Path.Combine( directory, name ) );
+				}
+			}
+			groups.Select( group );
+			return groups;
+		}
 
 		public IEnumerator GetEnumerator()
 		{

@@ -7,6 +7,7 @@ namespace Dialogs
     using System.Drawing;
     using System.Windows.Forms;
     using SmartAssembly.SmartExceptionsCore;
+    using Ui;
 
     [TypeId(427)]
     internal sealed partial class BrowserPanel : Control

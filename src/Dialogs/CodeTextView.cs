@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Configuration2;
 using Reflector;
 using Reflector.CodeModel;
+using Ui;
 using StringTable = Resources2.StringTable;
 
 namespace Dialogs

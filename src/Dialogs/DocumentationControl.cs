@@ -12,6 +12,7 @@ using Configuration2;
 using Editing;
 using Reflector;
 using Resources2;
+using Ui;
 
 namespace Dialogs
 {

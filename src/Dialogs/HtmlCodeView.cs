@@ -7,6 +7,7 @@ using Editing;
 using Configuration2;
 using Reflector;
 using Reflector.CodeModel;
+using Ui;
 using StringTable = Resources2.StringTable;
 
 namespace Dialogs

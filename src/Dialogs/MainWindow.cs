@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 using Reflector;
 using Configuration2;
+using Ui;
 
 namespace Dialogs
 {
@@ -426,6 +427,114 @@ namespace Dialogs
 
 			// Pane layout runs on every resize, including while minimized.
 			this.LayoutPaneControls();
+		}
+
+		/// <summary>
+		/// Restores the bounds and state saved in the section when the window last closed.
+		/// </summary>
+		public void LoadConfiguration(IConfiguration configuration)
+		{
+			string[] bounds = null;
+
+			this.m_config = configuration;
+			bounds = this.m_config.GetProperty("Bounds", string.Empty).Split(',');
+			if (bounds.Length == 4)
+			{
+				this.StartPosition = FormStartPosition.Manual;
+				this.Bounds = new Rectangle(int.Parse(bounds[0]), int.Parse(bounds[1]), int.Parse(bounds[2]), int.Parse(bounds[3]));
+			}
+			if (this.m_config.GetProperty("WindowState") == "Maximized")
+			{
+				this.WindowState = FormWindowState.Maximized;
+			}
+		}
+
+		public void SetProgressChangedHandler(ProgressChangedHandler handler)
+		{
+			this.m_messageReceived += handler;
+		}
+
+		/// <summary>
+		/// The bounds kept are those of the normal state, without the side panel, so a maximized
+		/// or expanded window comes back at its plain size.
+		/// </summary>
+		protected override void OnClosed(EventArgs e)
+		{
+			Rectangle bounds;
+
+			if (this.m_config != null)
+			{
+				bounds = (this.WindowState == FormWindowState.Normal) ? this.Bounds : this.RestoreBounds;
+				if (this.m_rightPanel.Visible && this.WindowState == FormWindowState.Normal)
+				{
+					bounds.Width -= this.m_rightPanel.Width + this.m_splitter.Width;
+				}
+				this.m_config.SetProperty("Bounds", string.Format("{0},{1},{2},{3}", bounds.X, bounds.Y, bounds.Width, bounds.Height));
+				this.m_config.SetProperty("WindowState", (this.WindowState == FormWindowState.Maximized) ? "Maximized" : null);
+			}
+			base.OnClosed(e);
+		}
+
+		private WindowPanel FindPanel(string identifier)
+		{
+			IWindow window = this.m_windows[identifier];
+			foreach (Control control in this.m_rightPanel.Controls)
+			{
+				WindowPanel panel = control as WindowPanel;
+				if (panel != null && panel.GetWindow() == window)
+				{
+					return panel;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A shown pane joins the right panel in its own caption frame; the panel opens with the
+		/// first pane.
+		/// </summary>
+		private void ShowPane(string identifier)
+		{
+			WindowPanel panel = new WindowPanel();
+			panel.SetWindow(this.m_windows[identifier]);
+			panel.Closing += new CancelEventHandler(this.controlPanel_Closing);
+			this.m_rightPanel.Controls.Add(panel);
+			this.ShowRightPanel();
+			this.LayoutPaneControls();
+		}
+
+		/// <summary>
+		/// The right panel closes with its last pane.
+		/// </summary>
+		private void HidePane(string identifier)
+		{
+			WindowPanel panel = this.FindPanel(identifier);
+			if (panel != null)
+			{
+				this.m_rightPanel.Controls.Remove(panel);
+			}
+			if (this.m_rightPanel.Controls.Count == 0)
+			{
+				this.HideSubPanel();
+			}
+			else
+			{
+				this.LayoutPaneControls();
+			}
+		}
+
+		private void FocusPane(string identifier)
+		{
+			WindowPanel panel = this.FindPanel(identifier);
+			if (panel != null)
+			{
+				panel.Focus();
+			}
+		}
+
+		private void ComputeSimpleStatusBarDock()
+		{
+			this.m_simpleStatusBar.Dock = DockStyle.Bottom;
 		}
 
 		protected void RaiseMessageReceived(TextEventArgs e)

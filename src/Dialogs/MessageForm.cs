@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Resources;
+using Resources2;
 using Configuration2;
 
 namespace Dialogs

@@ -19,5 +19,23 @@ namespace Dialogs
 			text = actionLink;
 			handled = false;
 		}
+
+		public string Text
+		{
+			get
+			{
+				return text;
+			}
+		}
+
+		public bool IsHandled()
+		{
+			return handled;
+		}
+
+		public void SetHandled(bool value)
+		{
+			handled = value;
+		}
 	}
 }

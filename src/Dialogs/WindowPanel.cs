@@ -58,6 +58,42 @@ namespace Dialogs
 			this.ArrangeContent();
 		}
 
+		public IWindow GetWindow()
+		{
+			return this.window;
+		}
+
+		/// <summary>
+		/// Raised by Close, when the caption bar's close button is clicked.
+		/// </summary>
+		public event CancelEventHandler Closing
+		{
+			add
+			{
+				this.closing += value;
+			}
+			remove
+			{
+				this.closing -= value;
+			}
+		}
+
+		/// <summary>
+		/// Docking goes by z-order, so the content that fills the rest is added first and the
+		/// caption bar, on top, last.
+		/// </summary>
+		private void ArrangeContent()
+		{
+			this.Controls.Clear();
+			if (this.content != null)
+			{
+				this.content.Dock = DockStyle.Fill;
+				this.Controls.Add(this.content);
+			}
+			this.Controls.Add(this.border);
+			this.Controls.Add(this.title);
+		}
+
 		/// <summary>
 		/// Closes this control.
 		/// </summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Resources;
+using Resources2;
 using Dialogs;
 using Configuration2;
 
