@@ -151,6 +151,42 @@ namespace Core
 
         private readonly object syncRoot = new object();
 
+        /// <summary>
+        /// Records the kind for the three values; a later call for the same values replaces it.
+        /// </summary>
+        public override void Apply(int first, int second, int third, ProviderKind kind)
+        {
+            CacheProvider.CacheState state;
+            lock (this.syncRoot)
+            {
+                CacheProvider.CacheKey key = new CacheProvider.CacheKey(first, second);
+                state = (CacheProvider.CacheState)this.entries[key];
+                if (state == null)
+                {
+                    state = new CacheProvider.CacheState();
+                    this.entries[key] = state;
+                }
+            }
+            state.Set(third, kind);
+        }
+
+        /// <summary>
+        /// The kind recorded for the three values, or Unknown when none was.
+        /// </summary>
+        public override ProviderKind Evaluate(int first, int second, int third)
+        {
+            CacheProvider.CacheState state;
+            lock (this.syncRoot)
+            {
+                state = (CacheProvider.CacheState)this.entries[new CacheProvider.CacheKey(first, second)];
+            }
+            if (state == null)
+            {
+                return ProviderKind.Unknown;
+            }
+            return state.Get(third);
+        }
+
         private sealed class CacheState
         {
             public CacheState()
@@ -162,6 +198,27 @@ namespace Core
             private Hashtable lookup = new Hashtable();
 
             private readonly object syncRoot = new object();
+
+            internal void Set(int third, ProviderKind kind)
+            {
+                lock (this.syncRoot)
+                {
+                    if (!this.lookup.ContainsKey(third))
+                    {
+                        this.items.Add(third);
+                    }
+                    this.lookup[third] = kind;
+                }
+            }
+
+            internal ProviderKind Get(int third)
+            {
+                lock (this.syncRoot)
+                {
+                    object kind = this.lookup[third];
+                    return (kind != null) ? (ProviderKind)kind : ProviderKind.Unknown;
+                }
+            }
         }
 
         /// <summary>
@@ -217,6 +274,23 @@ namespace Core
         }
     }
 
+    /// <summary>
+    /// The one value provider of the process.
+    /// </summary>
+    internal sealed class ProviderHolder
+    {
+        private ProviderHolder()
+        {
+        }
+
+        private static readonly IValueProvider provider = new CacheProvider();
+
+        internal static IValueProvider GetProvider()
+        {
+            return ProviderHolder.provider;
+        }
+    }
+
     internal sealed partial class ResourceStrings
     {
         internal ResourceStrings()
@@ -262,6 +336,21 @@ namespace Core
         internal static string GetCaptionText()
         {
             return ResourceStrings.GetResourceManager().GetString(Resources2.StringTable.GetString(74797), ResourceStrings.resourceCulture);
+        }
+
+        /// <summary>
+        /// Created on first use, once, under the lock.
+        /// </summary>
+        internal static ResourceManager GetResourceManager()
+        {
+            lock (ResourceStrings.syncRoot)
+            {
+                if (ResourceStrings.resourceManager == null)
+                {
+                    ResourceStrings.resourceManager = new ResourceManager(typeof(ResourceStrings).FullName, typeof(ResourceStrings).Assembly);
+                }
+                return ResourceStrings.resourceManager;
+            }
         }
 
         static ResourceStrings()
@@ -312,6 +401,29 @@ namespace Core
             SupportsTransactions = 524288u,
             SupportsHardLinks = 1048576u,
             SupportsExtendedAttributes = 2097152u
+        }
+
+        /// <summary>
+        /// The serial number of the first fixed drive, as eight hexadecimal digits, starting with
+        /// the system drive; empty when none can be read.
+        /// </summary>
+        internal static string GetVolumeSerialNumber()
+        {
+            uint serialNumber;
+            uint maximumComponentLength;
+            DriveHelpers.FileSystemFlags2 flags;
+            string systemRoot = Path.GetPathRoot(Environment.SystemDirectory);
+            ArrayList roots = new ArrayList();
+            roots.Add(systemRoot);
+            roots.AddRange(Directory.GetLogicalDrives());
+            foreach (string root in roots)
+            {
+                if (DriveHelpers.DriveNativeMethods.GetDriveType(root) == DriveHelpers.DriveType.Fixed && DriveHelpers.DriveNativeMethods.GetVolumeInformation(root, null, 0, out serialNumber, out maximumComponentLength, out flags, null, 0))
+                {
+                    return serialNumber.ToString("X8", CultureInfo.InvariantCulture);
+                }
+            }
+            return string.Empty;
         }
 
         private sealed class DriveNativeMethods
@@ -369,12 +481,12 @@ namespace Core
         /// Only Unknown and Primary are mapped. Any other kind, including Secondary, throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        internal static LicenseInfo.ActivationState ConvertKind(ProviderKind kind)
+        internal static ActivationState ConvertKind(ProviderKind kind)
         {
             switch (kind)
             {
-                case ProviderKind.Unknown: return LicenseInfo.ActivationState.Inactive;
-                case ProviderKind.Primary: return LicenseInfo.ActivationState.Active;
+                case ProviderKind.Unknown: return ActivationState.Inactive;
+                case ProviderKind.Primary: return ActivationState.Active;
                 default: throw new ArgumentOutOfRangeException(Resources2.StringTable.GetString(74631), kind, string.Format(Resources2.StringTable.GetString(76135), kind));
             }
         }
@@ -815,6 +927,41 @@ namespace Core
             string text;
             text = string.Format(Resources2.StringTable.GetString(76952), MachineIdentity.ComputeHash(macAddress), MachineIdentity.ComputeHash(volumeSerial), MachineIdentity.ComputeHash(machineName));
             return string.Format(Resources2.StringTable.GetString(76981), text, MachineIdentity.ComputeHash(text));
+        }
+
+        /// <summary>
+        /// The SHA-1 hash of the text's UTF-8 bytes, as upper-case hexadecimal digits.
+        /// </summary>
+        internal static string ComputeHash(string text)
+        {
+            byte[] hash;
+            StringBuilder builder;
+            using (SHA1 algorithm = SHA1.Create())
+            {
+                hash = algorithm.ComputeHash(Encoding.UTF8.GetBytes(text));
+            }
+            builder = new StringBuilder(hash.Length * 2);
+            foreach (byte value in hash)
+            {
+                builder.Append(value.ToString("X2", CultureInfo.InvariantCulture));
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Whether the parts of the machine signature can be read on this machine.
+        /// </summary>
+        private static bool DetectInitialized()
+        {
+            try
+            {
+                MachineIdentity.GetSignature();
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         internal static string GetSignature()
