@@ -43,7 +43,7 @@ namespace Dialogs {
 
 			// CreateSubKey opens the key or creates it, so a first run with no key still works
 			// instead of failing on a missing key.
-			RegistryKey key=Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.ato());
+			RegistryKey key=Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.GetUserKeyPath());
 			object value=key.GetValue("1.9.1");
 			// Any stored value under this name, whatever its type, hides the bar; only a missing
 			// value shows it.
@@ -56,7 +56,7 @@ namespace Dialogs {
 		/// </summary>
 		public void Close()
 		{
-			RegistryKey key=Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.ato());
+			RegistryKey key=Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.GetUserKeyPath());
 			key.SetValue("1.9.1",1);
 			this.Visible=false;
 		}

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text;
 
 namespace Fusion
 {
@@ -33,6 +35,21 @@ namespace Fusion
 				text = Resources2.StringTable.adu(7305);
 			}
 			return text;
+		}
+
+		/// <summary>
+		/// The bytes of the stream as hexadecimal digits, two for each byte, as add-in manifests
+		/// hold their icon.
+		/// </summary>
+		public static string ReadStream(Stream stream)
+		{
+			StringBuilder builder = new StringBuilder();
+			int value;
+			while ((value = stream.ReadByte()) != -1)
+			{
+				builder.Append(value.ToString("X2", CultureInfo.InvariantCulture));
+			}
+			return builder.ToString();
 		}
 	}
 }

@@ -81,7 +81,7 @@ namespace Fusion
 					{
 						// CreateSubKey opens the key, creating it if absent, so a first run still
 						// reaches the fallback path.
-						RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryPaths.ato());
+						RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryPaths.GetUserKeyPath());
 						try
 						{
 							text = (registryKey.GetValue(valueName) as string);

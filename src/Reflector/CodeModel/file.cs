@@ -260,7 +260,8 @@ namespace Fusion
 	internal enum InstallScope
 	{
 	    Machine,
-	    User
+	    User,
+	    Default
 	}
 
 	internal struct InstallReference
