@@ -23,7 +23,7 @@ namespace CSharpOutput
 						// attribute are copied into the item cache before the body is written, so
 						// the writer sees them while writing statements.
 						OutVariableCollector collector = new OutVariableCollector();
-						collector.__n8fce251b8211abff84051270(body);
+						collector.VisitBlockStatement(body);
 						collector.CopyOutVariables(this.itemCache);
 					}
 					this.formatter.WriteLine();
@@ -188,11 +188,11 @@ namespace CSharpOutput
 											continue;
 										}
 									}
-									this.__ndc3a2d29a62e5f0fead8d256(argument);
+									this.VisitExpression(argument);
 								}
 								// Returning here skips the base visit, so the call is walked only
 								// once.
-								this.__ndc3a2d29a62e5f0fead8d256(value.Method);
+								this.VisitExpression(value.Method);
 								return;
 							}
 						}

@@ -13,9 +13,92 @@ namespace CodeModelCopying
 		/// Only the attributes are visited, and they are updated in place. The same field object is
 		/// returned, so a subclass that wants a copy must override this.
 		/// </summary>
+		/// <summary>
+		/// The assembly's attributes and modules are rewritten in place, and the same assembly is
+		/// returned.
+		/// </summary>
+		public virtual IAssembly TransformAssembly(IAssembly assembly)
+		{
+			TransformCustomAttributes(assembly.Attributes);
+			TransformModules(assembly.Modules);
+			return assembly;
+		}
+
+		public virtual IModule TransformModule(IModule module)
+		{
+			TransformCustomAttributes(module.Attributes);
+			TransformTypeDeclarations(module.Types);
+			return module;
+		}
+
+		/// <summary>
+		/// Nested types come first, then fields, methods, properties and events, each rewritten in
+		/// place in its own collection.
+		/// </summary>
+		public virtual ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration typeDeclaration)
+		{
+			TransformCustomAttributes(typeDeclaration.Attributes);
+			TransformTypeDeclarations(typeDeclaration.NestedTypes);
+			TransformFieldDeclarations(typeDeclaration.Fields);
+			TransformMethodDeclarations(typeDeclaration.Methods);
+			TransformPropertyDeclarations(typeDeclaration.Properties);
+			TransformEventDeclarations(typeDeclaration.Events);
+			return typeDeclaration;
+		}
+
+		/// <summary>
+		/// A body is either a statement block (a translated method) or an IL method body; each goes
+		/// to its own transform. A constructor's initializer call is transformed before the body.
+		/// </summary>
+		public virtual IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration methodDeclaration)
+		{
+			TransformCustomAttributes(methodDeclaration.Attributes);
+			TransformParameterDeclarations(methodDeclaration.Parameters);
+			methodDeclaration.ReturnType = TransformMethodReturnType(methodDeclaration.ReturnType);
+			IConstructorDeclaration constructorDeclaration = methodDeclaration as IConstructorDeclaration;
+			if (constructorDeclaration != null && constructorDeclaration.Initializer != null)
+			{
+				constructorDeclaration.Initializer = (IMethodInvokeExpression)TransformExpression(constructorDeclaration.Initializer);
+			}
+			if (methodDeclaration.Body is IBlockStatement)
+			{
+				methodDeclaration.Body = TransformStatement((IBlockStatement)methodDeclaration.Body);
+			}
+			else if (methodDeclaration.Body is IMethodBody)
+			{
+				methodDeclaration.Body = TransformMethodBody((IMethodBody)methodDeclaration.Body);
+			}
+			return methodDeclaration;
+		}
+
+		public virtual IMethodReference TransformMethodReference(IMethodReference methodReference)
+		{
+			return methodReference;
+		}
+
+		public virtual IAssemblyReference TransformAssemblyReference(IAssemblyReference assemblyReference)
+		{
+			return assemblyReference;
+		}
+
+		public virtual IModuleReference TransformModuleReference(IModuleReference moduleReference)
+		{
+			return moduleReference;
+		}
+
+		public virtual IVariableDeclaration TransformVariableDeclaration(IVariableDeclaration variableDeclaration)
+		{
+			return variableDeclaration;
+		}
+
+		public virtual IVariableReference TransformVariableReference(IVariableReference variableReference)
+		{
+			return variableReference;
+		}
+
 		public virtual IFieldDeclaration TransformFieldDeclaration(IFieldDeclaration fieldDeclaration)
 		{
-			TransformCustomAttributes(((ICustomAttributeProvider)fieldDeclaration).Attributes);
+			TransformCustomAttributes(((Reflector.CodeModel.ICustomAttributeProvider)fieldDeclaration).Attributes);
 			return fieldDeclaration;
 		}
 
@@ -26,7 +109,7 @@ namespace CodeModelCopying
 
 		public virtual IPropertyDeclaration TransformPropertyDeclaration(IPropertyDeclaration propertyDeclaration)
 		{
-			TransformCustomAttributes(((ICustomAttributeProvider)propertyDeclaration).Attributes);
+			TransformCustomAttributes(((Reflector.CodeModel.ICustomAttributeProvider)propertyDeclaration).Attributes);
 			return propertyDeclaration;
 		}
 
@@ -37,7 +120,7 @@ namespace CodeModelCopying
 
 		public virtual IEventDeclaration TransformEventDeclaration(IEventDeclaration eventDeclaration)
 		{
-			TransformCustomAttributes(((ICustomAttributeProvider)eventDeclaration).Attributes);
+			TransformCustomAttributes(((Reflector.CodeModel.ICustomAttributeProvider)eventDeclaration).Attributes);
 			return eventDeclaration;
 		}
 
@@ -65,7 +148,7 @@ namespace CodeModelCopying
 		/// </summary>
 		public virtual IMethodBody TransformMethodBody(IMethodBody methodBody)
 		{
-			chh(methodBody.LocalVariables);
+			chc(methodBody.LocalVariables);
 			chi(methodBody.Instructions);
 			chj(methodBody.ExceptionHandlers);
 			return methodBody;
@@ -96,7 +179,7 @@ namespace CodeModelCopying
 				return TransformFileResource((object)resource as IFileResource);
 			}
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string format = b.StringTable.adu(43666);
+			string format = Resources2.StringTable.adu(43666);
 			object[] args = new object[1];
 			args[0] = ((MemberInfo)((object)resource).GetType()).Name;
 			throw new NotSupportedException(string.Format(invariantCulture, format, args));
@@ -142,53 +225,107 @@ namespace CodeModelCopying
 			iTypeReference = type as ITypeReference;
 			if (iTypeReference != null)
 			{
-				return __n70f5565e967f8d3f021c3f7a(iTypeReference);
+				return TransformTypeReference(iTypeReference);
 			}
 			iArrayType = type as IArrayType;
 			if (iArrayType != null)
 			{
-				return __n49bb50716bc1127d4b0c6633(iArrayType);
+				return TransformArrayType(iArrayType);
 			}
 			iPointerType = type as IPointerType;
 			if (iPointerType != null)
 			{
-				return __n7779d048ffe8696172f4a6bb(iPointerType);
+				return TransformPointerType(iPointerType);
 			}
 			iReferenceType = type as IReferenceType;
 			if (iReferenceType != null)
 			{
-				return __ncd3e99fc1b3b63c8e5ff5852(iReferenceType);
+				return TransformReferenceType(iReferenceType);
 			}
 			iOptionalModifier = type as IOptionalModifier;
 			if (iOptionalModifier != null)
 			{
-				return __n08c36e6126693925b616885f(iOptionalModifier);
+				return TransformOptionalModifier(iOptionalModifier);
 			}
 			iRequiredModifier = type as IRequiredModifier;
 			if (iRequiredModifier != null)
 			{
-				return __nf4292b0ff934be441e90fe52(iRequiredModifier);
+				return TransformRequiredModifier(iRequiredModifier);
 			}
 			iFunctionPointer = type as IFunctionPointer;
 			if (iFunctionPointer != null)
 			{
-				return __nccc0a97d92e91b6b4f310ad9(iFunctionPointer);
+				return TransformFunctionPointer(iFunctionPointer);
 			}
 			iGenericParameter = type as IGenericParameter;
 			if (iGenericParameter != null)
 			{
-				return __n8ad8c2154eddeaf2e4606c8c(iGenericParameter);
+				return TransformGenericParameter(iGenericParameter);
 			}
 			iGenericArgument = type as IGenericArgument;
 			if (iGenericArgument != null)
 			{
-				return __n1501c8ec883466da4657fef0(iGenericArgument);
+				return TransformGenericArgument(iGenericArgument);
 			}
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string format = b.StringTable.adu(32157);
+			string format = Resources2.StringTable.adu(32157);
 			object[] args = new object[1];
 			args[0] = ((MemberInfo)((object)type).GetType()).Name;
 			throw new NotSupportedException(string.Format(invariantCulture, format, args));
+		}
+
+		/// <summary>
+		/// Types are references into the metadata and are shared between models, so the base
+		/// returns each kind unchanged; a subclass overrides the kind it replaces.
+		/// </summary>
+		public virtual ITypeReference TransformTypeReference(ITypeReference typeReference)
+		{
+			return typeReference;
+		}
+
+		public virtual IType TransformArrayType(IArrayType arrayType)
+		{
+			return arrayType;
+		}
+
+		public virtual IType TransformPointerType(IPointerType pointerType)
+		{
+			return pointerType;
+		}
+
+		public virtual IType TransformReferenceType(IReferenceType referenceType)
+		{
+			return referenceType;
+		}
+
+		public virtual IType TransformOptionalModifier(IOptionalModifier optionalModifier)
+		{
+			return optionalModifier;
+		}
+
+		public virtual IType TransformRequiredModifier(IRequiredModifier requiredModifier)
+		{
+			return requiredModifier;
+		}
+
+		public virtual IType TransformFunctionPointer(IFunctionPointer functionPointer)
+		{
+			return functionPointer;
+		}
+
+		public virtual IType TransformGenericParameter(IGenericParameter genericParameter)
+		{
+			return genericParameter;
+		}
+
+		public virtual IType TransformGenericArgument(IGenericArgument genericArgument)
+		{
+			return genericArgument;
+		}
+
+		public virtual IArrayDimension TransformArrayDimension(IArrayDimension arrayDimension)
+		{
+			return arrayDimension;
 		}
 
 		public virtual ICustomAttribute TransformCustomAttribute(ICustomAttribute customAttribute)
@@ -228,11 +365,11 @@ namespace CodeModelCopying
 			}
 			if ((object)statement is ILabeledStatement)
 			{
-				return __n276ae9cc807c71e62d1e53ca((object)statement as ILabeledStatement);
+				return TransformLabeledStatement((object)statement as ILabeledStatement);
 			}
 			if ((object)statement is IGotoStatement)
 			{
-				return __n60ecce6475cb5770c8291d3a((object)statement as IGotoStatement);
+				return TransformGotoStatement((object)statement as IGotoStatement);
 			}
 			if ((object)statement is IForStatement)
 			{
@@ -248,7 +385,7 @@ namespace CodeModelCopying
 			}
 			if ((object)statement is IDoStatement)
 			{
-				return __nb6cd680fa4be24db3c4f88f0((object)statement as IDoStatement);
+				return TransformDoStatement((object)statement as IDoStatement);
 			}
 			if ((object)statement is ITryCatchFinallyStatement)
 			{
@@ -256,27 +393,27 @@ namespace CodeModelCopying
 			}
 			if ((object)statement is IThrowExceptionStatement)
 			{
-				return __n2c08da9ae0816cc4fb2e9954((object)statement as IThrowExceptionStatement);
+				return TransformThrowExceptionStatement((object)statement as IThrowExceptionStatement);
 			}
 			if ((object)statement is IAttachEventStatement)
 			{
-				return __n8d0a706d303f028a8202f535((object)statement as IAttachEventStatement);
+				return TransformAttachEventStatement((object)statement as IAttachEventStatement);
 			}
 			if ((object)statement is IRemoveEventStatement)
 			{
-				return __n93781415ddbc4e954a43c83a((object)statement as IRemoveEventStatement);
+				return TransformRemoveEventStatement((object)statement as IRemoveEventStatement);
 			}
 			if ((object)statement is ISwitchStatement)
 			{
-				return __nb23d39f19fa5885dcce0deeb((object)statement as ISwitchStatement);
+				return TransformSwitchStatement((object)statement as ISwitchStatement);
 			}
 			if ((object)statement is IBreakStatement)
 			{
-				return __n0ec6b81855838649e6c86452((object)statement as IBreakStatement);
+				return TransformBreakStatement((object)statement as IBreakStatement);
 			}
 			if ((object)statement is IContinueStatement)
 			{
-				return __n073fe5d46e8bbc2d1353282c((object)statement as IContinueStatement);
+				return TransformContinueStatement((object)statement as IContinueStatement);
 			}
 			if ((object)statement is ICommentStatement)
 			{
@@ -296,18 +433,18 @@ namespace CodeModelCopying
 			}
 			if ((object)statement is IMemoryCopyStatement)
 			{
-				return __nbba30c22fdc8d1025c41ce34((object)statement as IMemoryCopyStatement);
+				return TransformMemoryCopyStatement((object)statement as IMemoryCopyStatement);
 			}
 			if ((object)statement is IMemoryInitializeStatement)
 			{
-				return __n9378aaac7a89a7d8a7855c3c((object)statement as IMemoryInitializeStatement);
+				return TransformMemoryInitializeStatement((object)statement as IMemoryInitializeStatement);
 			}
 			if ((object)statement is IDebugBreakStatement)
 			{
-				return __n89d874477371dc5c7977a022((object)statement as IDebugBreakStatement);
+				return TransformDebugBreakStatement((object)statement as IDebugBreakStatement);
 			}
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string format = b.StringTable.adu(31507);
+			string format = Resources2.StringTable.adu(31507);
 			object[] args = new object[1];
 			// Only the runtime class name goes into the message, so the exception text stays the
 			// same whatever the node's contents.
@@ -328,13 +465,13 @@ namespace CodeModelCopying
 
 		public virtual IStatement TransformMethodReturnStatement(IMethodReturnStatement returnStatement)
 		{
-			returnStatement.Expression = __n9f4d6a857d4d2cf7e6488582(returnStatement.Expression);
+			returnStatement.Expression = TransformExpression(returnStatement.Expression);
 			return returnStatement;
 		}
 
 		public virtual IStatement TransformConditionStatement(IConditionStatement conditionStatement)
 		{
-			conditionStatement.Condition = __n9f4d6a857d4d2cf7e6488582(conditionStatement.Condition);
+			conditionStatement.Condition = TransformExpression(conditionStatement.Condition);
 			// Then and Else go through the general statement dispatcher and are cast back to
 			// IBlockStatement. An override that returns a statement which is not a block makes
 			// this cast throw InvalidCastException. A null Else passes through as null.
@@ -356,10 +493,334 @@ namespace CodeModelCopying
 			return tryStatement;
 		}
 
+		public virtual IStatement TransformLabeledStatement(ILabeledStatement labeledStatement)
+		{
+			labeledStatement.Statement = TransformStatement(labeledStatement.Statement);
+			return labeledStatement;
+		}
+
+		public virtual IStatement TransformGotoStatement(IGotoStatement gotoStatement)
+		{
+			return gotoStatement;
+		}
+
+		public virtual IStatement TransformDoStatement(IDoStatement doStatement)
+		{
+			doStatement.Body = (IBlockStatement)TransformStatement(doStatement.Body);
+			doStatement.Condition = TransformExpression(doStatement.Condition);
+			return doStatement;
+		}
+
+		public virtual IStatement TransformThrowExceptionStatement(IThrowExceptionStatement throwExceptionStatement)
+		{
+			throwExceptionStatement.Expression = TransformExpression(throwExceptionStatement.Expression);
+			return throwExceptionStatement;
+		}
+
+		public virtual IStatement TransformAttachEventStatement(IAttachEventStatement attachEventStatement)
+		{
+			attachEventStatement.Event = (IEventReferenceExpression)TransformExpression(attachEventStatement.Event);
+			attachEventStatement.Listener = TransformExpression(attachEventStatement.Listener);
+			return attachEventStatement;
+		}
+
+		public virtual IStatement TransformRemoveEventStatement(IRemoveEventStatement removeEventStatement)
+		{
+			removeEventStatement.Event = (IEventReferenceExpression)TransformExpression(removeEventStatement.Event);
+			removeEventStatement.Listener = TransformExpression(removeEventStatement.Listener);
+			return removeEventStatement;
+		}
+
+		/// <summary>
+		/// The cases are rewritten in place, in order, after the switch expression.
+		/// </summary>
+		public virtual IStatement TransformSwitchStatement(ISwitchStatement switchStatement)
+		{
+			switchStatement.Expression = TransformExpression(switchStatement.Expression);
+			int index = 0;
+			while (index < ((ICollection)switchStatement.Cases).Count)
+			{
+				switchStatement.Cases[index] = TransformSwitchCase(switchStatement.Cases[index]);
+				index++;
+			}
+			return switchStatement;
+		}
+
+		/// <summary>
+		/// A condition case has its condition transformed; every case has its body transformed.
+		/// </summary>
+		public virtual ISwitchCase TransformSwitchCase(ISwitchCase switchCase)
+		{
+			IConditionCase conditionCase = switchCase as IConditionCase;
+			if (conditionCase != null)
+			{
+				conditionCase.Condition = TransformExpression(conditionCase.Condition);
+			}
+			switchCase.Body = (IBlockStatement)TransformStatement(switchCase.Body);
+			return switchCase;
+		}
+
+		public virtual ICatchClause TransformCatchClause(ICatchClause catchClause)
+		{
+			catchClause.Variable = TransformVariableDeclaration(catchClause.Variable);
+			catchClause.Condition = TransformExpression(catchClause.Condition);
+			catchClause.Body = (IBlockStatement)TransformStatement(catchClause.Body);
+			return catchClause;
+		}
+
+		public virtual IStatement TransformBreakStatement(IBreakStatement breakStatement)
+		{
+			return breakStatement;
+		}
+
+		public virtual IStatement TransformContinueStatement(IContinueStatement continueStatement)
+		{
+			return continueStatement;
+		}
+
+		public virtual IStatement TransformMemoryCopyStatement(IMemoryCopyStatement memoryCopyStatement)
+		{
+			memoryCopyStatement.Destination = TransformExpression(memoryCopyStatement.Destination);
+			memoryCopyStatement.Source = TransformExpression(memoryCopyStatement.Source);
+			memoryCopyStatement.Length = TransformExpression(memoryCopyStatement.Length);
+			return memoryCopyStatement;
+		}
+
+		public virtual IStatement TransformMemoryInitializeStatement(IMemoryInitializeStatement memoryInitializeStatement)
+		{
+			memoryInitializeStatement.Offset = TransformExpression(memoryInitializeStatement.Offset);
+			memoryInitializeStatement.Value = TransformExpression(memoryInitializeStatement.Value);
+			memoryInitializeStatement.Length = TransformExpression(memoryInitializeStatement.Length);
+			return memoryInitializeStatement;
+		}
+
+		public virtual IStatement TransformDebugBreakStatement(IDebugBreakStatement debugBreakStatement)
+		{
+			return debugBreakStatement;
+		}
+
+		/// <summary>
+		/// Dispatches an expression to the handler for its kind. Null yields null, so optional
+		/// parts such as a missing target, initializer or thrown expression pass straight through.
+		/// An unlisted expression kind throws NotSupportedException with the runtime class name.
+		/// </summary>
+		public virtual IExpression TransformExpression(IExpression expression)
+		{
+			if (expression == null)
+			{
+				return null;
+			}
+			if ((object)expression is ILiteralExpression)
+			{
+				return TransformLiteralExpression((object)expression as ILiteralExpression);
+			}
+			if ((object)expression is IBinaryExpression)
+			{
+				return TransformBinaryExpression((object)expression as IBinaryExpression);
+			}
+			if ((object)expression is IUnaryExpression)
+			{
+				return TransformUnaryExpression((object)expression as IUnaryExpression);
+			}
+			if ((object)expression is IVariableReferenceExpression)
+			{
+				return TransformVariableReferenceExpression((object)expression as IVariableReferenceExpression);
+			}
+			if ((object)expression is IVariableDeclarationExpression)
+			{
+				return TransformVariableDeclarationExpression((object)expression as IVariableDeclarationExpression);
+			}
+			if ((object)expression is IArgumentReferenceExpression)
+			{
+				return TransformArgumentReferenceExpression((object)expression as IArgumentReferenceExpression);
+			}
+			if ((object)expression is IThisReferenceExpression)
+			{
+				return TransformThisReferenceExpression((object)expression as IThisReferenceExpression);
+			}
+			if ((object)expression is IBaseReferenceExpression)
+			{
+				return TransformBaseReferenceExpression((object)expression as IBaseReferenceExpression);
+			}
+			if ((object)expression is IFieldReferenceExpression)
+			{
+				return TransformFieldReferenceExpression((object)expression as IFieldReferenceExpression);
+			}
+			if ((object)expression is IPropertyReferenceExpression)
+			{
+				return TransformPropertyReferenceExpression((object)expression as IPropertyReferenceExpression);
+			}
+			if ((object)expression is IMethodReferenceExpression)
+			{
+				return TransformMethodReferenceExpression((object)expression as IMethodReferenceExpression);
+			}
+			if ((object)expression is IEventReferenceExpression)
+			{
+				return TransformEventReferenceExpression((object)expression as IEventReferenceExpression);
+			}
+			if ((object)expression is ITypeReferenceExpression)
+			{
+				return TransformTypeReferenceExpression((object)expression as ITypeReferenceExpression);
+			}
+			if ((object)expression is IMethodInvokeExpression)
+			{
+				return TransformMethodInvokeExpression((object)expression as IMethodInvokeExpression);
+			}
+			if ((object)expression is IDelegateInvokeExpression)
+			{
+				return TransformDelegateInvokeExpression((object)expression as IDelegateInvokeExpression);
+			}
+			if ((object)expression is IPropertyIndexerExpression)
+			{
+				return TransformPropertyIndexerExpression((object)expression as IPropertyIndexerExpression);
+			}
+			if ((object)expression is IArrayIndexerExpression)
+			{
+				return TransformArrayIndexerExpression((object)expression as IArrayIndexerExpression);
+			}
+			if ((object)expression is IObjectCreateExpression)
+			{
+				return TransformObjectCreateExpression((object)expression as IObjectCreateExpression);
+			}
+			if ((object)expression is IArrayCreateExpression)
+			{
+				return TransformArrayCreateExpression((object)expression as IArrayCreateExpression);
+			}
+			if ((object)expression is IDelegateCreateExpression)
+			{
+				return TransformDelegateCreateExpression((object)expression as IDelegateCreateExpression);
+			}
+			if ((object)expression is IAssignExpression)
+			{
+				return TransformAssignExpression((object)expression as IAssignExpression);
+			}
+			if ((object)expression is ICastExpression)
+			{
+				return TransformCastExpression((object)expression as ICastExpression);
+			}
+			if ((object)expression is ITryCastExpression)
+			{
+				return TransformTryCastExpression((object)expression as ITryCastExpression);
+			}
+			if ((object)expression is ICanCastExpression)
+			{
+				return TransformCanCastExpression((object)expression as ICanCastExpression);
+			}
+			if ((object)expression is IConditionExpression)
+			{
+				return TransformConditionExpression((object)expression as IConditionExpression);
+			}
+			if ((object)expression is INullCoalescingExpression)
+			{
+				return TransformNullCoalescingExpression((object)expression as INullCoalescingExpression);
+			}
+			if ((object)expression is ITypeOfExpression)
+			{
+				return TransformTypeOfExpression((object)expression as ITypeOfExpression);
+			}
+			if ((object)expression is ISizeOfExpression)
+			{
+				return TransformSizeOfExpression((object)expression as ISizeOfExpression);
+			}
+			if ((object)expression is IFieldOfExpression)
+			{
+				return TransformFieldOfExpression((object)expression as IFieldOfExpression);
+			}
+			if ((object)expression is IMethodOfExpression)
+			{
+				return TransformMethodOfExpression((object)expression as IMethodOfExpression);
+			}
+			if ((object)expression is IAddressOfExpression)
+			{
+				return TransformAddressOfExpression((object)expression as IAddressOfExpression);
+			}
+			if ((object)expression is IAddressReferenceExpression)
+			{
+				return TransformAddressReferenceExpression((object)expression as IAddressReferenceExpression);
+			}
+			if ((object)expression is IAddressOutExpression)
+			{
+				return TransformAddressOutExpression((object)expression as IAddressOutExpression);
+			}
+			if ((object)expression is IAddressDereferenceExpression)
+			{
+				return TransformAddressDereferenceExpression((object)expression as IAddressDereferenceExpression);
+			}
+			if ((object)expression is IArgumentListExpression)
+			{
+				return TransformArgumentListExpression((object)expression as IArgumentListExpression);
+			}
+			if ((object)expression is IAnonymousMethodExpression)
+			{
+				return TransformAnonymousMethodExpression((object)expression as IAnonymousMethodExpression);
+			}
+			if ((object)expression is ILambdaExpression)
+			{
+				return TransformLambdaExpression((object)expression as ILambdaExpression);
+			}
+			if ((object)expression is IQueryExpression)
+			{
+				return TransformQueryExpression((object)expression as IQueryExpression);
+			}
+			if ((object)expression is IBlockExpression)
+			{
+				return TransformBlockExpression((object)expression as IBlockExpression);
+			}
+			if ((object)expression is IMemberInitializerExpression)
+			{
+				return TransformMemberInitializerExpression((object)expression as IMemberInitializerExpression);
+			}
+			if ((object)expression is IGenericDefaultExpression)
+			{
+				return TransformGenericDefaultExpression((object)expression as IGenericDefaultExpression);
+			}
+			if ((object)expression is IStackAllocateExpression)
+			{
+				return TransformStackAllocateExpression((object)expression as IStackAllocateExpression);
+			}
+			if ((object)expression is ISnippetExpression)
+			{
+				return TransformSnippetExpression((object)expression as ISnippetExpression);
+			}
+			if ((object)expression is ITypedReferenceCreateExpression)
+			{
+				return TransformTypedReferenceCreateExpression((object)expression as ITypedReferenceCreateExpression);
+			}
+			if ((object)expression is ITypeOfTypedReferenceExpression)
+			{
+				return TransformTypeOfTypedReferenceExpression((object)expression as ITypeOfTypedReferenceExpression);
+			}
+			if ((object)expression is IValueOfTypedReferenceExpression)
+			{
+				return TransformValueOfTypedReferenceExpression((object)expression as IValueOfTypedReferenceExpression);
+			}
+			if ((object)expression is IDynamicBinaryExpression)
+			{
+				return TransformDynamicBinaryExpression((object)expression as IDynamicBinaryExpression);
+			}
+			if ((object)expression is IDynamicUnaryExpression)
+			{
+				return TransformDynamicUnaryExpression((object)expression as IDynamicUnaryExpression);
+			}
+			if ((object)expression is IDynamicMethodReferenceExpression)
+			{
+				return TransformDynamicMethodReferenceExpression((object)expression as IDynamicMethodReferenceExpression);
+			}
+			if ((object)expression is IDynamicPropertyReferenceExpression)
+			{
+				return TransformDynamicPropertyReferenceExpression((object)expression as IDynamicPropertyReferenceExpression);
+			}
+			if ((object)expression is IDynamicPropertyIndexerExpression)
+			{
+				return TransformDynamicPropertyIndexerExpression((object)expression as IDynamicPropertyIndexerExpression);
+			}
+			throw new NotSupportedException(((MemberInfo)expression.GetType()).Name);
+		}
+
 		public virtual IExpression TransformAssignExpression(IAssignExpression assignExpression)
 		{
-			assignExpression.Target = __n9f4d6a857d4d2cf7e6488582(assignExpression.Target);
-			assignExpression.Expression = __n9f4d6a857d4d2cf7e6488582(assignExpression.Expression);
+			assignExpression.Target = TransformExpression(assignExpression.Target);
+			assignExpression.Expression = TransformExpression(assignExpression.Expression);
 			return assignExpression;
 		}
 
@@ -370,7 +831,7 @@ namespace CodeModelCopying
 		/// </summary>
 		public virtual IStatement TransformExpressionStatement(IExpressionStatement expressionStatement)
 		{
-			expressionStatement.Expression = __n9f4d6a857d4d2cf7e6488582(expressionStatement.Expression);
+			expressionStatement.Expression = TransformExpression(expressionStatement.Expression);
 			// The check runs after the assignment, so it looks at the transformed expression, not
 			// the original one.
 			if (expressionStatement.Expression == null)
@@ -387,7 +848,7 @@ namespace CodeModelCopying
 		public virtual IStatement TransformForStatement(IForStatement forStatement)
 		{
 			forStatement.Initializer = TransformStatement(forStatement.Initializer);
-			forStatement.Condition = __n9f4d6a857d4d2cf7e6488582(forStatement.Condition);
+			forStatement.Condition = TransformExpression(forStatement.Condition);
 			forStatement.Increment = TransformStatement(forStatement.Increment);
 			forStatement.Body = (IBlockStatement)TransformStatement(forStatement.Body);
 			return forStatement;
@@ -395,37 +856,37 @@ namespace CodeModelCopying
 
 		public virtual IStatement TransformForEachStatement(IForEachStatement forEachStatement)
 		{
-			forEachStatement.Variable = __ndda2d2460985087f05bc081f(forEachStatement.Variable);
-			forEachStatement.Expression = __n9f4d6a857d4d2cf7e6488582(forEachStatement.Expression);
+			forEachStatement.Variable = TransformVariableDeclaration(forEachStatement.Variable);
+			forEachStatement.Expression = TransformExpression(forEachStatement.Expression);
 			forEachStatement.Body = (IBlockStatement)TransformStatement(forEachStatement.Body);
 			return forEachStatement;
 		}
 
 		public virtual IStatement TransformUsingStatement(IUsingStatement usingStatement)
 		{
-			usingStatement.Expression = __n9f4d6a857d4d2cf7e6488582(usingStatement.Expression);
+			usingStatement.Expression = TransformExpression(usingStatement.Expression);
 			usingStatement.Body = (IBlockStatement)TransformStatement(usingStatement.Body);
 			return usingStatement;
 		}
 
 		public virtual IStatement TransformFixedStatement(IFixedStatement fixedStatement)
 		{
-			fixedStatement.Variable = __ndda2d2460985087f05bc081f(fixedStatement.Variable);
-			fixedStatement.Expression = __n9f4d6a857d4d2cf7e6488582(fixedStatement.Expression);
+			fixedStatement.Variable = TransformVariableDeclaration(fixedStatement.Variable);
+			fixedStatement.Expression = TransformExpression(fixedStatement.Expression);
 			fixedStatement.Body = (IBlockStatement)TransformStatement(fixedStatement.Body);
 			return fixedStatement;
 		}
 
 		public virtual IStatement TransformLockStatement(ILockStatement lockStatement)
 		{
-			lockStatement.Expression = __n9f4d6a857d4d2cf7e6488582(lockStatement.Expression);
+			lockStatement.Expression = TransformExpression(lockStatement.Expression);
 			lockStatement.Body = (IBlockStatement)TransformStatement(lockStatement.Body);
 			return lockStatement;
 		}
 
 		public virtual IStatement TransformWhileStatement(IWhileStatement whileStatement)
 		{
-			whileStatement.Condition = __n9f4d6a857d4d2cf7e6488582(whileStatement.Condition);
+			whileStatement.Condition = TransformExpression(whileStatement.Condition);
 			whileStatement.Body = (IBlockStatement)TransformStatement(whileStatement.Body);
 			return whileStatement;
 		}
@@ -493,7 +954,7 @@ namespace CodeModelCopying
 				return TransformOrderClause((object)queryClause as IOrderClause);
 			}
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string format = b.StringTable.adu(32227);
+			string format = Resources2.StringTable.adu(32227);
 			object[] args = new object[1];
 			args[0] = ((MemberInfo)queryClause.GetType()).Name;
 			throw new NotSupportedException(string.Format(invariantCulture, format, args));
@@ -514,7 +975,7 @@ namespace CodeModelCopying
 				return TransformGroupOperation((object)queryOperation as IGroupOperation);
 			}
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string format = b.StringTable.adu(32272);
+			string format = Resources2.StringTable.adu(32272);
 			object[] args = new object[1];
 			args[0] = ((MemberInfo)queryOperation.GetType()).Name;
 			throw new NotSupportedException(string.Format(invariantCulture, format, args));
@@ -522,40 +983,40 @@ namespace CodeModelCopying
 
 		public virtual IQueryContinuation TransformQueryContinuation(IQueryContinuation continuation)
 		{
-			continuation.Variable = __ndda2d2460985087f05bc081f(continuation.Variable);
+			continuation.Variable = TransformVariableDeclaration(continuation.Variable);
 			continuation.Body = TransformQueryBody(continuation.Body);
 			return continuation;
 		}
 
 		public virtual ISelectOperation TransformSelectOperation(ISelectOperation selectOperation)
 		{
-			selectOperation.Expression = __n9f4d6a857d4d2cf7e6488582(selectOperation.Expression);
+			selectOperation.Expression = TransformExpression(selectOperation.Expression);
 			return selectOperation;
 		}
 
 		public virtual IGroupOperation TransformGroupOperation(IGroupOperation groupOperation)
 		{
-			groupOperation.Item = __n9f4d6a857d4d2cf7e6488582(groupOperation.Item);
-			groupOperation.Key = __n9f4d6a857d4d2cf7e6488582(groupOperation.Key);
+			groupOperation.Item = TransformExpression(groupOperation.Item);
+			groupOperation.Key = TransformExpression(groupOperation.Key);
 			return groupOperation;
 		}
 
 		public virtual IWhereClause TransformWhereClause(IWhereClause whereClause)
 		{
-			whereClause.Expression = __n9f4d6a857d4d2cf7e6488582(whereClause.Expression);
+			whereClause.Expression = TransformExpression(whereClause.Expression);
 			return whereClause;
 		}
 
 		public virtual ILetClause TransformLetClause(ILetClause letClause)
 		{
-			letClause.Expression = __n9f4d6a857d4d2cf7e6488582(letClause.Expression);
+			letClause.Expression = TransformExpression(letClause.Expression);
 			return letClause;
 		}
 
 		public virtual IFromClause TransformFromClause(IFromClause fromClause)
 		{
-			fromClause.Variable = __ndda2d2460985087f05bc081f(fromClause.Variable);
-			fromClause.Expression = __n9f4d6a857d4d2cf7e6488582(fromClause.Expression);
+			fromClause.Variable = TransformVariableDeclaration(fromClause.Variable);
+			fromClause.Expression = TransformExpression(fromClause.Expression);
 			return fromClause;
 		}
 
@@ -565,27 +1026,27 @@ namespace CodeModelCopying
 		/// </summary>
 		public virtual IJoinClause TransformJoinClause(IJoinClause joinClause)
 		{
-			joinClause.Variable = __ndda2d2460985087f05bc081f(joinClause.Variable);
-			joinClause.In = __n9f4d6a857d4d2cf7e6488582(joinClause.In);
-			joinClause.On = __n9f4d6a857d4d2cf7e6488582(joinClause.On);
-			joinClause.Equality = __n9f4d6a857d4d2cf7e6488582(joinClause.Equality);
+			joinClause.Variable = TransformVariableDeclaration(joinClause.Variable);
+			joinClause.In = TransformExpression(joinClause.In);
+			joinClause.On = TransformExpression(joinClause.On);
+			joinClause.Equality = TransformExpression(joinClause.Equality);
 			if (joinClause.Into != null)
 			{
-				joinClause.Into = __ndda2d2460985087f05bc081f(joinClause.Into);
+				joinClause.Into = TransformVariableDeclaration(joinClause.Into);
 			}
 			return joinClause;
 		}
 
 		public virtual IOrderClause TransformOrderClause(IOrderClause orderClause)
 		{
-			orderClause.Expression = __n9f4d6a857d4d2cf7e6488582(orderClause.Expression);
+			orderClause.Expression = TransformExpression(orderClause.Expression);
 			return orderClause;
 		}
 
 		public virtual IExpression TransformLambdaExpression(ILambdaExpression lambdaExpression)
 		{
 			chc(lambdaExpression.Parameters);
-			lambdaExpression.Body = __n9f4d6a857d4d2cf7e6488582(lambdaExpression.Body);
+			lambdaExpression.Body = TransformExpression(lambdaExpression.Body);
 			return lambdaExpression;
 		}
 
@@ -596,7 +1057,7 @@ namespace CodeModelCopying
 
 		public virtual IExpression TransformFieldReferenceExpression(IFieldReferenceExpression fieldReferenceExpression)
 		{
-			fieldReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(fieldReferenceExpression.Target);
+			fieldReferenceExpression.Target = TransformExpression(fieldReferenceExpression.Target);
 			return fieldReferenceExpression;
 		}
 
@@ -612,7 +1073,7 @@ namespace CodeModelCopying
 
 		public virtual IExpression TransformVariableReferenceExpression(IVariableReferenceExpression variableReferenceExpression)
 		{
-			variableReferenceExpression.Variable = __nb489e582d2d69fd6383c5354(variableReferenceExpression.Variable);
+			variableReferenceExpression.Variable = TransformVariableReference(variableReferenceExpression.Variable);
 			return variableReferenceExpression;
 		}
 
@@ -621,53 +1082,53 @@ namespace CodeModelCopying
 			chb(propertyIndexerExpression.Indices);
 			// The result is cast back to IPropertyReferenceExpression. A transform that returns
 			// some other expression kind makes this throw InvalidCastException.
-			propertyIndexerExpression.Target = (IPropertyReferenceExpression)__n9f4d6a857d4d2cf7e6488582(propertyIndexerExpression.Target);
+			propertyIndexerExpression.Target = (IPropertyReferenceExpression)TransformExpression(propertyIndexerExpression.Target);
 			return propertyIndexerExpression;
 		}
 
 		public virtual IExpression TransformDynamicPropertyIndexerExpression(IDynamicPropertyIndexerExpression dynamicPropertyIndexerExpression)
 		{
 			chb(dynamicPropertyIndexerExpression.Indices);
-			dynamicPropertyIndexerExpression.Target = (IDynamicPropertyReferenceExpression)__n9f4d6a857d4d2cf7e6488582(dynamicPropertyIndexerExpression.Target);
+			dynamicPropertyIndexerExpression.Target = (IDynamicPropertyReferenceExpression)TransformExpression(dynamicPropertyIndexerExpression.Target);
 			return dynamicPropertyIndexerExpression;
 		}
 
 		public virtual IExpression TransformArrayIndexerExpression(IArrayIndexerExpression arrayIndexerExpression)
 		{
 			chb(arrayIndexerExpression.Indices);
-			arrayIndexerExpression.Target = __n9f4d6a857d4d2cf7e6488582(arrayIndexerExpression.Target);
+			arrayIndexerExpression.Target = TransformExpression(arrayIndexerExpression.Target);
 			return arrayIndexerExpression;
 		}
 
 		public virtual IExpression TransformMethodInvokeExpression(IMethodInvokeExpression methodInvokeExpression)
 		{
 			chb(methodInvokeExpression.Arguments);
-			methodInvokeExpression.Method = __n9f4d6a857d4d2cf7e6488582(methodInvokeExpression.Method);
+			methodInvokeExpression.Method = TransformExpression(methodInvokeExpression.Method);
 			return methodInvokeExpression;
 		}
 
 		public virtual IExpression TransformMethodReferenceExpression(IMethodReferenceExpression methodReferenceExpression)
 		{
-			methodReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(methodReferenceExpression.Target);
+			methodReferenceExpression.Target = TransformExpression(methodReferenceExpression.Target);
 			return methodReferenceExpression;
 		}
 
 		public virtual IExpression TransformDynamicMethodReferenceExpression(IDynamicMethodReferenceExpression dynamicMethodReferenceExpression)
 		{
-			dynamicMethodReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(dynamicMethodReferenceExpression.Target);
+			dynamicMethodReferenceExpression.Target = TransformExpression(dynamicMethodReferenceExpression.Target);
 			return dynamicMethodReferenceExpression;
 		}
 
 		public virtual IExpression TransformEventReferenceExpression(IEventReferenceExpression eventReferenceExpression)
 		{
-			eventReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(eventReferenceExpression.Target);
+			eventReferenceExpression.Target = TransformExpression(eventReferenceExpression.Target);
 			return eventReferenceExpression;
 		}
 
 		public virtual IExpression TransformDelegateInvokeExpression(IDelegateInvokeExpression delegateInvokeExpression)
 		{
 			chb(delegateInvokeExpression.Arguments);
-			delegateInvokeExpression.Target = __n9f4d6a857d4d2cf7e6488582(delegateInvokeExpression.Target);
+			delegateInvokeExpression.Target = TransformExpression(delegateInvokeExpression.Target);
 			return delegateInvokeExpression;
 		}
 
@@ -680,20 +1141,20 @@ namespace CodeModelCopying
 			chb(objectCreateExpression.Arguments);
 			if (objectCreateExpression.Initializer != null)
 			{
-				objectCreateExpression.Initializer = (IBlockExpression)__neda04410ac4ca8743544a2ba(objectCreateExpression.Initializer);
+				objectCreateExpression.Initializer = (IBlockExpression)TransformBlockExpression(objectCreateExpression.Initializer);
 			}
 			return objectCreateExpression;
 		}
 
 		public virtual IExpression TransformPropertyReferenceExpression(IPropertyReferenceExpression propertyReferenceExpression)
 		{
-			propertyReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(propertyReferenceExpression.Target);
+			propertyReferenceExpression.Target = TransformExpression(propertyReferenceExpression.Target);
 			return propertyReferenceExpression;
 		}
 
 		public virtual IExpression TransformDynamicPropertyReferenceExpression(IDynamicPropertyReferenceExpression dynamicPropertyReferenceExpression)
 		{
-			dynamicPropertyReferenceExpression.Target = __n9f4d6a857d4d2cf7e6488582(dynamicPropertyReferenceExpression.Target);
+			dynamicPropertyReferenceExpression.Target = TransformExpression(dynamicPropertyReferenceExpression.Target);
 			return dynamicPropertyReferenceExpression;
 		}
 
@@ -704,20 +1165,195 @@ namespace CodeModelCopying
 
 		public virtual IExpression TransformAddressOfExpression(IAddressOfExpression addressOfExpression)
 		{
-			addressOfExpression.Expression = __n9f4d6a857d4d2cf7e6488582(addressOfExpression.Expression);
+			addressOfExpression.Expression = TransformExpression(addressOfExpression.Expression);
 			return addressOfExpression;
 		}
 
 		public virtual IExpression TransformAddressReferenceExpression(IAddressReferenceExpression addressReferenceExpression)
 		{
-			addressReferenceExpression.Expression = __n9f4d6a857d4d2cf7e6488582(addressReferenceExpression.Expression);
+			addressReferenceExpression.Expression = TransformExpression(addressReferenceExpression.Expression);
 			return addressReferenceExpression;
 		}
 
 		public virtual IExpression TransformAddressOutExpression(IAddressOutExpression addressOutExpression)
 		{
-			addressOutExpression.Expression = __n9f4d6a857d4d2cf7e6488582(addressOutExpression.Expression);
+			addressOutExpression.Expression = TransformExpression(addressOutExpression.Expression);
 			return addressOutExpression;
+		}
+
+		public virtual IExpression TransformLiteralExpression(ILiteralExpression literalExpression)
+		{
+			return literalExpression;
+		}
+
+		public virtual IExpression TransformBinaryExpression(IBinaryExpression binaryExpression)
+		{
+			binaryExpression.Left = TransformExpression(binaryExpression.Left);
+			binaryExpression.Right = TransformExpression(binaryExpression.Right);
+			return binaryExpression;
+		}
+
+		public virtual IExpression TransformUnaryExpression(IUnaryExpression unaryExpression)
+		{
+			unaryExpression.Expression = TransformExpression(unaryExpression.Expression);
+			return unaryExpression;
+		}
+
+		public virtual IExpression TransformVariableDeclarationExpression(IVariableDeclarationExpression variableDeclarationExpression)
+		{
+			variableDeclarationExpression.Variable = TransformVariableDeclaration(variableDeclarationExpression.Variable);
+			return variableDeclarationExpression;
+		}
+
+		public virtual IExpression TransformBaseReferenceExpression(IBaseReferenceExpression baseReferenceExpression)
+		{
+			return baseReferenceExpression;
+		}
+
+		/// <summary>
+		/// The dimensions are rewritten in place. The initializer is optional and must still be an
+		/// IBlockExpression after it is transformed.
+		/// </summary>
+		public virtual IExpression TransformArrayCreateExpression(IArrayCreateExpression arrayCreateExpression)
+		{
+			arrayCreateExpression.Type = TransformType(arrayCreateExpression.Type);
+			chb(arrayCreateExpression.Dimensions);
+			if (arrayCreateExpression.Initializer != null)
+			{
+				arrayCreateExpression.Initializer = (IBlockExpression)TransformBlockExpression(arrayCreateExpression.Initializer);
+			}
+			return arrayCreateExpression;
+		}
+
+		public virtual IExpression TransformDelegateCreateExpression(IDelegateCreateExpression delegateCreateExpression)
+		{
+			delegateCreateExpression.Target = TransformExpression(delegateCreateExpression.Target);
+			return delegateCreateExpression;
+		}
+
+		public virtual IExpression TransformCastExpression(ICastExpression castExpression)
+		{
+			castExpression.TargetType = TransformType(castExpression.TargetType);
+			castExpression.Expression = TransformExpression(castExpression.Expression);
+			return castExpression;
+		}
+
+		public virtual IExpression TransformTryCastExpression(ITryCastExpression tryCastExpression)
+		{
+			tryCastExpression.TargetType = TransformType(tryCastExpression.TargetType);
+			tryCastExpression.Expression = TransformExpression(tryCastExpression.Expression);
+			return tryCastExpression;
+		}
+
+		public virtual IExpression TransformCanCastExpression(ICanCastExpression canCastExpression)
+		{
+			canCastExpression.TargetType = TransformType(canCastExpression.TargetType);
+			canCastExpression.Expression = TransformExpression(canCastExpression.Expression);
+			return canCastExpression;
+		}
+
+		public virtual IExpression TransformConditionExpression(IConditionExpression conditionExpression)
+		{
+			conditionExpression.Condition = TransformExpression(conditionExpression.Condition);
+			conditionExpression.Then = TransformExpression(conditionExpression.Then);
+			conditionExpression.Else = TransformExpression(conditionExpression.Else);
+			return conditionExpression;
+		}
+
+		public virtual IExpression TransformNullCoalescingExpression(INullCoalescingExpression nullCoalescingExpression)
+		{
+			nullCoalescingExpression.Condition = TransformExpression(nullCoalescingExpression.Condition);
+			nullCoalescingExpression.Expression = TransformExpression(nullCoalescingExpression.Expression);
+			return nullCoalescingExpression;
+		}
+
+		public virtual IExpression TransformTypeOfExpression(ITypeOfExpression typeOfExpression)
+		{
+			typeOfExpression.Type = TransformType(typeOfExpression.Type);
+			return typeOfExpression;
+		}
+
+		public virtual IExpression TransformSizeOfExpression(ISizeOfExpression sizeOfExpression)
+		{
+			sizeOfExpression.Type = TransformType(sizeOfExpression.Type);
+			return sizeOfExpression;
+		}
+
+		public virtual IExpression TransformFieldOfExpression(IFieldOfExpression fieldOfExpression)
+		{
+			return fieldOfExpression;
+		}
+
+		public virtual IExpression TransformMethodOfExpression(IMethodOfExpression methodOfExpression)
+		{
+			return methodOfExpression;
+		}
+
+		public virtual IExpression TransformAddressDereferenceExpression(IAddressDereferenceExpression addressDereferenceExpression)
+		{
+			addressDereferenceExpression.Expression = TransformExpression(addressDereferenceExpression.Expression);
+			return addressDereferenceExpression;
+		}
+
+		public virtual IExpression TransformBlockExpression(IBlockExpression blockExpression)
+		{
+			chb(blockExpression.Expressions);
+			return blockExpression;
+		}
+
+		public virtual IExpression TransformMemberInitializerExpression(IMemberInitializerExpression memberInitializerExpression)
+		{
+			memberInitializerExpression.Value = TransformExpression(memberInitializerExpression.Value);
+			return memberInitializerExpression;
+		}
+
+		public virtual IExpression TransformGenericDefaultExpression(IGenericDefaultExpression genericDefaultExpression)
+		{
+			return genericDefaultExpression;
+		}
+
+		public virtual IExpression TransformStackAllocateExpression(IStackAllocateExpression stackAllocateExpression)
+		{
+			stackAllocateExpression.Type = TransformType(stackAllocateExpression.Type);
+			stackAllocateExpression.Expression = TransformExpression(stackAllocateExpression.Expression);
+			return stackAllocateExpression;
+		}
+
+		public virtual IExpression TransformSnippetExpression(ISnippetExpression snippetExpression)
+		{
+			return snippetExpression;
+		}
+
+		public virtual IExpression TransformTypedReferenceCreateExpression(ITypedReferenceCreateExpression typedReferenceCreateExpression)
+		{
+			typedReferenceCreateExpression.Expression = TransformExpression(typedReferenceCreateExpression.Expression);
+			return typedReferenceCreateExpression;
+		}
+
+		public virtual IExpression TransformTypeOfTypedReferenceExpression(ITypeOfTypedReferenceExpression typeOfTypedReferenceExpression)
+		{
+			typeOfTypedReferenceExpression.Expression = TransformExpression(typeOfTypedReferenceExpression.Expression);
+			return typeOfTypedReferenceExpression;
+		}
+
+		public virtual IExpression TransformValueOfTypedReferenceExpression(IValueOfTypedReferenceExpression valueOfTypedReferenceExpression)
+		{
+			valueOfTypedReferenceExpression.TargetType = TransformType(valueOfTypedReferenceExpression.TargetType);
+			valueOfTypedReferenceExpression.Expression = TransformExpression(valueOfTypedReferenceExpression.Expression);
+			return valueOfTypedReferenceExpression;
+		}
+
+		public virtual IExpression TransformDynamicBinaryExpression(IDynamicBinaryExpression dynamicBinaryExpression)
+		{
+			dynamicBinaryExpression.Left = TransformExpression(dynamicBinaryExpression.Left);
+			dynamicBinaryExpression.Right = TransformExpression(dynamicBinaryExpression.Right);
+			return dynamicBinaryExpression;
+		}
+
+		public virtual IExpression TransformDynamicUnaryExpression(IDynamicUnaryExpression dynamicUnaryExpression)
+		{
+			dynamicUnaryExpression.Expression = TransformExpression(dynamicUnaryExpression.Expression);
+			return dynamicUnaryExpression;
 		}
 
 		/// <summary>
@@ -735,7 +1371,7 @@ namespace CodeModelCopying
 			// not expected to add to or remove from the source collection.
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n12e26d8b3ab17394bcdef8f3(collection[index]);
+				array[index] = TransformAssemblyReference(collection[index]);
 				index++;
 			}
 			IAssemblyReferenceCollection iAssemblyReferenceCollection = new AssemblyReferenceCollection();
@@ -749,7 +1385,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __nc5db09c79365b268afa37ebd(collection[index]);
+				array[index] = TransformModuleReference(collection[index]);
 				index++;
 			}
 			IModuleReferenceCollection iModuleReferenceCollection = new ModuleReferenceCollection();
@@ -777,7 +1413,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __nb63bbf4dead776baf32d10e4(collection[index]);
+				array[index] = TransformTypeDeclaration(collection[index]);
 				index++;
 			}
 			ITypeDeclarationCollection iTypeDeclarationCollection = new TypeDeclarationCollection();
@@ -805,7 +1441,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n70f5565e967f8d3f021c3f7a(collection[index]);
+				array[index] = TransformTypeReference(collection[index]);
 				index++;
 			}
 			ITypeReferenceCollection iTypeReferenceCollection = new TypeReferenceCollection();
@@ -833,7 +1469,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n4861f3493bc9258468bd63a1(collection[index]);
+				array[index] = TransformMethodDeclaration(collection[index]);
 				index++;
 			}
 			IMethodDeclarationCollection iMethodDeclarationCollection = new MethodDeclarationCollection();
@@ -903,7 +1539,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __nf6108e5d79f8c49b5a619296(collection[index]);
+				array[index] = TransformMethodReference(collection[index]);
 				index++;
 			}
 			IMethodReferenceCollection iMethodReferenceCollection = new MethodReferenceCollection();
@@ -940,7 +1576,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n9f4d6a857d4d2cf7e6488582(collection[index]);
+				array[index] = TransformExpression(collection[index]);
 				index++;
 			}
 			IExpressionCollection iExpressionCollection = new ExpressionCollection();
@@ -954,7 +1590,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __ne9d11fbe8d3e508f2a1d46bb(collection[index]);
+				array[index] = TransformCatchClause(collection[index]);
 				index++;
 			}
 			ICatchClauseCollection iCatchClauseCollection = new CatchClauseCollection();
@@ -968,7 +1604,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n305ecbb480db77ba96873d59(collection[index]);
+				array[index] = TransformSwitchCase(collection[index]);
 				index++;
 			}
 			ISwitchCaseCollection iSwitchCaseCollection = new SwitchCaseCollection();
@@ -996,7 +1632,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __n5085835c7a88b85210b617b4(collection[index]);
+				array[index] = TransformArrayDimension(collection[index]);
 				index++;
 			}
 			IArrayDimensionCollection iArrayDimensionCollection = new ArrayDimensionCollection();
@@ -1052,7 +1688,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)collection).Count)
 			{
-				array[index] = __ndda2d2460985087f05bc081f(collection[index]);
+				array[index] = TransformVariableDeclaration(collection[index]);
 				index++;
 			}
 			IVariableDeclarationCollection iVariableDeclarationCollection = new VariableDeclarationCollection();
@@ -1071,7 +1707,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)modules).Count)
 			{
-				modules[index] = __nb68b32855bf7d3475ea0d1d7(modules[index]);
+				modules[index] = TransformModule(modules[index]);
 				index++;
 			}
 		}
@@ -1081,7 +1717,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)typeDeclarations).Count)
 			{
-				typeDeclarations[index] = __nb63bbf4dead776baf32d10e4(typeDeclarations[index]);
+				typeDeclarations[index] = TransformTypeDeclaration(typeDeclarations[index]);
 				index++;
 			}
 		}
@@ -1101,7 +1737,7 @@ namespace CodeModelCopying
 			int index = 0;
 			while (index < ((ICollection)methodDeclarations).Count)
 			{
-				methodDeclarations[index] = __n4861f3493bc9258468bd63a1(methodDeclarations[index]);
+				methodDeclarations[index] = TransformMethodDeclaration(methodDeclarations[index]);
 				index++;
 			}
 		}
@@ -1147,6 +1783,80 @@ namespace CodeModelCopying
 			while (index < ((ICollection)parameterDeclarations).Count)
 			{
 				parameterDeclarations[index] = TransformParameterDeclaration(parameterDeclarations[index]);
+				index++;
+			}
+		}
+
+		/// <summary>
+		/// The in-place helpers below rewrite a node's own collection slot by slot, like
+		/// TransformFieldDeclarations above. A null result stays in its slot.
+		/// </summary>
+		private void cha(IStatementCollection statements)
+		{
+			int index = 0;
+			while (index < ((ICollection)statements).Count)
+			{
+				statements[index] = TransformStatement(statements[index]);
+				index++;
+			}
+		}
+
+		private void chb(IExpressionCollection expressions)
+		{
+			int index = 0;
+			while (index < ((ICollection)expressions).Count)
+			{
+				expressions[index] = TransformExpression(expressions[index]);
+				index++;
+			}
+		}
+
+		private void chc(IVariableDeclarationCollection variableDeclarations)
+		{
+			int index = 0;
+			while (index < ((ICollection)variableDeclarations).Count)
+			{
+				variableDeclarations[index] = TransformVariableDeclaration(variableDeclarations[index]);
+				index++;
+			}
+		}
+
+		private void chd(ICatchClauseCollection catchClauses)
+		{
+			int index = 0;
+			while (index < ((ICollection)catchClauses).Count)
+			{
+				catchClauses[index] = TransformCatchClause(catchClauses[index]);
+				index++;
+			}
+		}
+
+		private void chf(IQueryClauseCollection queryClauses)
+		{
+			int index = 0;
+			while (index < ((ICollection)queryClauses).Count)
+			{
+				queryClauses[index] = TransformQueryClause(queryClauses[index]);
+				index++;
+			}
+		}
+
+		private void chi(IInstructionCollection instructions)
+		{
+			int index = 0;
+			while (index < ((ICollection)instructions).Count)
+			{
+				instructions[index] = TransformInstruction(instructions[index]);
+				index++;
+			}
+		}
+
+		private void chj(IExceptionHandlerCollection exceptionHandlers)
+		{
+			int index = 0;
+			while (index < ((ICollection)exceptionHandlers).Count)
+			{
+				exceptionHandlers[index] = TransformExceptionHandler(exceptionHandlers[index]);
 				index++;
 			}
 		}

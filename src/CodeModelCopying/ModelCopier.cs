@@ -551,7 +551,7 @@ namespace CodeModelCopying
             // implementation the copy is built with -1.
             ret = statement as Reflector.CodeModel.Memory.ForEachStatement;
             item = new Reflector.CodeModel.Memory.ForEachStatement(ret != null ? ret.NextOffset : -1);
-            item.Variable = this.TransformVariableDeclarationExpression(statement.Variable);
+            item.Variable = this.TransformVariableDeclaration(statement.Variable);
             item.Expression = this.TransformExpression(statement.Expression);
             item.Body = (Reflector.CodeModel.IBlockStatement)this.TransformBlockStatement(statement.Body);
             item.IlOffset = statement.IlOffset;
@@ -581,7 +581,7 @@ namespace CodeModelCopying
         {
             Reflector.CodeModel.IFixedStatement item = default(Reflector.CodeModel.IFixedStatement);
             item = new Reflector.CodeModel.Memory.FixedStatement();
-            item.Variable = this.TransformVariableDeclarationExpression(statement.Variable);
+            item.Variable = this.TransformVariableDeclaration(statement.Variable);
             item.Expression = this.TransformExpression(statement.Expression);
             item.Body = (Reflector.CodeModel.IBlockStatement)this.TransformBlockStatement(statement.Body);
             item.IlOffset = statement.IlOffset;
@@ -927,7 +927,7 @@ namespace CodeModelCopying
         {
             Reflector.CodeModel.IFromClause item = default(Reflector.CodeModel.IFromClause);
             item = new Reflector.CodeModel.Memory.FromClause();
-            item.Variable = this.TransformVariableDeclarationExpression(fromClause.Variable);
+            item.Variable = this.TransformVariableDeclaration(fromClause.Variable);
             item.Expression = this.TransformExpression(fromClause.Expression);
             return item;
         }
@@ -952,7 +952,7 @@ namespace CodeModelCopying
         {
             Reflector.CodeModel.ILetClause item = default(Reflector.CodeModel.ILetClause);
             item = new Reflector.CodeModel.Memory.LetClause();
-            item.Variable = this.TransformVariableDeclarationExpression(letClause.Variable);
+            item.Variable = this.TransformVariableDeclaration(letClause.Variable);
             item.Expression = this.TransformExpression(letClause.Expression);
             return item;
         }

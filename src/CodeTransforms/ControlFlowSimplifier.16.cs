@@ -17,7 +17,7 @@ namespace CodeTransforms
         /// its value argument into the same field. Its accessors are replaced by attribute-free
         /// copies, so they print as auto-property accessors.
         /// </summary>
-        public override IPropertyDeclaration __n7f2ecbac0b3bf9efb8272d16(IPropertyDeclaration A_1)
+        public override IPropertyDeclaration TransformPropertyDeclaration(IPropertyDeclaration A_1)
         {
             IMethodDeclaration get = null;
             IMethodDeclaration set = null;
@@ -89,16 +89,16 @@ namespace CodeTransforms
                     {
                         // The accessors are copied rather than edited in place, and only the
                         // copies lose their attributes and are attached to the property.
-                        get = new ModelCopier(false, false, false, false, false).__n4861f3493bc9258468bd63a1(get);
+                        get = new ModelCopier(false, false, false, false, false).TransformMethodDeclaration(get);
                         get.Attributes.Clear();
                         A_1.GetMethod = get;
-                        set = new ModelCopier(false, false, false, false, false).__n4861f3493bc9258468bd63a1(set);
+                        set = new ModelCopier(false, false, false, false, false).TransformMethodDeclaration(set);
                         set.Attributes.Clear();
                         A_1.SetMethod = set;
                     }
                 }
                 // The base transform always runs, whether or not the property was rewritten.
-                return base.__n7f2ecbac0b3bf9efb8272d16(A_1);
+                return base.TransformPropertyDeclaration(A_1);
             } catch (Exception exception) {
                 // Every local is passed along, so the report shows how far the pattern match got
                 // before the failure.
@@ -129,7 +129,7 @@ namespace CodeTransforms
         /// arguments than parameters are allowed, because hus only has to pair up the declared
         /// parameters.
         /// </summary>
-        public override ICustomAttribute __n427bafa0eb2d58c146d4ac58(ICustomAttribute A_1)
+        public override ICustomAttribute TransformCustomAttribute(ICustomAttribute A_1)
         {
             try{
                 // With fewer arguments than parameters, the per-parameter walk would index past
@@ -138,7 +138,7 @@ namespace CodeTransforms
                 {
                     hus(A_1.Arguments, A_1.Constructor);
                 }
-                return base.__n427bafa0eb2d58c146d4ac58(A_1);
+                return base.TransformCustomAttribute(A_1);
             } catch (Exception exception) {
                 ExceptionReporter.Report(exception, 9636, this, A_1);
                 throw;
@@ -150,7 +150,7 @@ namespace CodeTransforms
         /// Adds casts to call arguments and, where needed, to the call target, so that the printed
         /// call binds to the same method and type.
         /// </summary>
-        public override IExpression __nca3e4ea9cdec91ae783cdcc9(IMethodInvokeExpression A_1)
+        public override IExpression TransformMethodInvokeExpression(IMethodInvokeExpression A_1)
         {
             IMethodReferenceExpression reference = null;
             IMethodReference method = null;
@@ -182,7 +182,7 @@ namespace CodeTransforms
                         }
                     }
                 }
-                return base.__nca3e4ea9cdec91ae783cdcc9(A_1);
+                return base.TransformMethodInvokeExpression(A_1);
             } catch (Exception exception) {
                 ExceptionReporter.Report(exception, 9637, reference, method, type, type2, this, A_1);
                 throw;
@@ -630,13 +630,13 @@ namespace CodeTransforms
             }
 
 
-            public override IPropertyDeclaration __n7f2ecbac0b3bf9efb8272d16(IPropertyDeclaration A_1)
+            public override IPropertyDeclaration TransformPropertyDeclaration(IPropertyDeclaration A_1)
             {
                 IMemberDeclaration declaration = default (IMemberDeclaration);
                 try{
                     declaration = this.currentMember;
                     this.currentMember = A_1;
-                    A_1 = base.__n7f2ecbac0b3bf9efb8272d16(A_1);
+                    A_1 = base.TransformPropertyDeclaration(A_1);
                     this.currentMember = declaration;
                     return A_1;
                 } catch (Exception exception) {
@@ -666,7 +666,7 @@ namespace CodeTransforms
             /// Arguments beyond the constructor's parameter count get a null expected type, so they
             /// are processed without type-driven rewriting.
             /// </summary>
-            public override ICustomAttribute __n427bafa0eb2d58c146d4ac58(ICustomAttribute A_1)
+            public override ICustomAttribute TransformCustomAttribute(ICustomAttribute A_1)
             {
                 IMethodReference reference = default (IMethodReference);
                 int num = default (int);
@@ -692,7 +692,7 @@ namespace CodeTransforms
             /// Return values are rewritten against the enclosing return type. Returns outside any
             /// known return type are left alone.
             /// </summary>
-            public override IStatement __nedf4c75457968ce00553ba38(IMethodReturnStatement A_1)
+            public override IStatement TransformMethodReturnStatement(IMethodReturnStatement A_1)
             {
                 try{
                     if (this.currentReturnType != null)
@@ -771,7 +771,7 @@ namespace CodeTransforms
             }
 
 
-            public override IExpression __nca3e4ea9cdec91ae783cdcc9(IMethodInvokeExpression A_1)
+            public override IExpression TransformMethodInvokeExpression(IMethodInvokeExpression A_1)
             {
                 IMethodReferenceExpression reference = null;
                 IMethodReference method = null;

@@ -127,7 +127,7 @@ namespace CodeTransforms
 													if (m != num2)
 													{
 														IVariableReferenceExpression variableReferenceExpression2 = (IVariableReferenceExpression)array[m].Value;
-														iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[m], PatternMatcher.hkx(variableReferenceExpression2.Variable.Resolve())).__ndc6218ca1368637af0ffde00(iqueryExpression2.Body.Continuation);
+														iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[m], PatternMatcher.hkx(variableReferenceExpression2.Variable.Resolve())).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
 													}
 												}
 												IVariableDeclaration variableDeclaration = new VariableDeclaration();
@@ -138,7 +138,7 @@ namespace CodeTransforms
 												variableDeclaration.VariableType = array2[num2].PropertyType;
 												variableDeclaration.Identifier = PatternMatcher.CountStatements(method);
 												joinClause.Into = variableDeclaration;
-												iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[num2], PatternMatcher.hkx(variableDeclaration)).__ndc6218ca1368637af0ffde00(iqueryExpression2.Body.Continuation);
+												iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[num2], PatternMatcher.hkx(variableDeclaration)).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
 												// Once every reference has been substituted, the
 												// continuation's clauses and operation move into the
 												// outer body and the continuation is dropped.
@@ -206,8 +206,8 @@ namespace CodeTransforms
 										// needed.
 										if (variableReferenceExpression6 != null)
 										{
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, variableReferenceExpression6).__ndc6218ca1368637af0ffde00(iqueryExpression3.Body.Continuation);
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).__ndc6218ca1368637af0ffde00(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, variableReferenceExpression6).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
 										}
 										else
 										{
@@ -218,8 +218,8 @@ namespace CodeTransforms
 											ILetClause letClause = new LetClause();
 											letClause.Variable = variableDeclaration2;
 											letClause.Expression = memberInitializerExpression2.Value;
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, PatternMatcher.hkx(variableDeclaration2)).__ndc6218ca1368637af0ffde00(iqueryExpression3.Body.Continuation);
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).__ndc6218ca1368637af0ffde00(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, PatternMatcher.hkx(variableDeclaration2)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
 											// The let clause goes in ahead of the continuation's
 											// clauses added below, so it is declared before they
 											// use it.
@@ -269,7 +269,7 @@ namespace CodeTransforms
 							IVariableReferenceExpression variableReferenceExpression7 = selectOperation4.Expression as IVariableReferenceExpression;
 							if (variableReferenceExpression7 != null)
 							{
-								iqueryExpression5.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(PatternMatcher.hkx(iqueryExpression5.Body.Continuation.Variable), variableReferenceExpression7).__ndc6218ca1368637af0ffde00(iqueryExpression5.Body.Continuation);
+								iqueryExpression5.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(PatternMatcher.hkx(iqueryExpression5.Body.Continuation.Variable), variableReferenceExpression7).TransformQueryContinuation(iqueryExpression5.Body.Continuation);
 								iqueryExpression5.Body.Operation = iqueryExpression5.Body.Continuation.Body.Operation;
 								iqueryExpression5.Body.Continuation = null;
 							}
