@@ -203,5 +203,40 @@ namespace Dialogs
 				newLine = false;
 			}
 		}
+
+		/// <summary>
+		/// The number of spaces written for each indent level.
+		/// </summary>
+		public void SetMaximum(int value)
+		{
+			indentText = new string(' ', value);
+		}
+
+		/// <summary>
+		/// Rich text shows no properties, so there is nothing to turn on.
+		/// </summary>
+		public void SetShowProgress(bool value)
+		{
+		}
+
+		public void SetCancelable(bool value)
+		{
+			textBox.TabStop = value;
+		}
+
+		/// <summary>
+		/// Rich text has no links, so an action can't be offered here.
+		/// </summary>
+		public void AddAction(string text, EventHandler handler)
+		{
+		}
+
+		/// <summary>
+		/// Shows what was written since Reset.
+		/// </summary>
+		public void Start()
+		{
+			textBox.Rtf = ToString();
+		}
 	}
 }

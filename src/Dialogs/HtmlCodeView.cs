@@ -338,5 +338,126 @@ namespace Dialogs
 				newLine = false;
 			}
 		}
+
+		/// <summary>
+		/// The number of spaces written for each indent level.
+		/// </summary>
+		public void SetMaximum(int value)
+		{
+			indentText = new string(' ', value);
+		}
+
+		/// <summary>
+		/// Turns the property table under the code on or off.
+		/// </summary>
+		public void SetShowProgress(bool value)
+		{
+			propertiesEnabled = value;
+		}
+
+		public void SetCancelable(bool value)
+		{
+			tabStop = value;
+			if (editor != null)
+			{
+				editor.TabStop = value;
+			}
+		}
+
+		/// <summary>
+		/// Adds a link under the code that runs the handler when it is clicked.
+		/// </summary>
+		public void AddAction(string text, EventHandler handler)
+		{
+			// Action ids are kept apart from the numbers that targets get.
+			string id = "action" + actions.Count.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			actions[id] = handler;
+			footer.Append(StringTable.GetString(51825) + StringTable.GetString(51811) + id + StringTable.GetString(51820) + StringTable.GetString(51830) + EncodeNonAsciiCharacters(text) + StringTable.GetString(51843) + EncodeNonAsciiCharacters(text) + StringTable.GetString(50059));
+		}
+
+		/// <summary>
+		/// Shows what was written since Reset: the code, then the properties, then the action
+		/// links.
+		/// </summary>
+		public void Start()
+		{
+			SetBody(body.ToString() + properties.ToString() + footer.ToString());
+		}
+
+		private void ClearBuffers()
+		{
+			body = new StringBuilder();
+			properties = new StringBuilder();
+			footer = new StringBuilder();
+			indent = 0;
+			column = 0;
+			newLine = false;
+		}
+
+		/// <summary>
+		/// Each target gets one id, used as its link address.
+		/// </summary>
+		private string RetrieveTargetId(object target)
+		{
+			string id = (string)targetIds[target];
+			if (id == null)
+			{
+				id = nextId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				nextId++;
+				targetIds[target] = id;
+				targets[id] = target;
+			}
+			return id;
+		}
+
+		private object RetrieveTarget(string url)
+		{
+			return (url == null) ? null : targets[url];
+		}
+
+		/// <summary>
+		/// The browser may report a link with the page's address in front of it; the link itself
+		/// is the part after the last separator.
+		/// </summary>
+		private string RetrieveActionLink(string url)
+		{
+			int index = url.LastIndexOfAny(new char[] { '/', '#', ':' });
+			return url.Substring(index + 1);
+		}
+
+		private EventHandler RetrieveOtherAction(string url)
+		{
+			EventHandler handler = (EventHandler)actions[url];
+			if (handler == null)
+			{
+				handler = (EventHandler)actions[RetrieveActionLink(url)];
+			}
+			return handler;
+		}
+
+		/// <summary>
+		/// Markup characters and characters outside ASCII are written as character references.
+		/// </summary>
+		private static string EncodeNonAsciiCharacters(string text)
+		{
+			StringBuilder builder = new StringBuilder(text.Length);
+			foreach (char character in text)
+			{
+				if (character > 127 || character == '<' || character == '>' || character == '&' || character == '"')
+				{
+					builder.Append("&#" + ((int)character).ToString(System.Globalization.CultureInfo.InvariantCulture) + ";");
+				}
+				else
+				{
+					builder.Append(character);
+				}
+			}
+			return builder.ToString();
+		}
+
+		private void CopyClick(object sender, EventArgs e)
+		{
+			editor.Copy();
+		}
 	}
 }

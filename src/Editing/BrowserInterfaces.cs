@@ -4,10 +4,11 @@ using System.Runtime.InteropServices;
 namespace Editing
 {
 	/// <summary>
-	/// The browser's command ids for print and print preview (OLECMDID).
+	/// The browser's command ids for copy, print and print preview (OLECMDID).
 	/// </summary>
 	internal enum EditorCommand
 	{
+		Copy = 12,
 		Print = 6,
 		PrintPreview = 7
 	}

@@ -223,6 +223,14 @@ namespace Editing
 			}
 		}
 
+		/// <summary>
+		/// Copies the selected text of the page.
+		/// </summary>
+		public void Copy()
+		{
+			this.RunCommand(EditorCommand.Copy);
+		}
+
 		public void Undo()
 		{
 			try
