@@ -546,7 +546,7 @@ namespace AssemblyBrowserUi
 				{
 					base.SelectedImageIndex = (selectedImageIndex = VisibilityColorizer.GetImageIndex(typeReference));
 					base.ImageIndex = selectedImageIndex;
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(typeReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(typeReference));
 					return;
 				}
 				base.SelectedImageIndex = (selectedImageIndex = 166);
@@ -682,7 +682,7 @@ namespace AssemblyBrowserUi
 				{
 					base.SelectedImageIndex = (selectedImageIndex = VisibilityColorizer.GetImageIndex(methodReference));
 					base.ImageIndex = selectedImageIndex;
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(methodReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(methodReference));
 				}
 				else
 				{
@@ -705,7 +705,7 @@ namespace AssemblyBrowserUi
 				{
 					base.SelectedImageIndex = (selectedImageIndex = VisibilityColorizer.GetImageIndex(fieldReference));
 					base.ImageIndex = selectedImageIndex;
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(fieldReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(fieldReference));
 				}
 				else
 				{
@@ -755,7 +755,7 @@ namespace AssemblyBrowserUi
 				base.Text = MemberNameFormatter.GetMemberName(propertyReference);
 				base.SelectedImageIndex = (selectedImageIndex = VisibilityColorizer.GetImageIndex(propertyReference));
 				base.ImageIndex = selectedImageIndex;
-				base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(propertyReference));
+				base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(propertyReference));
 				IPropertyDeclaration propertyDeclaration = propertyReference.Resolve();
 				// The get accessor is listed before the set accessor.
 				if (propertyDeclaration.GetMethod != null)
@@ -782,7 +782,7 @@ namespace AssemblyBrowserUi
 				base.Text = MemberNameFormatter.GetMemberName(eventReference);
 				base.SelectedImageIndex = (selectedImageIndex = VisibilityColorizer.GetImageIndex(eventReference));
 				base.ImageIndex = selectedImageIndex;
-				base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(eventReference));
+				base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(eventReference));
 				IEventDeclaration eventDeclaration = eventReference.Resolve();
 				// Accessor child nodes are added only when the event resolves, in the order add,
 				// remove, invoke.

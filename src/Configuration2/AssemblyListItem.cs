@@ -24,7 +24,7 @@ namespace Configuration2
 					// modules and resources keep the default colour.
 					base.Text = MemberNameFormatter.GetTypeName(typeReference);
 					base.ImageIndex = VisibilityColorizer.GetImageIndex(typeReference);
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(typeReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(typeReference));
 					return;
 				}
 				Reflector.CodeModel.IMethodReference methodReference = (resolved as Reflector.CodeModel.IMethodReference);
@@ -32,7 +32,7 @@ namespace Configuration2
 				{
 					base.Text = MemberNameFormatter.GetMemberName(methodReference);
 					base.ImageIndex = VisibilityColorizer.GetImageIndex(methodReference);
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(methodReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(methodReference));
 					return;
 				}
 				Reflector.CodeModel.IFieldReference fieldReference = (resolved as Reflector.CodeModel.IFieldReference);
@@ -40,7 +40,7 @@ namespace Configuration2
 				{
 					base.Text = MemberNameFormatter.GetMemberName(fieldReference);
 					base.ImageIndex = VisibilityColorizer.GetImageIndex(fieldReference);
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(fieldReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(fieldReference));
 					return;
 				}
 				Reflector.CodeModel.IEventReference eventReference = (resolved as Reflector.CodeModel.IEventReference);
@@ -48,7 +48,7 @@ namespace Configuration2
 				{
 					base.Text = MemberNameFormatter.GetMemberName(eventReference);
 					base.ImageIndex = VisibilityColorizer.GetImageIndex(eventReference);
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(eventReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(eventReference));
 					return;
 				}
 				Reflector.CodeModel.IPropertyReference propertyReference = (resolved as Reflector.CodeModel.IPropertyReference);
@@ -56,7 +56,7 @@ namespace Configuration2
 				{
 					base.Text = MemberNameFormatter.GetMemberName(propertyReference);
 					base.ImageIndex = VisibilityColorizer.GetImageIndex(propertyReference);
-					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetColor(propertyReference));
+					base.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(propertyReference));
 					return;
 				}
 				Reflector.CodeModel.IAssembly assembly = (resolved as Reflector.CodeModel.IAssembly);

@@ -32,7 +32,120 @@ internal sealed partial class ColorPalette
 	public ColorPalette()
 	{
 	}
+
+	/// <summary>
+	/// The mean of two channel values.
+	/// </summary>
+	private static int Blend(int first, int second)
+	{
+		return (first + second) / 2;
+	}
+
+	public static int GetPublicColor()
+	{
+		return textColor;
+	}
+
+	public static int GetPrivateColor()
+	{
+		return blendedColor;
+	}
+
+	public static int GetUnresolvedColor()
+	{
+		return Color.Red.ToArgb();
+	}
 }
+
+	/// <summary>
+	/// The tree's icons come in blocks of seven, one per access level in the order of
+	/// MethodVisibility; an item that can't be resolved shows the error icon.
+	/// </summary>
+	private const int ClassImage = 40;
+	private const int InterfaceImage = 47;
+	private const int StructImage = 54;
+	private const int EnumImage = 61;
+	private const int DelegateImage = 68;
+	private const int FieldImage = 75;
+	private const int MethodImage = 82;
+	private const int ConstructorImage = 89;
+	private const int PropertyImage = 96;
+	private const int EventImage = 104;
+	private const int ErrorImage = 166;
+
+	internal static int GetImageIndex(ITypeReference typeReference)
+	{
+		ITypeDeclaration type = typeReference.Resolve();
+		if (type == null)
+		{
+			return ErrorImage;
+		}
+		int image = ClassImage;
+		if (type.Interface)
+		{
+			image = InterfaceImage;
+		}
+		else if (MemberNameFormatter.IsEnumeration(type))
+		{
+			image = EnumImage;
+		}
+		else if (MemberNameFormatter.IsDelegate(type))
+		{
+			image = DelegateImage;
+		}
+		else if (MemberNameFormatter.IsValueType(type))
+		{
+			image = StructImage;
+		}
+		switch (type.Visibility)
+		{
+			case TypeVisibility.NestedPrivate:
+			return image + (int)MethodVisibility.Private;
+			case TypeVisibility.NestedFamilyAndAssembly:
+			return image + (int)MethodVisibility.FamilyAndAssembly;
+			case TypeVisibility.Private:
+			case TypeVisibility.NestedAssembly:
+			return image + (int)MethodVisibility.Assembly;
+			case TypeVisibility.NestedFamily:
+			return image + (int)MethodVisibility.Family;
+			case TypeVisibility.NestedFamilyOrAssembly:
+			return image + (int)MethodVisibility.FamilyOrAssembly;
+		}
+		return image + (int)MethodVisibility.Public;
+	}
+
+	internal static int GetImageIndex(IMemberReference memberReference)
+	{
+		IFieldReference fieldReference = memberReference as IFieldReference;
+		if (fieldReference != null)
+		{
+			IFieldDeclaration field = fieldReference.Resolve();
+			return (field == null) ? ErrorImage : FieldImage + (int)field.Visibility;
+		}
+		IMethodReference methodReference = memberReference as IMethodReference;
+		if (methodReference != null)
+		{
+			IMethodDeclaration method = methodReference.Resolve();
+			if (method == null)
+			{
+				return ErrorImage;
+			}
+			return ((method.Name == ".ctor") || (method.Name == ".cctor") ? ConstructorImage : MethodImage) + (int)method.Visibility;
+		}
+		if (memberReference is IPropertyReference)
+		{
+			return PropertyImage + (int)MemberNameFormatter.GetVisibility(memberReference);
+		}
+		return EventImage + (int)MemberNameFormatter.GetVisibility(memberReference);
+	}
+
+	/// <summary>
+	/// A resource table gets its own icon; any other resource the plain one.
+	/// </summary>
+	internal static int GetImageIndex(IResource resource)
+	{
+		return (GetLastSegment(resource.Name) == ".resources") ? 160 : 157;
+	}
 
 	private VisibilityColorizer()
 	{

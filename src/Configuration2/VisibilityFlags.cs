@@ -35,6 +35,14 @@ namespace Configuration2 {
 		{
 		}
 
+		/// <summary>
+		/// Keeps the section the flags belong to.
+		/// </summary>
+		public void LoadConfiguration(Reflector.IConfiguration configuration)
+		{
+			this._configuration = configuration;
+		}
+
 		//Reflector.CodeModel.IVisibilityConfiguration Members
 		private bool isPublic=true;
 		private bool isPrivate=true;

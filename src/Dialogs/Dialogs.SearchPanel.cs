@@ -845,7 +845,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = value.Name;
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());
@@ -868,7 +868,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = MemberNameFormatter.GetDisplayName(value);
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());
@@ -891,7 +891,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = value.Name;
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());

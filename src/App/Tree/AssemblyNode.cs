@@ -63,6 +63,11 @@ namespace App.Tree
 				return null;
 			}
 
+			private System.Collections.ICollection GetResources()
+			{
+				return this.assembly.Resources;
+			}
+
 			public ResourcesNode()
 			{
 			}
@@ -106,6 +111,31 @@ namespace App.Tree
 				// lazily for the new assembly.
 				this.ClearChildren();
 			}
+		}
+
+		/// <summary>
+		/// An assembly that the manager could not read carries a status message instead.
+		/// </summary>
+		private bool IsLoaded()
+		{
+			return (this.Assembly.Status == null) || (this.Assembly.Status.Length == 0);
+		}
+
+		/// <summary>
+		/// Besides the commands of every node, an assembly node closes its assembly.
+		/// </summary>
+		public override void RegisterPath(string path)
+		{
+			if (path == "serShowFileProperties")
+			{
+				this.Close();
+			}
+			base.RegisterPath(path);
+		}
+
+		public override bool IsPathRegistered(string path)
+		{
+			return (path == "serShowFileProperties") || base.IsPathRegistered(path);
 		}
 
 		public override string GetLabel()

@@ -1,5 +1,6 @@
 using System;
 
+using Reflector;
 using Reflector.CodeModel;
 
 namespace App.Tree
@@ -25,6 +26,30 @@ namespace App.Tree
 
 		#endregion
 
+		public IAssemblyReference AssemblyReference
+		{
+			get
+			{
+				return (IAssemblyReference)base.Value;
+			}
+			set
+			{
+				base.Value = value;
+				base.Text = value.Name;
+				base.SelectedImageIndex = base.ImageIndex = 153;
+				this.ClearChildren();
+			}
+		}
+
+		/// <summary>
+		/// Selects the referenced assembly in the tree.
+		/// </summary>
+		public void SelectInBrowser()
+		{
+			IAssemblyBrowser assemblyBrowser = (IAssemblyBrowser)this.GetService(typeof(IAssemblyBrowser));
+			assemblyBrowser.ActiveItem = this.AssemblyReference;
+		}
+
 		#region GetLabel()
 
 		public override string GetLabel()
@@ -38,7 +63,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			this.cdo();
+			this.SelectInBrowser();
 		}
 
 		#endregion
@@ -48,7 +73,7 @@ namespace App.Tree
 		public override void Write(IFormatter iFormatter, ILanguage iLanguage, ILanguageWriterConfiguration iLanguageWriterConfiguration)
 		{
 			ILanguageWriter iLanguageWriter = iLanguage.GetWriter(iFormatter, iLanguageWriterConfiguration);
-			iLanguageWriter.WriteAssemblyReference(this.cdm());
+			iLanguageWriter.WriteAssemblyReference(this.AssemblyReference);
 		}
 
 		#endregion
@@ -64,7 +89,7 @@ namespace App.Tree
 
 			for (; parentNode != null; parentNode = parentNode.Parent as AssemblyReferenceNode)
 			{
-				if (this.cdm().Equals(parentNode.cdm()))
+				if (this.AssemblyReference.Equals(parentNode.AssemblyReference))
 				{
 					return;
 				}
@@ -72,7 +97,7 @@ namespace App.Tree
 
 			try
 			{
-				IAssembly iAssembly = this.cdm().Resolve();
+				IAssembly iAssembly = this.AssemblyReference.Resolve();
 
 				if (iAssembly != null)
 				{
@@ -82,7 +107,7 @@ namespace App.Tree
 						{
 							AssemblyReferenceNode childNode = new AssemblyReferenceNode();
 							base.Nodes.Add(childNode);
-							childNode.cdn(iAssemblyReference);
+							childNode.AssemblyReference = iAssemblyReference;
 							// Every descendant shares the module set on this node.
 							childNode.Module = this.Module;
 						}

@@ -45,13 +45,13 @@ namespace App.Tree {
             registry.AddRegistry(this);
             commandBarManager = (ICommandBarManager) serviceProvider.GetService(typeof(ICommandBarManager));
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Assembly");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19068));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             // Until a node becomes active, the Assembly menu is the control's context menu.
             base.ContextMenu = (ContextMenu) commandBar;
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Module");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19417));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
@@ -73,7 +73,7 @@ namespace App.Tree {
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, "serShowInAssemblyView", Keys.None, "serShowInAssemblyViewOnly");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Resource");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19471));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
@@ -84,7 +84,7 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.bam(), "serViewOnly", Keys.None, "serOpenOnlyThisAssembly");
             this.AddButton(commandBar, null, "serOpenReferences", Keys.Control | Keys.R, "serOpenReferencedAssemblies");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Type");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19625));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
@@ -111,7 +111,7 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenReferences", Keys.Control | Keys.R, "serOpenReferencedAssemblies");
             this.AddButton(commandBar, null, "serOpenGraph", Keys.Control | Keys.M, "serOpenGraph");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Field");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(20053));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
@@ -126,7 +126,7 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(19658), Keys.Control | Keys.I, StringTable.adu(19695));
             this.AddButton(commandBar, null, StringTable.adu(19740), Keys.Control | Keys.T, StringTable.adu(19765));
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Property");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(20144));
             this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
             this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
@@ -315,7 +315,7 @@ namespace App.Tree {
                         declaringType = (memberDeclaration.DeclaringType as ITypeReference).Resolve();
                         declaringTypeNode = this.FindTypeNode(declaringType);
                         if (declaringTypeNode != null) {
-                            memberNode = declaringTypeNode.caq(memberDeclaration);
+                            memberNode = declaringTypeNode.FindMemberNode(memberDeclaration);
                             if (memberNode != null) {
                                 this.SelectNode(memberNode);
                                 return;
@@ -357,8 +357,7 @@ namespace App.Tree {
         /// The old active node is taken out of the path registry before the new one is added. This
         /// way only the active node's commands are registered at any time. The context menu is then
         /// swapped to the bar named by the node's label. With no node, the Assembly bar is used.
-        /// The label must match a bar created in the constructor, or the indexer lookup will not
-        /// find it.
+        /// A label that matches no bar created in the constructor leaves the tree without one.
         /// </summary>
         public void SetActiveNode(ServiceTreeNode node) {
             ICommandBarManager commandBarManager;
@@ -374,11 +373,13 @@ namespace App.Tree {
             if (this.activeNode != null) {
                 registry.AddRegistry(this.activeNode);
             }
-            label = (this.activeNode == null) ? "AssemblyBrowser:Assembly" : this.activeNode.GetLabel();
+            label = (this.activeNode == null) ? StringTable.GetString(19068) : this.activeNode.GetLabel();
             commandBar = commandBarManager.CommandBars[label];
             // Button states are refreshed before the menu is shown, after the registry holds the
-            // new node's paths.
-            this.UpdateCommandStates(commandBar);
+            // new node's paths. A node whose label names no menu has none.
+            if (commandBar != null) {
+                this.UpdateCommandStates(commandBar);
+            }
             base.ContextMenu = (ContextMenu) commandBar;
             this.OnActiveItemChanged(EventArgs.Empty);
         }
@@ -415,7 +416,7 @@ namespace App.Tree {
 
         /// <summary>
         /// Return toggles the selected node and Space activates it. Delete or Backspace closes only
-        /// an assembly node. Ctrl+D shows the viewSource window with the first registered language.
+        /// an assembly node. Ctrl+D shows the code window with the first registered language.
         /// Keys that are handled return true and do not reach the base control.
         /// </summary>
         protected override bool ProcessDialogKey(Keys keyData) {
@@ -450,9 +451,9 @@ namespace App.Tree {
             if (keyData == (Keys.Control | Keys.D)) {
                 languageManager = (ILanguageManager) this.serviceProvider.GetService(typeof(ILanguageManager));
                 windowManager = (IWindowManager) this.GetServiceProvider().GetService(typeof(IWindowManager));
-                // The window named viewSource is expected to exist and to hold a BrowserPanel. The
+                // The code window is expected to exist and to hold a BrowserPanel. The
                 // language manager must list at least one language.
-                window = windowManager.Windows["viewSource"];
+                window = windowManager.Windows[StringTable.GetString(9954)];
                 browserPanel = (BrowserPanel) window.Content;
                 browserPanel.ActiveLanguage = languageManager.Languages[0];
                 window.Visible = true;
@@ -935,6 +936,28 @@ namespace App.Tree {
                 path = (string) button.Value;
                 registry.RegisterPath(path);
             }
+        }
+
+        /// <summary>
+        /// The tree takes back and forward, from the main menu and from its context menus.
+        /// </summary>
+        public void RegisterPath(string path) {
+            if ((path == StringTable.GetString(12196)) || (path == "serShowAllMembers")) {
+                this.GoBack();
+            }
+            if ((path == StringTable.GetString(12242)) || (path == "serShowAssemblyView")) {
+                this.GoForward();
+            }
+        }
+
+        public bool IsPathRegistered(string path) {
+            if ((path == StringTable.GetString(12196)) || (path == "serShowAllMembers")) {
+                return this.CanGoBack();
+            }
+            if ((path == StringTable.GetString(12242)) || (path == "serShowAssemblyView")) {
+                return this.CanGoForward();
+            }
+            return false;
         }
 
         /// <summary>

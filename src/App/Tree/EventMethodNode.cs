@@ -14,16 +14,16 @@ namespace App.Tree
 		{
 			// The cast throws unless the bound value is a method declaration; only Bind sets it
 			// here.
-			return (IMethodDeclaration)this.cbb();
+			return (IMethodDeclaration)this.GetDeclaration();
 		}
 
 		public void Bind(IMethodDeclaration value)
 		{
-			this.cbc(value);
+			this.SetDeclaration(value);
 			this.Text = MemberNameFormatter.bbo(value);
 			// The icon and the text colour both come from the method's visibility, and the same
 			// image is used when the node is selected.
-			int imageIndex = VisibilityColorizer.bbw((IMemberReference)value);
+			int imageIndex = VisibilityColorizer.GetImageIndex((IMemberReference)value);
 			this.ImageIndex = imageIndex;
 			this.SelectedImageIndex = imageIndex;
 			this.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor((IMemberReference)value));
@@ -31,13 +31,13 @@ namespace App.Tree
 
         public override string GetLabel()
         {
-            return "Method Declaration";
+            return "AssemblyBrowser:Method";
         }
 
 		#region Overrides
 		public override void Activate()
 		{
-			this.btr();
+			this.ShowContent();
 		}
 
 		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)

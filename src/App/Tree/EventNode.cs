@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 using Configuration2;
 using Reflector.CodeModel;
@@ -7,9 +8,25 @@ namespace App.Tree
 {
     internal sealed partial class EventNode : ReferenceNode
     {
+		public IEventDeclaration GetEventDeclaration()
+		{
+			return (IEventDeclaration)this.GetDeclaration();
+		}
+
+		public void SetEventDeclaration(IEventDeclaration value)
+		{
+			this.SetDeclaration(value);
+			this.Text = MemberNameFormatter.GetMemberName(value);
+			int imageIndex = VisibilityColorizer.GetImageIndex(value);
+			this.ImageIndex = imageIndex;
+			this.SelectedImageIndex = imageIndex;
+			this.ForeColor = Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
+			this.ClearChildren();
+		}
+
 		public override string GetLabel()
 		{
-			return "Event Declaration View";
+			return "AssemblyBrowser:Event";
 		}
 
 		#region PackageView Members
@@ -18,26 +35,26 @@ namespace App.Tree
 		/// </summary>
 		protected override void OnLoading(EventArgs e)
 		{
-			if (MemberNameFormatter.bbr(this.cev()) != null)
+			if (MemberNameFormatter.GetAddMethod(this.GetEventDeclaration()) != null)
 			{
 				EventMethodNode add = new EventMethodNode();
 				base.Nodes.Add(add);
 				// The node is added to the collection before Bind sets its text, image and colour.
-				add.Bind(MemberNameFormatter.bbr(this.cev()));
+				add.Bind(MemberNameFormatter.GetAddMethod(this.GetEventDeclaration()));
 			}
 
-			if (MemberNameFormatter.bbs(this.cev()) != null)
+			if (MemberNameFormatter.GetRemoveMethod(this.GetEventDeclaration()) != null)
 			{
 				EventMethodNode name = new EventMethodNode();
 				base.Nodes.Add(name);
-				name.Bind(MemberNameFormatter.bbs(this.cev()));
+				name.Bind(MemberNameFormatter.GetRemoveMethod(this.GetEventDeclaration()));
 			}
 
-			if (MemberNameFormatter.bbt(this.cev()) != null)
+			if (MemberNameFormatter.GetInvokeMethod(this.GetEventDeclaration()) != null)
 			{
 				EventMethodNode typemod = new EventMethodNode();
 				base.Nodes.Add(typemod);
-				typemod.Bind(MemberNameFormatter.bbt(this.cev()));
+				typemod.Bind(MemberNameFormatter.GetInvokeMethod(this.GetEventDeclaration()));
 			}
 
 			base.OnLoading(e);
@@ -47,7 +64,7 @@ namespace App.Tree
 		{
 			// A placeholder is kept only when the event has at least one of add, invoke or remove,
 			// so an event with none cannot be expanded.
-			if (this.cev().AddMethod != null || this.cev().InvokeMethod != null || this.cev().RemoveMethod != null)
+			if (this.GetEventDeclaration().AddMethod != null || this.GetEventDeclaration().InvokeMethod != null || this.GetEventDeclaration().RemoveMethod != null)
 			{
 				base.Nodes.Add(new ServiceTreeNode());
 			}
@@ -57,7 +74,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			this.btr();
+			this.ShowContent();
 		}
 
 		/// <summary>
@@ -66,7 +83,7 @@ namespace App.Tree
 		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)
 		{
 			ILanguageWriter languageWriter = language.GetWriter(formatter, configuration);
-			languageWriter.WriteEventDeclaration(this.cev());
+			languageWriter.WriteEventDeclaration(this.GetEventDeclaration());
 		}
 		#endregion
     }

@@ -23,6 +23,11 @@ namespace App.Tree
 			SelectInBrowser();
 		}
 
+		public IEventReference GetEventReference()
+		{
+			return (IEventReference)GetItem();
+		}
+
 		public void SelectInBrowser()
 		{
 			IAssemblyBrowser assemblyBrowser = (IAssemblyBrowser)GetService(typeof(IAssemblyBrowser));

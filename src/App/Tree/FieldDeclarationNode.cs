@@ -29,7 +29,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			ToggleExpand();
+			this.ShowContent();
 		}
 
 		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)

@@ -111,7 +111,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			this.ActivateSelectedNode();
+			this.ShowContent();
 		}
 
 		#region class ModuleReferencesNode

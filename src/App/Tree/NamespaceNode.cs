@@ -29,12 +29,12 @@ namespace App.Tree
 
 		public override string GetLabel()
 		{
-			return "Namespace";
+			return "AssemblyBrowser:Namespace";
 		}
 
 		public override void Activate()
 		{
-			this.ExpandNode();
+			this.ShowContent();
 		}
 
 		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)
@@ -61,7 +61,7 @@ namespace App.Tree
 					if (MemberNameFormatter.IsVisible(tempType, visibilityConfiguration))
 					{
 						typeNode = new TypeNode();
-						typeNode.SetType(tempType);
+						typeNode.TypeDeclaration = tempType;
 						// Linear scan for the first node whose text is not less than the new one;
 						// equal names go before existing ones.
 						for (index = 0; index < this.Nodes.Count && this.Nodes[index].Text.CompareTo(typeNode.Text) < 0; index++);
@@ -85,7 +85,7 @@ namespace App.Tree
 			foreach (ServiceTreeNode tempNode in this.Nodes)
 			{
 				typeNode = (tempNode as TypeNode);
-				if (typeNode != null && typeDeclaration.Equals(typeNode.GetTypeDeclaration()))
+				if (typeNode != null && typeDeclaration.Equals(typeNode.TypeDeclaration))
 				{
 					foundNode = typeNode;
 					break;
@@ -144,7 +144,7 @@ namespace App.Tree
 			foreach (ITypeDeclaration type in types)
 			{
 				typeNode = new TypeNode();
-				typeNode.SetType(type);
+				typeNode.TypeDeclaration = type;
 				Nodes.Add(typeNode);
 			}
 			base.OnLoading(e);

@@ -23,7 +23,7 @@ namespace App.Tree
 			if (this.Value != null)
 			{
 				this.Text = value.Name;
-				this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetIconIndex(value);
+				this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetImageIndex(value);
 				IEmbeddedResource embeddedResource = value as IEmbeddedResource;
 				// An embedded resource with no data gets a separate icon.
 				if ((embeddedResource != null) && (embeddedResource.Value == null))
@@ -51,7 +51,7 @@ namespace App.Tree
 
 		public void LoadContent()
 		{
-			this.ActivateSelectedNode();
+			this.ShowContent();
 		}
 
 		public void SaveResource()

@@ -39,6 +39,27 @@ namespace App.Tree
 		{
 		}
 
+		/// <summary>
+		/// Every node takes the command that activates the active item, and copy, which puts the
+		/// node's text on the clipboard.
+		/// </summary>
+		public virtual void RegisterPath(string path)
+		{
+			if (path == Resources2.StringTable.GetString(12348))
+			{
+				this.Activate();
+			}
+			if (path == "serShowInWindow")
+			{
+				Clipboard.SetDataObject(this.Text, true);
+			}
+		}
+
+		public virtual bool IsPathRegistered(string path)
+		{
+			return (path == Resources2.StringTable.GetString(12348)) || (path == "serShowInWindow");
+		}
+
 		public virtual void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)
 		{
 		}
@@ -72,6 +93,19 @@ namespace App.Tree
 
 		protected virtual void OnChildrenCleared(EventArgs e)
 		{
+		}
+
+		protected virtual void OnLoaded(EventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// Activating a node shows the code window, which shows the active item.
+		/// </summary>
+		protected void ShowContent()
+		{
+			IWindowManager windowManager = (IWindowManager)this.GetService(typeof(IWindowManager));
+			windowManager.Windows[Resources2.StringTable.GetString(9954)].Visible = true;
 		}
 
 		protected virtual void OnLoading(EventArgs e)

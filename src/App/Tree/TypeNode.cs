@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Drawing;
 using System.Windows.Forms;
 
 using Reflector;
@@ -17,6 +18,22 @@ namespace App.Tree
 		/// </summary>
 		private bool dummyCreated = false;
 
+		public ITypeDeclaration TypeDeclaration
+		{
+			get
+			{
+				return (ITypeDeclaration) this.Value;
+			}
+			set
+			{
+				this.Value = value;
+				this.Text = MemberNameFormatter.GetTypeName(value);
+				this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetImageIndex(value);
+				this.ForeColor = Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(value));
+				this.ClearChildren();
+			}
+		}
+
 		public override string GetLabel()
 		{
 			return StringTable.GetString(19625);
@@ -24,7 +41,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			this.ActivateSelectedNode();
+			this.ShowContent();
 		}
 
 		public override void Write(IFormatter formatter, ILanguage language, ILanguageWriterConfiguration configuration)
@@ -142,6 +159,100 @@ namespace App.Tree
 			TreeNode[] children = new TreeNode[items.Count];
 			items.CopyTo(children, 0);
 			return children;
+		}
+
+		/// <summary>
+		/// The children in order: nested types, fields, methods, properties and events. With
+		/// inherited members shown, the fields come from the whole base chain and the methods,
+		/// properties and events of the base types follow as reference nodes.
+		/// </summary>
+		private void InitializeChildren(bool showInherited)
+		{
+			IVisibilityConfiguration visibility = (IVisibilityConfiguration) this.GetService(typeof(IVisibilityConfiguration));
+			this.Nodes.AddRange(this.GetPlainNodes(this.TypeDeclaration));
+			this.Nodes.AddRange(this.GetInheritedNodes(this.TypeDeclaration, showInherited));
+			ITypeDeclaration type = this.TypeDeclaration;
+			while (type != null)
+			{
+				foreach (IMethodDeclaration method in MemberNameFormatter.GetMethods(type, visibility))
+				{
+					if (type == this.TypeDeclaration)
+					{
+						EventMethodNode methodNode = new EventMethodNode();
+						this.Nodes.Add(methodNode);
+						methodNode.Bind(method);
+					}
+					else
+					{
+						MethodReferenceNode methodReferenceNode = new MethodReferenceNode();
+						this.Nodes.Add(methodReferenceNode);
+						methodReferenceNode.SetMethodReference(method);
+					}
+				}
+				foreach (IPropertyDeclaration property in MemberNameFormatter.GetProperties(type, visibility))
+				{
+					if (type == this.TypeDeclaration)
+					{
+						PropertyDeclarationNode propertyNode = new PropertyDeclarationNode();
+						this.Nodes.Add(propertyNode);
+						propertyNode.SetPropertyDeclaration(property);
+					}
+					else
+					{
+						PropertyReferenceNode propertyReferenceNode = new PropertyReferenceNode();
+						this.Nodes.Add(propertyReferenceNode);
+						propertyReferenceNode.SetPropertyReference(property);
+					}
+				}
+				foreach (IEventDeclaration eventDeclaration in MemberNameFormatter.GetEvents(type, visibility))
+				{
+					if (type == this.TypeDeclaration)
+					{
+						EventNode eventNode = new EventNode();
+						this.Nodes.Add(eventNode);
+						eventNode.SetEventDeclaration(eventDeclaration);
+					}
+					else
+					{
+						EventNode2 eventReferenceNode = new EventNode2();
+						this.Nodes.Add(eventReferenceNode);
+						eventReferenceNode.SetEventReference(eventDeclaration);
+					}
+				}
+				type = (showInherited && (type.BaseType != null)) ? type.BaseType.Resolve() : null;
+			}
+		}
+
+		/// <summary>
+		/// The node of one of the type's members: a child, or an accessor under a property or
+		/// event child. Null when the member has no node.
+		/// </summary>
+		internal ReferenceNode FindMemberNode(IMemberDeclaration member)
+		{
+			this.Refresh();
+			foreach (TreeNode node in this.Nodes)
+			{
+				ReferenceNode memberNode = node as ReferenceNode;
+				if (memberNode != null)
+				{
+					if (member.Equals(memberNode.Value))
+					{
+						return memberNode;
+					}
+					if ((memberNode is PropertyDeclarationNode) || (memberNode is EventNode))
+					{
+						memberNode.Refresh();
+						foreach (TreeNode accessorNode in memberNode.Nodes)
+						{
+							if ((accessorNode is ReferenceNode) && member.Equals(((ReferenceNode) accessorNode).Value))
+							{
+								return (ReferenceNode) accessorNode;
+							}
+						}
+					}
+				}
+			}
+			return null;
 		}
 
 		protected override void OnChildrenCleared(EventArgs e)
