@@ -207,6 +207,71 @@ namespace Configuration2
         }
 
         private PathCollection assemblyPaths;
+
+        public IStringCollection2 GetItems()
+        {
+            return this.assemblyPaths;
+        }
+
+        public void AddListChangedHandler(EventHandler handler)
+        {
+            this.listChanged += handler;
+        }
+
+        public void RemoveListChangedHandler(EventHandler handler)
+        {
+            this.listChanged -= handler;
+        }
+
+        public void AddItemAddedHandler(EventHandler handler)
+        {
+            this.itemAdded += handler;
+        }
+
+        /// <summary>
+        /// Reads the list from the section's "0", "1", ... entries; from then on every change is
+        /// written back to the section.
+        /// </summary>
+        public void LoadConfiguration(Reflector.IConfiguration value)
+        {
+            this.configuration = null;
+            this.assemblyPaths.Clear();
+            for (int i = 0; value.HasProperty(i.ToString(System.Globalization.CultureInfo.InvariantCulture)); i++)
+            {
+                this.assemblyPaths.Add(value.GetProperty(i.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            }
+            this.configuration = value;
+        }
+
+        private void SaveConfiguration()
+        {
+            if (this.configuration != null)
+            {
+                this.configuration.Clear();
+                for (int i = 0; i < this.assemblyPaths.Count; i++)
+                {
+                    this.configuration.SetProperty(i.ToString(System.Globalization.CultureInfo.InvariantCulture), this.assemblyPaths[i]);
+                }
+            }
+        }
+
+        private void OnListChanged(EventArgs e)
+        {
+            this.SaveConfiguration();
+            if (this.listChanged != null)
+            {
+                this.listChanged(this, e);
+            }
+        }
+
+        private void OnItemAdded(EventArgs e)
+        {
+            this.SaveConfiguration();
+            if (this.itemAdded != null)
+            {
+                this.itemAdded(this, e);
+            }
+        }
     }
 
 }

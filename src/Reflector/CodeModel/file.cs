@@ -458,6 +458,7 @@ namespace Configuration2
 	    void AddListChangedHandler(EventHandler handler);
 	    [MethodImpl(MethodImplOptions.Synchronized), SpecialName]
 	    void RemoveListChangedHandler(EventHandler handler);
+	    void AddItemAddedHandler(EventHandler handler);
 	}
 
 	internal interface IStringCollection2 : ICollection, IEnumerable
