@@ -62,6 +62,259 @@ namespace CodeModelCopying
         }
 
         /// <summary>
+        /// Copies the specified assembly. Its modules are copied first, so that the resources,
+        /// which are copied only when module resources are included, point at the module copies.
+        /// </summary>
+        /// <param name="assembly">The assembly.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IAssembly TransformAssembly(Reflector.CodeModel.IAssembly assembly)
+        {
+            Reflector.CodeModel.IAssembly item = default(Reflector.CodeModel.IAssembly);
+            Reflector.CodeModel.IModule module = default(Reflector.CodeModel.IModule);
+            item = new Reflector.CodeModel.Memory.Assembly();
+            item.AssemblyManager = assembly.AssemblyManager;
+            item.Name = assembly.Name;
+            item.Version = assembly.Version;
+            item.Culture = assembly.Culture;
+            item.PublicKey = assembly.PublicKey;
+            item.PublicKeyToken = assembly.PublicKeyToken;
+            item.HashAlgorithm = assembly.HashAlgorithm;
+            item.HashValue = assembly.HashValue;
+            item.Retargetable = assembly.Retargetable;
+            item.Type = assembly.Type;
+            item.Location = assembly.Location;
+            item.Attributes.AddRange(this.TransformCustomAttributeCollection(assembly.Attributes));
+            foreach (Reflector.CodeModel.IModule original in assembly.Modules)
+            {
+                module = this.TransformModule(original);
+                module.Assembly = item;
+                item.Modules.Add(module);
+            }
+            // The entry point is a method of one of the modules, so it is looked up among the
+            // copies; a copier that left the types out keeps the original.
+            if (assembly.EntryPoint != null)
+            {
+                item.EntryPoint = this.copiedMethods.Contains(assembly.EntryPoint) ? (Reflector.CodeModel.IMethodDeclaration)this.copiedMethods[assembly.EntryPoint] : assembly.EntryPoint;
+            }
+            if (this.includeModuleResources)
+            {
+                item.Resources.AddRange(this.TransformResourceCollection(assembly.Resources));
+            }
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified module. The copy is recorded before its types are copied, so
+        /// that the types and the resources copied later point at it.
+        /// </summary>
+        /// <param name="module">The module.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IModule TransformModule(Reflector.CodeModel.IModule module)
+        {
+            Reflector.CodeModel.IModule item = default(Reflector.CodeModel.IModule);
+            if (this.copiedModuleReferences.Contains(module)) return (Reflector.CodeModel.IModule)this.copiedModuleReferences[module];
+
+            item = new Reflector.CodeModel.Memory.Module();
+            this.copiedModuleReferences[module] = item;
+            item.Assembly = module.Assembly;
+            item.Name = module.Name;
+            item.Location = module.Location;
+            item.Version = module.Version;
+            item.TargetRuntimeVersion = module.TargetRuntimeVersion;
+            item.FileAlignment = module.FileAlignment;
+            item.Pe32Plus = module.Pe32Plus;
+            item.Required32Bit = module.Required32Bit;
+            item.Attributes.AddRange(this.TransformCustomAttributeCollection(module.Attributes));
+            item.UnmanagedResources.AddRange(this.TransformUnmanagedResourceCollection(module.UnmanagedResources));
+            if (this.includeAssemblyDefinitions)
+            {
+                item.Types.AddRange(this.TransformTypeDeclarationCollection(module.Types));
+            }
+            if (this.includeAssemblyReferences)
+            {
+                item.AssemblyReferences.AddRange(this.TransformAssemblyReferenceCollection(module.AssemblyReferences));
+            }
+            if (this.includeModuleReferences)
+            {
+                item.ModuleReferences.AddRange(this.TransformModuleReferenceCollection(module.ModuleReferences));
+            }
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified assembly reference. The context module is kept, so the copy
+        /// still resolves through the original assembly manager.
+        /// </summary>
+        /// <param name="assemblyReference">The assembly reference.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IAssemblyReference TransformAssemblyReference(Reflector.CodeModel.IAssemblyReference assemblyReference)
+        {
+            Reflector.CodeModel.IAssemblyReference item = default(Reflector.CodeModel.IAssemblyReference);
+            if (this.copiedAssemblyReferences.Contains(assemblyReference)) return (Reflector.CodeModel.IAssemblyReference)this.copiedAssemblyReferences[assemblyReference];
+
+            item = new Reflector.CodeModel.Memory.AssemblyReference();
+            item.Context = assemblyReference.Context;
+            item.Name = assemblyReference.Name;
+            item.Version = assemblyReference.Version;
+            item.Culture = assemblyReference.Culture;
+            item.PublicKey = assemblyReference.PublicKey;
+            item.PublicKeyToken = assemblyReference.PublicKeyToken;
+            item.HashValue = assemblyReference.HashValue;
+            item.Retargetable = assemblyReference.Retargetable;
+            this.copiedAssemblyReferences[assemblyReference] = item;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified module reference.
+        /// </summary>
+        /// <param name="moduleReference">The module reference.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IModuleReference TransformModuleReference(Reflector.CodeModel.IModuleReference moduleReference)
+        {
+            Reflector.CodeModel.IModuleReference item = default(Reflector.CodeModel.IModuleReference);
+            if (this.copiedModuleReferences.Contains(moduleReference)) return (Reflector.CodeModel.IModuleReference)this.copiedModuleReferences[moduleReference];
+
+            item = new Reflector.CodeModel.Memory.ModuleReference();
+            item.Context = moduleReference.Context;
+            item.Name = moduleReference.Name;
+            this.copiedModuleReferences[moduleReference] = item;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified type with its members. While the members and nested types are
+        /// copied, the copy is their declaring type.
+        /// </summary>
+        /// <param name="type">The type.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.ITypeDeclaration TransformTypeDeclaration(Reflector.CodeModel.ITypeDeclaration type)
+        {
+            Reflector.CodeModel.ITypeDeclaration item = default(Reflector.CodeModel.ITypeDeclaration);
+            object outerType = default(object);
+            if (this.copiedTypes.Contains(type)) return (Reflector.CodeModel.ITypeDeclaration)this.copiedTypes[type];
+
+            item = new Reflector.CodeModel.Memory.TypeDeclaration();
+            this.copiedTypes[type] = item;
+            // A nested type belongs to the copy of its declaring type; a top-level type belongs
+            // to the copy of its module when that module is being copied.
+            if (this.copiedType != null)
+            {
+                item.Owner = this.copiedType;
+            }
+            else
+            {
+                item.Owner = type.Owner is Reflector.CodeModel.IModule && this.copiedModuleReferences.Contains(type.Owner) ? this.copiedModuleReferences[type.Owner] : type.Owner;
+            }
+            item.Name = type.Name;
+            item.Namespace = type.Namespace;
+            item.ValueType = type.ValueType;
+            item.BaseType = this.TransformTypeReference(type.BaseType);
+            item.GenericType = type.GenericType;
+            item.GenericArguments.AddRange(type.GenericArguments);
+            item.Visibility = type.Visibility;
+            item.Interface = type.Interface;
+            item.Abstract = type.Abstract;
+            item.Sealed = type.Sealed;
+            item.SpecialName = type.SpecialName;
+            item.RuntimeSpecialName = type.RuntimeSpecialName;
+            item.BeforeFieldInit = type.BeforeFieldInit;
+            item.Interfaces.AddRange(this.TransformTypeReferenceCollection(type.Interfaces));
+            item.Attributes.AddRange(this.TransformCustomAttributeCollection(type.Attributes));
+
+            // Methods are copied before properties and events, so the accessors those look up
+            // are found among the method copies instead of being copied a second time.
+            outerType = this.copiedType;
+            this.copiedType = item;
+            item.NestedTypes.AddRange(this.TransformTypeDeclarationCollection(type.NestedTypes));
+            item.Fields.AddRange(this.TransformFieldDeclarationCollection(type.Fields));
+            item.Methods.AddRange(this.TransformMethodDeclarationCollection(type.Methods));
+            item.Properties.AddRange(this.TransformPropertyDeclarationCollection(type.Properties));
+            item.Events.AddRange(this.TransformEventDeclarationCollection(type.Events));
+            this.copiedType = outerType;
+
+            if (this.includeDocumentation)
+            {
+                item.Documentation = type.Documentation;
+            }
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified method, with its body: a statement block or an IL method body.
+        /// </summary>
+        /// <param name="method">The method.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IMethodDeclaration TransformMethodDeclaration(Reflector.CodeModel.IMethodDeclaration method)
+        {
+            Reflector.CodeModel.IMethodDeclaration item = default(Reflector.CodeModel.IMethodDeclaration);
+            Reflector.CodeModel.IConstructorDeclaration constructor = default(Reflector.CodeModel.IConstructorDeclaration);
+            if (this.copiedMethods.Contains(method)) return (Reflector.CodeModel.IMethodDeclaration)this.copiedMethods[method];
+
+            constructor = method as Reflector.CodeModel.IConstructorDeclaration;
+            item = constructor != null ? new Reflector.CodeModel.Memory.ConstructorDeclaration() : new Reflector.CodeModel.Memory.MethodDeclaration();
+            this.copiedMethods[method] = item;
+            item.DeclaringType = this.copiedType != null ? (Reflector.CodeModel.IType)this.copiedType : method.DeclaringType;
+            item.Name = method.Name;
+            item.Visibility = method.Visibility;
+            item.Static = method.Static;
+            item.Final = method.Final;
+            item.Virtual = method.Virtual;
+            item.NewSlot = method.NewSlot;
+            item.Abstract = method.Abstract;
+            item.SpecialName = method.SpecialName;
+            item.RuntimeSpecialName = method.RuntimeSpecialName;
+            item.HideBySignature = method.HideBySignature;
+            item.HasThis = method.HasThis;
+            item.ExplicitThis = method.ExplicitThis;
+            item.CallingConvention = method.CallingConvention;
+            item.GenericMethod = method.GenericMethod;
+            item.GenericArguments.AddRange(method.GenericArguments);
+            item.Overrides.AddRange(this.TransformMethodReferenceCollection(method.Overrides));
+            item.ReturnType = this.TransformMethodReturnType(method.ReturnType);
+            item.Parameters.AddRange(this.TransformParameterDeclarationCollection(method.Parameters));
+            item.Attributes.AddRange(this.TransformCustomAttributeCollection(method.Attributes));
+            if (constructor != null && constructor.Initializer != null)
+            {
+                ((Reflector.CodeModel.IConstructorDeclaration)item).Initializer = (Reflector.CodeModel.IMethodInvokeExpression)this.TransformExpression(constructor.Initializer);
+            }
+            if (method.Body is Reflector.CodeModel.IBlockStatement)
+            {
+                item.Body = this.TransformBlockStatement((Reflector.CodeModel.IBlockStatement)method.Body);
+            }
+            else if (method.Body is Reflector.CodeModel.IMethodBody)
+            {
+                item.Body = this.TransformMethodBody((Reflector.CodeModel.IMethodBody)method.Body);
+            }
+            if (this.includeDocumentation)
+            {
+                item.Documentation = method.Documentation;
+            }
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified variable.
+        /// </summary>
+        /// <param name="variable">The variable.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IVariableDeclaration TransformVariableDeclaration(Reflector.CodeModel.IVariableDeclaration variable)
+        {
+            Reflector.CodeModel.Memory.VariableDeclaration item = default(Reflector.CodeModel.Memory.VariableDeclaration);
+            Reflector.CodeModel.IDynamicVariableDeclaration dynamicVariable = default(Reflector.CodeModel.IDynamicVariableDeclaration);
+            // An optional variable, such as the one of a catch clause without a name or a join
+            // without into, stays null.
+            if (variable == null) return null;
+
+            item = new Reflector.CodeModel.Memory.VariableDeclaration();
+            item.Name = variable.Name;
+            item.Identifier = variable.Identifier;
+            item.VariableType = this.TransformType(variable.VariableType);
+            item.Pinned = variable.Pinned;
+            item.Symbol = variable.Symbol;
+            item.IntroducedViaAnonymousMethod = variable.IntroducedViaAnonymousMethod;
+            dynamicVariable = variable as Reflector.CodeModel.IDynamicVariableDeclaration;
+            if (dynamicVariable != null)
+            {
+                item.Dynamic = dynamicVariable.Dynamic;
+            }
+            return item;
+        }
+        /// <summary>
         /// Copies the specified field.
         /// </summary>
         /// <param name="field">The field.</param>
@@ -74,16 +327,16 @@ namespace CodeModelCopying
             // on a null key.
             if (field == null) throw new System.ArgumentNullException("field");
             // Fields already copied by this instance are looked up by the original declaration, so
-            // the same source field always maps to one copy. Nothing here adds entries, so the
-            // lookup only hits when the dictionary is filled elsewhere.
+            // the same source field always maps to one copy.
             if (this.copiedMembers.Contains(field)) return (Reflector.CodeModel.IFieldDeclaration)this.copiedMembers[field];
 
             item = new Reflector.CodeModel.Memory.FieldDeclaration();
+            this.copiedMembers[field] = item;
             // When a type copy is in progress, the new field is attached to that copied type;
             // otherwise it keeps pointing at the original declaring type.
             item.DeclaringType = this.copiedType != null ? (Reflector.CodeModel.IType)this.copiedType : field.DeclaringType;
             item.Name = field.Name;
-            item.Initializer = field.Initializer;
+            item.Initializer = this.TransformExpression(field.Initializer);
             item.FieldType = field.FieldType;
             item.Literal = field.Literal;
             item.ReadOnly = field.ReadOnly;
@@ -419,10 +672,9 @@ namespace CodeModelCopying
         {
             Reflector.CodeModel.IFieldReferenceExpression item = default(Reflector.CodeModel.IFieldReferenceExpression);
             item = new Reflector.CodeModel.Memory.FieldReferenceExpression();
-            // The field and the target expression are both shared with the original here, not
-            // transformed.
+            // The field is shared with the original; the target expression is copied.
             item.Field = reference.Field;
-            item.Target = reference.Target;
+            item.Target = this.TransformExpression(reference.Target);
             item.IlOffset = reference.IlOffset;
             return item;
         }
@@ -980,6 +1232,643 @@ namespace CodeModelCopying
             item.Item = this.TransformExpression(op.Item);
             item.Key = this.TransformExpression(op.Key);
             return item;
+        }
+        /// <summary>
+        /// Copies the specified join clause.
+        /// </summary>
+        /// <param name="joinClause">Join clause.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IJoinClause TransformJoinClause(Reflector.CodeModel.IJoinClause joinClause)
+        {
+            Reflector.CodeModel.IJoinClause item = default(Reflector.CodeModel.IJoinClause);
+            item = new Reflector.CodeModel.Memory.JoinClause();
+            item.Variable = this.TransformVariableDeclaration(joinClause.Variable);
+            item.In = this.TransformExpression(joinClause.In);
+            item.On = this.TransformExpression(joinClause.On);
+            item.Equality = this.TransformExpression(joinClause.Equality);
+            item.Into = this.TransformVariableDeclaration(joinClause.Into);
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified order clause.
+        /// </summary>
+        /// <param name="orderClause">Order clause.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IOrderClause TransformOrderClause(Reflector.CodeModel.IOrderClause orderClause)
+        {
+            Reflector.CodeModel.IOrderClause item = default(Reflector.CodeModel.IOrderClause);
+            item = new Reflector.CodeModel.Memory.OrderClause();
+            item.Expression = this.TransformExpression(orderClause.Expression);
+            item.Direction = orderClause.Direction;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified continuation.
+        /// </summary>
+        /// <param name="continuation">The continuation.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IQueryContinuation TransformQueryContinuation(Reflector.CodeModel.IQueryContinuation continuation)
+        {
+            Reflector.CodeModel.IQueryContinuation item = default(Reflector.CodeModel.IQueryContinuation);
+            item = new Reflector.CodeModel.Memory.QueryContinuation();
+            item.Variable = this.TransformVariableDeclaration(continuation.Variable);
+            item.Body = this.TransformQueryBody(continuation.Body);
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified switch with its cases.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformSwitchStatement(Reflector.CodeModel.ISwitchStatement statement)
+        {
+            Reflector.CodeModel.ISwitchStatement item = default(Reflector.CodeModel.ISwitchStatement);
+            item = new Reflector.CodeModel.Memory.SwitchStatement();
+            item.Expression = this.TransformExpression(statement.Expression);
+            item.Cases.AddRange(this.TransformSwitchCaseCollection(statement.Cases));
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified case; a condition case keeps its kind, any other case becomes a
+        /// default case.
+        /// </summary>
+        /// <param name="switchCase">The case.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.ISwitchCase TransformSwitchCase(Reflector.CodeModel.ISwitchCase switchCase)
+        {
+            Reflector.CodeModel.ISwitchCase item = default(Reflector.CodeModel.ISwitchCase);
+            Reflector.CodeModel.IConditionCase conditionCase = default(Reflector.CodeModel.IConditionCase);
+            conditionCase = switchCase as Reflector.CodeModel.IConditionCase;
+            if (conditionCase != null)
+            {
+                Reflector.CodeModel.IConditionCase copy = new Reflector.CodeModel.Memory.ConditionCase();
+                copy.Condition = this.TransformExpression(conditionCase.Condition);
+                item = copy;
+            }
+            else
+            {
+                item = new Reflector.CodeModel.Memory.DefaultCase();
+            }
+            item.Body = (Reflector.CodeModel.IBlockStatement)this.TransformBlockStatement(switchCase.Body);
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified catch clause.
+        /// </summary>
+        /// <param name="catchClause">The catch clause.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.ICatchClause TransformCatchClause(Reflector.CodeModel.ICatchClause catchClause)
+        {
+            Reflector.CodeModel.ICatchClause item = default(Reflector.CodeModel.ICatchClause);
+            item = new Reflector.CodeModel.Memory.CatchClause();
+            item.Variable = this.TransformVariableDeclaration(catchClause.Variable);
+            item.Condition = this.TransformExpression(catchClause.Condition);
+            item.Body = (Reflector.CodeModel.IBlockStatement)this.TransformBlockStatement(catchClause.Body);
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformArrayCreateExpression(Reflector.CodeModel.IArrayCreateExpression expression)
+        {
+            Reflector.CodeModel.IArrayCreateExpression item = default(Reflector.CodeModel.IArrayCreateExpression);
+            item = new Reflector.CodeModel.Memory.ArrayCreateExpression();
+            item.Type = this.TransformType(expression.Type);
+            item.Dimensions.AddRange(this.TransformExpressionCollection(expression.Dimensions));
+            if (expression.Initializer != null)
+            {
+                item.Initializer = (Reflector.CodeModel.IBlockExpression)this.TransformBlockExpression(expression.Initializer);
+            }
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformBlockExpression(Reflector.CodeModel.IBlockExpression expression)
+        {
+            Reflector.CodeModel.IBlockExpression item = default(Reflector.CodeModel.IBlockExpression);
+            item = new Reflector.CodeModel.Memory.BlockExpression();
+            item.Expressions.AddRange(this.TransformExpressionCollection(expression.Expressions));
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformCommentStatement(Reflector.CodeModel.ICommentStatement statement)
+        {
+            Reflector.CodeModel.ICommentStatement item = default(Reflector.CodeModel.ICommentStatement);
+            item = new Reflector.CodeModel.Memory.CommentStatement();
+            item.Comment = new Reflector.CodeModel.Memory.Comment();
+            item.Comment.Text = statement.Comment.Text;
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformLabeledStatement(Reflector.CodeModel.ILabeledStatement statement)
+        {
+            Reflector.CodeModel.ILabeledStatement item = default(Reflector.CodeModel.ILabeledStatement);
+            item = new Reflector.CodeModel.Memory.LabeledStatement();
+            item.Name = statement.Name;
+            item.Statement = this.TransformStatement(statement.Statement);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformGotoStatement(Reflector.CodeModel.IGotoStatement statement)
+        {
+            Reflector.CodeModel.IGotoStatement item = default(Reflector.CodeModel.IGotoStatement);
+            item = new Reflector.CodeModel.Memory.GotoStatement();
+            item.Name = statement.Name;
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformDoStatement(Reflector.CodeModel.IDoStatement statement)
+        {
+            Reflector.CodeModel.IDoStatement item = default(Reflector.CodeModel.IDoStatement);
+            item = new Reflector.CodeModel.Memory.DoStatement();
+            item.Condition = this.TransformExpression(statement.Condition);
+            item.Body = (Reflector.CodeModel.IBlockStatement)this.TransformBlockStatement(statement.Body);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformThrowExceptionStatement(Reflector.CodeModel.IThrowExceptionStatement statement)
+        {
+            Reflector.CodeModel.IThrowExceptionStatement item = default(Reflector.CodeModel.IThrowExceptionStatement);
+            item = new Reflector.CodeModel.Memory.ThrowExceptionStatement();
+            item.Expression = this.TransformExpression(statement.Expression);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformAttachEventStatement(Reflector.CodeModel.IAttachEventStatement statement)
+        {
+            Reflector.CodeModel.IAttachEventStatement item = default(Reflector.CodeModel.IAttachEventStatement);
+            item = new Reflector.CodeModel.Memory.AttachEventStatement();
+            item.Event = (Reflector.CodeModel.IEventReferenceExpression)this.TransformEventReferenceExpression(statement.Event);
+            item.Listener = this.TransformExpression(statement.Listener);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformRemoveEventStatement(Reflector.CodeModel.IRemoveEventStatement statement)
+        {
+            Reflector.CodeModel.IRemoveEventStatement item = default(Reflector.CodeModel.IRemoveEventStatement);
+            item = new Reflector.CodeModel.Memory.RemoveEventStatement();
+            item.Event = (Reflector.CodeModel.IEventReferenceExpression)this.TransformEventReferenceExpression(statement.Event);
+            item.Listener = this.TransformExpression(statement.Listener);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformBreakStatement(Reflector.CodeModel.IBreakStatement statement)
+        {
+            Reflector.CodeModel.IBreakStatement item = default(Reflector.CodeModel.IBreakStatement);
+            item = new Reflector.CodeModel.Memory.BreakStatement();
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformContinueStatement(Reflector.CodeModel.IContinueStatement statement)
+        {
+            Reflector.CodeModel.IContinueStatement item = default(Reflector.CodeModel.IContinueStatement);
+            item = new Reflector.CodeModel.Memory.ContinueStatement();
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformMemoryCopyStatement(Reflector.CodeModel.IMemoryCopyStatement statement)
+        {
+            Reflector.CodeModel.IMemoryCopyStatement item = default(Reflector.CodeModel.IMemoryCopyStatement);
+            item = new Reflector.CodeModel.Memory.MemoryCopyStatement();
+            item.Destination = this.TransformExpression(statement.Destination);
+            item.Source = this.TransformExpression(statement.Source);
+            item.Length = this.TransformExpression(statement.Length);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformMemoryInitializeStatement(Reflector.CodeModel.IMemoryInitializeStatement statement)
+        {
+            Reflector.CodeModel.IMemoryInitializeStatement item = default(Reflector.CodeModel.IMemoryInitializeStatement);
+            item = new Reflector.CodeModel.Memory.MemoryInitializeStatement();
+            item.Offset = this.TransformExpression(statement.Offset);
+            item.Value = this.TransformExpression(statement.Value);
+            item.Length = this.TransformExpression(statement.Length);
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified statement.
+        /// </summary>
+        /// <param name="statement">The statement.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IStatement TransformDebugBreakStatement(Reflector.CodeModel.IDebugBreakStatement statement)
+        {
+            Reflector.CodeModel.IDebugBreakStatement item = default(Reflector.CodeModel.IDebugBreakStatement);
+            item = new Reflector.CodeModel.Memory.DebugBreakStatement();
+            item.IlOffset = statement.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformLiteralExpression(Reflector.CodeModel.ILiteralExpression expression)
+        {
+            Reflector.CodeModel.ILiteralExpression item = default(Reflector.CodeModel.ILiteralExpression);
+            item = new Reflector.CodeModel.Memory.LiteralExpression();
+            item.Value = expression.Value;
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformBinaryExpression(Reflector.CodeModel.IBinaryExpression expression)
+        {
+            Reflector.CodeModel.Memory.BinaryExpression ret = default(Reflector.CodeModel.Memory.BinaryExpression);
+            ret = new Reflector.CodeModel.Memory.BinaryExpression();
+            ret.Left = this.TransformExpression(expression.Left);
+            ret.Operator = expression.Operator;
+            ret.Right = this.TransformExpression(expression.Right);
+            ret.IlOffset = expression.IlOffset;
+            ret.CopyElidedOffsets(expression as Reflector.CodeModel.IElidedOffsetInfo);
+            return ret;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformUnaryExpression(Reflector.CodeModel.IUnaryExpression expression)
+        {
+            Reflector.CodeModel.Memory.UnaryExpression ret = default(Reflector.CodeModel.Memory.UnaryExpression);
+            ret = new Reflector.CodeModel.Memory.UnaryExpression();
+            ret.Operator = expression.Operator;
+            ret.Expression = this.TransformExpression(expression.Expression);
+            ret.IlOffset = expression.IlOffset;
+            ret.CopyElidedOffsets(expression as Reflector.CodeModel.IElidedOffsetInfo);
+            return ret;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformVariableDeclarationExpression(Reflector.CodeModel.IVariableDeclarationExpression expression)
+        {
+            Reflector.CodeModel.IVariableDeclarationExpression item = default(Reflector.CodeModel.IVariableDeclarationExpression);
+            item = new Reflector.CodeModel.Memory.VariableDeclarationExpression();
+            item.Variable = this.TransformVariableDeclaration(expression.Variable);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformBaseReferenceExpression(Reflector.CodeModel.IBaseReferenceExpression expression)
+        {
+            Reflector.CodeModel.IBaseReferenceExpression item = default(Reflector.CodeModel.IBaseReferenceExpression);
+            item = new Reflector.CodeModel.Memory.BaseReferenceExpression();
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformDelegateCreateExpression(Reflector.CodeModel.IDelegateCreateExpression expression)
+        {
+            Reflector.CodeModel.IDelegateCreateExpression item = default(Reflector.CodeModel.IDelegateCreateExpression);
+            item = new Reflector.CodeModel.Memory.DelegateCreateExpression();
+            item.DelegateType = this.TransformTypeReference(expression.DelegateType);
+            item.Target = this.TransformExpression(expression.Target);
+            item.Method = this.TransformMethodReference(expression.Method);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformCastExpression(Reflector.CodeModel.ICastExpression expression)
+        {
+            Reflector.CodeModel.Memory.CastExpression ret = default(Reflector.CodeModel.Memory.CastExpression);
+            ret = new Reflector.CodeModel.Memory.CastExpression();
+            ret.TargetType = this.TransformType(expression.TargetType);
+            ret.Expression = this.TransformExpression(expression.Expression);
+            ret.IlOffset = expression.IlOffset;
+            ret.CopyElidedOffsets(expression as Reflector.CodeModel.IElidedOffsetInfo);
+            return ret;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformTryCastExpression(Reflector.CodeModel.ITryCastExpression expression)
+        {
+            Reflector.CodeModel.ITryCastExpression item = default(Reflector.CodeModel.ITryCastExpression);
+            item = new Reflector.CodeModel.Memory.TryCastExpression();
+            item.TargetType = this.TransformType(expression.TargetType);
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformCanCastExpression(Reflector.CodeModel.ICanCastExpression expression)
+        {
+            Reflector.CodeModel.ICanCastExpression item = default(Reflector.CodeModel.ICanCastExpression);
+            item = new Reflector.CodeModel.Memory.CanCastExpression();
+            item.TargetType = this.TransformType(expression.TargetType);
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformConditionExpression(Reflector.CodeModel.IConditionExpression expression)
+        {
+            Reflector.CodeModel.IConditionExpression item = default(Reflector.CodeModel.IConditionExpression);
+            item = new Reflector.CodeModel.Memory.ConditionExpression();
+            item.Condition = this.TransformExpression(expression.Condition);
+            item.Then = this.TransformExpression(expression.Then);
+            item.Else = this.TransformExpression(expression.Else);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformNullCoalescingExpression(Reflector.CodeModel.INullCoalescingExpression expression)
+        {
+            Reflector.CodeModel.INullCoalescingExpression item = default(Reflector.CodeModel.INullCoalescingExpression);
+            item = new Reflector.CodeModel.Memory.NullCoalescingExpression();
+            item.Condition = this.TransformExpression(expression.Condition);
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformTypeOfExpression(Reflector.CodeModel.ITypeOfExpression expression)
+        {
+            Reflector.CodeModel.ITypeOfExpression item = default(Reflector.CodeModel.ITypeOfExpression);
+            item = new Reflector.CodeModel.Memory.TypeOfExpression();
+            item.Type = this.TransformType(expression.Type);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformSizeOfExpression(Reflector.CodeModel.ISizeOfExpression expression)
+        {
+            Reflector.CodeModel.ISizeOfExpression item = default(Reflector.CodeModel.ISizeOfExpression);
+            item = new Reflector.CodeModel.Memory.SizeOfExpression();
+            item.Type = this.TransformType(expression.Type);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformFieldOfExpression(Reflector.CodeModel.IFieldOfExpression expression)
+        {
+            Reflector.CodeModel.IFieldOfExpression item = default(Reflector.CodeModel.IFieldOfExpression);
+            item = new Reflector.CodeModel.Memory.FieldOfExpression();
+            item.Field = this.TransformFieldReference(expression.Field);
+            item.Type = this.TransformTypeReference(expression.Type);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformMethodOfExpression(Reflector.CodeModel.IMethodOfExpression expression)
+        {
+            Reflector.CodeModel.IMethodOfExpression item = default(Reflector.CodeModel.IMethodOfExpression);
+            item = new Reflector.CodeModel.Memory.MethodOfExpression();
+            item.Method = this.TransformMethodReference(expression.Method);
+            item.Type = this.TransformTypeReference(expression.Type);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformAddressDereferenceExpression(Reflector.CodeModel.IAddressDereferenceExpression expression)
+        {
+            Reflector.CodeModel.IAddressDereferenceExpression item = default(Reflector.CodeModel.IAddressDereferenceExpression);
+            item = new Reflector.CodeModel.Memory.AddressDereferenceExpression();
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformMemberInitializerExpression(Reflector.CodeModel.IMemberInitializerExpression expression)
+        {
+            Reflector.CodeModel.IMemberInitializerExpression item = default(Reflector.CodeModel.IMemberInitializerExpression);
+            item = new Reflector.CodeModel.Memory.MemberInitializerExpression();
+            item.Member = expression.Member;
+            item.Value = this.TransformExpression(expression.Value);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformGenericDefaultExpression(Reflector.CodeModel.IGenericDefaultExpression expression)
+        {
+            Reflector.CodeModel.IGenericDefaultExpression item = default(Reflector.CodeModel.IGenericDefaultExpression);
+            item = new Reflector.CodeModel.Memory.GenericDefaultExpression();
+            item.GenericArgument = expression.GenericArgument;
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformStackAllocateExpression(Reflector.CodeModel.IStackAllocateExpression expression)
+        {
+            Reflector.CodeModel.IStackAllocateExpression item = default(Reflector.CodeModel.IStackAllocateExpression);
+            item = new Reflector.CodeModel.Memory.StackAllocateExpression();
+            item.Type = this.TransformType(expression.Type);
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformSnippetExpression(Reflector.CodeModel.ISnippetExpression expression)
+        {
+            Reflector.CodeModel.ISnippetExpression item = default(Reflector.CodeModel.ISnippetExpression);
+            item = new Reflector.CodeModel.Memory.SnippetExpression();
+            item.Value = expression.Value;
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformTypedReferenceCreateExpression(Reflector.CodeModel.ITypedReferenceCreateExpression expression)
+        {
+            Reflector.CodeModel.ITypedReferenceCreateExpression item = default(Reflector.CodeModel.ITypedReferenceCreateExpression);
+            item = new Reflector.CodeModel.Memory.TypedReferenceCreateExpression();
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformTypeOfTypedReferenceExpression(Reflector.CodeModel.ITypeOfTypedReferenceExpression expression)
+        {
+            Reflector.CodeModel.ITypeOfTypedReferenceExpression item = default(Reflector.CodeModel.ITypeOfTypedReferenceExpression);
+            item = new Reflector.CodeModel.Memory.TypeOfTypedReferenceExpression();
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformValueOfTypedReferenceExpression(Reflector.CodeModel.IValueOfTypedReferenceExpression expression)
+        {
+            Reflector.CodeModel.IValueOfTypedReferenceExpression item = default(Reflector.CodeModel.IValueOfTypedReferenceExpression);
+            item = new Reflector.CodeModel.Memory.ValueOfTypedReferenceExpression();
+            item.TargetType = this.TransformType(expression.TargetType);
+            item.Expression = this.TransformExpression(expression.Expression);
+            item.IlOffset = expression.IlOffset;
+            return item;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformDynamicBinaryExpression(Reflector.CodeModel.IDynamicBinaryExpression expression)
+        {
+            Reflector.CodeModel.Memory.DynamicBinaryExpression ret = default(Reflector.CodeModel.Memory.DynamicBinaryExpression);
+            ret = new Reflector.CodeModel.Memory.DynamicBinaryExpression();
+            ret.Left = this.TransformExpression(expression.Left);
+            ret.Operator = expression.Operator;
+            ret.Right = this.TransformExpression(expression.Right);
+            ret.CompileTimeTypePositions = expression.CompileTimeTypePositions;
+            ret.IlOffset = expression.IlOffset;
+            ret.CopyElidedOffsets(expression as Reflector.CodeModel.IElidedOffsetInfo);
+            return ret;
+        }
+        /// <summary>
+        /// Copies the specified expression.
+        /// </summary>
+        /// <param name="expression">The expression.</param>
+        /// <returns>The copy</returns>
+        public override Reflector.CodeModel.IExpression TransformDynamicUnaryExpression(Reflector.CodeModel.IDynamicUnaryExpression expression)
+        {
+            Reflector.CodeModel.Memory.DynamicUnaryExpression ret = default(Reflector.CodeModel.Memory.DynamicUnaryExpression);
+            ret = new Reflector.CodeModel.Memory.DynamicUnaryExpression();
+            ret.Operator = expression.Operator;
+            ret.Expression = this.TransformExpression(expression.Expression);
+            ret.CompileTimeTypePositions = expression.CompileTimeTypePositions;
+            ret.IlOffset = expression.IlOffset;
+            ret.CopyElidedOffsets(expression as Reflector.CodeModel.IElidedOffsetInfo);
+            return ret;
         }
         /// <summary>
         /// Copies the specified resource.
