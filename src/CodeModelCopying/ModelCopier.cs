@@ -155,8 +155,16 @@ namespace CodeModelCopying
             item.Name = assemblyReference.Name;
             item.Version = assemblyReference.Version;
             item.Culture = assemblyReference.Culture;
-            item.PublicKey = assemblyReference.PublicKey;
-            item.PublicKeyToken = assemblyReference.PublicKeyToken;
+            // Setting a key also sets the token from it, and setting a token clears the key, so
+            // only one of the two is copied.
+            if (assemblyReference.PublicKey != null && assemblyReference.PublicKey.Length != 0)
+            {
+                item.PublicKey = assemblyReference.PublicKey;
+            }
+            else
+            {
+                item.PublicKeyToken = assemblyReference.PublicKeyToken;
+            }
             item.HashValue = assemblyReference.HashValue;
             item.Retargetable = assemblyReference.Retargetable;
             this.copiedAssemblyReferences[assemblyReference] = item;
@@ -204,9 +212,7 @@ namespace CodeModelCopying
             }
             item.Name = type.Name;
             item.Namespace = type.Namespace;
-            item.ValueType = type.ValueType;
             item.BaseType = this.TransformTypeReference(type.BaseType);
-            item.GenericType = type.GenericType;
             item.GenericArguments.AddRange(type.GenericArguments);
             item.Visibility = type.Visibility;
             item.Interface = type.Interface;
@@ -263,7 +269,6 @@ namespace CodeModelCopying
             item.HasThis = method.HasThis;
             item.ExplicitThis = method.ExplicitThis;
             item.CallingConvention = method.CallingConvention;
-            item.GenericMethod = method.GenericMethod;
             item.GenericArguments.AddRange(method.GenericArguments);
             item.Overrides.AddRange(this.TransformMethodReferenceCollection(method.Overrides));
             item.ReturnType = this.TransformMethodReturnType(method.ReturnType);

@@ -1,0 +1,220 @@
+using CodeModelCopying;
+using Reflector.CodeModel;
+using Reflector.CodeModel.Memory;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class CodeModelCopyingTests
+	{
+		private static readonly TypeReference Int32Type = NewTypeReference("System", "Int32");
+
+		private static TypeReference NewTypeReference(string namespaceName, string name)
+		{
+			TypeReference type = new TypeReference();
+			type.Namespace = namespaceName;
+			type.Name = name;
+			return type;
+		}
+
+		private static MethodDeclaration NewMethod(TypeDeclaration type, string name, BlockStatement body)
+		{
+			MethodDeclaration method = new MethodDeclaration();
+			method.Name = name;
+			method.DeclaringType = type;
+			method.ReturnType = new MethodReturnType();
+			method.ReturnType.Type = Int32Type;
+			method.Body = body;
+			type.Methods.Add(method);
+			return method;
+		}
+
+		private static FieldReferenceExpression NewFieldOfThis(FieldDeclaration field)
+		{
+			FieldReferenceExpression reference = new FieldReferenceExpression();
+			reference.Field = field;
+			reference.Target = new ThisReferenceExpression();
+			return reference;
+		}
+
+		private static BlockStatement NewBlock(params IStatement[] statements)
+		{
+			BlockStatement block = new BlockStatement();
+			block.Statements.AddRange(statements);
+			return block;
+		}
+
+		private static ExpressionStatement NewAssign(IExpression target, IExpression value)
+		{
+			AssignExpression assign = new AssignExpression();
+			assign.Target = target;
+			assign.Expression = value;
+			ExpressionStatement statement = new ExpressionStatement();
+			statement.Expression = assign;
+			return statement;
+		}
+
+		[Fact]
+		public void ModelCopierCopiesATypeWholeWithItsMembersAndBodies()
+		{
+			// class Counter { int count; class Part {} int Add(int value) {...} int Count { get { return this.count; } } }
+			TypeDeclaration type = new TypeDeclaration();
+			type.Namespace = "Sample";
+			type.Name = "Counter";
+			type.Documentation = "<summary>Counts.</summary>";
+			TypeDeclaration nested = new TypeDeclaration();
+			nested.Name = "Part";
+			nested.Owner = type;
+			type.NestedTypes.Add(nested);
+			FieldDeclaration field = new FieldDeclaration();
+			field.Name = "count";
+			field.FieldType = Int32Type;
+			field.DeclaringType = type;
+			type.Fields.Add(field);
+
+			// int total = this.count + value; if (total > 10) { throw new Exception(); } else { }
+			// this.count = total; return total;
+			VariableDeclaration total = new VariableDeclaration();
+			total.Name = "total";
+			total.VariableType = Int32Type;
+			VariableDeclarationExpression declaration = new VariableDeclarationExpression();
+			declaration.Variable = total;
+			ParameterDeclaration parameter = new ParameterDeclaration();
+			parameter.Name = "value";
+			parameter.ParameterType = Int32Type;
+			ArgumentReferenceExpression argument = new ArgumentReferenceExpression();
+			argument.Parameter = parameter;
+			BinaryExpression sum = new BinaryExpression();
+			sum.Left = NewFieldOfThis(field);
+			sum.Operator = BinaryOperator.Add;
+			sum.Right = argument;
+			VariableReferenceExpression totalReference = new VariableReferenceExpression();
+			totalReference.Variable = total;
+			LiteralExpression ten = new LiteralExpression();
+			ten.Value = 10;
+			BinaryExpression comparison = new BinaryExpression();
+			comparison.Left = totalReference;
+			comparison.Operator = BinaryOperator.GreaterThan;
+			comparison.Right = ten;
+			ObjectCreateExpression exception = new ObjectCreateExpression();
+			exception.Type = NewTypeReference("System", "Exception");
+			ThrowExceptionStatement throwStatement = new ThrowExceptionStatement();
+			throwStatement.Expression = exception;
+			ConditionStatement condition = new ConditionStatement();
+			condition.Condition = comparison;
+			condition.Then = NewBlock(throwStatement);
+			condition.Else = NewBlock();
+			MethodReturnStatement returnTotal = new MethodReturnStatement();
+			returnTotal.Expression = totalReference;
+			MethodDeclaration add = NewMethod(type, "Add", NewBlock(
+				NewAssign(declaration, sum), condition, NewAssign(NewFieldOfThis(field), totalReference), returnTotal));
+			add.Parameters.Add(parameter);
+
+			MethodReturnStatement returnCount = new MethodReturnStatement();
+			returnCount.Expression = NewFieldOfThis(field);
+			MethodDeclaration getCount = NewMethod(type, "get_Count", NewBlock(returnCount));
+			PropertyDeclaration property = new PropertyDeclaration();
+			property.Name = "Count";
+			property.PropertyType = Int32Type;
+			property.DeclaringType = type;
+			property.GetMethod = getCount;
+			type.Properties.Add(property);
+
+			ITypeDeclaration copy = new ModelCopier().TransformTypeDeclaration(type);
+
+			Assert.NotSame(type, copy);
+			Assert.Equal("Sample", copy.Namespace);
+			Assert.Equal("Counter", copy.Name);
+			// A default copier leaves the documentation out.
+			Assert.Null(copy.Documentation);
+			Assert.NotSame(nested, copy.NestedTypes[0]);
+			Assert.Same(copy, copy.NestedTypes[0].Owner);
+			Assert.NotSame(field, copy.Fields[0]);
+			Assert.Same(copy, copy.Fields[0].DeclaringType);
+
+			IMethodDeclaration addCopy = copy.Methods[0];
+			Assert.NotSame(add, addCopy);
+			Assert.Same(copy, addCopy.DeclaringType);
+			Assert.NotSame(parameter, addCopy.Parameters[0]);
+			Assert.Equal("value", addCopy.Parameters[0].Name);
+			// The body is equal node for node, and no node of it is shared with the original.
+			IBlockStatement body = (IBlockStatement)addCopy.Body;
+			Assert.Equal(add.Body, body);
+			Assert.NotSame(add.Body, body);
+			IAssignExpression declare = (IAssignExpression)((IExpressionStatement)body.Statements[0]).Expression;
+			Assert.NotSame(total, ((IVariableDeclarationExpression)declare.Target).Variable);
+			IBinaryExpression sumCopy = (IBinaryExpression)declare.Expression;
+			Assert.NotSame(sum, sumCopy);
+			Assert.NotSame(((IFieldReferenceExpression)sum.Left).Target, ((IFieldReferenceExpression)sumCopy.Left).Target);
+			Assert.NotSame(argument, sumCopy.Right);
+			IConditionStatement conditionCopy = (IConditionStatement)body.Statements[1];
+			Assert.NotSame(ten, ((IBinaryExpression)conditionCopy.Condition).Right);
+			Assert.NotSame(exception, ((IThrowExceptionStatement)conditionCopy.Then.Statements[0]).Expression);
+			IAssignExpression store = (IAssignExpression)((IExpressionStatement)body.Statements[2]).Expression;
+			Assert.IsAssignableFrom<IThisReferenceExpression>(((IFieldReferenceExpression)store.Target).Target);
+			Assert.NotSame(((IFieldReferenceExpression)((IAssignExpression)((IExpressionStatement)((IBlockStatement)add.Body).Statements[2]).Expression).Target).Target, ((IFieldReferenceExpression)store.Target).Target);
+
+			// The property's accessor is the copied method, not a second copy and not the original.
+			Assert.Same(copy.Methods[1], copy.Properties[0].GetMethod);
+			Assert.Same(copy, copy.Properties[0].DeclaringType);
+			Assert.Equal(getCount.Body, copy.Methods[1].Body);
+		}
+
+		[Fact]
+		public void ModelCopierIncludesTypesReferencesAndResourcesOfAnAssemblyOnlyWhenAsked()
+		{
+			Assembly assembly = new Assembly();
+			assembly.Name = "Sample";
+			Module module = new Module();
+			module.Name = "Sample.dll";
+			module.Assembly = assembly;
+			assembly.Modules.Add(module);
+			TypeDeclaration type = new TypeDeclaration();
+			type.Namespace = "Sample";
+			type.Name = "Circle";
+			type.Owner = module;
+			module.Types.Add(type);
+			AssemblyReference mscorlib = new AssemblyReference();
+			mscorlib.Name = "mscorlib";
+			mscorlib.PublicKeyToken = new byte[] { 0xb7, 0x7a, 0x5c, 0x56, 0x19, 0x34, 0xe0, 0x89 };
+			module.AssemblyReferences.Add(mscorlib);
+			ModuleReference native = new ModuleReference();
+			native.Name = "native.dll";
+			module.ModuleReferences.Add(native);
+			EmbeddedResource resource = new EmbeddedResource();
+			resource.Name = "Sample.Note.txt";
+			resource.Value = new byte[] { 1, 2, 3 };
+			resource.Module = module;
+			assembly.Resources.Add(resource);
+
+			IAssembly bare = new ModelCopier().TransformAssembly(assembly);
+
+			Assert.Equal("Sample", bare.Name);
+			IModule bareModule = bare.Modules[0];
+			Assert.NotSame(module, bareModule);
+			Assert.Same(bare, bareModule.Assembly);
+			Assert.Empty(bareModule.Types);
+			Assert.Empty(bareModule.AssemblyReferences);
+			Assert.Empty(bareModule.ModuleReferences);
+			Assert.Empty(bare.Resources);
+
+			IAssembly full = new ModelCopier(true, true, true, true, false).TransformAssembly(assembly);
+
+			IModule fullModule = full.Modules[0];
+			Assert.Same(full, fullModule.Assembly);
+			Assert.NotSame(type, fullModule.Types[0]);
+			Assert.Equal("Circle", fullModule.Types[0].Name);
+			Assert.Same(fullModule, fullModule.Types[0].Owner);
+			Assert.NotSame(mscorlib, fullModule.AssemblyReferences[0]);
+			Assert.Equal("mscorlib", fullModule.AssemblyReferences[0].Name);
+			Assert.Equal(mscorlib.PublicKeyToken, fullModule.AssemblyReferences[0].PublicKeyToken);
+			Assert.NotSame(native, fullModule.ModuleReferences[0]);
+			Assert.Equal("native.dll", fullModule.ModuleReferences[0].Name);
+			// The resource lives in the copied module, not in the original one.
+			IEmbeddedResource resourceCopy = (IEmbeddedResource)full.Resources[0];
+			Assert.NotSame(resource, resourceCopy);
+			Assert.Equal(new byte[] { 1, 2, 3 }, resourceCopy.Value);
+			Assert.Same(fullModule, resourceCopy.Module);
+		}
+	}
+}
