@@ -129,13 +129,13 @@ namespace CSharpOutput
 					}
 					formatter.Write(Resources2.StringTable.adu(186));
 					bool flag2 = false;
-					bool flag3 = MemberNameFormatter.bbd(type);
+					bool flag3 = MemberNameFormatter.IsEnumeration(type);
 					// This branch writes a one-line signature built from a method found on the
 					// type. When that method is missing, a comment takes the place of both the
 					// return type and the parameters.
-					if (MemberNameFormatter.bbc(type))
+					if (MemberNameFormatter.IsDelegate(type))
 					{
-						IMethodDeclaration methodSignature = MemberNameFormatter.bbg(type, Resources2.StringTable.adu(21509));
+						IMethodDeclaration methodSignature = MemberNameFormatter.GetMethod(type, Resources2.StringTable.adu(21509));
 						if (dla(methodSignature))
 						{
 							formatter.WriteKeyword(Resources2.StringTable.adu(30421));
@@ -185,7 +185,7 @@ namespace CSharpOutput
 					}
 					else
 					{
-						if (MemberNameFormatter.bbb(type) && !type.Abstract)
+						if (MemberNameFormatter.IsValueType(type) && !type.Abstract)
 						{
 							formatter.WriteKeyword(Resources2.StringTable.adu(30403));
 							formatter.Write(Resources2.StringTable.adu(186));
@@ -246,13 +246,13 @@ namespace CSharpOutput
 						}
 						WriteGenericConstraints(dlu(type), formatter);
 					}
-					formatter.WriteProperty(Resources2.StringTable.adu(1346), MemberNameFormatter.baz(type));
-					dkg(MemberNameFormatter.bbe(type), formatter);
+					formatter.WriteProperty(Resources2.StringTable.adu(1346), MemberNameFormatter.GetFullName(type));
+					dkg(MemberNameFormatter.GetAssemblyReference(type), formatter);
 					if (configuration[Resources2.StringTable.adu(11518)] == Resources2.StringTable.adu(12733))
 					{
 						// A type that takes the signature branch gets only a terminator and no
 						// body.
-						if (MemberNameFormatter.bbc(type))
+						if (MemberNameFormatter.IsDelegate(type))
 						{
 							formatter.Write(Resources2.StringTable.adu(28237));
 							formatter.WriteLine();
@@ -382,7 +382,7 @@ namespace CSharpOutput
 									}
 								}
 								ArrayList arrayList4 = new ArrayList();
-								foreach (IFieldDeclaration item6 in MemberNameFormatter.bbi(type, configuration.Visibility))
+								foreach (IFieldDeclaration item6 in MemberNameFormatter.GetFields(type, configuration.Visibility))
 								{
 									// A field is kept unless it is both special and
 									// runtime-special with a type other than this type. Fields
@@ -439,7 +439,7 @@ namespace CSharpOutput
 										}
 									}
 								}
-								ICollection collection = MemberNameFormatter.bbl(type, configuration.Visibility);
+								ICollection collection = MemberNameFormatter.GetEvents(type, configuration.Visibility);
 								if (collection.Count > 0)
 								{
 									if (flag4)
@@ -467,7 +467,7 @@ namespace CSharpOutput
 									}
 								}
 								ArrayList arrayList5 = new ArrayList();
-								arrayList5.AddRange(MemberNameFormatter.bbj(type, configuration.Visibility));
+								arrayList5.AddRange(MemberNameFormatter.GetMethods(type, configuration.Visibility));
 								// After a removal, n is decremented so the element that shifted
 								// into slot n is still checked.
 								for (int n = 0; n < arrayList5.Count; n++)
@@ -502,7 +502,7 @@ namespace CSharpOutput
 										num5++;
 									}
 								}
-								ICollection collection2 = MemberNameFormatter.bbk(type, configuration.Visibility);
+								ICollection collection2 = MemberNameFormatter.GetProperties(type, configuration.Visibility);
 								if (collection2.Count > 0)
 								{
 									if (flag4)
@@ -528,7 +528,7 @@ namespace CSharpOutput
 									}
 								}
 							}
-							ICollection collection3 = MemberNameFormatter.bbm(type, configuration.Visibility);
+							ICollection collection3 = MemberNameFormatter.GetNestedTypes(type, configuration.Visibility);
 							if (collection3.Count > 0)
 							{
 								if (flag4)

@@ -24,7 +24,7 @@ namespace CSharpOutput {
         string description;
         typeReference = (type as ITypeReference);
         if (typeReference != null) {
-          typeName = Configuration2.MemberNameFormatter.GetTypeName(typeReference);
+          typeName = Configuration2.MemberNameFormatter.GetFullName(typeReference);
           WriteTypeReference(typeReference, formatter, typeName, typeReference);
 
           return;
@@ -409,7 +409,7 @@ namespace CSharpOutput {
         // The full formatted type name is used when attributes are shown or the short name clashes
         // with another; generic backticks become "...".
         if ((this.showAttributes || ((this.conflictingNames != null) && this.conflictingNames.Contains(name)))) {
-          name = Configuration2.MemberNameFormatter.GetTypeName(attributeType).Replace("`", "...");
+          name = Configuration2.MemberNameFormatter.GetFullName(attributeType).Replace("`", "...");
         }
         // Drops the 9-character "Attribute" suffix, so "ObsoleteAttribute" becomes "Obsolete".
         if (name.EndsWith("Attribute")) {

@@ -522,7 +522,7 @@ namespace CSharpOutput
                     // '.'.
                     if (this.showAttributes || (this.IsAmbiguousName(name) && (typeReference.GenericArguments.Count == 0)))
                     {
-                        name = MemberNameFormatter.GetTypeName(typeReference).Replace("+", ".");
+                        name = MemberNameFormatter.GetFullName(typeReference).Replace("+", ".");
                     }
                     else if ((owner != null) && ((!owner.Equals(this.currentType) && !owner.Equals(this.currentDeclaringType)) || ((this.currentFilter != null) && !this.currentFilter.IsNameAvailable(typeReference.Name))))
                     {
@@ -585,7 +585,7 @@ namespace CSharpOutput
                         // gets the full name.
                         if ((owner == null) && (this.conflictingNames != null) && this.conflictingNames.Contains(moniker))
                         {
-                            name = MemberNameFormatter.GetTypeName(typeReference).Replace("+", ".");
+                            name = MemberNameFormatter.GetFullName(typeReference).Replace("+", ".");
                         }
                         else
                         {

@@ -573,7 +573,7 @@ namespace CSharpOutput
                 // cannot carry it.
                 if (!declaringType.Interface && explicitInterface == null)
                 {
-                    MethodVisibility visibility = Configuration2.MemberNameFormatter.bbq(eventDeclaration);
+                    MethodVisibility visibility = Configuration2.MemberNameFormatter.GetVisibility(eventDeclaration);
                     switch (visibility)
                     {
                         case MethodVisibility.Public:
@@ -607,7 +607,7 @@ namespace CSharpOutput
                     formatter.Write(Resources2.StringTable.adu(186));
                 }
 
-                if (Configuration2.MemberNameFormatter.bbp(eventDeclaration))
+                if (Configuration2.MemberNameFormatter.IsStatic(eventDeclaration))
                 {
                     formatter.WriteKeyword(Resources2.StringTable.adu(31076));
                     formatter.Write(Resources2.StringTable.adu(186));

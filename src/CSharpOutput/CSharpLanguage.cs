@@ -30,9 +30,9 @@ namespace CSharpOutput
 			if (cfgDelegate != null && cfgDelegate.WriterDelegate != null)
 			{
 				// A caller in another assembly that supplies its own writer delegate must pass
-				// SignatureVerifier.der, or a PolicyException is thrown; callers without a
+				// SignatureVerifier.IsTrustedAssembly, or a PolicyException is thrown; callers without a
 				// delegate, and calls from this assembly, skip the check.
-				if (Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly() && SignatureVerifier.der(Assembly.GetCallingAssembly()) == false)
+				if (Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly() && SignatureVerifier.IsTrustedAssembly(Assembly.GetCallingAssembly()) == false)
 					throw new PolicyException();
 			}
 			
@@ -420,10 +420,10 @@ namespace CSharpOutput
 
 					ArrayList delegates = new ArrayList(0);
 
-					// Only types that pass MemberNameFormatter.bbf for the configured visibility
+					// Only types that pass MemberNameFormatter.IsVisible for the configured visibility
 					// are written.
 					foreach (ITypeDeclaration type in value.Types)
-						if (MemberNameFormatter.bbf(type, configuration.Visibility))
+						if (MemberNameFormatter.IsVisible(type, configuration.Visibility))
 							delegates.Add(type);
 
 					// ArrayList.Sort uses the default comparer, so each collected type declaration

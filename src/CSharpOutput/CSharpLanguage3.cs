@@ -39,7 +39,7 @@ namespace CSharpOutput
 			// A writer delegate may only be configured from this assembly or from a calling
 			// assembly that passes the signature check; any other caller gets a PolicyException
 			// before a writer is built.
-			if (delegateConfiguration != null && delegateConfiguration.WriterDelegate != null && Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly() && !SignatureVerifier.IsAssemblyTrusted(Assembly.GetCallingAssembly()))
+			if (delegateConfiguration != null && delegateConfiguration.WriterDelegate != null && Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly() && !SignatureVerifier.IsTrustedAssembly(Assembly.GetCallingAssembly()))
 			{
 				throw new PolicyException();
 			}
@@ -407,7 +407,7 @@ namespace CSharpOutput
 
 					this.Formatter.Write(";");
 				}
-				else if (MemberNameFormatter.IsEnum(type))
+				else if (MemberNameFormatter.IsEnumeration(type))
 				{
 					bool isFirst = true;
 
@@ -443,7 +443,7 @@ namespace CSharpOutput
 				else
 				{
 					bool colon = false;
-					if (MemberNameFormatter.IsStructure(type))
+					if (MemberNameFormatter.IsValueType(type))
 					{
 						this.Formatter.WriteKeyword("struct");
 						this.WriteGenericParameters(type.GenericArguments, this.Formatter);
@@ -497,11 +497,11 @@ namespace CSharpOutput
 				}
 
 				this.Formatter.WriteProperty("FullName", this.GetTypeName(type));
-				this.WriteAssemblyProperty(MemberNameFormatter.GetRootNamespace(type), this.Formatter);
+				this.WriteAssemblyProperty(MemberNameFormatter.GetAssemblyReference(type), this.Formatter);
 
 				// The member listing is written only for plain types at the Additional level;
 				// enums and delegates were already rendered in full above.
-				if (this.Configuration["CommentLevel"] == "Additional" && !MemberNameFormatter.IsEnum(type) && !MemberNameFormatter.IsDelegate(type))
+				if (this.Configuration["CommentLevel"] == "Additional" && !MemberNameFormatter.IsEnumeration(type) && !MemberNameFormatter.IsDelegate(type))
 				{
 					this.Formatter.WriteLine();
 					this.Formatter.WriteIndent();
@@ -588,7 +588,7 @@ namespace CSharpOutput
 
 					// Nested types recurse through WriteTypeDeclaration inside their own indent
 					// level, which is closed again right after the loop.
-					ICollection types = MemberNameFormatter.GetTypes(type, this.Configuration.Visibility);
+					ICollection types = MemberNameFormatter.GetNestedTypes(type, this.Configuration.Visibility);
 					if (types.Count > 0)
 					{
 						if (separate)
@@ -1122,7 +1122,7 @@ namespace CSharpOutput
 				ITypeReference typeReference = type as ITypeReference;
 				if (typeReference != null)
 				{
-					string typeName = MemberNameFormatter.GetTypeNameFor(typeReference);
+					string typeName = MemberNameFormatter.GetFullName(typeReference);
 					this.WriteTypeReference(typeReference, formatter, typeName, typeReference);
 					return;
 				}
@@ -2869,7 +2869,7 @@ namespace CSharpOutput
 
 			private string GetDeclaringTypeOf(ITypeReference type)
 			{
-				return MemberNameFormatter.GetTypeNameFor(type);
+				return MemberNameFormatter.GetFullName(type);
 			}
 
 			private string GetTypeName(IFieldReference field)
@@ -2898,13 +2898,13 @@ namespace CSharpOutput
 				{
 					formatter.Write(this.GetDeclaringTypeOf((ITypeReference)method.DeclaringType));
 					formatter.Write(".");
-					formatter.Write(MemberNameFormatter.GetTypeNameFor((ITypeReference)method.DeclaringType));
+					formatter.Write(MemberNameFormatter.GetFullName((ITypeReference)method.DeclaringType));
 				}
 				else
 				{
 					this.WriteType(method.ReturnType.Type, formatter);
 					formatter.Write(" ");
-					formatter.Write(MemberNameFormatter.GetTypeNameFor((ITypeReference)method.DeclaringType));
+					formatter.Write(MemberNameFormatter.GetFullName((ITypeReference)method.DeclaringType));
 					formatter.Write(".");
 					formatter.Write(method.Name);
 				}
@@ -3014,12 +3014,12 @@ namespace CSharpOutput
 			}
 
 			/// <summary>
-			/// The comparison is made on the name of the type's root namespace, as returned by
+			/// The comparison is made on the name of the type's assembly, as returned by
 			/// MemberNameFormatter.
 			/// </summary>
 			private static bool IsType(ITypeReference type, string omitted)
 			{
-				return MemberNameFormatter.GetRootNamespace(type).Name == omitted;
+				return MemberNameFormatter.GetAssemblyReference(type).Name == omitted;
 			}
 
 			private ICustomAttribute GetAttribute(Reflector.CodeModel.ICustomAttributeProvider provider, string typeNamespace, string typeName)

@@ -35,7 +35,7 @@ namespace CSharpOutput
 			// A writer delegate is refused only when all of these hold: a delegate is configured,
 			// the call comes from a different assembly, and SignatureVerifier does not accept that
 			// assembly. Calls from inside this assembly are never checked.
-			if ((configuration2 != null) && (configuration2.WriterDelegate != null) && ((object) Assembly.GetExecutingAssembly() != (object) Assembly.GetCallingAssembly()) && !SignatureVerifier.IsTrusted(Assembly.GetCallingAssembly()))
+			if ((configuration2 != null) && (configuration2.WriterDelegate != null) && ((object) Assembly.GetExecutingAssembly() != (object) Assembly.GetCallingAssembly()) && !SignatureVerifier.IsTrustedAssembly(Assembly.GetCallingAssembly()))
 				throw new PolicyException();
 			return new CSharpLanguageWriter(formatter, configuration);
 		}
@@ -3015,7 +3015,7 @@ namespace CSharpOutput
 				{
 					formatter.Write(this.GetSimpleName(((IMemberReference) reference).DeclaringType as ITypeReference));
 					formatter.Write(StringTable.Get(22080));
-					formatter.Write(MemberNameFormatter.GetName(((IMemberReference) reference).DeclaringType as ITypeReference));
+					formatter.Write(MemberNameFormatter.GetSimpleName(((IMemberReference) reference).DeclaringType as ITypeReference));
 				}
 				else
 				{

@@ -323,7 +323,7 @@ namespace CSharpOutput {
             }
 
             private static string GetTypeName(ITypeReference typeReference) {
-                return Configuration2.MemberNameFormatter.GetTypeName(typeReference);
+                return Configuration2.MemberNameFormatter.GetFullName(typeReference);
             }
 
             /// <summary>

@@ -8,6 +8,7 @@ namespace CSharpOutput
 	using System.Security.Policy;
 	using Reflector.CodeModel;
 	using Configuration2;
+	using ICustomAttributeProvider = Reflector.CodeModel.ICustomAttributeProvider;
 
 	internal sealed partial class IlLanguage : ILanguage
 	{
@@ -43,11 +44,11 @@ namespace CSharpOutput
 			if (delegateConfiguration != null && delegateConfiguration.WriterDelegate != null)
 			{
 				// A writer delegate can only be attached when the call comes from this assembly or
-				// from one that passes SignatureVerifier.der. Any other caller gets a
+				// from one that passes SignatureVerifier.IsTrustedAssembly. Any other caller gets a
 				// PolicyException before a writer is built.
 				if (Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly())
 				{
-					if (!SignatureVerifier.der(Assembly.GetCallingAssembly()))
+					if (!SignatureVerifier.IsTrustedAssembly(Assembly.GetCallingAssembly()))
 					{
 						throw new PolicyException();
 					}
@@ -415,7 +416,7 @@ namespace CSharpOutput
 					ArrayList arrayList = new ArrayList(0);
 					foreach (ITypeDeclaration typeDeclaration in value.Types)
 					{
-						if (MemberNameFormatter.bbf(typeDeclaration, this.configuration.Visibility))
+						if (MemberNameFormatter.IsVisible(typeDeclaration, this.configuration.Visibility))
 						{
 							arrayList.Add(typeDeclaration);
 						}
@@ -438,9 +439,9 @@ namespace CSharpOutput
 			public void WriteTypeDeclaration(ITypeDeclaration value)
 			{
 				IAssemblyReference assemblyReference = this.currentAssembly;
-				// Types take their scope from MemberNameFormatter.bbe. Members use the scope of
+				// Types take their scope from MemberNameFormatter.GetAssemblyReference. Members use the scope of
 				// their declaring type.
-				this.currentAssembly = MemberNameFormatter.bbe(value);
+				this.currentAssembly = MemberNameFormatter.GetAssemblyReference(value);
 				using (this.delegateWriter.StartType(value))
 				{
 					this.formatter.WriteKeyword(Resources2.StringTable.GetString(33854));
@@ -576,7 +577,7 @@ namespace CSharpOutput
 					if (this.configuration[Resources2.StringTable.GetString(11518)] == Resources2.StringTable.GetString(12733))
 					{
 						bool hasPrevious = false;
-						ICollection list = MemberNameFormatter.bbl(value, this.configuration.Visibility);
+						ICollection list = MemberNameFormatter.GetEvents(value, this.configuration.Visibility);
 						if (list.Count > 0)
 						{
 							if (hasPrevious)
@@ -590,7 +591,7 @@ namespace CSharpOutput
 								this.formatter.WriteLine();
 							}
 						}
-						ICollection list2 = MemberNameFormatter.bbj(value, this.configuration.Visibility);
+						ICollection list2 = MemberNameFormatter.GetMethods(value, this.configuration.Visibility);
 						if (list2.Count > 0)
 						{
 							if (hasPrevious)
@@ -604,7 +605,7 @@ namespace CSharpOutput
 								this.formatter.WriteLine();
 							}
 						}
-						ICollection list3 = MemberNameFormatter.bbk(value, this.configuration.Visibility);
+						ICollection list3 = MemberNameFormatter.GetProperties(value, this.configuration.Visibility);
 						if (list3.Count > 0)
 						{
 							if (hasPrevious)
@@ -618,7 +619,7 @@ namespace CSharpOutput
 								this.formatter.WriteLine();
 							}
 						}
-						ICollection list4 = MemberNameFormatter.bbi(value, this.configuration.Visibility);
+						ICollection list4 = MemberNameFormatter.GetFields(value, this.configuration.Visibility);
 						if (list4.Count > 0)
 						{
 							if (hasPrevious)
@@ -632,7 +633,7 @@ namespace CSharpOutput
 								this.formatter.WriteLine();
 							}
 						}
-						ICollection list5 = MemberNameFormatter.bbm(value, this.configuration.Visibility);
+						ICollection list5 = MemberNameFormatter.GetNestedTypes(value, this.configuration.Visibility);
 						if (list5.Count > 0)
 						{
 							if (hasPrevious)
@@ -659,7 +660,7 @@ namespace CSharpOutput
 			public void WriteFieldDeclaration(IFieldDeclaration value)
 			{
 				IAssemblyReference assemblyReference = this.currentAssembly;
-				this.currentAssembly = MemberNameFormatter.bbe(value.DeclaringType);
+				this.currentAssembly = MemberNameFormatter.GetAssemblyReference(value.DeclaringType);
 				this.formatter.WriteKeyword(Resources2.StringTable.GetString(34141));
 				this.formatter.Write(Resources2.StringTable.GetString(186));
 				switch (value.Visibility)
@@ -758,7 +759,7 @@ namespace CSharpOutput
 			public void WriteMethodDeclaration(IMethodDeclaration value)
 			{
 				IAssemblyReference assemblyReference = this.currentAssembly;
-				this.currentAssembly = MemberNameFormatter.bbe(value.DeclaringType);
+				this.currentAssembly = MemberNameFormatter.GetAssemblyReference(value.DeclaringType);
 				using (this.delegateWriter.StartMethod(value))
 				{
 					this.formatter.WriteKeyword(Resources2.StringTable.GetString(34282));
@@ -1035,7 +1036,7 @@ namespace CSharpOutput
 										this.WriteLiteral(instruction.Value, this.formatter);
 										break;
 									case OperandKind.String:
-										this.dvt((string)instruction.Value, this.formatter);
+										this.WriteLiteral(instruction.Value, this.formatter);
 										break;
 									case OperandKind.Variable:
 									case OperandKind.Reference:
@@ -1229,7 +1230,7 @@ namespace CSharpOutput
 			public void WritePropertyDeclaration(IPropertyDeclaration value)
 			{
 				IAssemblyReference assemblyReference = this.currentAssembly;
-				this.currentAssembly = MemberNameFormatter.bbe(value.DeclaringType);
+				this.currentAssembly = MemberNameFormatter.GetAssemblyReference(value.DeclaringType);
 				this.formatter.WriteKeyword(Resources2.StringTable.GetString(34538));
 				this.formatter.Write(Resources2.StringTable.GetString(186));
 				if (value.HasThis)
@@ -1294,7 +1295,7 @@ namespace CSharpOutput
 			public void WriteEventDeclaration(IEventDeclaration value)
 			{
 				IAssemblyReference assemblyReference = this.currentAssembly;
-				this.currentAssembly = MemberNameFormatter.bbe(value.DeclaringType);
+				this.currentAssembly = MemberNameFormatter.GetAssemblyReference(value.DeclaringType);
 				this.formatter.WriteKeyword(Resources2.StringTable.GetString(34582));
 				this.formatter.Write(Resources2.StringTable.GetString(186));
 				if (value.SpecialName)
@@ -1786,7 +1787,7 @@ namespace CSharpOutput
 					if (parameter.Name.Length > 0)
 					{
 						formatter.Write(Resources2.StringTable.GetString(186));
-						this.dwd(parameter.Name, formatter);
+						this.WriteDeclaration(parameter.Name, formatter);
 					}
 				}
 			}
@@ -2415,7 +2416,7 @@ namespace CSharpOutput
 
 			private static bool IsAssembly(ITypeReference typeReference, string assemblyName)
 			{
-				return MemberNameFormatter.bbe(typeReference).Name == assemblyName;
+				return MemberNameFormatter.GetAssemblyReference(typeReference).Name == assemblyName;
 			}
 
 			private ICustomAttribute FindCustomAttribute(ICustomAttributeProvider provider, string typeNamespace, string typeName)
@@ -2481,6 +2482,262 @@ namespace CSharpOutput
 					return;
 				}
 				formatter.WriteReference(name, description, target);
+			}
+
+			/// <summary>
+			/// Every opcode of the instruction set keyed by its code: one-byte opcodes by their
+			/// byte, two-byte ones by 0xFE00 plus the second byte.
+			/// </summary>
+			private static readonly Hashtable opCodes = IlLanguageWriter.CreateOpCodeTable();
+
+			private static Hashtable CreateOpCodeTable()
+			{
+				Hashtable table = new Hashtable();
+				foreach (FieldInfo field in typeof(System.Reflection.Emit.OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+				{
+					System.Reflection.Emit.OpCode opCode = (System.Reflection.Emit.OpCode)field.GetValue(null);
+					table[(int)(ushort)opCode.Value] = opCode;
+				}
+				return table;
+			}
+
+			/// <summary>
+			/// The mnemonic of an opcode. The volatile prefix is given without its trailing dot,
+			/// which the body writer adds itself; an unknown code is given as its number.
+			/// </summary>
+			private string dwe(int code)
+			{
+				if (!IlLanguageWriter.opCodes.Contains(code))
+				{
+					return code.ToString(Resources2.StringTable.GetString(31724), CultureInfo.InvariantCulture);
+				}
+				string name = ((System.Reflection.Emit.OpCode)IlLanguageWriter.opCodes[code]).Name;
+				return (code == 65043) ? name.TrimEnd('.') : name;
+			}
+
+			/// <summary>
+			/// The operand kind of an opcode; OperandKind follows the numbering of the instruction
+			/// set's operand types. An unknown code gets a comment in place of its operand.
+			/// </summary>
+			private OperandKind dwf(int code)
+			{
+				if (!IlLanguageWriter.opCodes.Contains(code))
+				{
+					return OperandKind.Comment;
+				}
+				return (OperandKind)(int)((System.Reflection.Emit.OpCode)IlLanguageWriter.opCodes[code]).OperandType;
+			}
+
+			/// <summary>
+			/// The parameter types of a method signature or function pointer, in the list brackets.
+			/// </summary>
+			private void duu(IMethodSignature signature, IFormatter formatter)
+			{
+				formatter.Write(Resources2.StringTable.GetString(21201));
+				for (int i = 0; i < signature.Parameters.Count; i++)
+				{
+					if (i != 0)
+					{
+						formatter.Write(Resources2.StringTable.GetString(25498));
+					}
+					this.WriteType(signature.Parameters[i].ParameterType, formatter, true);
+				}
+				formatter.Write(Resources2.StringTable.GetString(3103));
+			}
+
+			/// <summary>
+			/// Layout and string format of a type, from its layout pseudo-attribute: the layout kind
+			/// is the first argument, the char set a named one. A type without it is auto ansi.
+			/// </summary>
+			private void dvb(ITypeDeclaration value, IFormatter formatter)
+			{
+				string layout = "auto";
+				string charSet = "ansi";
+				ICustomAttribute customAttribute = this.FindCustomAttribute(value, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31799));
+				if (customAttribute != null)
+				{
+					foreach (IExpression argument in customAttribute.Arguments)
+					{
+						IMemberInitializerExpression initializer = argument as IMemberInitializerExpression;
+						if (initializer == null)
+						{
+							string name = IlLanguageWriter.GetFieldName(argument);
+							layout = (name == Resources2.StringTable.GetString(31828)) ? "sequential" : ((name == Resources2.StringTable.GetString(27943)) ? "explicit" : layout);
+						}
+						else if (initializer.Member.Name == Resources2.StringTable.GetString(34997))
+						{
+							string name = IlLanguageWriter.GetFieldName(initializer.Value);
+							charSet = (name == Resources2.StringTable.GetString(36015)) ? "unicode" : ((name == Resources2.StringTable.GetString(23870)) ? "autochar" : charSet);
+						}
+					}
+				}
+				formatter.WriteKeyword(layout);
+				formatter.Write(Resources2.StringTable.GetString(186));
+				formatter.WriteKeyword(charSet);
+				formatter.Write(Resources2.StringTable.GetString(186));
+			}
+
+			private static string GetFieldName(IExpression value)
+			{
+				IFieldReferenceExpression fieldReferenceExpression = value as IFieldReferenceExpression;
+				return (fieldReferenceExpression != null) ? fieldReferenceExpression.Field.Name : null;
+			}
+
+			/// <summary>
+			/// The platform-invoke clause of a method with the import pseudo-attribute: the library
+			/// and, when it is named, the entry point.
+			/// </summary>
+			private void duv(IMethodDeclaration value, IFormatter formatter)
+			{
+				ICustomAttribute customAttribute = this.FindCustomAttribute(value, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(9812));
+				if (customAttribute != null && customAttribute.Arguments.Count > 0)
+				{
+					formatter.WriteKeyword("pinvokeimpl");
+					formatter.Write(Resources2.StringTable.GetString(21201));
+					ILiteralExpression library = customAttribute.Arguments[0] as ILiteralExpression;
+					if (library != null)
+					{
+						this.WriteLiteral(library.Value, formatter);
+					}
+					foreach (IExpression argument in customAttribute.Arguments)
+					{
+						IMemberInitializerExpression initializer = argument as IMemberInitializerExpression;
+						if (initializer != null && initializer.Member.Name == Resources2.StringTable.GetString(34946) && initializer.Value is ILiteralExpression)
+						{
+							formatter.Write(Resources2.StringTable.GetString(186));
+							formatter.WriteKeyword("as");
+							formatter.Write(Resources2.StringTable.GetString(186));
+							this.WriteLiteral(((ILiteralExpression)initializer.Value).Value, formatter);
+						}
+					}
+					formatter.Write(Resources2.StringTable.GetString(3103));
+					formatter.Write(Resources2.StringTable.GetString(186));
+				}
+			}
+
+			/// <summary>
+			/// The implementation flags of a method, from the literal argument of its
+			/// implementation pseudo-attribute; 0 (cil managed) without one.
+			/// </summary>
+			private int GetImplementationFlags(IMethodDeclaration value)
+			{
+				ICustomAttribute customAttribute = this.FindCustomAttribute(value, Resources2.StringTable.GetString(25276), Resources2.StringTable.GetString(31930));
+				if (customAttribute != null && customAttribute.Arguments.Count > 0 && customAttribute.Arguments[0] is ILiteralExpression)
+				{
+					return Convert.ToInt32(((ILiteralExpression)customAttribute.Arguments[0]).Value, CultureInfo.InvariantCulture);
+				}
+				return 0;
+			}
+
+			/// <summary>
+			/// The code type of a method body: cil, native, optil or runtime.
+			/// </summary>
+			private void duw(IMethodDeclaration value, IFormatter formatter)
+			{
+				formatter.Write(Resources2.StringTable.GetString(186));
+				formatter.WriteKeyword(new string[] { "cil", "native", "optil", "runtime" }[this.GetImplementationFlags(value) & 3]);
+			}
+
+			/// <summary>
+			/// Managed or unmanaged, then the keywords of the other implementation flags.
+			/// </summary>
+			private void dux(IMethodDeclaration value, IFormatter formatter)
+			{
+				int flags = this.GetImplementationFlags(value);
+				formatter.Write(Resources2.StringTable.GetString(186));
+				formatter.WriteKeyword(((flags & 4) != 0) ? "unmanaged" : "managed");
+				int[] values = new int[] { 0x10, 0x80, 0x1000, 0x20, 0x08, 0x40, 0x100 };
+				string[] names = new string[] { "forwardref", "preservesig", "internalcall", "synchronized", "noinlining", "nooptimization", "aggressiveinlining" };
+				for (int i = 0; i < values.Length; i++)
+				{
+					if ((flags & values[i]) != 0)
+					{
+						formatter.Write(Resources2.StringTable.GetString(186));
+						formatter.WriteKeyword(names[i]);
+					}
+				}
+			}
+
+			/// <summary>
+			/// The native type of a marshalling pseudo-attribute: its first argument, a number or
+			/// an enum member, then a fixed size when one is given.
+			/// </summary>
+			private void duy(IExpression value, IExpressionCollection arguments, IFormatter formatter)
+			{
+				ILiteralExpression literalExpression = value as ILiteralExpression;
+				if (literalExpression != null)
+				{
+					int type = Convert.ToInt32(literalExpression.Value, CultureInfo.InvariantCulture);
+					if (IlLanguageWriter.unmanagedTypeNames.Contains(type))
+					{
+						formatter.WriteKeyword((string)IlLanguageWriter.unmanagedTypeNames[type]);
+					}
+					else
+					{
+						formatter.WriteLiteral(type.ToString(CultureInfo.InvariantCulture));
+					}
+				}
+				else if (IlLanguageWriter.GetFieldName(value) != null)
+				{
+					formatter.WriteKeyword(IlLanguageWriter.GetFieldName(value));
+				}
+				foreach (IExpression argument in arguments)
+				{
+					IMemberInitializerExpression initializer = argument as IMemberInitializerExpression;
+					if (initializer != null && initializer.Member.Name == Resources2.StringTable.GetString(35368) && initializer.Value is ILiteralExpression)
+					{
+						formatter.Write(Resources2.StringTable.GetString(186));
+						formatter.Write(Resources2.StringTable.GetString(21303));
+						this.WriteLiteral(((ILiteralExpression)initializer.Value).Value, formatter);
+						formatter.Write(Resources2.StringTable.GetString(13301));
+					}
+				}
+			}
+
+			/// <summary>
+			/// The attributes left for the custom attribute listing of a field or parameter: those
+			/// written as marshal clauses, parameter keywords or default values are taken out.
+			/// </summary>
+			private ICollection dvu(ICustomAttributeCollection attributes)
+			{
+				ArrayList list = new ArrayList();
+				foreach (ICustomAttribute customAttribute in attributes)
+				{
+					IType type = customAttribute.Constructor.DeclaringType;
+					if (!IlLanguageWriter.IsType(type, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(34244)) && !IlLanguageWriter.IsType(type, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31195)) && !IlLanguageWriter.IsType(type, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(29069)) && !IlLanguageWriter.IsType(type, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31170)) && !IlLanguageWriter.IsType(type, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(29114), Resources2.StringTable.GetString(16598)))
+					{
+						list.Add(customAttribute);
+					}
+				}
+				return list;
+			}
+
+			private string dvd(ITypeReference typeReference)
+			{
+				return MemberNameFormatter.GetFullName(typeReference);
+			}
+
+			private void dvh(ITypeReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteType(expression.Type, formatter, false, false);
+			}
+
+			/// <summary>
+			/// A field reference in an attribute argument or initializer: its target, or else its
+			/// declaring type, then the field name.
+			/// </summary>
+			private void dvi(IFieldReferenceExpression expression, IFormatter formatter)
+			{
+				if (expression.Target != null)
+				{
+					this.WriteExpression(expression.Target, formatter);
+				}
+				else
+				{
+					this.WriteType(expression.Field.DeclaringType, formatter, false, false);
+				}
+				formatter.Write(Resources2.StringTable.GetString(21322));
+				formatter.WriteReference(expression.Field.Name, Resources2.StringTable.GetString(34790) + expression.Field.Name, expression.Field);
 			}
 
 			/// <summary>

@@ -13,8 +13,8 @@ namespace Configuration2
             this.Width = 90;
             this.listener = listener;
 			listener.ActiveLanguageChanged += new EventHandler( this.OnActiveLanguageChanged );
-			listener.LanguageChanging += new EventHandler( this.OnLanguageChanging );
-			listener.LanguageChanged += new EventHandler( this.OnLanguageChanged );
+			listener.LanguageRegistered += new EventHandler( this.OnLanguagesChanged );
+			listener.LanguageUnregistered += new EventHandler( this.OnLanguagesChanged );
 			this.UpdateLanguageBox();
 		}
 
@@ -37,6 +37,32 @@ namespace Configuration2
 		private void OnActiveLanguageChanged( object sender, EventArgs e )
 		{
 			this.SelectActiveLanguage();
+		}
+
+		private void OnLanguagesChanged( object sender, EventArgs e )
+		{
+			this.UpdateLanguageBox();
+		}
+
+		private void UpdateLanguageBox()
+		{
+			this.Items.Clear();
+			foreach ( Reflector.CodeModel.ILanguage language in listener.Languages )
+			{
+				this.Items.Add( language.Name );
+			}
+			this.SelectActiveLanguage();
+		}
+
+		private void SelectActiveLanguage()
+		{
+			for ( int i = 0; i < listener.Languages.Count; i++ )
+			{
+				if ( listener.Languages[ i ] == listener.ActiveLanguage )
+				{
+					this.SelectedIndex = i;
+				}
+			}
 		}
     }
 }

@@ -21,14 +21,14 @@ namespace Configuration2 {
 			set {
 				// Raised on every assignment, even when the same language or null is set again.
 				this.language=value;
-				this.__n4725a3f77be14b6a22342bd6(System.EventArgs.Empty);
+				this.OnActiveLanguageChanged(System.EventArgs.Empty);
 			}
 		}
 
 		public void RegisterLanguage(ILanguage language)
 		{
 			this.languages.Add(language);
-			this.__nb0af3f1b4ede624e89e3690b(System.EventArgs.Empty);
+			this.OnLanguageRegistered(System.EventArgs.Empty);
 		}
 
 		public void UnregisterLanguage(ILanguage language)
@@ -36,11 +36,42 @@ namespace Configuration2 {
 			// Removing a language that is not registered changes nothing but still raises the
 			// unregistered event.
 			this.languages.Remove(language);
-			this.__nabc4aa08734c9e022a60e6d8(System.EventArgs.Empty);
+			this.OnLanguageUnregistered(System.EventArgs.Empty);
 			// Falls back to the first remaining language; if the list is now empty, the removed
 			// language stays active.
 			if(language==this.ActiveLanguage && this.languages.Count!=0) {
 				this.ActiveLanguage=this.languages[0];
+			}
+		}
+
+		public event System.EventHandler LanguageRegistered {
+			add { this.languageRegistered+=value; }
+			remove { this.languageRegistered-=value; }
+		}
+
+		public event System.EventHandler LanguageUnregistered {
+			add { this.languageUnregistered+=value; }
+			remove { this.languageUnregistered-=value; }
+		}
+
+		private void OnActiveLanguageChanged(System.EventArgs e)
+		{
+			if(this.ActiveLanguageChanged!=null) {
+				this.ActiveLanguageChanged(this, e);
+			}
+		}
+
+		private void OnLanguageRegistered(System.EventArgs e)
+		{
+			if(this.languageRegistered!=null) {
+				this.languageRegistered(this, e);
+			}
+		}
+
+		private void OnLanguageUnregistered(System.EventArgs e)
+		{
+			if(this.languageUnregistered!=null) {
+				this.languageUnregistered(this, e);
 			}
 		}
 

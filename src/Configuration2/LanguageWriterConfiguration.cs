@@ -28,6 +28,11 @@ namespace Configuration2
 		private IDictionary m_properties = new Hashtable();
 		private IConfiguration m_configuration;
 
+		public LanguageWriterConfiguration(IConfiguration configuration)
+		{
+				m_configuration = configuration;
+		}
+
 		public string this[string name]
 		{
 				get

@@ -20,6 +20,27 @@ namespace Configuration2
 			}
 		}
 
+		/// <summary>
+		/// Accepts an assembly only when the runtime's strong-name check verifies the signature of
+		/// its file. Where that check cannot run (no mscoree, as on Mono), the assembly is refused.
+		/// </summary>
+		public static bool IsTrustedAssembly(System.Reflection.Assembly assembly)
+		{
+			byte wasVerified = 0;
+			try
+			{
+				return SignatureNative.StrongNameSignatureVerificationEx(assembly.Location, 1, ref wasVerified) && wasVerified != 0;
+			}
+			catch (DllNotFoundException)
+			{
+				return false;
+			}
+			catch (EntryPointNotFoundException)
+			{
+				return false;
+			}
+		}
+
 		[TypeId(398)]
 		private sealed class SignatureNative
 		{
