@@ -39,7 +39,7 @@ namespace CSharpOutput
 			// A writer delegate may only be configured from this assembly or from a calling
 			// assembly that passes the signature check; any other caller gets a PolicyException
 			// before a writer is built.
-			if (delegateConfiguration != null && delegateConfiguration.WriterDelegate != null && Assembly.GetExecutingAssembly() != Assembly.GetCallingAssembly() && !SignatureVerifier.IsTrustedAssembly(Assembly.GetCallingAssembly()))
+			if (delegateConfiguration != null && delegateConfiguration.WriterDelegate != null && System.Reflection.Assembly.GetExecutingAssembly() != System.Reflection.Assembly.GetCallingAssembly() && !SignatureVerifier.IsTrustedAssembly(System.Reflection.Assembly.GetCallingAssembly()))
 			{
 				throw new PolicyException();
 			}
@@ -801,7 +801,7 @@ namespace CSharpOutput
 					this.Formatter.WriteComment(" - 0x" + bytes.Length.ToString(CultureInfo.InvariantCulture) + " bytes");
 				}
 
-				this.WriteFieldDeclarationIsOverride(field.DeclaringType as ITypeReference, this.Formatter);
+				this.WriteDeclaringType(field.DeclaringType as ITypeReference, this.Formatter);
 			}
 
 			public void WriteMethodDeclaration(IMethodDeclaration method)
@@ -927,7 +927,7 @@ namespace CSharpOutput
 					this.Formatter.WriteLine();
 				}
 
-				this.WriteFieldDeclarationIsOverride(method.DeclaringType as ITypeReference, this.Formatter);
+				this.WriteDeclaringType(method.DeclaringType as ITypeReference, this.Formatter);
 			}
 
 			public void WritePropertyDeclaration(IPropertyDeclaration property)
@@ -1041,7 +1041,7 @@ namespace CSharpOutput
 
 				this.Formatter.Write(";");
 
-				this.WriteFieldDeclarationIsOverride(property.DeclaringType as ITypeReference, this.Formatter);
+				this.WriteDeclaringType(property.DeclaringType as ITypeReference, this.Formatter);
 			}
 
 			public void WriteEventDeclaration(IEventDeclaration eventDeclaration)
@@ -1074,7 +1074,7 @@ namespace CSharpOutput
 
 				this.Formatter.Write(";");
 
-				this.WriteFieldDeclarationIsOverride(eventDeclaration.DeclaringType as ITypeReference, this.Formatter);
+				this.WriteDeclaringType(eventDeclaration.DeclaringType as ITypeReference, this.Formatter);
 			}
 
 			/// <summary>
@@ -2697,6 +2697,787 @@ namespace CSharpOutput
 			{
 				this.WriteStatementTerminator(formatter);
 				formatter.WriteKeyword("#DebugBreak");
+			}
+
+			/// <summary>
+			/// Nothing in this writer's state holds a declaration back, so every type, method and
+			/// property is written.
+			/// </summary>
+			private bool ShouldSkip()
+			{
+				return false;
+			}
+
+			private bool IsEnumField(IFieldDeclaration field)
+			{
+				ITypeReference declaringType = field.DeclaringType as ITypeReference;
+				ITypeDeclaration type = (declaringType != null) ? declaringType.Resolve() : null;
+				return type != null && MemberNameFormatter.IsEnumeration(type);
+			}
+
+			/// <summary>
+			/// Every member ends with the name of its declaring type and its assembly as
+			/// properties.
+			/// </summary>
+			private void WriteDeclaringType(ITypeReference type, IFormatter formatter)
+			{
+				if (type != null)
+				{
+					formatter.WriteProperty("Declaring Type", this.GetTypeName(type));
+					this.WriteAssemblyProperty(MemberNameFormatter.GetAssemblyReference(type), formatter);
+				}
+			}
+
+			private void WriteAssemblyProperty(IAssemblyReference assembly, IFormatter formatter)
+			{
+				if (assembly != null)
+				{
+					formatter.WriteProperty("Assembly", assembly.ToString());
+				}
+			}
+
+			/// <summary>
+			/// The variable section of a body: every local declared anywhere in the statements is
+			/// listed under the "dim" heading that the first one opens.
+			/// </summary>
+			private void WriteStatements(IStatementCollection statements, IFormatter formatter, ref bool openBrace)
+			{
+				foreach (IStatement statement in statements)
+				{
+					this.WriteVariableDeclarations(statement, formatter, ref openBrace);
+				}
+			}
+
+			private void WriteVariableDeclarations(IStatement statement, IFormatter formatter, ref bool openBrace)
+			{
+				if (statement == null)
+				{
+					return;
+				}
+				IBlockStatement block = statement as IBlockStatement;
+				if (block != null)
+				{
+					this.WriteStatements(block.Statements, formatter, ref openBrace);
+					return;
+				}
+				IExpressionStatement expressionStatement = statement as IExpressionStatement;
+				if (expressionStatement != null)
+				{
+					IAssignExpression assign = expressionStatement.Expression as IAssignExpression;
+					IVariableDeclarationExpression declaration = ((assign != null) ? assign.Target : expressionStatement.Expression) as IVariableDeclarationExpression;
+					if (declaration != null)
+					{
+						this.WriteVariableDeclaration(declaration.Variable, formatter, ref openBrace);
+					}
+					return;
+				}
+				IConditionStatement condition = statement as IConditionStatement;
+				if (condition != null)
+				{
+					this.WriteVariableDeclarations(condition.Then, formatter, ref openBrace);
+					this.WriteVariableDeclarations(condition.Else, formatter, ref openBrace);
+					return;
+				}
+				IForStatement forStatement = statement as IForStatement;
+				if (forStatement != null)
+				{
+					this.WriteVariableDeclarations(forStatement.Initializer, formatter, ref openBrace);
+					this.WriteVariableDeclarations(forStatement.Body, formatter, ref openBrace);
+					return;
+				}
+				IForEachStatement forEachStatement = statement as IForEachStatement;
+				if (forEachStatement != null)
+				{
+					this.WriteVariableDeclaration(forEachStatement.Variable, formatter, ref openBrace);
+					this.WriteVariableDeclarations(forEachStatement.Body, formatter, ref openBrace);
+					return;
+				}
+				IFixedStatement fixedStatement = statement as IFixedStatement;
+				if (fixedStatement != null)
+				{
+					this.WriteVariableDeclaration(fixedStatement.Variable, formatter, ref openBrace);
+					this.WriteVariableDeclarations(fixedStatement.Body, formatter, ref openBrace);
+					return;
+				}
+				ITryCatchFinallyStatement tryStatement = statement as ITryCatchFinallyStatement;
+				if (tryStatement != null)
+				{
+					this.WriteVariableDeclarations(tryStatement.Try, formatter, ref openBrace);
+					foreach (ICatchClause catchClause in tryStatement.CatchClauses)
+					{
+						this.WriteVariableDeclarations(catchClause.Body, formatter, ref openBrace);
+					}
+					this.WriteVariableDeclarations(tryStatement.Finally, formatter, ref openBrace);
+					this.WriteVariableDeclarations(tryStatement.Fault, formatter, ref openBrace);
+					return;
+				}
+				ISwitchStatement switchStatement = statement as ISwitchStatement;
+				if (switchStatement != null)
+				{
+					foreach (ISwitchCase switchCase in switchStatement.Cases)
+					{
+						this.WriteVariableDeclarations(switchCase.Body, formatter, ref openBrace);
+					}
+					return;
+				}
+				ILabeledStatement labeledStatement = statement as ILabeledStatement;
+				if (labeledStatement != null)
+				{
+					this.WriteVariableDeclarations(labeledStatement.Statement, formatter, ref openBrace);
+					return;
+				}
+				IWhileStatement whileStatement = statement as IWhileStatement;
+				IDoStatement doStatement = statement as IDoStatement;
+				IUsingStatement usingStatement = statement as IUsingStatement;
+				ILockStatement lockStatement = statement as ILockStatement;
+				IBlockStatement body = (whileStatement != null) ? whileStatement.Body : ((doStatement != null) ? doStatement.Body : ((usingStatement != null) ? usingStatement.Body : ((lockStatement != null) ? lockStatement.Body : null)));
+				this.WriteVariableDeclarations(body, formatter, ref openBrace);
+			}
+
+			private void WriteVariableDeclaration(IVariableDeclaration variable, IFormatter formatter)
+			{
+				this.WriteDeclaration(variable.Name, variable, formatter);
+				formatter.Write(" : ");
+				this.WriteType(variable.VariableType, formatter);
+				formatter.Write(";");
+				formatter.WriteLine();
+			}
+
+			/// <summary>
+			/// A nested body between the block keywords. The statements start a new sequence, so
+			/// the first one writes no separator.
+			/// </summary>
+			private void WriteBody(IFormatter formatter, params IStatement[] statements)
+			{
+				formatter.WriteKeyword("{");
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.EmptyStatement = true;
+				foreach (IStatement statement in statements)
+				{
+					if (statement != null)
+					{
+						this.WriteStatement(statement, formatter);
+					}
+				}
+				this.EndStatement(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+				formatter.WriteKeyword("}");
+				this.EmptyStatement = false;
+			}
+
+			private void WriteExpressionStatement(IExpressionStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				this.WriteExpression(statement.Expression, formatter);
+			}
+
+			private void WriteGotoStatement(IGotoStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("goto");
+				formatter.Write(" ");
+				this.WriteDeclaration(statement.Name, formatter);
+			}
+
+			private void WriteLabeledStatement(ILabeledStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				this.WriteDeclaration(statement.Name, formatter);
+				formatter.Write(":");
+				formatter.WriteLine();
+				this.EmptyStatement = true;
+				if (statement.Statement != null)
+				{
+					this.WriteStatement(statement.Statement, formatter);
+				}
+			}
+
+			private void WriteConditionStatement(IConditionStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("if");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Condition, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("then");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Then);
+				if (statement.Else != null && statement.Else.Statements.Count > 0)
+				{
+					formatter.WriteLine();
+					formatter.WriteKeyword("else");
+					formatter.WriteLine();
+					this.WriteBody(formatter, statement.Else);
+				}
+			}
+
+			/// <summary>
+			/// A return assigns the result; only a return before the end of the body also leaves
+			/// the method.
+			/// </summary>
+			private void WriteMethodReturnStatement(IMethodReturnStatement statement, IFormatter formatter, bool lastStatement)
+			{
+				this.WriteStatementTerminator(formatter);
+				if (statement.Expression != null)
+				{
+					formatter.WriteKeyword("Result");
+					formatter.Write(" := ");
+					this.WriteExpression(statement.Expression, formatter);
+					if (lastStatement)
+					{
+						return;
+					}
+					this.WriteStatementTerminator(formatter);
+				}
+				formatter.WriteKeyword("exit");
+			}
+
+			/// <summary>
+			/// A for loop is written as its initializer followed by a while loop whose body ends
+			/// with the increment.
+			/// </summary>
+			private void WriteForStatement(IForStatement statement, IFormatter formatter)
+			{
+				if (statement.Initializer != null)
+				{
+					this.WriteStatement(statement.Initializer, formatter);
+				}
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("while");
+				formatter.Write(" ");
+				if (statement.Condition != null)
+				{
+					this.WriteExpression(statement.Condition, formatter);
+				}
+				else
+				{
+					formatter.WriteKeyword("true");
+				}
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body, statement.Increment);
+			}
+
+			private void WriteForEachStatement(IForEachStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("for");
+				formatter.Write(" ");
+				this.WriteDeclaration(statement.Variable.Name, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("in");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteUsingStatement(IUsingStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("with");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteFixedStatement(IFixedStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("fixed");
+				formatter.Write(" ");
+				this.WriteDeclaration(statement.Variable.Name, formatter);
+				formatter.Write(" := ");
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteWhileStatement(IWhileStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("while");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Condition, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			/// <summary>
+			/// A do loop repeats until its condition fails, so the inverted condition ends it.
+			/// </summary>
+			private void WriteDoStatement(IDoStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("repeat");
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.EmptyStatement = true;
+				if (statement.Body != null)
+				{
+					this.WriteStatement(statement.Body, formatter);
+				}
+				this.EndStatement(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+				formatter.WriteKeyword("until");
+				formatter.Write(" ");
+				this.WriteExpression(CSharpWriter.InvertCondition(statement.Condition), formatter);
+				this.EmptyStatement = false;
+			}
+
+			private void WriteTryStatement(ITryCatchFinallyStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("try");
+				formatter.WriteLine();
+				this.WriteSection(statement.Try, formatter);
+				if (statement.CatchClauses.Count > 0)
+				{
+					formatter.WriteKeyword("except");
+					formatter.WriteLine();
+					formatter.WriteIndent();
+					foreach (ICatchClause catchClause in statement.CatchClauses)
+					{
+						formatter.WriteKeyword("on");
+						formatter.Write(" ");
+						if (catchClause.Variable != null)
+						{
+							if (catchClause.Variable.Name != null && catchClause.Variable.Name.Length != 0)
+							{
+								this.WriteDeclaration(catchClause.Variable.Name, formatter);
+								formatter.Write(" : ");
+							}
+							this.WriteType(catchClause.Variable.VariableType, formatter);
+						}
+						if (catchClause.Condition != null)
+						{
+							formatter.Write(" ");
+							formatter.WriteKeyword("when");
+							formatter.Write(" ");
+							this.WriteExpression(catchClause.Condition, formatter);
+						}
+						formatter.Write(" ");
+						formatter.WriteKeyword("do");
+						formatter.WriteLine();
+						this.WriteBody(formatter, catchClause.Body);
+						formatter.Write(";");
+						formatter.WriteLine();
+					}
+					formatter.WriteOutdent();
+				}
+				if (statement.Fault != null && statement.Fault.Statements.Count > 0)
+				{
+					formatter.WriteKeyword("fault");
+					formatter.WriteLine();
+					this.WriteSection(statement.Fault, formatter);
+				}
+				if (statement.Finally != null && statement.Finally.Statements.Count > 0)
+				{
+					formatter.WriteKeyword("finally");
+					formatter.WriteLine();
+					this.WriteSection(statement.Finally, formatter);
+				}
+				formatter.WriteKeyword("}");
+				this.EmptyStatement = false;
+			}
+
+			/// <summary>
+			/// An indented run of statements that ends its last line.
+			/// </summary>
+			private void WriteSection(IStatement statement, IFormatter formatter)
+			{
+				formatter.WriteIndent();
+				this.EmptyStatement = true;
+				if (statement != null)
+				{
+					this.WriteStatement(statement, formatter);
+				}
+				this.EndStatement(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+			}
+
+			private void WriteThrowStatement(IThrowExceptionStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("raise");
+				if (statement.Expression != null)
+				{
+					formatter.Write(" ");
+					this.WriteExpression(statement.Expression, formatter);
+				}
+			}
+
+			private void WriteAttachEventStatement(IAttachEventStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				this.WriteEventReferenceExpression(statement.Event, formatter);
+				formatter.Write(" += ");
+				this.WriteExpression(statement.Listener, formatter);
+			}
+
+			private void WriteRemoveEventStatement(IRemoveEventStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				this.WriteEventReferenceExpression(statement.Event, formatter);
+				formatter.Write(" -= ");
+				this.WriteExpression(statement.Listener, formatter);
+			}
+
+			private void WriteSwitchStatement(ISwitchStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("case");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("of");
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				foreach (ISwitchCase switchCase in statement.Cases)
+				{
+					IConditionCase conditionCase = switchCase as IConditionCase;
+					if (conditionCase != null)
+					{
+						this.WriteSwitchCaseCondition(conditionCase.Condition, formatter);
+						formatter.Write(":");
+					}
+					else
+					{
+						formatter.WriteKeyword("else");
+					}
+					formatter.WriteLine();
+					this.WriteBody(formatter, switchCase.Body);
+					formatter.Write(";");
+					formatter.WriteLine();
+				}
+				formatter.WriteOutdent();
+				formatter.WriteKeyword("}");
+			}
+
+			/// <summary>
+			/// Case labels joined by "or" are listed with commas.
+			/// </summary>
+			private void WriteSwitchCaseCondition(IExpression condition, IFormatter formatter)
+			{
+				IBinaryExpression binaryExpression = condition as IBinaryExpression;
+				if (binaryExpression != null && binaryExpression.Operator == BinaryOperator.BooleanOr)
+				{
+					this.WriteSwitchCaseCondition(binaryExpression.Left, formatter);
+					formatter.Write(", ");
+					this.WriteSwitchCaseCondition(binaryExpression.Right, formatter);
+					return;
+				}
+				this.WriteExpression(condition, formatter);
+			}
+
+			private void WriteBreakStatement(IBreakStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("break");
+			}
+
+			private void WriteContinueStatement(IContinueStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("continue");
+			}
+
+			private void WriteLockStatement(ILockStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				formatter.WriteKeyword("lock");
+				formatter.Write(" ");
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			/// <summary>
+			/// A comment ends its own lines, so the statement after it writes no separator.
+			/// </summary>
+			private void WriteCommentStatement(ICommentStatement statement, IFormatter formatter)
+			{
+				this.WriteStatementTerminator(formatter);
+				this.WriteComment(statement.Comment, formatter);
+				this.EmptyStatement = true;
+			}
+
+			private void WriteAssignExpression(IAssignExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write(" := ");
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteTypeReferenceExpression(ITypeReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTypeReference(expression.Type, formatter);
+			}
+
+			/// <summary>
+			/// The target of a member access, followed by the member separator.
+			/// </summary>
+			private void WriteTarget(IExpression target, IFormatter formatter)
+			{
+				if (target != null)
+				{
+					this.WriteExpression(target, formatter);
+					if (!(target is IBaseReferenceExpression))
+					{
+						formatter.Write(".");
+					}
+				}
+			}
+
+			private void WriteFieldReferenceExpression(IFieldReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteFieldReference(expression.Field, formatter);
+			}
+
+			private void WriteEventReferenceExpression(IEventReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteEventReference(expression.Event, formatter);
+			}
+
+			private void WriteMethodReferenceExpression(IMethodReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+			}
+
+			private void WritePropertyReferenceExpression(IPropertyReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WritePropertyReference(expression.Property, formatter);
+			}
+
+			private void WriteArgumentListExpression(IArgumentListExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("__arglist");
+			}
+
+			private void WriteStackAllocateExpression(IStackAllocateExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("stackalloc");
+				formatter.Write("(");
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(", ");
+				this.WriteExpression(expression.Expression, formatter);
+				formatter.Write(")");
+			}
+
+			private void WriteConditionExpression(IConditionExpression expression, IFormatter formatter)
+			{
+				formatter.Write("(");
+				formatter.WriteKeyword("if");
+				formatter.Write(" ");
+				this.WriteExpression(expression.Condition, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("then");
+				formatter.Write(" ");
+				this.WriteExpression(expression.Then, formatter);
+				formatter.Write(" ");
+				formatter.WriteKeyword("else");
+				formatter.Write(" ");
+				this.WriteExpression(expression.Else, formatter);
+				formatter.Write(")");
+			}
+
+			private void WriteDelegateCreateExpression(IDelegateCreateExpression expression, IFormatter formatter)
+			{
+				formatter.Write("@");
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+			}
+
+			private void WriteAnonymousMethodExpression(IAnonymousMethodExpression expression, IFormatter formatter)
+			{
+				bool function = !CSharpWriter.IsType(expression.ReturnType.Type, "System", "Void");
+				formatter.WriteKeyword(function ? "delegate" : "void");
+				if (expression.Parameters.Count > 0)
+				{
+					formatter.Write("(");
+					this.WriteParameterDeclarationCollection(expression.Parameters, formatter, this.Configuration);
+					formatter.Write(")");
+				}
+				if (function)
+				{
+					formatter.Write(" : ");
+					this.WriteType(expression.ReturnType.Type, formatter);
+				}
+				formatter.WriteLine();
+				this.WriteBody(formatter, expression.Body);
+			}
+
+			private void WriteArgumentReferenceExpression(IArgumentReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteReference(expression.Parameter.Name, formatter, null, expression.Parameter);
+			}
+
+			/// <summary>
+			/// Locals are declared in the variable section, so in the body only the name remains.
+			/// </summary>
+			private void WriteVariableDeclarationExpression(IVariableDeclarationExpression expression, IFormatter formatter)
+			{
+				this.WriteDeclaration(expression.Variable.Name, expression.Variable, formatter);
+			}
+
+			private void WriteVariableReferenceExpression(IVariableReferenceExpression expression, IFormatter formatter)
+			{
+				IVariableDeclaration variable = expression.Variable.Resolve();
+				this.WriteReference(variable.Name, formatter, null, variable);
+			}
+
+			private void WritePropertyIndexerExpression(IPropertyIndexerExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write("[");
+				this.WriteExpressionCollection(expression.Indices, formatter);
+				formatter.Write("]");
+			}
+
+			private void WriteArrayIndexerExpression(IArrayIndexerExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write("[");
+				this.WriteExpressionCollection(expression.Indices, formatter);
+				formatter.Write("]");
+			}
+
+			private void WriteMethodInvokeExpression(IMethodInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Method, formatter);
+				formatter.Write("(");
+				this.WriteExpressionCollection(expression.Arguments, formatter);
+				formatter.Write(")");
+			}
+
+			private void WriteDelegateInvokeExpression(IDelegateInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write("(");
+				this.WriteExpressionCollection(expression.Arguments, formatter);
+				formatter.Write(")");
+			}
+
+			/// <summary>
+			/// Objects are made by calling the type's constructor, which is shown under the
+			/// constructor name used for declarations.
+			/// </summary>
+			private void WriteObjectCreateExpression(IObjectCreateExpression expression, IFormatter formatter)
+			{
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(".");
+				formatter.WriteReference("_ctor", (expression.Constructor != null) ? this.GetTypeName(expression.Constructor) : null, expression.Constructor);
+				if (expression.Arguments.Count > 0)
+				{
+					formatter.Write("(");
+					this.WriteExpressionCollection(expression.Arguments, formatter);
+					formatter.Write(")");
+				}
+				if (expression.Initializer != null)
+				{
+					formatter.Write(" ");
+					this.WriteBlockExpression(expression.Initializer, formatter);
+				}
+			}
+
+			private void WriteThisReferenceExpression(IThisReferenceExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("self");
+			}
+
+			private void WriteAddressOfExpression(IAddressOfExpression expression, IFormatter formatter)
+			{
+				formatter.Write("@");
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			/// <summary>
+			/// By-reference and out arguments pass the variable itself; the parameter declaration
+			/// carries the marker.
+			/// </summary>
+			private void WriteAddressReferenceExpression(IAddressReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressOutExpression(IAddressOutExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressDereferenceExpression(IAddressDereferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+				formatter.Write("^");
+			}
+
+			private void WriteSizeOfExpression(ISizeOfExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("sizeof");
+				formatter.Write("(");
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(")");
+			}
+
+			private void WriteQueryExpression(IQueryExpression expression, IFormatter formatter)
+			{
+				formatter.Write("(");
+				this.WriteFromClause(expression.From, formatter);
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.WriteQueryBody(expression.Body, formatter);
+				formatter.WriteOutdent();
+				formatter.Write(")");
+			}
+
+			private void WriteQueryBody(IQueryBody body, IFormatter formatter)
+			{
+				foreach (IQueryClause clause in body.Clauses)
+				{
+					this.WriteQueryClause(clause, formatter);
+					formatter.WriteLine();
+				}
+				this.WriteQueryOperation(body.Operation, formatter);
+				if (body.Continuation != null)
+				{
+					formatter.Write(" ");
+					this.WriteQueryContinuation(body.Continuation, formatter);
+				}
+			}
+
+			private void WriteLambdaExpression(ILambdaExpression expression, IFormatter formatter)
+			{
+				formatter.Write("(");
+				for (int index = 0; index < expression.Parameters.Count; index++)
+				{
+					if (index != 0)
+					{
+						formatter.Write(", ");
+					}
+					this.WriteDeclaration(expression.Parameters[index].Name, formatter);
+				}
+				formatter.Write(") => ");
+				this.WriteExpression(expression.Body, formatter);
 			}
 
 			/// <summary>

@@ -903,7 +903,7 @@ namespace CSharpOutput
 					this.formatter.Write(StringTable.Get(28770));
 				}
 
-				this.WriteDeprecatedAttribute(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
+				this.WriteDeclaringType(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
 			}
 
 			public void WriteMethodDeclaration(IMethodDeclaration declaration)
@@ -1002,7 +1002,7 @@ namespace CSharpOutput
 				{
 					this.WriteMethodModifier(declaration, this.formatter);
 				}
-				this.WriteDeprecatedAttribute(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
+				this.WriteDeclaringType(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
 				if ((string) this.configuration[StringTable.Get(11551)] == StringTable.Get(12733) && declaration.Body != null)
 				{
 					this.formatter.WriteLine();
@@ -1232,7 +1232,7 @@ namespace CSharpOutput
 							this.formatter.WriteKeyword(StringTable.Get(28933));
 						}
 					}
-					this.WriteDeprecatedAttribute(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
+					this.WriteDeclaringType(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
 				}
 			}
 
@@ -1294,7 +1294,7 @@ namespace CSharpOutput
 						}
 					}
 				}
-				this.WriteDeprecatedAttribute(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
+				this.WriteDeclaringType(((IMemberReference) declaration).DeclaringType as ITypeReference, this.formatter);
 			}
 
 			private void WriteDeclaringTypeReference(ITypeReference declaringTypeReference, IFormatter formatter)
@@ -2982,6 +2982,687 @@ namespace CSharpOutput
 			{
 				this.WriteIndexer(formatter);
 				formatter.WriteKeyword(StringTable.Get(29752));
+			}
+
+			private bool FilterType()
+			{
+				return false;
+			}
+
+			private static bool IsCSharpEnumLiteral(IFieldDeclaration field)
+			{
+				ITypeReference declaringType = ((IMemberReference)field).DeclaringType as ITypeReference;
+				ITypeDeclaration type = (declaringType != null) ? declaringType.Resolve() : null;
+				return type != null && MemberNameFormatter.IsEnumeration(type);
+			}
+
+			/// <summary>
+			/// Every member ends with the name of its declaring type and its assembly as
+			/// properties.
+			/// </summary>
+			private void WriteDeclaringType(ITypeReference type, IFormatter formatter)
+			{
+				if (type != null)
+				{
+					formatter.WriteProperty("Declaring Type", this.GetFullName(type));
+					this.WriteAssemblyInformation(MemberNameFormatter.GetAssemblyReference(type), formatter);
+				}
+			}
+
+			private void WriteAssemblyInformation(IAssemblyReference assembly, IFormatter formatter)
+			{
+				if (assembly != null)
+				{
+					formatter.WriteProperty("Assembly", assembly.ToString());
+				}
+			}
+
+			/// <summary>
+			/// A nested body between the block keywords. The statements start a new sequence, so
+			/// the first one writes no terminator.
+			/// </summary>
+			private void WriteBody(IFormatter formatter, params IStatement[] statements)
+			{
+				formatter.WriteKeyword(StringTable.Get(28835));
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.indenting = true;
+				foreach (IStatement statement in statements)
+				{
+					if (statement != null)
+					{
+						this.WriteStatement(statement, formatter);
+					}
+				}
+				this.ResetFirstIndent(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+				formatter.WriteKeyword(StringTable.Get(28862));
+				this.indenting = false;
+			}
+
+			private void WriteExpressionStatement(IExpressionStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				this.WriteExpression(statement.Expression, formatter);
+			}
+
+			private void WriteGotoStatement(IGotoStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("goto");
+				formatter.Write(StringTable.Get(186));
+				this.WriteDeclaration(statement.Name, formatter);
+			}
+
+			private void WriteLabeledStatement(ILabeledStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				this.WriteDeclaration(statement.Name, formatter);
+				formatter.Write(":");
+				formatter.WriteLine();
+				this.indenting = true;
+				if (statement.Statement != null)
+				{
+					this.WriteStatement(statement.Statement, formatter);
+				}
+			}
+
+			private void WriteConditionStatement(IConditionStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("if");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Condition, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("then");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Then);
+				if (statement.Else != null && statement.Else.Statements.Count > 0)
+				{
+					formatter.WriteLine();
+					formatter.WriteKeyword("else");
+					formatter.WriteLine();
+					this.WriteBody(formatter, statement.Else);
+				}
+			}
+
+			/// <summary>
+			/// A return assigns the result; only a return before the end of the body also leaves
+			/// the method.
+			/// </summary>
+			private void WriteMethodReturnStatement(IMethodReturnStatement statement, IFormatter formatter, bool lastStatement)
+			{
+				this.WriteIndexer(formatter);
+				if (statement.Expression != null)
+				{
+					formatter.WriteKeyword("Result");
+					formatter.Write(StringTable.Get(28748));
+					this.WriteExpression(statement.Expression, formatter);
+					if (lastStatement)
+					{
+						return;
+					}
+					this.WriteIndexer(formatter);
+				}
+				formatter.WriteKeyword("exit");
+			}
+
+			/// <summary>
+			/// A for loop is written as its initializer followed by a while loop whose body ends
+			/// with the increment.
+			/// </summary>
+			private void WriteForStatement(IForStatement statement, IFormatter formatter)
+			{
+				if (statement.Initializer != null)
+				{
+					this.WriteStatement(statement.Initializer, formatter);
+				}
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("while");
+				formatter.Write(StringTable.Get(186));
+				if (statement.Condition != null)
+				{
+					this.WriteExpression(statement.Condition, formatter);
+				}
+				else
+				{
+					formatter.WriteKeyword("true");
+				}
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body, statement.Increment);
+			}
+
+			private void WriteForEachStatement(IForEachStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("for");
+				formatter.Write(StringTable.Get(186));
+				this.WriteDeclaration(statement.Variable.Name, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("in");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteUsingStatement(IUsingStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("with");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteFixedStatement(IFixedStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("fixed");
+				formatter.Write(StringTable.Get(186));
+				this.WriteDeclaration(statement.Variable.Name, formatter);
+				formatter.Write(StringTable.Get(28748));
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			private void WriteWhileStatement(IWhileStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("while");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Condition, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			/// <summary>
+			/// A do loop repeats until its condition fails.
+			/// </summary>
+			private void WriteDoStatement(IDoStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("repeat");
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.indenting = true;
+				if (statement.Body != null)
+				{
+					this.WriteStatement(statement.Body, formatter);
+				}
+				this.ResetFirstIndent(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+				formatter.WriteKeyword("until");
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("not");
+				formatter.Write(StringTable.Get(21201));
+				this.WriteExpression(statement.Condition, formatter);
+				formatter.Write(StringTable.Get(3103));
+				this.indenting = false;
+			}
+
+			private void WriteTryCatchFinallyStatement(ITryCatchFinallyStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("try");
+				formatter.WriteLine();
+				this.WriteSection(statement.Try, formatter);
+				if (statement.CatchClauses.Count > 0)
+				{
+					formatter.WriteKeyword("except");
+					formatter.WriteLine();
+					formatter.WriteIndent();
+					foreach (ICatchClause catchClause in statement.CatchClauses)
+					{
+						formatter.WriteKeyword("on");
+						formatter.Write(StringTable.Get(186));
+						if (catchClause.Variable != null)
+						{
+							if (catchClause.Variable.Name != null && catchClause.Variable.Name.Length != 0)
+							{
+								this.WriteDeclaration(catchClause.Variable.Name, formatter);
+								formatter.Write(StringTable.Get(28417));
+							}
+							this.WriteType(catchClause.Variable.VariableType, formatter);
+						}
+						if (catchClause.Condition != null)
+						{
+							formatter.Write(StringTable.Get(186));
+							formatter.WriteKeyword("when");
+							formatter.Write(StringTable.Get(186));
+							this.WriteExpression(catchClause.Condition, formatter);
+						}
+						formatter.Write(StringTable.Get(186));
+						formatter.WriteKeyword("do");
+						formatter.WriteLine();
+						this.WriteBody(formatter, catchClause.Body);
+						formatter.Write(StringTable.Get(28237));
+						formatter.WriteLine();
+					}
+					formatter.WriteOutdent();
+				}
+				if (statement.Fault != null && statement.Fault.Statements.Count > 0)
+				{
+					formatter.WriteKeyword("fault");
+					formatter.WriteLine();
+					this.WriteSection(statement.Fault, formatter);
+				}
+				if (statement.Finally != null && statement.Finally.Statements.Count > 0)
+				{
+					formatter.WriteKeyword("finally");
+					formatter.WriteLine();
+					this.WriteSection(statement.Finally, formatter);
+				}
+				formatter.WriteKeyword(StringTable.Get(28862));
+				this.indenting = false;
+			}
+
+			/// <summary>
+			/// An indented run of statements that ends its last line.
+			/// </summary>
+			private void WriteSection(IStatement statement, IFormatter formatter)
+			{
+				formatter.WriteIndent();
+				this.indenting = true;
+				if (statement != null)
+				{
+					this.WriteStatement(statement, formatter);
+				}
+				this.ResetFirstIndent(formatter);
+				formatter.WriteLine();
+				formatter.WriteOutdent();
+			}
+
+			private void WriteThrowExceptionStatement(IThrowExceptionStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("raise");
+				if (statement.Expression != null)
+				{
+					formatter.Write(StringTable.Get(186));
+					this.WriteExpression(statement.Expression, formatter);
+				}
+			}
+
+			private void WriteAttachEventStatement(IAttachEventStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				this.WriteEventReferenceExpression(statement.Event, formatter);
+				formatter.Write(" += ");
+				this.WriteExpression(statement.Listener, formatter);
+			}
+
+			private void WriteRemoveEventStatement(IRemoveEventStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				this.WriteEventReferenceExpression(statement.Event, formatter);
+				formatter.Write(" -= ");
+				this.WriteExpression(statement.Listener, formatter);
+			}
+
+			private void WriteSwitchStatement(ISwitchStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("case");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("of");
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				foreach (ISwitchCase switchCase in statement.Cases)
+				{
+					IConditionCase conditionCase = switchCase as IConditionCase;
+					if (conditionCase != null)
+					{
+						this.WriteSwitchCaseCondition(conditionCase.Condition, formatter);
+						formatter.Write(":");
+					}
+					else
+					{
+						formatter.WriteKeyword("else");
+					}
+					formatter.WriteLine();
+					this.WriteBody(formatter, switchCase.Body);
+					formatter.Write(StringTable.Get(28237));
+					formatter.WriteLine();
+				}
+				formatter.WriteOutdent();
+				formatter.WriteKeyword(StringTable.Get(28862));
+			}
+
+			/// <summary>
+			/// Case labels joined by "or" are listed with commas.
+			/// </summary>
+			private void WriteSwitchCaseCondition(IExpression condition, IFormatter formatter)
+			{
+				IBinaryExpression binaryExpression = condition as IBinaryExpression;
+				if (binaryExpression != null && binaryExpression.Operator == BinaryOperator.BooleanOr)
+				{
+					this.WriteSwitchCaseCondition(binaryExpression.Left, formatter);
+					formatter.Write(StringTable.Get(25498));
+					this.WriteSwitchCaseCondition(binaryExpression.Right, formatter);
+					return;
+				}
+				this.WriteExpression(condition, formatter);
+			}
+
+			private void WriteBreakStatement(IBreakStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("break");
+			}
+
+			private void WriteContinueStatement(IContinueStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("continue");
+			}
+
+			private void WriteLockStatement(ILockStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				formatter.WriteKeyword("lock");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(statement.Expression, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("do");
+				formatter.WriteLine();
+				this.WriteBody(formatter, statement.Body);
+			}
+
+			/// <summary>
+			/// A comment ends its own lines, so the statement after it writes no separator.
+			/// </summary>
+			private void WriteCommentStatement(ICommentStatement statement, IFormatter formatter)
+			{
+				this.WriteIndexer(formatter);
+				foreach (string line in statement.Comment.Text.Split('\n'))
+				{
+					formatter.WriteComment("// " + line);
+					formatter.WriteLine();
+				}
+				this.indenting = true;
+			}
+
+			private void WriteAssignExpression(IAssignExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write(StringTable.Get(28748));
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteTypeReferenceExpression(ITypeReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTypeReference(expression.Type, formatter);
+			}
+
+			/// <summary>
+			/// The target of a member access, followed by the member separator.
+			/// </summary>
+			private void WriteTarget(IExpression target, IFormatter formatter)
+			{
+				if (target != null)
+				{
+					this.WriteTargetExpression(target, formatter);
+					if (!(target is IBaseReferenceExpression))
+					{
+						formatter.Write(StringTable.Get(22080));
+					}
+				}
+			}
+
+			private void WriteFieldReferenceExpression(IFieldReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteFieldReference(expression.Field, formatter);
+			}
+
+			private void WriteEventReferenceExpression(IEventReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteEventReference(expression.Event, formatter);
+			}
+
+			private void WriteMethodReferenceExpression(IMethodReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+			}
+
+			private void WritePropertyReferenceExpression(IPropertyReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteTarget(expression.Target, formatter);
+				this.WritePropertyReference(expression.Property, formatter);
+			}
+
+			private void WriteArgumentListExpression(IArgumentListExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("__arglist");
+			}
+
+			private void WriteStackAllocateExpression(IStackAllocateExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("stackalloc");
+				formatter.Write(StringTable.Get(21201));
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(StringTable.Get(25498));
+				this.WriteExpression(expression.Expression, formatter);
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			private void WriteConditionExpression(IConditionExpression expression, IFormatter formatter)
+			{
+				formatter.Write(StringTable.Get(21201));
+				formatter.WriteKeyword("if");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(expression.Condition, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("then");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(expression.Then, formatter);
+				formatter.Write(StringTable.Get(186));
+				formatter.WriteKeyword("else");
+				formatter.Write(StringTable.Get(186));
+				this.WriteExpression(expression.Else, formatter);
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			private void WriteDelegateCreateExpression(IDelegateCreateExpression expression, IFormatter formatter)
+			{
+				formatter.Write("@");
+				this.WriteTarget(expression.Target, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+			}
+
+			private void WriteAnonymousMethodExpression(IAnonymousMethodExpression expression, IFormatter formatter)
+			{
+				bool function = !IsSystemValueType(expression.ReturnType.Type as ITypeReference);
+				formatter.WriteKeyword(StringTable.Get(28775));
+				if (expression.Parameters.Count > 0)
+				{
+					formatter.Write(StringTable.Get(21201));
+					this.WriteParameterDeclarationCollection(expression.Parameters, formatter, this.configuration);
+					formatter.Write(StringTable.Get(3103));
+				}
+				if (function)
+				{
+					formatter.Write(StringTable.Get(28417));
+					this.WriteType(expression.ReturnType.Type, formatter);
+				}
+				formatter.WriteLine();
+				this.WriteBody(formatter, expression.Body);
+			}
+
+			private void WriteArgumentReferenceExpression(IArgumentReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteReference(expression.Parameter.Name, null, expression.Parameter, formatter);
+			}
+
+			/// <summary>
+			/// A local is declared where it is first used.
+			/// </summary>
+			private void WriteVariableDeclarationExpression(IVariableDeclarationExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("var");
+				formatter.Write(StringTable.Get(186));
+				this.WriteDeclaration(expression.Variable.Name, expression.Variable, formatter);
+				formatter.Write(StringTable.Get(28417));
+				this.WriteType(expression.Variable.VariableType, formatter);
+			}
+
+			private void WriteVariableReferenceExpression(IVariableReferenceExpression expression, IFormatter formatter)
+			{
+				IVariableDeclaration variable = expression.Variable.Resolve();
+				this.WriteReference(variable.Name, null, variable, formatter);
+			}
+
+			private void WritePropertyIndexerExpression(IPropertyIndexerExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write("[");
+				this.WriteExpressionCollection(expression.Indices, formatter);
+				formatter.Write("]");
+			}
+
+			private void WriteArrayIndexerExpression(IArrayIndexerExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write("[");
+				this.WriteExpressionCollection(expression.Indices, formatter);
+				formatter.Write("]");
+			}
+
+			private void WriteMethodInvokeExpression(IMethodInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Method, formatter);
+				formatter.Write(StringTable.Get(21201));
+				this.WriteExpressionCollection(expression.Arguments, formatter);
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			private void WriteDelegateInvokeExpression(IDelegateInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write(StringTable.Get(21201));
+				this.WriteExpressionCollection(expression.Arguments, formatter);
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			/// <summary>
+			/// Objects are made by calling the type's constructor, which is shown under the
+			/// constructor name used for declarations.
+			/// </summary>
+			private void WriteObjectCreateExpression(IObjectCreateExpression expression, IFormatter formatter)
+			{
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(StringTable.Get(22080));
+				formatter.WriteReference(StringTable.Get(2163), (expression.Constructor != null) ? this.GetShortName(expression.Constructor) : null, expression.Constructor);
+				if (expression.Arguments.Count > 0)
+				{
+					formatter.Write(StringTable.Get(21201));
+					this.WriteExpressionCollection(expression.Arguments, formatter);
+					formatter.Write(StringTable.Get(3103));
+				}
+				if (expression.Initializer != null)
+				{
+					formatter.Write(StringTable.Get(186));
+					this.WriteBlockExpression(expression.Initializer, formatter);
+				}
+			}
+
+			private void WriteThisReferenceExpression(IThisReferenceExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("self");
+			}
+
+			private void WriteAddressOfExpression(IAddressOfExpression expression, IFormatter formatter)
+			{
+				formatter.Write("@");
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			/// <summary>
+			/// By-reference and out arguments pass the variable itself; the parameter declaration
+			/// carries the marker.
+			/// </summary>
+			private void WriteAddressReferenceExpression(IAddressReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressOutExpression(IAddressOutExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressDereferenceExpression(IAddressDereferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteExpression(expression.Expression, formatter);
+				formatter.Write("^");
+			}
+
+			private void WriteSizeOfExpression(ISizeOfExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("sizeof");
+				formatter.Write(StringTable.Get(21201));
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			private void WriteQueryExpression(IQueryExpression expression, IFormatter formatter)
+			{
+				formatter.Write(StringTable.Get(21201));
+				this.WriteFromClause(expression.From, formatter);
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.WriteQueryBody(expression.Body, formatter);
+				formatter.WriteOutdent();
+				formatter.Write(StringTable.Get(3103));
+			}
+
+			private void WriteQueryBody(IQueryBody body, IFormatter formatter)
+			{
+				foreach (IQueryClause clause in body.Clauses)
+				{
+					this.WriteQueryClause(clause, formatter);
+					formatter.WriteLine();
+				}
+				this.WriteQueryOperation(body.Operation, formatter);
+				if (body.Continuation != null)
+				{
+					formatter.Write(StringTable.Get(186));
+					this.WriteQueryContinuation(body.Continuation, formatter);
+				}
+			}
+
+			private void WriteLambdaExpression(ILambdaExpression expression, IFormatter formatter)
+			{
+				formatter.Write(StringTable.Get(21201));
+				for (int index = 0; index < expression.Parameters.Count; index++)
+				{
+					if (index != 0)
+					{
+						formatter.Write(StringTable.Get(25498));
+					}
+					this.WriteDeclaration(expression.Parameters[index].Name, formatter);
+				}
+				formatter.Write(") => ");
+				this.WriteExpression(expression.Body, formatter);
 			}
 
 			private string GetSimpleName(ITypeReference reference)
