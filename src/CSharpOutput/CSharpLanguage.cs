@@ -382,7 +382,7 @@ namespace CSharpOutput
 
 						// Null and empty entries are skipped so that no bare using line is
 						// emitted.
-						foreach (string namespaceUsage in visitor.dnd())
+						foreach (string namespaceUsage in visitor.GetNamespaces())
 						{
 							if ((namespaceUsage != null) && (namespaceUsage.Length > 0))
 							{
@@ -401,11 +401,11 @@ namespace CSharpOutput
 						if (usages)
 							formatter.WriteLine();
 
-						// The namespace's own name comes first, followed by every entry from dnd,
+						// The namespace's own name comes first, followed by every entry from GetNamespaces,
 						// including any null or empty ones skipped above.
 						ArrayList mergedNamespaces = new ArrayList();
 						mergedNamespaces.Add(value.Name);
-						mergedNamespaces.AddRange(visitor.dnd());
+						mergedNamespaces.AddRange(visitor.GetNamespaces());
 
 						NamespaceNameEnumerator merger = new NamespaceNameEnumerator(mergedNamespaces, value);
 

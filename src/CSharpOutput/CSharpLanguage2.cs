@@ -3411,6 +3411,760 @@ namespace CSharpOutput
                 throw new System.ArgumentException(System.String.Intern("Unknown statement type."), System.String.Intern("statement"));
             }
 
+            /// <summary>
+            /// The generic arguments a type adds to those of its owner.
+            /// </summary>
+            private System.Collections.ICollection GetOwnGenericArguments(Reflector.CodeModel.ITypeDeclaration value)
+            {
+                Reflector.CodeModel.ITypeReference owner = value.Owner as Reflector.CodeModel.ITypeReference;
+                int ownerCount = (owner != null) ? owner.GenericArguments.Count : 0;
+                System.Collections.ArrayList arguments = new System.Collections.ArrayList();
+                for (int i = ownerCount; i < value.GenericArguments.Count; i++)
+                {
+                    arguments.Add(value.GenericArguments[i]);
+                }
+                return arguments;
+            }
+
+            private void GetUnaryOperator(Reflector.CodeModel.UnaryOperator unaryOperator, out string prefix, out string suffix)
+            {
+                prefix = System.String.Intern("");
+                suffix = System.String.Intern("");
+                switch (unaryOperator)
+                {
+                    case Reflector.CodeModel.UnaryOperator.BitwiseNot:
+                        prefix = System.String.Intern("~");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.BooleanNot:
+                        prefix = System.String.Intern("!");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.Negate:
+                        prefix = System.String.Intern("-");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.PreIncrement:
+                        prefix = System.String.Intern("++");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.PreDecrement:
+                        prefix = System.String.Intern("--");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.PostIncrement:
+                        suffix = System.String.Intern("++");
+                        break;
+                    case Reflector.CodeModel.UnaryOperator.PostDecrement:
+                        suffix = System.String.Intern("--");
+                        break;
+                    default:
+                        throw new System.NotSupportedException(unaryOperator.ToString());
+                }
+            }
+
+            private bool HasExplicitLayout(Reflector.CodeModel.ITypeDeclaration value)
+            {
+                return this.GetLayoutKind(value) == System.String.Intern("Explicit");
+            }
+
+            private bool HasSequentialLayout(Reflector.CodeModel.ITypeDeclaration value)
+            {
+                return this.GetLayoutKind(value) == System.String.Intern("Sequential");
+            }
+
+            /// <summary>
+            /// The layout kind named by the type's layout attribute, given as an enum member or as
+            /// its number; null without the attribute.
+            /// </summary>
+            private string GetLayoutKind(Reflector.CodeModel.ITypeDeclaration value)
+            {
+                Reflector.CodeModel.ICustomAttribute customAttribute = this.FindCustomAttribute(value, System.String.Intern("System.Runtime.InteropServices"), System.String.Intern("StructLayoutAttribute"));
+                if (customAttribute == null || customAttribute.Arguments.Count == 0)
+                {
+                    return null;
+                }
+                Reflector.CodeModel.IFieldReferenceExpression fieldReferenceExpression = customAttribute.Arguments[0] as Reflector.CodeModel.IFieldReferenceExpression;
+                if (fieldReferenceExpression != null)
+                {
+                    return fieldReferenceExpression.Field.Name;
+                }
+                Reflector.CodeModel.ILiteralExpression literalExpression = customAttribute.Arguments[0] as Reflector.CodeModel.ILiteralExpression;
+                if (literalExpression != null && literalExpression.Value is System.IConvertible)
+                {
+                    return System.Enum.GetName(typeof(System.Runtime.InteropServices.LayoutKind), System.Convert.ToInt32(literalExpression.Value, System.Globalization.CultureInfo.InvariantCulture));
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// A method that has code to show but no translated body still gets an empty block.
+            /// </summary>
+            private bool RequiresBody(Reflector.CodeModel.IMethodDeclaration value)
+            {
+                return value.Body != null && !IsAbstractMember(value);
+            }
+
+            private bool IsBodyless(Reflector.CodeModel.IMethodDeclaration value)
+            {
+                return !(value.Body is Reflector.CodeModel.IBlockStatement) && !this.RequiresBody(value);
+            }
+
+            private bool IsEnumMember(Reflector.CodeModel.IFieldDeclaration value)
+            {
+                Reflector.CodeModel.ITypeReference declaringType = value.DeclaringType as Reflector.CodeModel.ITypeReference;
+                Reflector.CodeModel.ITypeDeclaration typeDeclaration = (declaringType != null) ? declaringType.Resolve() : null;
+                return typeDeclaration != null && MemberNameFormatter.IsEnumeration(typeDeclaration);
+            }
+
+            private void WriteAssemblyProperty(Reflector.CodeModel.IAssemblyReference value, Reflector.CodeModel.IFormatter formatter)
+            {
+                if (value != null)
+                {
+                    formatter.WriteProperty(System.String.Intern("Assembly"), value.ToString());
+                }
+            }
+
+            /// <summary>
+            /// Every member notes its declaring type and that type's assembly as properties.
+            /// </summary>
+            private void WriteDeclaringType(Reflector.CodeModel.ITypeReference value, Reflector.CodeModel.IFormatter formatter)
+            {
+                if (value != null)
+                {
+                    formatter.WriteProperty(System.String.Intern("Declaring type"), MemberNameFormatter.GetFullName(value));
+                    this.WriteAssemblyProperty(MemberNameFormatter.GetAssemblyReference(value), formatter);
+                }
+            }
+
+            /// <summary>
+            /// A nested body: its statements one level deeper.
+            /// </summary>
+            private void WriteIndentedStatement(Reflector.CodeModel.IStatement value, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteIndent();
+                if (value != null)
+                {
+                    this.WriteStatement(value, formatter);
+                }
+                formatter.WriteOutdent();
+            }
+
+            /// <summary>
+            /// A statement inside a loop header, without its line break.
+            /// </summary>
+            private void WriteInlineStatement(Reflector.CodeModel.IStatement value, Reflector.CodeModel.IFormatter formatter)
+            {
+                Reflector.CodeModel.IExpressionStatement expressionStatement = value as Reflector.CodeModel.IExpressionStatement;
+                if (expressionStatement != null)
+                {
+                    this.WriteExpression(expressionStatement.Expression, formatter);
+                }
+            }
+
+            private void WriteVariableDeclaration(Reflector.CodeModel.IVariableDeclaration value, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteDeclaration(value.Name, value, formatter);
+                formatter.WriteKeyword(System.String.Intern(":"));
+                this.WriteType(value.VariableType, formatter);
+            }
+
+            private void WriteExpressionStatement(Reflector.CodeModel.IExpressionStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    this.WriteExpression(statement.Expression, formatter);
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteGotoStatement(Reflector.CodeModel.IGotoStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("goto"));
+                    formatter.Write(System.String.Intern(" "));
+                    this.WriteDeclaration(statement.Name, formatter);
+                }
+                formatter.WriteLine();
+            }
+
+            /// <summary>
+            /// Labels stand one level to the left of the statements they mark.
+            /// </summary>
+            private void WriteLabeledStatement(Reflector.CodeModel.ILabeledStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteOutdent();
+                this.WriteDeclaration(statement.Name, formatter);
+                formatter.Write(System.String.Intern(":"));
+                formatter.WriteLine();
+                formatter.WriteIndent();
+                if (statement.Statement != null)
+                {
+                    this.WriteStatement(statement.Statement, formatter);
+                }
+            }
+
+            private void WriteConditionStatement(Reflector.CodeModel.IConditionStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("if"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Condition, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Then, formatter);
+                if (statement.Else != null && statement.Else.Statements.Count > 0)
+                {
+                    formatter.WriteKeyword(System.String.Intern("else"));
+                    formatter.WriteLine();
+                    this.WriteIndentedStatement(statement.Else, formatter);
+                }
+            }
+
+            private void WriteMethodReturnStatement(Reflector.CodeModel.IMethodReturnStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("return"));
+                    if (statement.Expression != null)
+                    {
+                        formatter.Write(System.String.Intern(" "));
+                        this.WriteExpression(statement.Expression, formatter);
+                    }
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteForStatement(Reflector.CodeModel.IForStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("for"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteInlineStatement(statement.Initializer, formatter);
+                    formatter.Write(System.String.Intern("; "));
+                    if (statement.Condition != null)
+                    {
+                        this.WriteExpression(statement.Condition, formatter);
+                    }
+                    formatter.Write(System.String.Intern("; "));
+                    this.WriteInlineStatement(statement.Increment, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteWhileStatement(Reflector.CodeModel.IWhileStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("while"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Condition, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteDoStatement(Reflector.CodeModel.IDoStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("do"));
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("while"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Condition, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteTryCatchFinallyStatement(Reflector.CodeModel.ITryCatchFinallyStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("try"));
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Try, formatter);
+                foreach (Reflector.CodeModel.ICatchClause catchClause in statement.CatchClauses)
+                {
+                    formatter.WriteKeyword(System.String.Intern("catch"));
+                    if (catchClause.Variable != null)
+                    {
+                        formatter.Write(System.String.Intern(" "));
+                        formatter.Write(System.String.Intern("("));
+                        this.WriteVariableDeclaration(catchClause.Variable, formatter);
+                        formatter.Write(System.String.Intern(")"));
+                    }
+                    if (catchClause.Condition != null)
+                    {
+                        formatter.Write(System.String.Intern(" "));
+                        formatter.WriteKeyword(System.String.Intern("when"));
+                        formatter.Write(System.String.Intern(" "));
+                        formatter.Write(System.String.Intern("("));
+                        this.WriteExpression(catchClause.Condition, formatter);
+                        formatter.Write(System.String.Intern(")"));
+                    }
+                    formatter.WriteLine();
+                    this.WriteIndentedStatement(catchClause.Body, formatter);
+                }
+                if (statement.Fault != null && statement.Fault.Statements.Count > 0)
+                {
+                    formatter.WriteKeyword(System.String.Intern("fault"));
+                    formatter.WriteLine();
+                    using (this.languageWriter.StartInsideFault())
+                    {
+                        this.WriteIndentedStatement(statement.Fault, formatter);
+                    }
+                }
+                if (statement.Finally != null && statement.Finally.Statements.Count > 0)
+                {
+                    formatter.WriteKeyword(System.String.Intern("finally"));
+                    formatter.WriteLine();
+                    this.WriteIndentedStatement(statement.Finally, formatter);
+                }
+            }
+
+            private void WriteThrowExceptionStatement(Reflector.CodeModel.IThrowExceptionStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("throw"));
+                    if (statement.Expression != null)
+                    {
+                        formatter.Write(System.String.Intern(" "));
+                        this.WriteExpression(statement.Expression, formatter);
+                    }
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteAttachEventStatement(Reflector.CodeModel.IAttachEventStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    this.WriteEventReferenceWithTarget(statement.Event, formatter);
+                    formatter.Write(System.String.Intern(" += "));
+                    this.WriteExpression(statement.Listener, formatter);
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteRemoveEventStatement(Reflector.CodeModel.IRemoveEventStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    this.WriteEventReferenceWithTarget(statement.Event, formatter);
+                    formatter.Write(System.String.Intern(" -= "));
+                    this.WriteExpression(statement.Listener, formatter);
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteSwitchStatement(Reflector.CodeModel.ISwitchStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("switch"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Expression, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                formatter.WriteIndent();
+                foreach (Reflector.CodeModel.ISwitchCase switchCase in statement.Cases)
+                {
+                    Reflector.CodeModel.IConditionCase conditionCase = switchCase as Reflector.CodeModel.IConditionCase;
+                    if (conditionCase != null)
+                    {
+                        this.WriteSwitchCaseCondition(conditionCase.Condition, formatter);
+                    }
+                    else
+                    {
+                        formatter.WriteKeyword(System.String.Intern("default"));
+                        formatter.Write(System.String.Intern(":"));
+                        formatter.WriteLine();
+                    }
+                    this.WriteIndentedStatement(switchCase.Body, formatter);
+                }
+                formatter.WriteOutdent();
+            }
+
+            /// <summary>
+            /// Case values joined by "||" get one case label each.
+            /// </summary>
+            private void WriteSwitchCaseCondition(Reflector.CodeModel.IExpression condition, Reflector.CodeModel.IFormatter formatter)
+            {
+                Reflector.CodeModel.IBinaryExpression binaryExpression = condition as Reflector.CodeModel.IBinaryExpression;
+                if (binaryExpression != null && binaryExpression.Operator == Reflector.CodeModel.BinaryOperator.BooleanOr)
+                {
+                    this.WriteSwitchCaseCondition(binaryExpression.Left, formatter);
+                    this.WriteSwitchCaseCondition(binaryExpression.Right, formatter);
+                    return;
+                }
+                formatter.WriteKeyword(System.String.Intern("case"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteExpression(condition, formatter);
+                formatter.Write(System.String.Intern(":"));
+                formatter.WriteLine();
+            }
+
+            private void WriteCommentStatement(Reflector.CodeModel.ICommentStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteComment(statement.Comment, formatter);
+            }
+
+            private void WriteBreakStatement(Reflector.CodeModel.IBreakStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("break"));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteContinueStatement(Reflector.CodeModel.IContinueStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("continue"));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteForEachStatement(Reflector.CodeModel.IForEachStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("foreach"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteVariableDeclaration(statement.Variable, formatter);
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.WriteKeyword(System.String.Intern("in"));
+                    formatter.Write(System.String.Intern(" "));
+                    this.WriteExpression(statement.Expression, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteUsingStatement(Reflector.CodeModel.IUsingStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("using"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Expression, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteFixedStatement(Reflector.CodeModel.IFixedStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("fixed"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteVariableDeclaration(statement.Variable, formatter);
+                    formatter.Write(System.String.Intern(" = "));
+                    this.WriteExpression(statement.Expression, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteLockStatement(Reflector.CodeModel.ILockStatement statement, Reflector.CodeModel.IFormatter formatter)
+            {
+                using (this.languageWriter.IlOffset(statement.StartIlOffset))
+                {
+                    formatter.WriteKeyword(System.String.Intern("lock"));
+                    formatter.Write(System.String.Intern(" "));
+                    formatter.Write(System.String.Intern("("));
+                    this.WriteExpression(statement.Expression, formatter);
+                    formatter.Write(System.String.Intern(")"));
+                }
+                formatter.WriteLine();
+                this.WriteIndentedStatement(statement.Body, formatter);
+            }
+
+            private void WriteAssignExpression(Reflector.CodeModel.IAssignExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteExpression(expression.Target, formatter);
+                formatter.Write(System.String.Intern(" = "));
+                this.WriteExpression(expression.Expression, formatter);
+            }
+
+            private void WriteTypeReferenceExpression(Reflector.CodeModel.ITypeReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteTypeReference(expression.Type, formatter);
+            }
+
+            private void WriteFieldReferenceExpression(Reflector.CodeModel.IFieldReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                if (expression.Target != null)
+                {
+                    this.WriteTargetAndDot(expression.Target, formatter);
+                }
+                this.WriteFieldReference(expression.Field, formatter);
+            }
+
+            private void WriteEventReferenceExpression(Reflector.CodeModel.IEventReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteEventReferenceWithTarget(expression, formatter);
+            }
+
+            private void WriteMethodReferenceExpression(Reflector.CodeModel.IMethodReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                if (expression.Target != null)
+                {
+                    this.WriteTargetAndDot(expression.Target, formatter);
+                }
+                this.WriteMethodReference(expression.Method, formatter);
+            }
+
+            private void WritePropertyReferenceExpression(Reflector.CodeModel.IPropertyReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                if (expression.Target != null)
+                {
+                    this.WriteTargetAndDot(expression.Target, formatter);
+                }
+                this.WritePropertyReference(expression.Property, formatter);
+            }
+
+            private void WriteArgumentListExpression(Reflector.CodeModel.IArgumentListExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("__arglist"));
+            }
+
+            private void WriteStackAllocateExpression(Reflector.CodeModel.IStackAllocateExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("stackalloc"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteType(expression.Type, formatter);
+                formatter.Write(System.String.Intern("["));
+                this.WriteExpression(expression.Expression, formatter);
+                formatter.Write(System.String.Intern("]"));
+            }
+
+            private void WriteConditionExpression(Reflector.CodeModel.IConditionExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("("));
+                this.WriteExpression(expression.Condition, formatter);
+                formatter.Write(System.String.Intern(" ? "));
+                this.WriteExpression(expression.Then, formatter);
+                formatter.Write(System.String.Intern(" : "));
+                this.WriteExpression(expression.Else, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteDelegateCreateExpression(Reflector.CodeModel.IDelegateCreateExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("new"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteTypeReference(expression.DelegateType, formatter);
+                formatter.Write(System.String.Intern("("));
+                if (expression.Target != null)
+                {
+                    this.WriteTargetAndDot(expression.Target, formatter);
+                }
+                this.WriteMethodReference(expression.Method, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteAnonymousMethodExpression(Reflector.CodeModel.IAnonymousMethodExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("delegate"));
+                formatter.Write(System.String.Intern("("));
+                this.WriteParameterDeclarationList(expression.Parameters, formatter, this.configuration);
+                formatter.Write(System.String.Intern(")"));
+                formatter.WriteLine();
+                using (this.languageWriter.StartAnonymousMethod(expression.CapturedMethodDeclaration))
+                {
+                    this.WriteIndentedStatement(expression.Body, formatter);
+                }
+            }
+
+            private void WriteArgumentReferenceExpression(Reflector.CodeModel.IArgumentReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteReference(expression.Parameter.Name, null, expression.Parameter, formatter);
+            }
+
+            private void WriteVariableDeclarationExpression(Reflector.CodeModel.IVariableDeclarationExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("var"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteVariableDeclaration(expression.Variable, formatter);
+            }
+
+            private void WriteVariableReferenceExpression(Reflector.CodeModel.IVariableReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                Reflector.CodeModel.IVariableDeclaration variable = expression.Variable.Resolve();
+                this.WriteReference(variable.Name, null, variable, formatter);
+            }
+
+            private void WritePropertyIndexerExpression(Reflector.CodeModel.IPropertyIndexerExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteExpression(expression.Target, formatter);
+                formatter.Write(System.String.Intern("["));
+                this.WriteExpressionList(expression.Indices, formatter);
+                formatter.Write(System.String.Intern("]"));
+            }
+
+            private void WriteArrayIndexerExpression(Reflector.CodeModel.IArrayIndexerExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteTarget(expression.Target, formatter);
+                formatter.Write(System.String.Intern("["));
+                this.WriteExpressionList(expression.Indices, formatter);
+                formatter.Write(System.String.Intern("]"));
+            }
+
+            private void WriteMethodInvokeExpression(Reflector.CodeModel.IMethodInvokeExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteExpression(expression.Method, formatter);
+                formatter.Write(System.String.Intern("("));
+                this.WriteExpressionList(expression.Arguments, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteDelegateInvokeExpression(Reflector.CodeModel.IDelegateInvokeExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                this.WriteTarget(expression.Target, formatter);
+                formatter.Write(System.String.Intern("("));
+                this.WriteExpressionList(expression.Arguments, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteObjectCreateExpression(Reflector.CodeModel.IObjectCreateExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("new"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteType(expression.Type, formatter);
+                formatter.Write(System.String.Intern("("));
+                this.WriteExpressionList(expression.Arguments, formatter);
+                formatter.Write(System.String.Intern(")"));
+                if (expression.Initializer != null)
+                {
+                    formatter.Write(System.String.Intern(" "));
+                    this.WriteBlockExpression(expression.Initializer, formatter);
+                }
+            }
+
+            private void WriteThisReferenceExpression(Reflector.CodeModel.IThisReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("this"));
+            }
+
+            private void WriteAddressOfExpression(Reflector.CodeModel.IAddressOfExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("&"));
+                this.WriteExpression(expression.Expression, formatter);
+            }
+
+            private void WriteAddressReferenceExpression(Reflector.CodeModel.IAddressReferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("ref"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteExpression(expression.Expression, formatter);
+            }
+
+            private void WriteAddressOutExpression(Reflector.CodeModel.IAddressOutExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("out"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteExpression(expression.Expression, formatter);
+            }
+
+            private void WriteAddressDereferenceExpression(Reflector.CodeModel.IAddressDereferenceExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("*"));
+                this.WriteExpression(expression.Expression, formatter);
+            }
+
+            private void WriteSizeOfExpression(Reflector.CodeModel.ISizeOfExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.WriteKeyword(System.String.Intern("sizeof"));
+                formatter.Write(System.String.Intern("("));
+                this.WriteType(expression.Type, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteQueryExpression(Reflector.CodeModel.IQueryExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("("));
+                this.WriteFromClause(expression.From, formatter);
+                formatter.WriteLine();
+                formatter.WriteIndent();
+                this.WriteQueryBody(expression.Body, formatter);
+                formatter.WriteOutdent();
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteQueryBody(Reflector.CodeModel.IQueryBody body, Reflector.CodeModel.IFormatter formatter)
+            {
+                foreach (Reflector.CodeModel.IQueryClause clause in body.Clauses)
+                {
+                    this.WriteQueryClause(clause, formatter);
+                    formatter.WriteLine();
+                }
+                this.WriteQueryOperation(body.Operation, formatter);
+                if (body.Continuation != null)
+                {
+                    formatter.Write(System.String.Intern(" "));
+                    this.WriteQueryContinuation(body.Continuation, formatter);
+                }
+            }
+
+            private void WriteLambdaExpression(Reflector.CodeModel.ILambdaExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("("));
+                for (int i = 0; i < expression.Parameters.Count; i++)
+                {
+                    if (i != 0)
+                    {
+                        formatter.Write(System.String.Intern(","));
+                    }
+                    this.WriteDeclaration(expression.Parameters[i].Name, formatter);
+                }
+                formatter.Write(System.String.Intern(")"));
+                formatter.Write(System.String.Intern(" "));
+                formatter.WriteKeyword(System.String.Intern("=>"));
+                formatter.Write(System.String.Intern(" "));
+                this.WriteExpression(expression.Body, formatter);
+            }
+
+            private void WriteDynamicBinaryExpression(Reflector.CodeModel.IDynamicBinaryExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                formatter.Write(System.String.Intern("("));
+                this.WriteExpression(expression.Left, formatter);
+                formatter.Write(System.String.Intern(" "));
+                this.WriteBinaryOperator(expression.Operator, formatter);
+                formatter.Write(System.String.Intern(" "));
+                this.WriteExpression(expression.Right, formatter);
+                formatter.Write(System.String.Intern(")"));
+            }
+
+            private void WriteDynamicUnaryExpression(Reflector.CodeModel.IDynamicUnaryExpression expression, Reflector.CodeModel.IFormatter formatter)
+            {
+                string prefix;
+                string suffix;
+                this.GetUnaryOperator(expression.Operator, out prefix, out suffix);
+                formatter.Write(prefix);
+                this.WriteExpression(expression.Expression, formatter);
+                formatter.Write(suffix);
+            }
+
             private void WriteStatementList(Reflector.CodeModel.IStatementCollection statements, Reflector.CodeModel.IFormatter formatter)
             {
                 foreach (Reflector.CodeModel.IStatement statement in statements)

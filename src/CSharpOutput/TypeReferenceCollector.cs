@@ -108,5 +108,80 @@ namespace CSharpOutput
 			this.AddTargetReference(value.Target);
 			base.VisitFieldReferenceExpression(value);
 		}
+
+		/// <summary>
+		/// Records a type and the types it is built from: element types, modifiers and generic
+		/// arguments. Types of the namespace being visited need no using line and are left out.
+		/// </summary>
+		private void AddTypeReference(IType value)
+		{
+			ITypeReference typeReference = value as ITypeReference;
+			if (typeReference != null)
+			{
+				foreach (IType argument in typeReference.GenericArguments)
+				{
+					this.AddTypeReference(argument);
+				}
+				ITypeReference outerType = typeReference;
+				while (outerType.Owner is ITypeReference)
+				{
+					outerType = (ITypeReference)outerType.Owner;
+				}
+				if (currentNamespace == null || outerType.Namespace != currentNamespace.Name)
+				{
+					typeReferences.Add(outerType);
+				}
+				return;
+			}
+			if (value is IArrayType)
+			{
+				this.AddTypeReference(((IArrayType)value).ElementType);
+			}
+			else if (value is IPointerType)
+			{
+				this.AddTypeReference(((IPointerType)value).ElementType);
+			}
+			else if (value is IReferenceType)
+			{
+				this.AddTypeReference(((IReferenceType)value).ElementType);
+			}
+			else if (value is IOptionalModifier)
+			{
+				this.AddTypeReference(((IOptionalModifier)value).ElementType);
+			}
+			else if (value is IRequiredModifier)
+			{
+				this.AddTypeReference(((IRequiredModifier)value).ElementType);
+			}
+		}
+
+		/// <summary>
+		/// A member reached through a type name, as in a static call, refers to that type.
+		/// </summary>
+		private void AddTargetReference(IExpression value)
+		{
+			ITypeReferenceExpression typeReferenceExpression = value as ITypeReferenceExpression;
+			if (typeReferenceExpression != null)
+			{
+				this.AddTypeReference(typeReferenceExpression.Type);
+			}
+		}
+
+		/// <summary>
+		/// The namespaces of the recorded types, each once, sorted.
+		/// </summary>
+		public ICollection GetNamespaces()
+		{
+			ArrayList namespaces = new ArrayList();
+			foreach (ITypeReference typeReference in typeReferences)
+			{
+				if (!namespaces.Contains(typeReference.Namespace))
+				{
+					namespaces.Add(typeReference.Namespace);
+				}
+			}
+			namespaces.Sort();
+			return namespaces;
+		}
 	}
 }
