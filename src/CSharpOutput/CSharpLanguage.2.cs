@@ -689,6 +689,190 @@ namespace CSharpOutput
 				}
 				currentDeclaringType = type;
 			}
+
+			/// <summary>
+			/// The types that enclose a type, innermost first.
+			/// </summary>
+			private ArrayList dlw(ITypeDeclaration type)
+			{
+				ArrayList list = new ArrayList();
+				for (ITypeReference owner = type.Owner as ITypeReference; owner != null; owner = owner.Owner as ITypeReference)
+				{
+					list.Add(owner);
+				}
+				return list;
+			}
+
+			/// <summary>
+			/// A member whose signature or body uses a pointer type is unsafe.
+			/// </summary>
+			private bool dla(object member)
+			{
+				PointerTypeDetector detector = new PointerTypeDetector();
+				if (member is IMethodDeclaration)
+				{
+					detector.VisitMethodDeclaration((IMethodDeclaration)member);
+				}
+				else if (member is IFieldDeclaration)
+				{
+					detector.VisitFieldDeclaration((IFieldDeclaration)member);
+				}
+				return detector.HasPointerType();
+			}
+
+			/// <summary>
+			/// The generic parameters a type adds to those of its owner.
+			/// </summary>
+			private ICollection dlu(ITypeDeclaration type)
+			{
+				ITypeReference owner = type.Owner as ITypeReference;
+				ArrayList list = new ArrayList();
+				for (int i = (owner != null) ? owner.GenericArguments.Count : 0; i < type.GenericArguments.Count; i++)
+				{
+					list.Add(type.GenericArguments[i]);
+				}
+				return list;
+			}
+
+			/// <summary>
+			/// The assembly of a type or member, as a property.
+			/// </summary>
+			private void dkg(IAssemblyReference assembly, IFormatter formatter)
+			{
+				if (assembly != null)
+				{
+					formatter.WriteProperty("Assembly", assembly.ToString());
+				}
+			}
+
+			/// <summary>
+			/// Every member ends with its declaring type and that type's assembly as properties.
+			/// </summary>
+			private void dkf(ITypeReference declaringType, IFormatter formatter)
+			{
+				if (declaringType != null)
+				{
+					formatter.WriteProperty("Declaring Type", MemberNameFormatter.GetFullName(declaringType));
+					dkg(MemberNameFormatter.GetAssemblyReference(declaringType), formatter);
+				}
+			}
+
+			/// <summary>
+			/// The layout kind named by a type's layout attribute, as an enum member or its
+			/// number; null without one.
+			/// </summary>
+			private static string GetLayoutKind(ITypeDeclaration type)
+			{
+				ICustomAttribute attribute = FindCustomAttribute(type, "System.Runtime.InteropServices", "StructLayoutAttribute");
+				if (attribute == null || attribute.Arguments.Count == 0)
+				{
+					return null;
+				}
+				IFieldReferenceExpression fieldReferenceExpression = attribute.Arguments[0] as IFieldReferenceExpression;
+				if (fieldReferenceExpression != null)
+				{
+					return fieldReferenceExpression.Field.Name;
+				}
+				ILiteralExpression literalExpression = attribute.Arguments[0] as ILiteralExpression;
+				if (literalExpression != null && literalExpression.Value is IConvertible)
+				{
+					return Enum.GetName(typeof(System.Runtime.InteropServices.LayoutKind), Convert.ToInt32(literalExpression.Value, CultureInfo.InvariantCulture));
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// Explicit layout.
+			/// </summary>
+			private bool dlf(ITypeDeclaration type)
+			{
+				return GetLayoutKind(type) == "Explicit";
+			}
+
+			/// <summary>
+			/// Sequential layout.
+			/// </summary>
+			private bool dlg(ITypeDeclaration type)
+			{
+				return GetLayoutKind(type) == "Sequential";
+			}
+
+			/// <summary>
+			/// A method whose body is written ends its own last line.
+			/// </summary>
+			private bool dln(IMethodDeclaration method)
+			{
+				return configuration[Resources2.StringTable.adu(11551)] == Resources2.StringTable.adu(12733) && method.Body is IBlockStatement;
+			}
+
+			/// <summary>
+			/// The members of an enumeration in the order of their values; members whose value is
+			/// not a number keep their place relative to each other.
+			/// </summary>
+			private IFieldDeclaration[] dlr(ArrayList fields)
+			{
+				IFieldDeclaration[] array = (IFieldDeclaration[])fields.ToArray(typeof(IFieldDeclaration));
+				for (int i = 1; i < array.Length; i++)
+				{
+					IFieldDeclaration field = array[i];
+					int j = i - 1;
+					while (j >= 0 && CompareEnumValues(array[j], field) > 0)
+					{
+						array[j + 1] = array[j];
+						j--;
+					}
+					array[j + 1] = field;
+				}
+				return array;
+			}
+
+			private static int CompareEnumValues(IFieldDeclaration left, IFieldDeclaration right)
+			{
+				ILiteralExpression leftValue = left.Initializer as ILiteralExpression;
+				ILiteralExpression rightValue = right.Initializer as ILiteralExpression;
+				if (leftValue == null || rightValue == null || !(leftValue.Value is IConvertible) || !(rightValue.Value is IConvertible) || leftValue.Value is string || rightValue.Value is string)
+				{
+					return 0;
+				}
+				return Convert.ToDecimal(leftValue.Value, CultureInfo.InvariantCulture).CompareTo(Convert.ToDecimal(rightValue.Value, CultureInfo.InvariantCulture));
+			}
+
+			/// <summary>
+			/// Accessors are written with their property or event, not as methods of their own.
+			/// </summary>
+			private bool dlb(IMethodDeclaration method, ITypeDeclaration type)
+			{
+				foreach (IPropertyDeclaration property in type.Properties)
+				{
+					if (IsMethod(property.GetMethod, method) || IsMethod(property.SetMethod, method))
+					{
+						return true;
+					}
+				}
+				foreach (IEventDeclaration eventDeclaration in type.Events)
+				{
+					if (IsMethod(eventDeclaration.AddMethod, method) || IsMethod(eventDeclaration.RemoveMethod, method) || IsMethod(eventDeclaration.InvokeMethod, method))
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+
+			private static bool IsMethod(IMethodReference reference, IMethodDeclaration method)
+			{
+				return reference != null && method.Equals(reference.Resolve());
+			}
+
+			/// <summary>
+			/// A member of an enumeration is written as its name and value only.
+			/// </summary>
+			private bool dlt(IFieldDeclaration field)
+			{
+				ITypeReference declaringType = field.DeclaringType as ITypeReference;
+				ITypeDeclaration type = (declaringType != null) ? declaringType.Resolve() : null;
+				return type != null && MemberNameFormatter.IsEnumeration(type);
+			}
 		}
 	}
 }

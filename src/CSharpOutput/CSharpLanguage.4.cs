@@ -623,7 +623,7 @@ namespace CSharpOutput
 
 				this.WriteExpression(expression.Expression, formatter);
 
-				if (conditional || lambda || anonymous)
+				if (conditional || lambda || anonymous || opening)
 				{
 					formatter.Write(Resources.ClosingParenthesis);
 				}
@@ -803,6 +803,511 @@ namespace CSharpOutput
 				formatter.Write(prefix);
 				this.WriteExpression(expression.Expression, formatter);
 				formatter.Write(suffix);
+				this.inBinaryOperand = noparen;
+			}
+
+			private void GetUnaryOperatorTokens(UnaryOperator unaryOperator, out string prefix, out string suffix)
+			{
+				prefix = string.Empty;
+				suffix = string.Empty;
+				switch (unaryOperator)
+				{
+					case UnaryOperator.BitwiseNot:
+						prefix = "~";
+						break;
+					case UnaryOperator.BooleanNot:
+						prefix = "!";
+						break;
+					case UnaryOperator.Negate:
+						prefix = "-";
+						break;
+					case UnaryOperator.PreIncrement:
+						prefix = "++";
+						break;
+					case UnaryOperator.PreDecrement:
+						prefix = "--";
+						break;
+					case UnaryOperator.PostIncrement:
+						suffix = "++";
+						break;
+					case UnaryOperator.PostDecrement:
+						suffix = "--";
+						break;
+					default:
+						throw new NotSupportedException(unaryOperator.ToString());
+				}
+			}
+
+			private void WriteDynamicUnaryExpression(IDynamicUnaryExpression expression, IFormatter formatter)
+			{
+				bool noparen;
+				string prefix;
+				string suffix;
+
+				this.AddElidedOffsets(expression as IElidedOffsetInfo);
+
+				noparen = this.inBinaryOperand;
+				this.inBinaryOperand = true;
+				this.GetUnaryOperatorTokens(expression.Operator, out prefix, out suffix);
+				formatter.Write(prefix);
+				this.WriteExpression(expression.Expression, formatter);
+				formatter.Write(suffix);
+				this.inBinaryOperand = noparen;
+			}
+
+			/// <summary>
+			/// Written like a binary expression: wrapped when it is itself an operand, with its
+			/// operands wrapping themselves.
+			/// </summary>
+			private void WriteDynamicBinaryExpression(IDynamicBinaryExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				this.AddElidedOffsets(expression as IElidedOffsetInfo);
+
+				if (noparen)
+				{
+					formatter.Write(Resources.OpeningParenthesis);
+				}
+
+				this.inBinaryOperand = true;
+				this.WriteExpression(expression.Left, formatter);
+				formatter.Write(Resources.Space);
+				this.WriteBinaryOperator(expression.Operator, formatter);
+				formatter.Write(Resources.Space);
+				this.WriteExpression(expression.Right, formatter);
+				this.inBinaryOperand = noparen;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+			}
+
+			/// <summary>
+			/// The arguments of a late-bound indexer; an argument whose position is not a
+			/// compile-time type position is wrapped as dynamic.
+			/// </summary>
+			private void WritePropertyIndexerArguments(IExpressionCollection indices, int[] positions, IFormatter formatter)
+			{
+				for (int index = 0; index < indices.Count; index++)
+				{
+					if (index != 0)
+					{
+						formatter.Write(Resources.ListSeparator);
+					}
+
+					bool parenthesize = this.IsRuntimeOffset(positions, index + 1);
+					if (parenthesize) formatter.Write(Resources.OpeningDynamicParenthesis);
+					this.inBinaryOperand = false;
+					this.WriteExpression(indices[index], formatter);
+					if (parenthesize) formatter.Write(Resources.ClosingParenthesis);
+				}
+			}
+
+			/// <summary>
+			/// this and base are keywords, not values, so they are never wrapped.
+			/// </summary>
+			private bool IsCSharpKeyword(IExpression expression)
+			{
+				return (expression is IThisReferenceExpression) || (expression is IBaseReferenceExpression);
+			}
+
+			/// <summary>
+			/// Writes the qualifier of a member reached through this or base, with its member
+			/// access, and reports that the target is done. "this." is left out unless a parameter
+			/// or local of the same name hides the member.
+			/// </summary>
+			private bool WriteQualifierKeyword(IExpression expression, string identifier)
+			{
+				if (expression is IBaseReferenceExpression)
+				{
+					this.formatter.WriteKeyword(Keywords.Base);
+					this.formatter.Write(Resources.MemberAccessOperator);
+					return true;
+				}
+
+				if (expression is IThisReferenceExpression)
+				{
+					if ((this.currentFilter != null) && !this.currentFilter.IsNameAvailable(identifier))
+					{
+						this.formatter.WriteKeyword("this");
+						this.formatter.Write(Resources.MemberAccessOperator);
+					}
+					return true;
+				}
+
+				return false;
+			}
+
+			/// <summary>
+			/// The target of a member access, then the access operator; this and base go through
+			/// WriteQualifierKeyword.
+			/// </summary>
+			private void WriteMemberTarget(IExpression target, string identifier, IFormatter formatter)
+			{
+				if ((target != null) && !this.WriteQualifierKeyword(target, identifier))
+				{
+					this.WriteWrappedExpression(target, formatter);
+					this.WriteVariableReference(target, formatter);
+				}
+			}
+
+			/// <summary>
+			/// A conditional or an assignment would give the cast only part of itself.
+			/// </summary>
+			private bool NeedsParenthesesForCast(IExpression expression)
+			{
+				return (expression is IConditionExpression) || (expression is IAssignExpression);
+			}
+
+			private bool NeedsAnonymousParenthesesForCast(IExpression expression)
+			{
+				return expression is IAnonymousMethodExpression;
+			}
+
+			/// <summary>
+			/// A negated operand after a cast would read as a subtraction.
+			/// </summary>
+			private bool NeedsOpeningParenthesisForCast(IExpression expression)
+			{
+				IUnaryExpression unaryExpression = expression as IUnaryExpression;
+				return (unaryExpression != null) && (unaryExpression.Operator == UnaryOperator.Negate);
+			}
+
+			/// <summary>
+			/// An array of anonymous objects has no element type that can be written.
+			/// </summary>
+			private bool HasImplicitType(IType type)
+			{
+				IArrayType arrayType = type as IArrayType;
+				return this.IsAnonymousType((arrayType != null) ? arrayType.ElementType : type);
+			}
+
+			private void WriteAssignExpression(IAssignExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.OpeningParenthesis);
+				}
+
+				this.inBinaryOperand = false;
+				this.WriteExpression(expression.Target, formatter);
+				formatter.Write(Resources.AssignmentOperator);
+				this.inBinaryOperand = false;
+				this.WriteExpression(expression.Expression, formatter);
+				this.inBinaryOperand = noparen;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+			}
+
+			private void WriteTypeReferenceExpression(ITypeReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteType(expression.Type, formatter);
+			}
+
+			private void WriteFieldReferenceExpression(IFieldReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteMemberTarget(expression.Target, expression.Field.Name, formatter);
+				this.WriteFieldReference(expression.Field, formatter);
+			}
+
+			private void WriteEventReferenceExpression(IEventReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteMemberTarget(expression.Target, expression.Event.Name, formatter);
+				this.WriteEventReference(expression.Event, formatter);
+			}
+
+			private void WriteMethodReferenceExpression(IMethodReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteMemberTarget(expression.Target, expression.Method.Name, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+			}
+
+			private void WritePropertyReferenceExpression(IPropertyReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteMemberTarget(expression.Target, expression.Property.Name, formatter);
+				this.WritePropertyReference(expression.Property, formatter);
+			}
+
+			private void WriteArgumentListExpression(IArgumentListExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("__arglist");
+			}
+
+			private void WriteStackAllocateExpression(IStackAllocateExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				formatter.WriteKeyword("stackalloc");
+				formatter.Write(Resources.Space);
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(Resources.OpeningBracket);
+				this.inBinaryOperand = false;
+				this.WriteExpression(expression.Expression, formatter);
+				this.inBinaryOperand = noparen;
+				formatter.Write(Resources.ClosingBracket);
+			}
+
+			private void WriteConditionExpression(IConditionExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.OpeningParenthesis);
+				}
+
+				this.inBinaryOperand = true;
+				this.WriteExpression(expression.Condition, formatter);
+				formatter.Write(" ? ");
+				this.WriteExpression(expression.Then, formatter);
+				formatter.Write(" : ");
+				this.WriteExpression(expression.Else, formatter);
+				this.inBinaryOperand = noparen;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+			}
+
+			private void WriteDelegateCreateExpression(IDelegateCreateExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword(Keywords.New);
+				formatter.Write(Resources.Space);
+				this.WriteType(expression.DelegateType, formatter);
+				formatter.Write(Resources.OpeningParenthesis);
+				this.WriteMemberTarget(expression.Target, expression.Method.Name, formatter);
+				this.WriteMethodReference(expression.Method, formatter);
+				formatter.Write(Resources.ClosingParenthesis);
+			}
+
+			private void WriteAnonymousMethodExpression(IAnonymousMethodExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				formatter.WriteKeyword("delegate");
+				formatter.Write(Resources.OpeningParenthesis);
+				this.WriteParameters(expression.Parameters, formatter, this.configuration);
+				formatter.Write(Resources.ClosingParenthesis);
+				formatter.WriteLine();
+				formatter.Write(Keywords.Block);
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				using (this.constituentOffsets.StartAnonymousMethod(expression.CapturedMethodDeclaration))
+				{
+					this.WriteStatement(expression.Body, formatter);
+				}
+				formatter.WriteOutdent();
+				formatter.Write(Resources.ClosingBrace);
+				this.inBinaryOperand = noparen;
+			}
+
+			private void WriteArgumentReferenceExpression(IArgumentReferenceExpression expression, IFormatter formatter)
+			{
+				this.WriteIdentifierReference(expression.Parameter.Name, null, expression.Parameter, formatter);
+			}
+
+			private void WriteVariableDeclarationExpression(IVariableDeclarationExpression expression, IFormatter formatter)
+			{
+				this.WriteVariableDeclaration(expression.Variable, formatter);
+			}
+
+			private void WriteVariableReferenceExpression(IVariableReferenceExpression expression, IFormatter formatter)
+			{
+				IVariableDeclaration variable = expression.Variable.Resolve();
+				this.WriteIdentifierReference(variable.Name, null, variable, formatter);
+			}
+
+			/// <summary>
+			/// An indexer is reached through the target of its property; without one it is this
+			/// object's own.
+			/// </summary>
+			private void WritePropertyIndexerExpression(IPropertyIndexerExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+				IExpression target = expression.Target.Target;
+
+				if ((target == null) || (target is IThisReferenceExpression))
+				{
+					formatter.WriteKeyword("this");
+				}
+				else
+				{
+					this.WriteWrappedExpression(target, formatter);
+				}
+
+				formatter.Write(Resources.OpeningBracket);
+				this.WriteExpressionList(expression.Indices, formatter);
+				formatter.Write(Resources.ClosingBracket);
+				this.inBinaryOperand = noparen;
+			}
+
+			private void WriteArrayIndexerExpression(IArrayIndexerExpression expression, IFormatter formatter)
+			{
+				this.WriteWrappedExpression(expression.Target, formatter);
+				formatter.Write(Resources.OpeningBracket);
+				this.WriteExpressionList(expression.Indices, formatter);
+				formatter.Write(Resources.ClosingBracket);
+			}
+
+			private void WriteMethodInvokeExpression(IMethodInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteWrappedExpression(expression.Method, formatter);
+				formatter.Write(Resources.OpeningParenthesis);
+				this.WriteExpressionList(expression.Arguments, formatter);
+				formatter.Write(Resources.ClosingParenthesis);
+			}
+
+			private void WriteDelegateInvokeExpression(IDelegateInvokeExpression expression, IFormatter formatter)
+			{
+				this.WriteWrappedExpression(expression.Target, formatter);
+				formatter.Write(Resources.OpeningParenthesis);
+				this.WriteExpressionList(expression.Arguments, formatter);
+				formatter.Write(Resources.ClosingParenthesis);
+			}
+
+			/// <summary>
+			/// An anonymous object is written from its initializer alone.
+			/// </summary>
+			private void WriteObjectCreateExpression(IObjectCreateExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword(Keywords.New);
+				formatter.Write(Resources.Space);
+
+				if (!this.IsAnonymousType(expression.Type))
+				{
+					this.WriteType(expression.Type, formatter);
+					formatter.Write(Resources.OpeningParenthesis);
+					this.WriteExpressionList(expression.Arguments, formatter);
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+
+				if (expression.Initializer != null)
+				{
+					formatter.Write(Resources.Space);
+					this.WriteBlock(expression.Initializer, formatter);
+				}
+			}
+
+			private void WriteThisReferenceExpression(IThisReferenceExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("this");
+			}
+
+			private void WriteAddressOfExpression(IAddressOfExpression expression, IFormatter formatter)
+			{
+				formatter.Write("&");
+				this.WriteWrappedExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressOutExpression(IAddressOutExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("out");
+				formatter.Write(Resources.Space);
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressReferenceExpression(IAddressReferenceExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("ref");
+				formatter.Write(Resources.Space);
+				this.WriteExpression(expression.Expression, formatter);
+			}
+
+			private void WriteAddressDereferenceExpression(IAddressDereferenceExpression expression, IFormatter formatter)
+			{
+				formatter.Write("*");
+				this.WriteWrappedExpression(expression.Expression, formatter);
+			}
+
+			private void WriteSizeOfExpression(ISizeOfExpression expression, IFormatter formatter)
+			{
+				formatter.WriteKeyword("sizeof");
+				formatter.Write(Resources.OpeningParenthesis);
+				this.WriteType(expression.Type, formatter);
+				formatter.Write(Resources.ClosingParenthesis);
+			}
+
+			/// <summary>
+			/// A query is written one clause per line below its from clause.
+			/// </summary>
+			private void WriteQueryExpression(IQueryExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.OpeningParenthesis);
+				}
+
+				this.inBinaryOperand = false;
+				this.WriteFromClause(expression.From, formatter);
+				formatter.WriteLine();
+				formatter.WriteIndent();
+				this.WriteQueryBody(expression.Body, formatter);
+				formatter.WriteOutdent();
+				this.inBinaryOperand = noparen;
+
+				if (noparen)
+				{
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+			}
+
+			private void WriteQueryBody(IQueryBody body, IFormatter formatter)
+			{
+				foreach (IQueryClause clause in body.Clauses)
+				{
+					this.WriteQueryClause(clause, formatter);
+					formatter.WriteLine();
+				}
+
+				this.WriteQueryOperation(body.Operation, formatter);
+
+				if (body.Continuation != null)
+				{
+					formatter.Write(Resources.Space);
+					this.WriteQueryContinuation(body.Continuation, formatter);
+				}
+			}
+
+			/// <summary>
+			/// One parameter is written bare, any other count in parentheses.
+			/// </summary>
+			private void WriteLambdaExpression(ILambdaExpression expression, IFormatter formatter)
+			{
+				bool noparen = this.inBinaryOperand;
+
+				if (expression.Parameters.Count != 1)
+				{
+					formatter.Write(Resources.OpeningParenthesis);
+				}
+
+				for (int index = 0; index < expression.Parameters.Count; index++)
+				{
+					if (index != 0)
+					{
+						formatter.Write(Resources.ListSeparator);
+					}
+
+					this.WriteDeclaration(expression.Parameters[index].Name, expression.Parameters[index], formatter);
+				}
+
+				if (expression.Parameters.Count != 1)
+				{
+					formatter.Write(Resources.ClosingParenthesis);
+				}
+
+				formatter.Write(" => ");
+				this.inBinaryOperand = false;
+				this.WriteExpression(expression.Body, formatter);
 				this.inBinaryOperand = noparen;
 			}
 		}

@@ -494,9 +494,9 @@ namespace CSharpOutput
 
 			internal enum NumberFormatStyle
 			{
-				Inline = 0,
-				Block = 1,
-				Compact = 2
+				Default = 0,
+				Decimal = 1,
+				Hexadecimal = 2
 			}
 		}
 	}

@@ -440,13 +440,13 @@ namespace CSharpOutput
             }
 
             /// <summary>
-            /// An explicit Decimal or Hexadecimal setting always wins. Under Auto, the value itself
+            /// An explicit Decimal or Hexadecimal setting always wins. Under Default, the value itself
             /// decides the style.
             /// </summary>
             private NumberFormatStyle GetNumberFormatStyle(IConvertible value)
             {
                 NumberFormatStyle style = this.numberFormatStyle;
-                if (style != NumberFormatStyle.Auto)
+                if (style != NumberFormatStyle.Default)
                 {
                     return style;
                 }
@@ -689,6 +689,23 @@ namespace CSharpOutput
             private void WriteEventReference(IEventReference eventReference, IFormatter formatter)
             {
                 this.WriteIdentifierReference(eventReference.Name, this.GetEventSignature(eventReference), eventReference, formatter);
+            }
+
+            /// <summary>
+            /// A type name that a parameter of the method being written hides.
+            /// </summary>
+            private bool IsAmbiguousName(string name)
+            {
+                return (this.currentFilter != null) && !this.currentFilter.IsNameAvailable(name);
+            }
+
+            /// <summary>
+            /// The compiler names anonymous types "&lt;&gt;f__AnonymousType" and a number.
+            /// </summary>
+            private bool IsAnonymousType(IType type)
+            {
+                ITypeReference typeReference = type as ITypeReference;
+                return (typeReference != null) && typeReference.Name.StartsWith("<>", StringComparison.Ordinal) && (typeReference.Name.IndexOf("AnonymousType", StringComparison.Ordinal) != -1);
             }
 
             /// <summary>

@@ -153,13 +153,13 @@ namespace CSharpOutput
                             WriteType(method.ReturnType.Type, formatter);
                             formatter.Write(Resources2.StringTable.adu(186));
 
-                            if (dld(method))
+                            if (IsExplicitInterfaceImplementation(method))
                             {
                                 // An explicit implementation's metadata name carries the interface
                                 // name before the last dot; only the part after it is kept and the
                                 // interface type from the first override is written in front. For
                                 // example, "IFoo.Bar" becomes "Bar". This assumes Overrides is not
-                                // empty when dld is true.
+                                // empty when IsExplicitInterfaceImplementation is true.
                                 int dotIndex = name.LastIndexOf('.');
                                 if (dotIndex != -1)
                                 {
@@ -336,9 +336,9 @@ namespace CSharpOutput
                 ITypeReference explicitInterface = null;
                 // If both accessors are explicit implementations, the getter decides the
                 // interface.
-                if (getMethod != null && dld(getMethod))
+                if (getMethod != null && IsExplicitInterfaceImplementation(getMethod))
                     explicitInterface = getMethod.Overrides[0].DeclaringType as ITypeReference;
-                else if (setMethod != null && dld(setMethod))
+                else if (setMethod != null && IsExplicitInterfaceImplementation(setMethod))
                     explicitInterface = setMethod.Overrides[0].DeclaringType as ITypeReference;
 
                 WriteType(property.PropertyType, formatter);
@@ -558,11 +558,11 @@ namespace CSharpOutput
                 ITypeReference explicitInterface = null;
                 // The order add, remove, invoke decides which accessor gives the interface when
                 // more than one is an explicit implementation.
-                if (addMethod != null && dld(addMethod))
+                if (addMethod != null && IsExplicitInterfaceImplementation(addMethod))
                     explicitInterface = addMethod.Overrides[0].DeclaringType as ITypeReference;
-                else if (removeMethod != null && dld(removeMethod))
+                else if (removeMethod != null && IsExplicitInterfaceImplementation(removeMethod))
                     explicitInterface = removeMethod.Overrides[0].DeclaringType as ITypeReference;
-                else if (invokeMethod != null && dld(invokeMethod))
+                else if (invokeMethod != null && IsExplicitInterfaceImplementation(invokeMethod))
                     explicitInterface = invokeMethod.Overrides[0].DeclaringType as ITypeReference;
 
                 // This cast assumes the declaring type is a type reference that resolves;
@@ -717,6 +717,48 @@ namespace CSharpOutput
                 // putting the caller's declaring type back.
                 dkf(eventDeclaration.DeclaringType as ITypeReference, formatter);
                 currentDeclaringType = old_typeDeclaring;
+            }
+
+            /// <summary>
+            /// A static constructor is written in its own short form, with its body.
+            /// </summary>
+            private IBlockStatement dkv(IBlockStatement body, IMethodDeclaration method)
+            {
+                return (method.Static && method.Name == Resources2.StringTable.adu(21538)) ? body : null;
+            }
+
+            /// <summary>
+            /// A method imported from a native library.
+            /// </summary>
+            private bool dky(IMethodDeclaration method)
+            {
+                return FindCustomAttribute(method, "System.Runtime.InteropServices", "DllImportAttribute") != null;
+            }
+
+            /// <summary>
+            /// A method with no code of its own that is not abstract is implemented outside.
+            /// </summary>
+            private bool dkz(IMethodDeclaration method)
+            {
+                return method.Body == null && !method.Abstract;
+            }
+
+            /// <summary>
+            /// Interfaces and delegates have bodiless methods without being external.
+            /// </summary>
+            private bool dlc(IType type)
+            {
+                ITypeReference typeReference = type as ITypeReference;
+                ITypeDeclaration typeDeclaration = (typeReference != null) ? typeReference.Resolve() : null;
+                return typeDeclaration != null && (typeDeclaration.Interface || Configuration2.MemberNameFormatter.IsDelegate(typeDeclaration));
+            }
+
+            /// <summary>
+            /// A private method that implements an interface method under that interface's name.
+            /// </summary>
+            private static bool IsExplicitInterfaceImplementation(IMethodDeclaration method)
+            {
+                return method.Overrides.Count > 0 && method.Visibility == MethodVisibility.Private;
             }
 
             #endregion

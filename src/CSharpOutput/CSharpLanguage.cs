@@ -50,6 +50,7 @@ namespace CSharpOutput
             readonly ExceptionGuardingLanguageWriter constituentOffsets;
             private static readonly Hashtable emphasisNames;
             private static readonly Hashtable keywordAliases;
+            private static readonly Hashtable dev;
             private ArrayList conflictingNames, enclosingTypes;
             private bool writeHeaders = true;
             private bool showAttributes;
@@ -101,17 +102,13 @@ namespace CSharpOutput
 
 				string name;
 
-				// When DetailLevel is absent, numberFormatStyle keeps its default enum value and
-				// the interning step never runs.
-				if((name = configuration["DetailLevel"]) != null)
+				// The number format is the option the other parts and the options page use; any
+				// other value, a missing one included, leaves the choice to each number.
+				if((name = configuration[Resources2.StringTable.adu(23853)]) != null)
 				{
-					// string.IsInterned returns null for a string that is not in the intern pool,
-					// so a value not interned elsewhere falls through to
-					// NumberFormatStyle.Default.
-					name = string.IsInterned(name);
-					if (name == "NamespaceDetails")
+					if (name == Resources2.StringTable.adu(23879))
 						numberFormatStyle = NumberFormatStyle.Hexadecimal;
-					else if (name == "MemberDetails")
+					else if (name == Resources2.StringTable.adu(23896))
 						numberFormatStyle = NumberFormatStyle.Decimal;
 					else
 						numberFormatStyle = NumberFormatStyle.Default;
@@ -150,25 +147,54 @@ namespace CSharpOutput
 				emphasisNames["Event"]						= "EventEmphasis";
 				emphasisNames["EventPointer"]				= "EventPointerEmphasis";
 
-				// Lookup from modifier attribute and detail names to the keyword text shown for
-				// them.
+				// Lookup from the name of a System type to the C# keyword written for it.
 				keywordAliases =  new Hashtable();
-				keywordAliases["AbstractAttribute"]			= "Abstract";
-				keywordAliases["NewAttribute"]				= "New";
-				keywordAliases["OverrideAttribute"]			= "Override";
-				keywordAliases["PrivateAttribute"]			= "Private";
-				keywordAliases["InternalAttribute"]			= "Internal";
-				keywordAliases["ProtectedAttribute"]		= "Protected";
-				keywordAliases["PublicAttribute"]			= "Public";
-				keywordAliases["StaticAttribute"]			= "Static";
-				keywordAliases["ExternAttribute"]			= "Extern";
-				keywordAliases["SealedAttribute"]			= "Sealed";
-				keywordAliases["VirtualAttribute"]			= "Virtual";
-				keywordAliases["ReadOnlyAttribute"]			= "ReadOnly";
-				keywordAliases["OperatorOverload"]			= "Implicit Operator";
-				keywordAliases["UnsafeAttribute"]			= "Unsafe";
-				keywordAliases["ConstAttribute"]			= "Const";
-				keywordAliases["MemberDetails"]				= "Member";
+				keywordAliases["Boolean"]					= "bool";
+				keywordAliases["Byte"]						= "byte";
+				keywordAliases["SByte"]						= "sbyte";
+				keywordAliases["Char"]						= "char";
+				keywordAliases["Int16"]						= "short";
+				keywordAliases["UInt16"]					= "ushort";
+				keywordAliases["Int32"]						= "int";
+				keywordAliases["UInt32"]					= "uint";
+				keywordAliases["Int64"]						= "long";
+				keywordAliases["UInt64"]					= "ulong";
+				keywordAliases["Single"]					= "float";
+				keywordAliases["Double"]					= "double";
+				keywordAliases["Decimal"]					= "decimal";
+				keywordAliases["Object"]					= "object";
+				keywordAliases["String"]					= "string";
+				keywordAliases["Void"]						= "void";
+
+				// Lookup from an operator method's name to the operator written in its
+				// declaration; conversions give the keyword written before "operator".
+				dev = new Hashtable();
+				dev["op_Addition"]							= "+";
+				dev["op_Subtraction"]						= "-";
+				dev["op_Multiply"]							= "*";
+				dev["op_Division"]							= "/";
+				dev["op_Modulus"]							= "%";
+				dev["op_BitwiseAnd"]						= "&";
+				dev["op_BitwiseOr"]							= "|";
+				dev["op_ExclusiveOr"]						= "^";
+				dev["op_LeftShift"]							= "<<";
+				dev["op_RightShift"]						= ">>";
+				dev["op_Equality"]							= "==";
+				dev["op_Inequality"]						= "!=";
+				dev["op_GreaterThan"]						= ">";
+				dev["op_GreaterThanOrEqual"]				= ">=";
+				dev["op_LessThan"]							= "<";
+				dev["op_LessThanOrEqual"]					= "<=";
+				dev["op_UnaryPlus"]							= "+";
+				dev["op_UnaryNegation"]						= "-";
+				dev["op_LogicalNot"]						= "!";
+				dev["op_OnesComplement"]					= "~";
+				dev["op_Increment"]							= "++";
+				dev["op_Decrement"]							= "--";
+				dev["op_True"]								= "true";
+				dev["op_False"]								= "false";
+				dev["op_Explicit"]							= Resources2.StringTable.adu(30530);
+				dev["op_Implicit"]							= Resources2.StringTable.adu(30543);
 			}
 
             #region ILanguageWriter Members
@@ -196,7 +222,7 @@ namespace CSharpOutput
 
 				// The attribute block is written only when attributes are enabled and at least one
 				// attribute exists, so an assembly with none gets no extra blank lines.
-				if (configuration["AttributeDetails"] == "ShowAttributes" && value.Attributes.Count > 0)
+				if (configuration[Resources2.StringTable.adu(11435)] == Resources2.StringTable.adu(12733) && value.Attributes.Count > 0)
 				{
 					// The previous showAttributes value is restored in finally, so an exception
 					// thrown while writing attributes cannot leave the flag changed for later
@@ -262,7 +288,7 @@ namespace CSharpOutput
 				formatter.WriteDeclaration(value.Name);
 				formatter.WriteLine();
 
-				if (configuration["AttributeDetails"] == "ShowAttributes" && value.Attributes.Count > 0)
+				if (configuration[Resources2.StringTable.adu(11435)] == Resources2.StringTable.adu(12733) && value.Attributes.Count > 0)
 				{
 					bool isShowAttrib = this.showAttributes;
 					try
@@ -359,9 +385,9 @@ namespace CSharpOutput
 					WriteDeclaration(value.Name, formatter);
 				}
 
-				// Unless NamespaceDetails is ShowAttributes, only the header line is written and
-				// no types are listed.
-				if (configuration["NamespaceDetails"] == "ShowAttributes")
+				// Unless the namespace-types option is on, only the header line is written and no
+				// types are listed.
+				if (configuration[Resources2.StringTable.adu(11493)] == Resources2.StringTable.adu(12733))
 				{
 					if (value.Name.Length > 0)
 					{

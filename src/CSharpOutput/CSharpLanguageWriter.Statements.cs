@@ -171,6 +171,341 @@ namespace CSharpOutput {
                 formatter.WriteLine();
             }
 
+            private void WriteExpressionStatement(IExpressionStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteGotoStatement(IGotoStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("goto");
+                    formatter.Write(StringTable.GetString(186));
+                    WriteIdentifier(statement.Name, formatter);
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            /// <summary>
+            /// A label stands one level to the left of the statement it marks.
+            /// </summary>
+            private void WriteLabeledStatement(ILabeledStatement statement, IFormatter formatter) {
+                formatter.WriteOutdent();
+                WriteDeclaration(statement.Name, formatter);
+                formatter.Write(StringTable.GetString(23185));
+                formatter.WriteLine();
+                formatter.WriteIndent();
+                if (statement.Statement != null) {
+                    this.WriteStatement(statement.Statement, formatter);
+                }
+            }
+
+            /// <summary>
+            /// The then-part ends its own line only when no else-part follows.
+            /// </summary>
+            private void WriteConditionStatement(IConditionStatement statement, IFormatter formatter) {
+                bool hasElse = (statement.Else != null) && (statement.Else.Statements.Count > 0);
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("if");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Condition, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Then, formatter, hasElse);
+                if (hasElse) {
+                    formatter.WriteKeyword("else");
+                    formatter.WriteLine();
+                    this.WriteBlockBody(statement.Else, formatter, false);
+                }
+            }
+
+            private void WriteMethodReturnStatement(IMethodReturnStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("return");
+                    if (statement.Expression != null) {
+                        formatter.Write(StringTable.GetString(186));
+                        this.inBinaryOperand = false;
+                        WriteExpression(statement.Expression, formatter);
+                    }
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            /// <summary>
+            /// The initializer and increment of a for loop are written inside its header, without
+            /// their own terminators.
+            /// </summary>
+            private void WriteInlineStatement(IStatement statement, IFormatter formatter) {
+                IExpressionStatement expressionStatement = statement as IExpressionStatement;
+                if (expressionStatement != null) {
+                    this.inBinaryOperand = false;
+                    WriteExpression(expressionStatement.Expression, formatter);
+                }
+            }
+
+            private void WriteForStatement(IForStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("for");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.WriteInlineStatement(statement.Initializer, formatter);
+                    formatter.Write(StringTable.GetString(28237));
+                    formatter.Write(StringTable.GetString(186));
+                    if (statement.Condition != null) {
+                        this.inBinaryOperand = false;
+                        WriteExpression(statement.Condition, formatter);
+                    }
+                    formatter.Write(StringTable.GetString(28237));
+                    formatter.Write(StringTable.GetString(186));
+                    this.WriteInlineStatement(statement.Increment, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
+            /// <summary>
+            /// A declared variable: its type, or var for an anonymous type, then its name.
+            /// </summary>
+            private void WriteVariableDeclaration(IVariableDeclaration variable, IFormatter formatter) {
+                if (this.IsAnonymousType(variable.VariableType)) {
+                    formatter.WriteKeyword("var");
+                }
+                else {
+                    WriteType(variable.VariableType, formatter);
+                }
+                formatter.Write(StringTable.GetString(186));
+                WriteDeclaration(variable.Name, variable, formatter);
+            }
+
+            private void WriteForEachStatement(IForEachStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("foreach");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.WriteVariableDeclaration(statement.Variable, formatter);
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.WriteKeyword("in");
+                    formatter.Write(StringTable.GetString(186));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
+            private void WriteUsingStatement(IUsingStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("using");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
+            private void WriteFixedStatement(IFixedStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("fixed");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.WriteVariableDeclaration(statement.Variable, formatter);
+                    formatter.Write(Resources.AssignmentOperator);
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
+            private void WriteWhileStatement(IWhileStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("while");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Condition, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
+            private void WriteDoStatement(IDoStatement statement, IFormatter formatter) {
+                formatter.WriteKeyword("do");
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, true);
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("while");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Condition, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteTryCatchFinallyStatement(ITryCatchFinallyStatement statement, IFormatter formatter) {
+                formatter.WriteKeyword("try");
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Try, formatter, false);
+                foreach (ICatchClause catchClause in statement.CatchClauses) {
+                    formatter.WriteKeyword("catch");
+                    if (catchClause.Variable != null && !IsTypeNamed(catchClause.Variable.VariableType, "System", "Object")) {
+                        formatter.Write(StringTable.GetString(186));
+                        formatter.Write(StringTable.GetString(21201));
+                        WriteType(catchClause.Variable.VariableType, formatter);
+                        if (catchClause.Variable.Name != null && catchClause.Variable.Name.Length != 0) {
+                            formatter.Write(StringTable.GetString(186));
+                            WriteDeclaration(catchClause.Variable.Name, catchClause.Variable, formatter);
+                        }
+                        formatter.Write(StringTable.GetString(3103));
+                    }
+                    if (catchClause.Condition != null) {
+                        formatter.Write(StringTable.GetString(186));
+                        formatter.WriteKeyword("when");
+                        formatter.Write(StringTable.GetString(186));
+                        formatter.Write(StringTable.GetString(21201));
+                        this.inBinaryOperand = false;
+                        WriteExpression(catchClause.Condition, formatter);
+                        formatter.Write(StringTable.GetString(3103));
+                    }
+                    formatter.WriteLine();
+                    this.WriteBlockBody(catchClause.Body, formatter, false);
+                }
+                if (statement.Fault != null && statement.Fault.Statements.Count > 0) {
+                    formatter.WriteKeyword("fault");
+                    formatter.WriteLine();
+                    using (this.constituentOffsets.StartInsideFault()) {
+                        this.WriteBlockBody(statement.Fault, formatter, false);
+                    }
+                }
+                if (statement.Finally != null && statement.Finally.Statements.Count > 0) {
+                    formatter.WriteKeyword("finally");
+                    formatter.WriteLine();
+                    this.WriteBlockBody(statement.Finally, formatter, false);
+                }
+            }
+
+            private void WriteThrowExceptionStatement(IThrowExceptionStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("throw");
+                    if (statement.Expression != null) {
+                        formatter.Write(StringTable.GetString(186));
+                        this.inBinaryOperand = false;
+                        WriteExpression(statement.Expression, formatter);
+                    }
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteAttachEventStatement(IAttachEventStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Event, formatter);
+                    formatter.Write(" += ");
+                    WriteExpression(statement.Listener, formatter);
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteRemoveEventStatement(IRemoveEventStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Event, formatter);
+                    formatter.Write(" -= ");
+                    WriteExpression(statement.Listener, formatter);
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            /// <summary>
+            /// Each case writes one label per value and then its statements one level deeper.
+            /// </summary>
+            private void WriteSwitchStatement(ISwitchStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("switch");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                formatter.Write(StringTable.GetString(300));
+                formatter.WriteLine();
+                formatter.WriteIndent();
+                foreach (ISwitchCase switchCase in statement.Cases) {
+                    IConditionCase conditionCase = switchCase as IConditionCase;
+                    if (conditionCase != null) {
+                        this.WriteBooleanOrGuard(conditionCase.Condition, formatter);
+                    }
+                    else {
+                        formatter.WriteKeyword("default");
+                        formatter.Write(StringTable.GetString(23185));
+                        formatter.WriteLine();
+                    }
+                    formatter.WriteIndent();
+                    if (switchCase.Body != null) {
+                        this.WriteStatement(switchCase.Body, formatter);
+                    }
+                    formatter.WriteOutdent();
+                }
+                formatter.WriteOutdent();
+                formatter.Write(StringTable.GetString(1313));
+                formatter.WriteLine();
+            }
+
+            private void WriteBreakStatement(IBreakStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("break");
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteContinueStatement(IContinueStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("continue");
+                    formatter.Write(StringTable.GetString(28237));
+                }
+                formatter.WriteLine();
+            }
+
+            private void WriteCommentStatement(ICommentStatement statement, IFormatter formatter) {
+                this.WriteComment(statement.Comment, formatter);
+            }
+
+            private void WriteLockStatement(ILockStatement statement, IFormatter formatter) {
+                using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    formatter.WriteKeyword("lock");
+                    formatter.Write(StringTable.GetString(186));
+                    formatter.Write(StringTable.GetString(21201));
+                    this.inBinaryOperand = false;
+                    WriteExpression(statement.Expression, formatter);
+                    formatter.Write(StringTable.GetString(3103));
+                }
+                formatter.WriteLine();
+                this.WriteBlockBody(statement.Body, formatter, false);
+            }
+
             private void WriteGenericDefaultExpression(IGenericDefaultExpression expression, IFormatter formatter) {
                 formatter.WriteKeyword(StringTable.GetString(3751));
                 formatter.Write(StringTable.GetString(21201));
