@@ -46,6 +46,109 @@ namespace Configuration2
 		}
 
 		/// <summary>
+		/// The name of a type as the tree shows it: its own name and, for a generic type, the
+		/// generic arguments it adds to its owner's, as in "List<T>".
+		/// </summary>
+		public static string GetTypeName(ITypeReference value)
+		{
+			ITypeReference owner = value.Owner as ITypeReference;
+			int start = (owner != null) ? owner.GenericArguments.Count : 0;
+			return GetSimpleName(value) + GetGenericArgumentText(value.GenericArguments, start);
+		}
+
+		/// <summary>
+		/// The name of a method with its generic arguments, parameter types and return type, as
+		/// in "Add(Int32, Int32) : Int32".
+		/// </summary>
+		public static string GetMethodName(IMethodReference value)
+		{
+			string text = value.Name + GetGenericArgumentText(value.GenericArguments, 0) + "(";
+			for (int i = 0; i < value.Parameters.Count; i++)
+			{
+				text += ((i > 0) ? ", " : string.Empty) + GetTypeText(value.Parameters[i].ParameterType);
+			}
+			return text + ") : " + GetTypeText(value.ReturnType.Type);
+		}
+
+		/// <summary>
+		/// The name of a field, property or event with its type, as in "Count : Int32"; an
+		/// indexer shows its parameter types, and a method its whole signature.
+		/// </summary>
+		public static string GetMemberName(IMemberReference value)
+		{
+			IMethodReference methodReference = value as IMethodReference;
+			if (methodReference != null)
+			{
+				return GetMethodName(methodReference);
+			}
+			IFieldReference fieldReference = value as IFieldReference;
+			if (fieldReference != null)
+			{
+				return value.Name + " : " + GetTypeText(fieldReference.FieldType);
+			}
+			IPropertyReference propertyReference = value as IPropertyReference;
+			if (propertyReference != null)
+			{
+				string text = value.Name;
+				if (propertyReference.Parameters.Count > 0)
+				{
+					text += "[";
+					for (int i = 0; i < propertyReference.Parameters.Count; i++)
+					{
+						text += ((i > 0) ? ", " : string.Empty) + GetTypeText(propertyReference.Parameters[i].ParameterType);
+					}
+					text += "]";
+				}
+				return text + " : " + GetTypeText(propertyReference.PropertyType);
+			}
+			IEventReference eventReference = value as IEventReference;
+			if (eventReference != null)
+			{
+				return value.Name + " : " + GetTypeText(eventReference.EventType);
+			}
+			return value.Name;
+		}
+
+		private static string GetGenericArgumentText(ITypeCollection arguments, int start)
+		{
+			if (arguments.Count <= start)
+			{
+				return string.Empty;
+			}
+			string text = "<";
+			for (int i = start; i < arguments.Count; i++)
+			{
+				text += ((i > start) ? ", " : string.Empty) + GetTypeText(arguments[i]);
+			}
+			return text + ">";
+		}
+
+		private static string GetTypeText(IType value)
+		{
+			if (value is ITypeReference)
+			{
+				return GetTypeName((ITypeReference)value);
+			}
+			if (value is IGenericParameter)
+			{
+				return ((IGenericParameter)value).Name;
+			}
+			if (value is IArrayType)
+			{
+				return GetTypeText(((IArrayType)value).ElementType) + "[]";
+			}
+			if (value is IReferenceType)
+			{
+				return GetTypeText(((IReferenceType)value).ElementType) + "&";
+			}
+			if (value is IPointerType)
+			{
+				return GetTypeText(((IPointerType)value).ElementType) + "*";
+			}
+			return (value != null) ? value.ToString() : string.Empty;
+		}
+
+		/// <summary>
 		/// The assembly that holds a type: the owner chain is followed through nested types and
 		/// modules; arrays, pointers and modifiers give their element type's assembly.
 		/// </summary>

@@ -22,5 +22,18 @@ namespace Configuration2
             get { return this.value; }
             set { this.value = value; }
         }
+
+        /// <summary>
+        /// The error met while the value was read, or null.
+        /// </summary>
+        public Exception GetException()
+        {
+            return this.exception;
+        }
+
+        public void SetException(Exception value)
+        {
+            this.exception = value;
+        }
     }
 }

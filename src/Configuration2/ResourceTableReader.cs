@@ -114,6 +114,90 @@ namespace Configuration2
                 this.parameters[index] = param;                    
             }
         }
+        /// <summary>
+        /// Version 1 names the value's type through the token table; the types that version 2
+        /// codes directly are read the same way, any other type is not read.
+        /// </summary>
+        private static void ReadParameter(NamedValue param, BinaryReader reader, string[] tokens)
+        {
+            int index = Read7BitEncodedInt(reader);
+            if (index == -1)
+            {
+                return;
+            }
+            string typeName = tokens[index];
+            int comma = typeName.IndexOf(',');
+            if (comma != -1)
+            {
+                typeName = typeName.Substring(0, comma);
+            }
+            int code = Array.IndexOf(TypeNames, typeName);
+            ReadValue(param, reader, (code != -1) ? (EntryFlags)code : EntryFlags.Code64, typeName);
+        }
+
+        private static void ReadParameter(NamedValue param, BinaryReader reader)
+        {
+            EntryFlags code = (EntryFlags)Read7BitEncodedInt(reader);
+            ReadValue(param, reader, code, null);
+        }
+
+        private static readonly string[] TypeNames = new string[]
+        {
+            null, "System.String", "System.Boolean", "System.Char", "System.Byte", "System.SByte", "System.Int16", "System.UInt16",
+            "System.Int32", "System.UInt32", "System.Int64", "System.UInt64", "System.Single", "System.Double", "System.Decimal",
+            "System.DateTime", "System.TimeSpan"
+        };
+
+        /// <summary>
+        /// Values of a user type are serialized objects; they are not deserialized, the entry
+        /// carries an exception naming the type instead.
+        /// </summary>
+        private static void ReadValue(NamedValue param, BinaryReader reader, EntryFlags code, string typeName)
+        {
+            switch (code)
+            {
+                case EntryFlags.Code0: param.Value = null; break;
+                case EntryFlags.Code1: param.Value = reader.ReadString(); break;
+                case EntryFlags.Code2: param.Value = reader.ReadBoolean(); break;
+                case EntryFlags.Code3: param.Value = (char)reader.ReadUInt16(); break;
+                case EntryFlags.Code4: param.Value = reader.ReadByte(); break;
+                case EntryFlags.Code5: param.Value = reader.ReadSByte(); break;
+                case EntryFlags.Code6: param.Value = reader.ReadInt16(); break;
+                case EntryFlags.Code7: param.Value = reader.ReadUInt16(); break;
+                case EntryFlags.Code8: param.Value = reader.ReadInt32(); break;
+                case EntryFlags.Code9: param.Value = reader.ReadUInt32(); break;
+                case EntryFlags.Code10: param.Value = reader.ReadInt64(); break;
+                case EntryFlags.Code11: param.Value = reader.ReadUInt64(); break;
+                case EntryFlags.Code12: param.Value = reader.ReadSingle(); break;
+                case EntryFlags.Code13: param.Value = reader.ReadDouble(); break;
+                case EntryFlags.Code14: param.Value = reader.ReadDecimal(); break;
+                case EntryFlags.Code15: param.Value = DateTime.FromBinary(reader.ReadInt64()); break;
+                case EntryFlags.Code16: param.Value = new TimeSpan(reader.ReadInt64()); break;
+                case EntryFlags.Code32: param.Value = reader.ReadBytes(reader.ReadInt32()); break;
+                case EntryFlags.Code33: param.Value = new MemoryStream(reader.ReadBytes(reader.ReadInt32()), false); break;
+                default: param.SetException(new NotSupportedException(string.Format(CultureInfo.InvariantCulture, "Type unsupported: {0}", (typeName != null) ? typeName : ((int)code).ToString(CultureInfo.InvariantCulture)))); break;
+            }
+        }
+
+        /// <summary>
+        /// An int written seven bits at a time, low bits first; a set high bit means more bytes
+        /// follow.
+        /// </summary>
+        private static int Read7BitEncodedInt(BinaryReader reader)
+        {
+            int value = 0;
+            int shift = 0;
+            byte part;
+            do
+            {
+                part = reader.ReadByte();
+                value |= (part & 0x7F) << shift;
+                shift += 7;
+            }
+            while ((part & 0x80) != 0);
+            return value;
+        }
+
         private enum EntryFlags : int
         {
             Code0 = 0,

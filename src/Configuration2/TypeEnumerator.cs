@@ -48,6 +48,26 @@ namespace Configuration2
             this.Reset();
 		}
 
+		/// <summary>
+		/// The number of types the enumeration yields, nested types included.
+		/// </summary>
+		public int GetCount()
+		{
+			if (this.modules.Length == 1 && this.modules[0] == null)
+			{
+				return this.types.Count;
+			}
+			int count = 0;
+			foreach (IModule module in this.modules)
+			{
+				foreach (ITypeDeclaration type in module.Types)
+				{
+					count += 1 + this.Nested(type).Count;
+				}
+			}
+			return count;
+		}
+
 		#region IEnumerator Members
 		public void Reset()
 		{

@@ -174,6 +174,148 @@ namespace Dialogs
             }
         }
 
+        public void SetVisibilityConfiguration(IVisibilityConfiguration value)
+        {
+            this.visibilityConfiguration = value;
+            this.UpdateContent(false, false, true);
+        }
+
+        private void OnActiveItemChanged(object sender, EventArgs e)
+        {
+            this.UpdateContent(true, false, false);
+        }
+
+        private void OnActiveLanguageChanged(object sender, EventArgs e)
+        {
+            this.UpdateContent(false, true, false);
+        }
+
+        /// <summary>
+        /// A link in the code view selects its target in the tree.
+        /// </summary>
+        private void OnTargetSelected(object sender, Configuration2.TargetCancelEventArgs e)
+        {
+            this.assemblyBrowser.ActiveItem = e.Target;
+        }
+
+        /// <summary>
+        /// A member link in the documentation selects the member in the tree.
+        /// </summary>
+        private void OnDocumentationValidated(object sender, LinkClickedArgs e)
+        {
+            this.assemblyBrowser.ActiveItem = new CodeIdentifier(e.LinkText).Resolve(this.assemblyManager, null);
+        }
+
+        /// <summary>
+        /// Shows the active item while the panel is hosted: a resource in the resource preview,
+        /// anything else written by the active language in the code view, through the translator
+        /// when the language translates, and in the full UI its documentation below. The code is
+        /// written again on every call; the documentation and the preview only when the item
+        /// changed or their control is new. The flags tell what changed: the item, the language,
+        /// the visibility.
+        /// </summary>
+        private void UpdateContent(bool itemChanged, bool languageChanged, bool visibilityChanged)
+        {
+            if (base.Parent == null)
+            {
+                return;
+            }
+            object item = this.assemblyBrowser.ActiveItem;
+            if (item is IResource)
+            {
+                bool created = this.resourcePreviewControl == null;
+                if (!base.Controls.Contains(this.GetResourcePreviewControl()))
+                {
+                    base.Controls.Clear();
+                    base.Controls.Add(this.resourcePreviewControl);
+                }
+                if (itemChanged || created)
+                {
+                    this.resourcePreviewControl.Value = item;
+                }
+                return;
+            }
+            if (this.progressDialog == null)
+            {
+                this.progressDialog = this.optionEnabled ? (IProgressDialog)new CodeTextView() : new HtmlCodeView(this.commandBarManager, true);
+                this.progressDialog.Font = this.Font;
+                this.progressDialog.SetCompletedHandler(new Configuration2.ItemChangedHandler(this.OnTargetSelected));
+            }
+            if (!base.Controls.Contains((Control)this.progressDialog))
+            {
+                base.Controls.Clear();
+                base.Controls.Add((Control)this.progressDialog);
+                if (!this.optionEnabled)
+                {
+                    bool created = this.documentationControl == null;
+                    this.GetDocumentationControl().Height = base.Height / 3;
+                    if (this.splitter == null)
+                    {
+                        this.splitter = new Splitter();
+                        this.splitter.Dock = DockStyle.Bottom;
+                    }
+                    base.Controls.Add(this.splitter);
+                    base.Controls.Add(this.documentationControl);
+                    itemChanged |= created;
+                }
+            }
+            this.progressDialog.Reset();
+            if (item != null)
+            {
+                ILanguage language = this.ActiveLanguage;
+                ITranslator translator = language.Translate ? this.translatorManager.CreateDisassembler(null, null) : null;
+                Configuration2.LanguageWriterConfiguration configuration = new Configuration2.LanguageWriterConfiguration(this.configurationManager[Resources2.StringTable.GetString(10840)]);
+                configuration.Visibility = this.visibilityConfiguration;
+                ILanguageWriter writer = CreateWriter(language, this.progressDialog, configuration, translator);
+                if (item is IAssembly)
+                {
+                    writer.WriteAssembly((IAssembly)item);
+                }
+                else if (item is IAssemblyReference)
+                {
+                    writer.WriteAssemblyReference((IAssemblyReference)item);
+                }
+                else if (item is IModule)
+                {
+                    writer.WriteModule((IModule)item);
+                }
+                else if (item is IModuleReference)
+                {
+                    writer.WriteModuleReference((IModuleReference)item);
+                }
+                else if (item is INamespace)
+                {
+                    writer.WriteNamespace((INamespace)item);
+                }
+                else if (item is ITypeDeclaration)
+                {
+                    writer.WriteTypeDeclaration((ITypeDeclaration)item);
+                }
+                else if (item is IFieldDeclaration)
+                {
+                    writer.WriteFieldDeclaration((IFieldDeclaration)item);
+                }
+                else if (item is IMethodDeclaration)
+                {
+                    writer.WriteMethodDeclaration((IMethodDeclaration)item);
+                }
+                else if (item is IPropertyDeclaration)
+                {
+                    writer.WritePropertyDeclaration((IPropertyDeclaration)item);
+                }
+                else if (item is IEventDeclaration)
+                {
+                    writer.WriteEventDeclaration((IEventDeclaration)item);
+                }
+            }
+            this.progressDialog.Start();
+            if ((this.documentationControl != null) && itemChanged)
+            {
+                IDocumentationProvider provider = item as IDocumentationProvider;
+                this.documentationControl.Documentation = (provider != null) ? provider.Documentation : string.Empty;
+            }
+        }
+
         /// <summary>
         /// Builds a writer for the language and formatter. The translator is attached only when one
         /// is given and the writer supports the translator configuration interface. Otherwise the

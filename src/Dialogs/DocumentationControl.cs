@@ -146,6 +146,11 @@ namespace Dialogs
 			}
 		}
 
+		private void OnCopyClick(object sender, EventArgs e)
+		{
+			this.editor.Copy();
+		}
+
 		private void OnUndoClick(object sender, EventArgs e)
 		{
 			this.editor.Undo();

@@ -18,10 +18,9 @@ namespace Dialogs
         private MemberIdentifier() { }
 
         /// <summary>
-        /// The first two characters are treated as a kind prefix only when the second is a colon,
-        /// so "T:" and "M:" keep the colon while the switches below compare against "T", "M" and so
-        /// on; an input with no colon leaves the prefix empty and the whole text is read as a
-        /// namespace-qualified type name.
+        /// The first character is taken as the kind prefix when the second is a colon, so "T:"
+        /// and "M:" give "T" and "M" as the switches below compare; an input with no colon leaves
+        /// the prefix empty and the whole text is read as a namespace-qualified type name.
         /// </summary>
         public MemberIdentifier(string value)
         {
@@ -33,7 +32,7 @@ namespace Dialogs
             this.prefix = "";
             if ((text.Length >= 2) && (text[1] == ':'))
             {
-                this.prefix = text.Substring(0, 2);
+                this.prefix = text.Substring(0, 1);
                 text = text.Substring(2);
             }
             if (this.prefix != "")
@@ -126,21 +125,22 @@ namespace Dialogs
         {
             get
             {
+                string kind = (this.prefix.Length > 0) ? (this.prefix + ":") : string.Empty;
                 if (this.prefix == "T")
                 {
-                    return (this.prefix + this.namespaceName);
+                    return (kind + this.namespaceName);
                 }
                 string namespacePrefix = ((this.namespaceName.Length > 0) ? (this.namespaceName + ".") : string.Empty);
                 switch (this.prefix)
                 {
                     case "":
-                        return (this.prefix + namespacePrefix + this.typeName);
+                        return (kind + namespacePrefix + this.typeName);
                     case "E":
                     case "F":
-                        return (this.prefix + namespacePrefix + this.typeName + "." + this.memberName.Replace('.', '#'));
+                        return (kind + namespacePrefix + this.typeName + "." + this.memberName.Replace('.', '#'));
                     case "M":
                     case "P":
-                        return (this.prefix + namespacePrefix + this.typeName + "." + this.memberName.Replace('.', '#') + this.parameters.Replace('&', '@'));
+                        return (kind + namespacePrefix + this.typeName + "." + this.memberName.Replace('.', '#') + this.parameters.Replace('&', '@'));
                 }
                 return this.identifier;
             }
@@ -281,6 +281,88 @@ namespace Dialogs
                 }
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Display form of a bare type name: "Foo`2" becomes "Foo&lt;,&gt;".
+        /// </summary>
+        private string GetTypeText()
+        {
+            int index = this.typeName.IndexOf("`");
+            if (index != -1)
+            {
+                int count = int.Parse(this.typeName.Substring(index + 1), CultureInfo.InvariantCulture);
+                return this.typeName.Substring(0, index) + "<" + new string(',', count - 1) + ">";
+            }
+            return this.typeName;
+        }
+
+        /// <summary>
+        /// A parameter type as documentation identifiers write it: "System.Int32", "A.B`1" for a
+        /// generic definition, "A.B{System.Int32}" for an instance, "[]", "&amp;" and "*" after
+        /// the element type, and "`0" or "``0" for a generic parameter of a type or method.
+        /// </summary>
+        private string GetTypeIdentifier(IType type)
+        {
+            ITypeReference typeReference = type as ITypeReference;
+            if (typeReference != null)
+            {
+                string ns = GetTypeNamespace(typeReference);
+                string name = GetTypeName(typeReference);
+                ITypeReference owner = typeReference.Owner as ITypeReference;
+                int start = (owner != null) ? owner.GenericArguments.Count : 0;
+                if ((typeReference.GenericArguments.Count > start) && !(typeReference.GenericArguments[start] is IGenericParameter))
+                {
+                    name = name.Substring(0, name.IndexOf('`')) + "{";
+                    for (int i = start; i < typeReference.GenericArguments.Count; i++)
+                    {
+                        name += ((i > start) ? "," : string.Empty) + this.GetTypeIdentifier(typeReference.GenericArguments[i]);
+                    }
+                    name += "}";
+                }
+                return ((ns != null) && (ns.Length > 0)) ? (ns + "." + name) : name;
+            }
+            IArrayType arrayType = type as IArrayType;
+            if (arrayType != null)
+            {
+                string dimensions = "[]";
+                if (arrayType.Dimensions.Count > 1)
+                {
+                    dimensions = "[0:";
+                    for (int i = 1; i < arrayType.Dimensions.Count; i++)
+                    {
+                        dimensions += ",0:";
+                    }
+                    dimensions += "]";
+                }
+                return this.GetTypeIdentifier(arrayType.ElementType) + dimensions;
+            }
+            IReferenceType referenceType = type as IReferenceType;
+            if (referenceType != null)
+            {
+                return this.GetTypeIdentifier(referenceType.ElementType) + "&";
+            }
+            IPointerType pointerType = type as IPointerType;
+            if (pointerType != null)
+            {
+                return this.GetTypeIdentifier(pointerType.ElementType) + "*";
+            }
+            IGenericArgument genericArgument = type as IGenericArgument;
+            if (genericArgument != null)
+            {
+                return ((genericArgument.Owner is IMethodReference) ? "``" : "`") + genericArgument.Position.ToString(CultureInfo.InvariantCulture);
+            }
+            IRequiredModifier requiredModifier = type as IRequiredModifier;
+            if (requiredModifier != null)
+            {
+                return this.GetTypeIdentifier(requiredModifier.ElementType);
+            }
+            IOptionalModifier optionalModifier = type as IOptionalModifier;
+            if (optionalModifier != null)
+            {
+                return this.GetTypeIdentifier(optionalModifier.ElementType);
+            }
+            return type.ToString();
         }
 
         private string GetGenericMemberName()

@@ -513,6 +513,20 @@ namespace Dialogs
 				base.OnSelectedIndexChanged(e);
 			}
 
+			/// <summary>
+			/// Copies the name and value of each selected entry, one line each.
+			/// </summary>
+			private void CopyClick(object sender, EventArgs e)
+			{
+				System.Text.StringBuilder text = new System.Text.StringBuilder();
+				foreach (ListViewItem item in base.SelectedItems) {
+					text.Append(item.Text + "\t" + item.SubItems[1].Text + Environment.NewLine);
+				}
+				if (text.Length > 0) {
+					Clipboard.SetDataObject(text.ToString(), true);
+				}
+			}
+
 			private void SaveAsClick(object sender, EventArgs e)
 			{
 				if (base.SelectedItems.Count == 1) {

@@ -12,6 +12,39 @@ namespace App.Tree
     {
         ITypeDeclaration type;
 
+        /// <summary>
+        /// The type whose derived types the node lists, under the text "Derived Types".
+        /// </summary>
+        public ITypeDeclaration TypeDeclaration
+        {
+            get
+            {
+                return this.type;
+            }
+            set
+            {
+                this.type = value;
+                this.Text = "Derived Types";
+                this.SelectedImageIndex = this.ImageIndex = 112;
+                this.ClearChildren();
+            }
+        }
+
+        /// <summary>
+        /// Adds the types that derive from or implement a type under the node, each with its own
+        /// derived types below it.
+        /// </summary>
+        private void cel(ServiceTreeNode node, ITypeDeclaration type, InheritanceMap map)
+        {
+            foreach (ITypeDeclaration derivedType in map.GetDerivedTypes(type))
+            {
+                TypeNode2 child = new TypeNode2();
+                node.Nodes.Add(child);
+                child.Context = derivedType;
+                this.cel(child, derivedType, map);
+            }
+        }
+
         public override string GetLabel()
         {
             return "Type Declaration View";
@@ -22,7 +55,7 @@ namespace App.Tree
             foreach (TypeNode2 node in nodes)
             {
                 writer.Write(indent);
-                writer.Write(MemberNameFormatter.baz(node.cdv()));
+                writer.Write(MemberNameFormatter.GetFullName(node.Context));
                 writer.WriteLine();
 
                 if (node.IsExpanded)

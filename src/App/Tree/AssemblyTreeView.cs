@@ -273,7 +273,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.baz(typeReference) }), Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.GetFullName(typeReference) }), Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 // Each of the four member checks can overwrite memberDeclaration, so the last
                 // matching interface in this order wins: method, field, property, event.
@@ -750,7 +750,7 @@ namespace App.Tree {
                         foreach (ITypeDeclaration typeDeclaration in module.Types) {
                             // Only types that pass the visibility filter are merged, so namespaces
                             // whose types are all filtered out get no node.
-                            if (MemberNameFormatter.bbf(typeDeclaration, visibility)) {
+                            if (MemberNameFormatter.IsVisible(typeDeclaration, visibility)) {
                                 addedNamespaces.AddType(typeDeclaration);
                             }
                         }

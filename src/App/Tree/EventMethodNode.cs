@@ -20,7 +20,7 @@ namespace App.Tree
 		public void Bind(IMethodDeclaration value)
 		{
 			this.SetDeclaration(value);
-			this.Text = MemberNameFormatter.bbo(value);
+			this.Text = MemberNameFormatter.GetMethodName(value);
 			// The icon and the text colour both come from the method's visibility, and the same
 			// image is used when the node is selected.
 			int imageIndex = VisibilityColorizer.GetImageIndex((IMemberReference)value);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 
 using Configuration2;
@@ -26,7 +27,7 @@ namespace App.Tree
             while (enumerator.MoveNext())
             {
                 ITypeDeclaration type = (ITypeDeclaration)enumerator.Current;
-                if (MemberNameFormatter.bbf(type, visibility))
+                if (MemberNameFormatter.IsVisible(type, visibility))
                 {
                     // Types with no base type, such as interfaces, add only their interface
                     // entries.
@@ -41,6 +42,34 @@ namespace App.Tree
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Records the type under the declaration of a base type or interface it names; a name
+        /// that can't be resolved records nothing.
+        /// </summary>
+        private void cec(ITypeReference baseType, ITypeDeclaration type)
+        {
+            ITypeDeclaration declaration = baseType.Resolve();
+            if (declaration != null)
+            {
+                ArrayList types = (ArrayList)this.pairs[declaration];
+                if (types == null)
+                {
+                    types = new ArrayList();
+                    this.pairs[declaration] = types;
+                }
+                types.Add(type);
+            }
+        }
+
+        /// <summary>
+        /// The visible types that derive from or implement the type.
+        /// </summary>
+        public ICollection GetDerivedTypes(ITypeDeclaration type)
+        {
+            ICollection types = (ICollection)this.pairs[type];
+            return (types != null) ? types : new ITypeDeclaration[0];
         }
     }
 }

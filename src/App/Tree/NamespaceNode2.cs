@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 
@@ -10,6 +11,49 @@ namespace App.Tree
     internal sealed partial class NamespaceNode2 : ServiceTreeNode
     {
         ITypeDeclaration type;
+
+        /// <summary>
+        /// The type whose base types the node lists, under the text "Base Types".
+        /// </summary>
+        public ITypeDeclaration TypeDeclaration
+        {
+            get
+            {
+                return this.type;
+            }
+            set
+            {
+                this.type = value;
+                this.Text = "Base Types";
+                this.SelectedImageIndex = this.ImageIndex = 111;
+                this.ClearChildren();
+            }
+        }
+
+        /// <summary>
+        /// Adds the base type and the interfaces of a type under the node, each with its own base
+        /// types below it; a name that can't be resolved is shown without them.
+        /// </summary>
+        private void cdt(ITypeDeclaration type, ServiceTreeNode node)
+        {
+            ArrayList bases = new ArrayList();
+            if (type.BaseType != null)
+            {
+                bases.Add(type.BaseType);
+            }
+            bases.AddRange(type.Interfaces);
+            foreach (ITypeReference baseType in bases)
+            {
+                TypeNode2 child = new TypeNode2();
+                node.Nodes.Add(child);
+                child.Context = baseType;
+                ITypeDeclaration declaration = baseType.Resolve();
+                if (declaration != null)
+                {
+                    this.cdt(declaration, child);
+                }
+            }
+        }
 
         public override string GetLabel()
         {
@@ -26,7 +70,7 @@ namespace App.Tree
             foreach (TypeNode2 node in nodes)
             {
                 writer.Write(indent);
-                writer.Write(MemberNameFormatter.baz(node.cdv()));
+                writer.Write(MemberNameFormatter.GetFullName(node.Context));
                 writer.WriteLine();
 
                 if (node.IsExpanded)
@@ -44,7 +88,7 @@ namespace App.Tree
             {
                 // Only NotSupportedException is caught and shown as a message node; any other
                 // exception skips EndUpdate and leaves the tree view in update mode.
-                this.cdt(this.cdq(), this);
+                this.cdt(this.type, this);
             }
             catch (NotSupportedException ex)
             {

@@ -162,13 +162,19 @@ namespace App.Tree
 		}
 
 		/// <summary>
-		/// The children in order: nested types, fields, methods, properties and events. With
+		/// The children in order: the base types and derived types nodes, nested types, fields, methods, properties and events. With
 		/// inherited members shown, the fields come from the whole base chain and the methods,
 		/// properties and events of the base types follow as reference nodes.
 		/// </summary>
 		private void InitializeChildren(bool showInherited)
 		{
 			IVisibilityConfiguration visibility = (IVisibilityConfiguration) this.GetService(typeof(IVisibilityConfiguration));
+			NamespaceNode2 baseTypesNode = new NamespaceNode2();
+			this.Nodes.Add(baseTypesNode);
+			baseTypesNode.TypeDeclaration = this.TypeDeclaration;
+			AssemblyNode2 derivedTypesNode = new AssemblyNode2();
+			this.Nodes.Add(derivedTypesNode);
+			derivedTypesNode.TypeDeclaration = this.TypeDeclaration;
 			this.Nodes.AddRange(this.GetPlainNodes(this.TypeDeclaration));
 			this.Nodes.AddRange(this.GetInheritedNodes(this.TypeDeclaration, showInherited));
 			ITypeDeclaration type = this.TypeDeclaration;

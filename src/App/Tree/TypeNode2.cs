@@ -1,7 +1,9 @@
 using System.IO;
 using System.Collections;
 
+using System.Drawing;
 using Configuration2;
+using Reflector;
 using Reflector.CodeModel;
 
 namespace App.Tree
@@ -26,7 +28,7 @@ namespace App.Tree
 			foreach (TypeNode2 item in nodes)
 			{
 				writer.Write(indent);
-				writer.Write(MemberNameFormatter.baz(item.cdv()));
+				writer.Write(MemberNameFormatter.GetFullName(item.Context));
 				writer.WriteLine();
 
 				if (item.IsExpanded)
@@ -34,6 +36,26 @@ namespace App.Tree
 					this.Write(writer, indent + "    ", item.Nodes);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Shows the type's name, icon and colour, without children.
+		/// </summary>
+		private void cdz()
+		{
+			this.Text = MemberNameFormatter.GetTypeName(this.context);
+			this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetImageIndex(this.context);
+			this.ForeColor = Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(this.context));
+			this.Nodes.Clear();
+		}
+
+		/// <summary>
+		/// Selects the type in the tree.
+		/// </summary>
+		public void SelectInBrowser()
+		{
+			IAssemblyBrowser assemblyBrowser = (IAssemblyBrowser)this.GetService(typeof(IAssemblyBrowser));
+			assemblyBrowser.ActiveItem = this.context;
 		}
 
 		#region Overrides
@@ -44,7 +66,7 @@ namespace App.Tree
 
 		public override void Activate()
 		{
-			this.cdx();
+			this.SelectInBrowser();
 		}
 		#endregion
     }
