@@ -1523,12 +1523,17 @@ namespace Configuration2
                 }
                 // All panes are hidden before the reload so none keeps showing content from an
                 // unloaded assembly. RestoreWindowState brings them back afterwards.
+                m_items = new ArrayList();
                 enumerator = m_windowManager.Windows.GetEnumerator();
                 try
                 {
                     while (enumerator.MoveNext())
                     {
                         window = (IWindow) enumerator.Current;
+                        if (window.Visible)
+                        {
+                            m_items.Add(window);
+                        }
                         window.Visible = false;
                     }
                 }
@@ -1687,6 +1692,298 @@ namespace Configuration2
                 ExceptionReporter.Report(x, 746, this);
                 throw;
             }
+        }
+
+        /// <summary>
+        /// The value of a command-line option: "-name" gives an empty string and "-name:value"
+        /// the value; an absent option gives null. Names match without regard to case. On
+        /// Windows "/" also starts an option; elsewhere it starts an absolute path.
+        /// </summary>
+        private string OpenParameter(string name)
+        {
+            foreach (string argument in Environment.GetCommandLineArgs())
+            {
+                if (IsOption(argument))
+                {
+                    int index = argument.IndexOf(':');
+                    string option = (index == -1) ? argument.Substring(1) : argument.Substring(1, index - 1);
+                    if (string.Compare(option, name, StringComparison.OrdinalIgnoreCase) == 0)
+                    {
+                        return (index == -1) ? string.Empty : argument.Substring(index + 1);
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static bool IsOption(string argument)
+        {
+            return argument.StartsWith("-") || (argument.StartsWith("/") && (Path.DirectorySeparatorChar != '/'));
+        }
+
+        /// <summary>
+        /// The arguments that are not options: the files to open, wildcards allowed.
+        /// </summary>
+        private string[] GetFileArguments()
+        {
+            ArrayList files = new ArrayList();
+            string[] arguments = Environment.GetCommandLineArgs();
+            // The first argument is the program itself.
+            for (int index = 1; index < arguments.Length; index++)
+            {
+                if (!IsOption(arguments[index]))
+                {
+                    files.Add(arguments[index]);
+                }
+            }
+            return (string[]) files.ToArray(typeof(string));
+        }
+
+        /// <summary>
+        /// Hands the files on the command line to a program already running, which opens them
+        /// and comes to the front. True when one took them, so this start shows no window.
+        /// </summary>
+        private bool OpenSolution()
+        {
+            WindowMessageSender sender = new WindowMessageSender();
+            foreach (string fileName in this.GetFileArguments())
+            {
+                if (!sender.SendVariantOne(Path.GetFullPath(fileName)))
+                {
+                    return false;
+                }
+            }
+            return sender.SendDefault();
+        }
+
+        /// <summary>
+        /// A message from another start of the program: come to the front, open files, select
+        /// an item by its identifier, or import an assembly list.
+        /// </summary>
+        private void OnProgressChanged(object sender, TextEventArgs e)
+        {
+            IAssemblyManager assemblyManager = (IAssemblyManager) this.GetService(typeof(IAssemblyManager));
+            if (e.Text == StringTable.GetString(42807))
+            {
+                m_windowManager.Activate();
+                e.SetHandled(true);
+            }
+            else if (e.Text.StartsWith(StringTable.GetString(42832)))
+            {
+                this.LoadFiles(e.Text.Substring(StringTable.GetString(42832).Length));
+                e.SetHandled(true);
+            }
+            else if (e.Text.StartsWith(StringTable.GetString(42845)))
+            {
+                m_assemblyBrowser.ActiveItem = new CodeIdentifier(e.Text.Substring(StringTable.GetString(42845).Length)).Resolve(assemblyManager, (IAssemblyCache) this.GetService(typeof(IAssemblyCache)));
+                e.SetHandled(true);
+            }
+            else if (e.Text.StartsWith(StringTable.GetString(42866)))
+            {
+                this.ImportAssemblyList(e.Text.Substring(StringTable.GetString(42866).Length));
+                e.SetHandled(true);
+            }
+        }
+
+        /// <summary>
+        /// The shell can't be used once it is disposed.
+        /// </summary>
+        private void EnsureValid()
+        {
+            if (m_services == null)
+            {
+                throw new ObjectDisposedException(this.GetType().Name);
+            }
+        }
+
+        /// <summary>
+        /// Shown instead of the main window while the configuration binder is enabled.
+        /// </summary>
+        private void OpenViewer()
+        {
+            MessageBox.Show(null, Localizer.Localize("ConfigurationBinder.Viewer"), Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        /// <summary>
+        /// The window shows the product and the name of the active assembly list.
+        /// </summary>
+        private void UpdateTitle(string groupName)
+        {
+            Form form = m_windowManager as Form;
+            if (form != null)
+            {
+                form.Text = Localizer.Localize(StringTable.GetString(9073)) + (((groupName != null) && (groupName.Length > 0)) ? (" - " + groupName) : string.Empty);
+            }
+        }
+
+        private void UpdateActiveLanguage()
+        {
+            this.OnActiveItemChanged(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The view under the tree shows the active item as the active language writes its
+        /// declaration, without bodies.
+        /// </summary>
+        private void OnActiveItemChanged(object sender, EventArgs e)
+        {
+            ServiceTreeNode node = m_assemblyBrowser.GetActiveNode();
+            m_documentManager.Reset();
+            if (node != null)
+            {
+                ILanguageManager languageManager = (ILanguageManager) this.GetService(typeof(ILanguageManager));
+                LanguageWriterConfiguration configuration = new LanguageWriterConfiguration(null);
+                configuration.Visibility = (IVisibilityConfiguration) this.GetService(typeof(IVisibilityConfiguration));
+                node.Write(m_documentManager, languageManager.ActiveLanguage, configuration);
+            }
+            m_documentManager.Start();
+        }
+
+        /// <summary>
+        /// Opens the active assembly list, then the files named on the command line.
+        /// </summary>
+        private void OnWindowLoad(object sender, EventArgs e)
+        {
+            this.LoadAssemblyList();
+            foreach (string fileName in this.GetFileArguments())
+            {
+                this.LoadFiles(fileName);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the open assemblies, the add-ins and the active language in the settings, unloads
+        /// the add-ins and writes the settings file.
+        /// </summary>
+        private void OnWindowClosed(object sender, EventArgs e)
+        {
+            this.SaveAssemblyList();
+            this.SavePluginAppLocations();
+            this.SyncActiveLanguageConfiguration();
+            this.UnloadPluginWindows();
+            m_configurationManager.Save(m_settings);
+        }
+
+        private void OnDragEnter(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                e.Effect = DragDropEffects.Copy;
+            }
+        }
+
+        /// <summary>
+        /// Files dropped on the tree are opened.
+        /// </summary>
+        private void OnDragDrop(object sender, DragEventArgs e)
+        {
+            string[] fileNames = e.Data.GetData(DataFormats.FileDrop) as string[];
+            if (fileNames != null)
+            {
+                foreach (string fileName in fileNames)
+                {
+                    this.LoadFiles(fileName);
+                }
+            }
+        }
+
+        private void OnNoticeDismissed(object sender, EventArgs e)
+        {
+            m_noticeBar.Close();
+        }
+
+        private void OnGotFocus(object sender, EventArgs e)
+        {
+            ((Control) m_assemblyBrowser).Focus();
+        }
+
+        /// <summary>
+        /// Shows again the panes that were open before a refresh hid them.
+        /// </summary>
+        private void RestoreWindowState()
+        {
+            if (m_items != null)
+            {
+                foreach (IWindow window in m_items)
+                {
+                    window.Visible = true;
+                }
+                m_items = null;
+            }
+        }
+
+        /// <summary>
+        /// Runs a command of the menus or the toolbar.
+        /// </summary>
+        public void RegisterPath(string path)
+        {
+            IAssemblyBrowser assemblyBrowser = (IAssemblyBrowser) this.GetService(typeof(IAssemblyBrowser));
+            if (path == StringTable.GetString(10909))
+            {
+                this.OpenFileSystemFile();
+            }
+            else if (path == StringTable.GetString(10938))
+            {
+                this.OpenFromCache();
+            }
+            else if (path == StringTable.GetString(10967))
+            {
+                this.ShowPathsDialog();
+            }
+            else if (path == StringTable.GetString(10996))
+            {
+                this.UnloadAssemblies();
+            }
+            else if (path == StringTable.GetString(11025))
+            {
+                this.Exit();
+            }
+            else if (path == StringTable.GetString(11050))
+            {
+                this.ShowAssemblyList();
+            }
+            else if (path == StringTable.GetString(11079))
+            {
+                this.ShowSearch();
+            }
+            else if (path == StringTable.GetString(11104))
+            {
+                this.RefreshAssemblies();
+            }
+            else if (path == StringTable.GetString(11158))
+            {
+                this.ShowOptions();
+            }
+            else if (path == StringTable.GetString(11187))
+            {
+                this.ManageAddInsDialog(true);
+            }
+            else if (path == StringTable.GetString(11224))
+            {
+                new LinkNode(assemblyBrowser.ActiveItem).OpenDocs();
+            }
+            else if (path == StringTable.GetString(11257))
+            {
+                new LinkOpener(assemblyBrowser.ActiveItem).Open();
+            }
+        }
+
+        /// <summary>
+        /// The commands of the shell; help on an item needs one that has help, and the web search
+        /// needs an active item.
+        /// </summary>
+        public bool IsPathRegistered(string path)
+        {
+            IAssemblyBrowser assemblyBrowser = (IAssemblyBrowser) this.GetService(typeof(IAssemblyBrowser));
+            if (path == StringTable.GetString(11224))
+            {
+                return new LinkNode(assemblyBrowser.ActiveItem).Enabled;
+            }
+            if (path == StringTable.GetString(11257))
+            {
+                return assemblyBrowser.ActiveItem != null;
+            }
+            return (path == StringTable.GetString(10909)) || (path == StringTable.GetString(10938)) || (path == StringTable.GetString(10967)) || (path == StringTable.GetString(10996)) || (path == StringTable.GetString(11025)) || (path == StringTable.GetString(11050)) || (path == StringTable.GetString(11079)) || (path == StringTable.GetString(11104)) || (path == StringTable.GetString(11158)) || (path == StringTable.GetString(11187));
         }
 
         [TypeId(152)]
@@ -2029,6 +2326,20 @@ namespace Configuration2
                     ExceptionReporter.Report(exception, 785, e, this, assemblyReference, localPath);
                     throw;
                 }
+            }
+
+            /// <summary>
+            /// Looks for the referenced assembly in the assembly cache's folders and beside the
+            /// referring file; a file found there is opened. Null when none is found.
+            /// </summary>
+            private IAssembly ResolveCore(IAssemblyReference assemblyReference, string localPath)
+            {
+                string location = m_assemblyCache.QueryLocation(assemblyReference, localPath);
+                if ((location == null) || (location.Length == 0))
+                {
+                    return null;
+                }
+                return m_assemblyManager.LoadFile(location);
             }
 
             [TypeId(155)]

@@ -14,6 +14,14 @@ namespace Configuration2
 		{
 			this.manager = manager;
 		}
+
+		/// <summary>
+		/// Enabled when the binder's section of the settings says so.
+		/// </summary>
+		public bool IsEnabled()
+		{
+			return this.manager["ConfigurationBinder"].GetProperty("Enabled") == "true";
+		}
 	}
 	#endregion
 }

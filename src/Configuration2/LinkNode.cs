@@ -234,8 +234,8 @@ namespace Configuration2
                 if (propertyRef != null)
                 {
                     // Properties and events have no visibility of their own; the one
-                    // MemberNameFormatter.bbq returns is used.
-                    MethodVisibility visibility = MemberNameFormatter.bbq(propertyRef);
+                    // MemberNameFormatter.GetVisibility returns is used.
+                    MethodVisibility visibility = MemberNameFormatter.GetVisibility(propertyRef);
                     switch (visibility)
                     {
                         case MethodVisibility.Family:
@@ -247,7 +247,7 @@ namespace Configuration2
                 IEventReference eventRef = memberRef as IEventReference;
                 if (eventRef != null)
                 {
-                    MethodVisibility visibility = MemberNameFormatter.bbq(eventRef);
+                    MethodVisibility visibility = MemberNameFormatter.GetVisibility(eventRef);
                     switch (visibility)
                     {
                         case MethodVisibility.Family:

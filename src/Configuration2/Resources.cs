@@ -17,6 +17,20 @@ namespace Configuration2
 	}
 
 	/// <summary>
+	/// Messages shown before the shell exists.
+	/// </summary>
+	internal static class Statements
+	{
+		public static string ExceptionsFlag
+		{
+			get
+			{
+				return Resources.GetString("Statements.ExceptionsFlag");
+			}
+		}
+	}
+
+	/// <summary>
 	/// Gives the named string of a caption, button or filter text, or the text itself when no
 	/// string has that name.
 	/// </summary>
