@@ -900,6 +900,218 @@ namespace Configuration2 {
                 clj();
             }
 
+            public CommandBar(CommandBarHost host) {
+                this.host = host;
+                items = new CommandBarItemList(this);
+                SetStyle(ControlStyles.UserPaint, false);
+                TabStop = false;
+                Font = SystemInformation.MenuFont;
+                imageList = new ImageList();
+                imageList.ColorDepth = ColorDepth.Depth32Bit;
+                imageList.ImageSize = new Size(16, 16);
+                hotIndex = -1;
+                trackIndex = -1;
+                trackingState = TrackingState.Idle;
+                nextTrackingState = TrackingState.Idle;
+            }
+
+            /// <summary>
+            /// Sets the button structure size and the drop-down arrow style once the native
+            /// toolbar exists, then adds the buttons.
+            /// </summary>
+            private void clk() {
+                NativeMethods.SendMessage(Handle, 1054, Marshal.SizeOf(typeof(NativeMethods.NativeBlendInfo)), 0);
+                NativeMethods.SendMessage(Handle, 1108, 0, 1);
+                clj();
+            }
+
+            /// <summary>
+            /// Rebuilds the native buttons from the items: one button per item, its command id
+            /// being the item's index. Toolbar buttons show their image, menu bar buttons their
+            /// text; a combo box gets a separator as wide as itself, which it then covers.
+            /// </summary>
+            private void clj() {
+                if (!IsHandleCreated) {
+                    return;
+                }
+                BeginUpdate();
+                while (NativeMethods.SendMessage(Handle, 1048, 0, 0) > 0) {
+                    NativeMethods.SendMessage(Handle, 1046, 0, 0);
+                }
+                imageList.Images.Clear();
+                for (int index = 0; index < items.Count; index++) {
+                    Reflector.ICommandBarItem item = items[index];
+                    NativeMethods.NativeBlendInfo button = new NativeMethods.NativeBlendInfo();
+                    button.Height = index;
+                    button.Width = -2;
+                    button.Blue = (byte)((item.Enabled ? 4 : 0) | (item.Visible ? 0 : 8));
+                    button.Green = (byte)16;
+                    Reflector.ICommandBarComboBox comboBox = item as Reflector.ICommandBarComboBox;
+                    if ((item is CommandBarSeparator) || (comboBox != null)) {
+                        button.Green = 1;
+                        button.Width = (comboBox != null) ? comboBox.ComboBox.Width : 0;
+                    }
+                    else if ((barKind == CommandBarKind.Toolbar) && (item.Image != null)) {
+                        imageList.Images.Add(item.Image);
+                        button.Width = imageList.Images.Count - 1;
+                    }
+                    NativeMethods.SendMessage(Handle, 1092, 1, ref button);
+                    if ((barKind == CommandBarKind.Menu) && !(item is CommandBarSeparator)) {
+                        NativeMethods.NativeColorInfo info = new NativeMethods.NativeColorInfo();
+                        info.Left = Marshal.SizeOf(typeof(NativeMethods.NativeColorInfo));
+                        info.Top = 2;
+                        info.Handle = Marshal.StringToHGlobalAuto(item.Text);
+                        NativeMethods.SendMessage(Handle, 1088, index, ref info);
+                        Marshal.FreeHGlobal(info.Handle);
+                    }
+                    if ((comboBox != null) && !Controls.Contains(comboBox.ComboBox)) {
+                        Controls.Add(comboBox.ComboBox);
+                    }
+                }
+                NativeMethods.SendMessage(Handle, 1072, 0, (imageList.Images.Count > 0) ? imageList.Handle : IntPtr.Zero);
+                EndUpdate();
+                UpdateSize();
+            }
+
+            /// <summary>
+            /// Places a combo box over the button kept for it.
+            /// </summary>
+            private void cln(Reflector.ICommandBarComboBox comboBox, int index) {
+                NativeMethods.NativeRect rect = new NativeMethods.NativeRect();
+                NativeMethods.SendMessage(Handle, 1075, index, ref rect);
+                comboBox.ComboBox.Location = new Point(rect.Left, rect.Top + ((rect.Bottom - rect.Top - comboBox.ComboBox.Height) / 2));
+            }
+
+            private void clr(object sender, PropertyChangedEventArgs e) {
+                clj();
+            }
+
+            /// <summary>
+            /// The pop-up menu that shows a drop-down's items or the buttons behind the chevron.
+            /// </summary>
+            private ContextCommandBar clq() {
+                if (contextMenu == null) {
+                    contextMenu = new ContextCommandBar();
+                    contextMenu.Font = Font;
+                }
+                return contextMenu;
+            }
+
+            private void ckr(int index) {
+                hotIndex = index;
+                NativeMethods.SendMessage(Handle, 1096, index, 0);
+            }
+
+            /// <summary>
+            /// Moves the menu bar between idle, keyboard tracking with a hot item, and an open
+            /// drop-down.
+            /// </summary>
+            private void cks(TrackingState state, int index) {
+                nextTrackingState = TrackingState.Idle;
+                trackingState = state;
+                if (state == TrackingState.Idle) {
+                    ckr(-1);
+                }
+                else {
+                    ckr(index);
+                }
+            }
+
+            /// <summary>
+            /// Opens the drop-down of a menu item under its button and waits until it closes.
+            /// </summary>
+            private void cku(int index) {
+                CommandBarSubMenu menu = items[index] as CommandBarSubMenu;
+                if (menu == null) {
+                    PerformClick(items[index]);
+                    return;
+                }
+                cks(TrackingState.Dropdown, index);
+                trackIndex = index;
+                menu.cnd(EventArgs.Empty);
+                NativeMethods.NativeRect rect = new NativeMethods.NativeRect();
+                NativeMethods.SendMessage(Handle, 1075, index, ref rect);
+                NativeMethods.SendMessage(Handle, 1027, index, 1);
+                ContextCommandBar popup = clq();
+                popup.Items.Clear();
+                popup.Items.AddRange((ICollection)menu.Items);
+                popup.Show(this, new Point(rect.Left, rect.Bottom));
+                NativeMethods.SendMessage(Handle, 1027, index, 0);
+                trackIndex = -1;
+                cks(TrackingState.Idle, -1);
+            }
+
+            /// <summary>
+            /// The chevron shows the buttons that don't fit on the bar in a pop-up menu.
+            /// </summary>
+            public void ckv(CommandBarHost host, Point point) {
+                ContextCommandBar popup = clq();
+                popup.Items.Clear();
+                for (int index = 0; index < items.Count; index++) {
+                    NativeMethods.NativeRect rect = new NativeMethods.NativeRect();
+                    NativeMethods.SendMessage(Handle, 1075, index, ref rect);
+                    if (rect.Right > ClientSize.Width) {
+                        popup.Items.Add(items[index]);
+                    }
+                }
+                popup.Show(host, point);
+            }
+
+            /// <summary>
+            /// A drop-down arrow was pressed (TBN_DROPDOWN): its menu opens.
+            /// </summary>
+            private void clc(ref Message m) {
+                NativeMethods.NativeNotifyHotInfo info = (NativeMethods.NativeNotifyHotInfo)m.GetLParam(typeof(NativeMethods.NativeNotifyHotInfo));
+                cku(info.Id);
+                m.Result = IntPtr.Zero;
+            }
+
+            /// <summary>
+            /// A tool tip asks for its text (TTN_NEEDTEXTW): the item's text and shortcut.
+            /// </summary>
+            private void cle(ref Message m) {
+                NativeMethods.NativeTextInfo info = (NativeMethods.NativeTextInfo)m.GetLParam(typeof(NativeMethods.NativeTextInfo));
+                info.Text3 = GetToolTipText(info.Header.IdFrom);
+                Marshal.StructureToPtr(info, m.LParam, false);
+            }
+
+            /// <summary>
+            /// The same request in its ANSI form (TTN_NEEDTEXTA).
+            /// </summary>
+            private void cld(ref Message m) {
+                NativeMethods.NativeTextNotifyInfo info = (NativeMethods.NativeTextNotifyInfo)m.GetLParam(typeof(NativeMethods.NativeTextNotifyInfo));
+                info.Text2 = GetToolTipText(info.Header.IdFrom);
+                Marshal.StructureToPtr(info, m.LParam, false);
+            }
+
+            private string GetToolTipText(int index) {
+                if ((index < 0) || (index >= items.Count)) {
+                    return string.Empty;
+                }
+                string text = items[index].Text.Replace("&", string.Empty);
+                Reflector.ICommandBarButton button = items[index] as Reflector.ICommandBarButton;
+                if ((button != null) && (button.KeyBinding != Keys.None)) {
+                    text += " (" + ExceptionSink.GetKeysText(button.KeyBinding) + ")";
+                }
+                return (text.Length > 79) ? text.Substring(0, 79) : text;
+            }
+
+            /// <summary>
+            /// Custom draw (NM_CUSTOMDRAW): the native toolbar draws the buttons itself.
+            /// </summary>
+            private void cla(ref Message m) {
+                m.Result = IntPtr.Zero;
+            }
+
+            /// <summary>
+            /// A key pressed while a menu is open (WM_MENUCHAR): a matching mnemonic of the bar
+            /// closes the open menu and opens its own.
+            /// </summary>
+            private void clb(ref Message m) {
+                Keys keyCode = (Keys)char.ToUpper((char)(m.WParam.ToInt32() & 65535), System.Globalization.CultureInfo.InvariantCulture);
+                m.Result = HandleMnemonic(keyCode) ? new IntPtr(1 << 16) : IntPtr.Zero;
+            }
+
             internal enum TrackingState : int {
                 Idle = 0,
                 Tracking = 1,
@@ -1003,6 +1215,31 @@ namespace Configuration2 {
             /// </summary>
             private bool needsRebuild = true;
 
+            private void clz() {
+                while (MenuItems.Count > 0) {
+                    MenuItem menuItem = MenuItems[0];
+                    MenuItems.RemoveAt(0);
+                    menuItem.Dispose();
+                }
+            }
+
+            /// <summary>
+            /// Rebuilds the menu entries from the items each time the menu opens, so they show
+            /// the items' current text and state.
+            /// </summary>
+            private void cma() {
+                clz();
+                Size imageSize = GetImageSize(items);
+                bool hasImages = false;
+                foreach (Reflector.ICommandBarItem item in items) {
+                    hasImages |= (item.Image != null);
+                }
+                foreach (Reflector.ICommandBarItem item in items) {
+                    MenuItems.Add(new ContextMenuItem(item, imageSize, font, hasImages));
+                }
+                needsRebuild = false;
+            }
+
             public ContextCommandBar() {
             }
 
@@ -1052,6 +1289,25 @@ namespace Configuration2 {
                     }
                     contextMenu.SetParentMenu(this);
                     base.OnSelect(e);
+                }
+
+                /// <summary>
+                /// Takes the item's text and state; a submenu also gets an entry for each of its
+                /// items.
+                /// </summary>
+                private void cqt() {
+                    Text = item.Text;
+                    Enabled = item.Enabled;
+                    Visible = item.Visible;
+                    OwnerDraw = true;
+                    Reflector.ICommandBarMenu menu = item as Reflector.ICommandBarMenu;
+                    if (menu != null) {
+                        MenuItems.Clear();
+                        Size subImageSize = GetImageSize(menu.Items);
+                        foreach (Reflector.ICommandBarItem subItem in menu.Items) {
+                            MenuItems.Add(new ContextMenuItem(subItem, subImageSize, font, hasImages));
+                        }
+                    }
                 }
 
                 private bool IsFlatMenu() {
@@ -1926,6 +2182,10 @@ namespace Configuration2 {
                 }
             }
 
+            internal void cnd(EventArgs e) {
+                OnDropDown(e);
+            }
+
             private Reflector.ICommandBarItemCollection items = new CommandBarItemList();
 
             public CommandBarSubMenu() {
@@ -2048,7 +2308,7 @@ namespace Configuration2 {
                 set {
                     if (value != isChecked) {
                         isChecked = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("Checked"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("Checked"));
                     }
                 }
             }
@@ -2108,6 +2368,12 @@ namespace Configuration2 {
                 base.Dispose(disposing);
             }
 
+            protected void NotifyPropertyChanged(PropertyChangedEventArgs e) {
+                if (propertyChanged != null) {
+                    propertyChanged(this, e);
+                }
+            }
+
             public virtual object Value {
                 get {
                     return this.value;
@@ -2124,7 +2390,7 @@ namespace Configuration2 {
                 set {
                     if (value != visible) {
                         visible = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("Visible"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("Visible"));
                     }
                 }
             }
@@ -2136,7 +2402,7 @@ namespace Configuration2 {
                 set {
                     if (enabled != value) {
                         enabled = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("Enabled"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("Enabled"));
                     }
                 }
             }
@@ -2148,7 +2414,7 @@ namespace Configuration2 {
                 set {
                     if (value != image) {
                         image = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("Image"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("Image"));
                     }
                 }
             }
@@ -2160,7 +2426,7 @@ namespace Configuration2 {
                 set {
                     if (value != text) {
                         text = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("Text"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("Text"));
                     }
                 }
             }
@@ -2216,6 +2482,13 @@ namespace Configuration2 {
                     comboBox = null;
                 }
                 base.Dispose(disposing);
+            }
+
+            /// <summary>
+            /// Choosing an entry in the combo box counts as a click.
+            /// </summary>
+            private void cqf(object sender, EventArgs e) {
+                PerformClick();
             }
 
             public ComboBox ComboBox {
@@ -2287,7 +2560,7 @@ namespace Configuration2 {
                 set {
                     if (value != keyBinding) {
                         keyBinding = value;
-                        __necf588d27e7d26b5a05e4eef(new PropertyChangedEventArgs("KeyBinding"));
+                        NotifyPropertyChanged(new PropertyChangedEventArgs("KeyBinding"));
                     }
                 }
             }
