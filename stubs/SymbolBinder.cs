@@ -1,6 +1,11 @@
 // Stand-in for the Windows debug-symbol reader (the diasymreader COM classes and the metadata
 // importer that the native binder is handed). On Windows the two binder classes are created
-// through COM; elsewhere creating them fails and no local names are read.
+// through COM; elsewhere creating them fails and no local names are read. Portable PDBs, which
+// the compilers here write, are read with System.Reflection.Metadata instead.
+using System.Collections;
+using System.IO;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
 using System.Runtime.InteropServices;
 
 namespace App.Metadata
@@ -27,5 +32,37 @@ namespace App.Metadata
 	/// </summary>
 	internal class SymbolBinderBase
 	{
+		/// <summary>
+		/// Whether the symbol file is a portable PDB: metadata, which starts with "BSJB".
+		/// </summary>
+		internal static bool IsPortable(string pdbPath)
+		{
+			using (FileStream stream = File.OpenRead(pdbPath))
+			{
+				return stream.ReadByte() == 'B' && stream.ReadByte() == 'S' && stream.ReadByte() == 'J' && stream.ReadByte() == 'B';
+			}
+		}
+
+		/// <summary>
+		/// The names of a method's locals in a portable PDB, by slot, from all of its scopes.
+		/// </summary>
+		internal static IDictionary GetLocalNames(string pdbPath, int methodToken)
+		{
+			using (FileStream stream = File.OpenRead(pdbPath))
+			using (MetadataReaderProvider provider = MetadataReaderProvider.FromPortablePdbStream(stream))
+			{
+				MetadataReader reader = provider.GetMetadataReader();
+				Hashtable names = new Hashtable();
+				foreach (LocalScopeHandle scope in reader.GetLocalScopes(MetadataTokens.MethodDefinitionHandle(methodToken & 0xFFFFFF)))
+				{
+					foreach (LocalVariableHandle handle in reader.GetLocalScope(scope).GetLocalVariables())
+					{
+						LocalVariable variable = reader.GetLocalVariable(handle);
+						names[variable.Index] = reader.GetString(variable.Name);
+					}
+				}
+				return names;
+			}
+		}
 	}
 }

@@ -440,17 +440,18 @@ namespace App.Metadata
 			// Index 0 of the string, user-string and blob heaps is reserved for the empty entry,
 			// so a zero byte is written first. Later lookups return 0 for empty input without
 			// storing it.
-			stringHeap.fyi(0);
-			userStringHeap.fyi(0);
-			blobHeap.fyi(0);
+			stringHeap.WriteByte(0);
+			userStringHeap.WriteByte(0);
+			blobHeap.WriteByte(0);
 
 			string runtimeVersion = module.TargetRuntimeVersion;
 
 			if (runtimeVersion != null && runtimeVersion[0] == 'v' && runtimeVersion[2] == '.')
 			{
 				// A runtime string such as "v2.0..." yields a major version of 2, which is shifted
-				// into the high byte: 2 << 8 = 512. Only a single-digit major version is parsed.
-				metadataVersion = (ushort) ((runtimeVersion[1] - 48) << 8);
+				// into the high byte: 2 << 8 = 512. Only a single-digit major version is parsed,
+				// and later runtimes keep the 2.0 tables schema.
+				metadataVersion = (ushort) Math.Min((runtimeVersion[1] - 48) << 8, 512);
 			}
 
 			validTables = 0;
@@ -524,22 +525,22 @@ namespace App.Metadata
 				headers[index].Write(stream);
 			}
 
-			fta().fyu(stream);
-			ftb().fyu(stream);
-			BlobHeap.fyu(stream);
-			ftd().fyu(stream);
+			fta().WriteTo(stream);
+			ftb().WriteTo(stream);
+			BlobHeap.WriteTo(stream);
+			ftd().WriteTo(stream);
 
 			ResourceBuffer tables = new ResourceBuffer();
 			// The HeapSizes bits are 1 for wide string indexes, 2 for wide GUID indexes and 4 for
 			// wide blob indexes.
 			byte heapSizes = (byte) ((stringIndexSize == 4 ? 1 : 0) | (guidIndexSize == 4 ? 2 : 0) | (blobIndexSize == 4 ? 4 : 0));
-			tables.fyl(0);
-			tables.fyi((byte) (metadataVersion >> 8));
-			tables.fyi((byte) (metadataVersion & 255));
-			tables.fyi(heapSizes);
-			tables.fyi(0);
-			tables.fyo(validTables);
-			tables.fyo(sortedTables);
+			tables.WriteInt32(0);
+			tables.WriteByte((byte) (metadataVersion >> 8));
+			tables.WriteByte((byte) (metadataVersion & 255));
+			tables.WriteByte(heapSizes);
+			tables.WriteByte(0);
+			tables.WriteUInt64(validTables);
+			tables.WriteUInt64(sortedTables);
 
 			// A row count is written only for tables whose bit is set in validTables, in ascending
 			// table order.
@@ -547,7 +548,7 @@ namespace App.Metadata
 			{
 				if (((validTables >> table) & 1) != 0)
 				{
-					tables.fyl(tableRows[table].Count);
+					tables.WriteInt32(tableRows[table].Count);
 				}
 			}
 
@@ -586,7 +587,7 @@ namespace App.Metadata
 			fxu(tables);
 			fxv(tables);
 			fxw(tables);
-			tables.fyu(stream);
+			tables.WriteTo(stream);
 		}
 
 		#endregion
@@ -679,14 +680,14 @@ namespace App.Metadata
 				userStringOffsets.Add(value, offset);
 				// The length prefix counts UTF-16 bytes plus one trailing flag byte. For example,
 				// "ab" gives 5.
-				userStringHeap.fys((value.Length*2) + 1);
+				userStringHeap.WriteCompressedInt((value.Length*2) + 1);
 				byte special = 0;
 				char[] characters = value.ToCharArray();
 
 				for (int index = 0; index < characters.Length; index++)
 				{
 					char character = characters[index];
-					userStringHeap.fyk(character);
+					userStringHeap.WriteUInt16(character);
 
 					// The trailing byte is 1 when any character needs more than plain ASCII
 					// handling: values above 128, or the control and punctuation characters listed
@@ -732,7 +733,7 @@ namespace App.Metadata
 					}
 				}
 
-				userStringHeap.fyi(special);
+				userStringHeap.WriteByte(special);
 			}
 
 			return (int) offset;
@@ -752,7 +753,7 @@ namespace App.Metadata
 				{
 					index = (guidHeap.Position >> 4) + 1;
 					byte[] bytes = value.ToByteArray();
-					guidHeap.fyt(bytes);
+					guidHeap.WriteBytes(bytes);
 					guidIndexes.Add(value, index);
 				}
 
@@ -775,8 +776,8 @@ namespace App.Metadata
 				if (offset == null)
 				{
 					offset = blobHeap.Position;
-					blobHeap.fys(value.Length);
-					blobHeap.fyt(value);
+					blobHeap.WriteCompressedInt(value.Length);
+					blobHeap.WriteBytes(value);
 					blobOffsets.Add(value, offset);
 
 					return (int) offset;
@@ -795,12 +796,12 @@ namespace App.Metadata
 		private int AddResource(byte[] value)
 		{
 			int offset = resourceData.Position;
-			resourceData.fyl(value.Length);
-			resourceData.fyt(value);
+			resourceData.WriteInt32(value.Length);
+			resourceData.WriteBytes(value);
 
 			while (resourceData.Position%4 != 0)
 			{
-				resourceData.fyi(0);
+				resourceData.WriteByte(0);
 			}
 
 			return offset;
@@ -1038,8 +1039,8 @@ namespace App.Metadata
 				ResourceBuffer signature = new ResourceBuffer();
 				// Byte 10 starts a generic-instantiation method signature, followed by the
 				// argument count and each argument type.
-				signature.fyi(10);
-				signature.fys(method.GenericArguments.Count);
+				signature.WriteByte(10);
+				signature.WriteCompressedInt(method.GenericArguments.Count);
 
 				for (int argument = 0; argument < method.GenericArguments.Count; argument++)
 				{
@@ -1237,7 +1238,7 @@ namespace App.Metadata
 		{
 			ResourceBuffer signature = new ResourceBuffer();
 			// Byte 6 starts a field signature and is followed by the field type.
-			signature.fyi(6);
+			signature.WriteByte(6);
 			fve(field.FieldType, false, signature);
 
 			return signature.ToArray();
@@ -1264,11 +1265,11 @@ namespace App.Metadata
 			{
 				if (initLocals && locals.Count == 0 && handlers.Count == 0 && instructions.Count == 0)
 				{
-					methodBodies.fyi(0);
+					methodBodies.WriteByte(0);
 
 					while (methodBodies.Position%4 != 0)
 					{
-						methodBodies.fyi(0);
+						methodBodies.WriteByte(0);
 					}
 
 					return;
@@ -1286,10 +1287,10 @@ namespace App.Metadata
 				// follows the prefix.
 				if ((opCode & 65024) == 65024)
 				{
-					code.fyi(254);
+					code.WriteByte(254);
 				}
 
-				code.fyi((byte) (opCode & 255));
+				code.WriteByte((byte) (opCode & 255));
 
 				switch ((OperandType) StatusCodes.goj(opCode))
 				{
@@ -1300,78 +1301,78 @@ namespace App.Metadata
 						// Branch operands are relative to the end of the operand.
 						// instruction.Value holds the absolute target offset in the code buffer,
 						// and code.Position is still before the operand byte.
-						code.fyh((sbyte) ((int) instruction.Value - code.Position - 1));
+						code.WriteSByte((sbyte) ((int) instruction.Value - code.Position - 1));
 						break;
 
 					case OperandType.InlineBrTarget:
 						// The long form subtracts the 4 operand bytes so that the offset counts
 						// from the next instruction.
-						code.fyl((int) instruction.Value - code.Position - 4);
+						code.WriteInt32((int) instruction.Value - code.Position - 4);
 						break;
 
 					case OperandType.ShortInlineI:
-						code.fyh((sbyte) instruction.Value);
+						code.WriteSByte((sbyte) instruction.Value);
 						break;
 
 					case OperandType.InlineI:
-						code.fyl((int) instruction.Value);
+						code.WriteInt32((int) instruction.Value);
 						break;
 
 					case OperandType.InlineI8:
-						code.fyn((long) instruction.Value);
+						code.WriteInt64((long) instruction.Value);
 						break;
 
 					case OperandType.ShortInlineR:
-						code.fyp((float) instruction.Value);
+						code.WriteSingle((float) instruction.Value);
 						break;
 
 					case OperandType.InlineR:
-						code.fyq((double) instruction.Value);
+						code.WriteDouble((double) instruction.Value);
 						break;
 
 					case OperandType.InlineString:
 						// The user-string token is table 0x70 in the high byte, with the heap
 						// offset in the low 24 bits.
-						code.fyl(AddUserString((string) instruction.Value) | 1879048192);
+						code.WriteInt32(AddUserString((string) instruction.Value) | 1879048192);
 						break;
 
 					case OperandType.ShortInlineVar:
-						code.fyi((byte) (int) instruction.Value);
+						code.WriteByte((byte) (int) instruction.Value);
 						break;
 
 					case OperandType.InlineVar:
-						code.fyk((ushort) (int) instruction.Value);
+						code.WriteUInt16((ushort) (int) instruction.Value);
 						break;
 
 					case OperandType.InlineSig:
 						throw new NotSupportedException();
 
 					case OperandType.InlineMethod:
-						code.fyl(GetMethodToken((IMethodReference) instruction.Value));
+						code.WriteInt32(GetMethodToken((IMethodReference) instruction.Value));
 						break;
 
 					case OperandType.InlineField:
-						code.fyl(GetFieldToken((IFieldReference) instruction.Value));
+						code.WriteInt32(GetFieldToken((IFieldReference) instruction.Value));
 						break;
 
 					case OperandType.InlineType:
-						code.fyl(GetTypeToken((IType) instruction.Value));
+						code.WriteInt32(GetTypeToken((IType) instruction.Value));
 						break;
 
 					case OperandType.InlineTok:
-						code.fyl(GetMemberToken(instruction.Value));
+						code.WriteInt32(GetMemberToken(instruction.Value));
 						break;
 
 					case OperandType.InlineSwitch:
 						int[] targets = (int[]) instruction.Value;
-						code.fyl(targets.Length);
+						code.WriteInt32(targets.Length);
 						// Switch targets are relative to the instruction after the whole jump
 						// table. For example, 3 targets end 12 bytes past the current position.
 						int nextInstruction = code.Position + 4*targets.Length;
 
 						for (int target = 0; target < targets.Length; target++)
 						{
-							code.fyl(targets[target] - nextInstruction);
+							code.WriteInt32(targets[target] - nextInstruction);
 						}
 
 						break;
@@ -1396,7 +1397,7 @@ namespace App.Metadata
 				// two bits, so only bodies under 64 bytes qualify. For example, 10 code bytes give
 				// (10 << 2) | 2 = 42.
 				byte tinyHeader = (byte) ((codeBytes.Length << 2) | 2);
-				methodBodies.fyi(tinyHeader);
+				methodBodies.WriteByte(tinyHeader);
 			}
 			else
 			{
@@ -1414,25 +1415,25 @@ namespace App.Metadata
 					flags |= 8;
 				}
 
-				methodBodies.fyi(flags);
+				methodBodies.WriteByte(flags);
 				// This high byte holds the header size in 4-byte units (3, meaning 12 bytes) in
 				// its upper nibble. Together with the flags byte it forms the first ushort of a
 				// fat header.
-				methodBodies.fyi(48);
-				methodBodies.fyk((ushort) maxStack);
-				methodBodies.fyl(codeBytes.Length);
+				methodBodies.WriteByte(48);
+				methodBodies.WriteUInt16((ushort) maxStack);
+				methodBodies.WriteInt32(codeBytes.Length);
 				// This is the local-variable signature token written into the fat header. Tiny
 				// headers have no place for it, which is why any locals force the fat path.
-				methodBodies.fyl(fuo(locals));
+				methodBodies.WriteInt32(fuo(locals));
 			}
 
-			methodBodies.fyt(codeBytes);
+			methodBodies.WriteBytes(codeBytes);
 
 			// Exception sections must start on a 4-byte boundary after the code, so padding comes
 			// before them.
 			while (methodBodies.Position%4 != 0)
 			{
-				methodBodies.fyi(0);
+				methodBodies.WriteByte(0);
 			}
 
 			if (handlers.Count > 0)
@@ -1466,16 +1467,16 @@ namespace App.Metadata
 					// exception-table kind plus the fat flag. For example, 3 handlers give 3*24 +
 					// 4 = 76.
 					int sectionSize = (handlers.Count*24) + 4;
-					methodBodies.fyi(65);
-					methodBodies.fyi((byte) (sectionSize & 255));
-					methodBodies.fyj((short) ((sectionSize >> 8) & 65535));
+					methodBodies.WriteByte(65);
+					methodBodies.WriteByte((byte) (sectionSize & 255));
+					methodBodies.WriteInt16((short) ((sectionSize >> 8) & 65535));
 				}
 				else
 				{
 					int sectionSize = (handlers.Count*12) + 4;
-					methodBodies.fyi(1);
-					methodBodies.fyi((byte) sectionSize);
-					methodBodies.fyj(0);
+					methodBodies.WriteByte(1);
+					methodBodies.WriteByte((byte) sectionSize);
+					methodBodies.WriteInt16(0);
 				}
 
 				for (int index = 0; index < handlers.Count; index++)
@@ -1504,34 +1505,34 @@ namespace App.Metadata
 
 					if (fatFormat)
 					{
-						methodBodies.fyl(kind);
-						methodBodies.fyl(handler.TryOffset);
-						methodBodies.fyl(handler.TryLength);
-						methodBodies.fyl(handler.HandlerOffset);
-						methodBodies.fyl(handler.HandlerLength);
+						methodBodies.WriteInt32(kind);
+						methodBodies.WriteInt32(handler.TryOffset);
+						methodBodies.WriteInt32(handler.TryLength);
+						methodBodies.WriteInt32(handler.HandlerOffset);
+						methodBodies.WriteInt32(handler.HandlerLength);
 					}
 					else
 					{
-						methodBodies.fyj(kind);
-						methodBodies.fyk((ushort) handler.TryOffset);
-						methodBodies.fyi((byte) handler.TryLength);
-						methodBodies.fyk((ushort) handler.HandlerOffset);
-						methodBodies.fyi((byte) handler.HandlerLength);
+						methodBodies.WriteInt16(kind);
+						methodBodies.WriteUInt16((ushort) handler.TryOffset);
+						methodBodies.WriteByte((byte) handler.TryLength);
+						methodBodies.WriteUInt16((ushort) handler.HandlerOffset);
+						methodBodies.WriteByte((byte) handler.HandlerLength);
 					}
 
 					switch (handler.Type)
 					{
 						case ExceptionHandlerType.Catch:
-							methodBodies.fyl(GetTypeToken(handler.CatchType));
+							methodBodies.WriteInt32(GetTypeToken(handler.CatchType));
 							break;
 
 						case ExceptionHandlerType.Filter:
-							methodBodies.fyl(handler.FilterOffset);
+							methodBodies.WriteInt32(handler.FilterOffset);
 							break;
 
 						case ExceptionHandlerType.Finally:
 						case ExceptionHandlerType.Fault:
-							methodBodies.fyl(0);
+							methodBodies.WriteInt32(0);
 							break;
 					}
 				}
@@ -1542,11 +1543,11 @@ namespace App.Metadata
 		{
 			if (stringIndexSize == 2)
 			{
-				buffer.fyk((ushort) index);
+				buffer.WriteUInt16((ushort) index);
 			}
 			else
 			{
-				buffer.fym((uint) index);
+				buffer.WriteUInt32((uint) index);
 			}
 		}
 
@@ -1554,11 +1555,11 @@ namespace App.Metadata
 		{
 			if (blobIndexSize == 2)
 			{
-				buffer.fyk((ushort) index);
+				buffer.WriteUInt16((ushort) index);
 			}
 			else
 			{
-				buffer.fym((uint) index);
+				buffer.WriteUInt32((uint) index);
 			}
 		}
 
@@ -2423,7 +2424,7 @@ namespace App.Metadata
 		{
 			foreach (ModuleRow row in tableRows[0])
 			{
-				table.fyj(row.Generation);
+				table.WriteInt16(row.Generation);
 				WriteStringIndex(row.Name, table);
 				fvg(row.Mvid, table);
 				fvg(row.EncId, table);
@@ -2445,7 +2446,7 @@ namespace App.Metadata
 		{
 			foreach (TypeDefRow row in tableRows[2])
 			{
-				table.fyl(row.Flags);
+				table.WriteInt32(row.Flags);
 				WriteStringIndex(row.Name, table);
 				WriteStringIndex(row.Namespace, table);
 
@@ -2459,7 +2460,7 @@ namespace App.Metadata
 		{
 			foreach (FieldRow row in tableRows[4])
 			{
-				table.fyk(row.Flags);
+				table.WriteUInt16(row.Flags);
 				WriteStringIndex(row.Name, table);
 				WriteBlobIndex(row.Signature, table);
 			}
@@ -2469,9 +2470,9 @@ namespace App.Metadata
 		{
 			foreach (MethodRow row in tableRows[6])
 			{
-				table.fyl(row.Rva < 0 ? 0 : (row.Rva + baseRva));
-				table.fyk(row.ImplFlags);
-				table.fyk(row.Flags);
+				table.WriteInt32(row.Rva < 0 ? 0 : (row.Rva + baseRva));
+				table.WriteUInt16(row.ImplFlags);
+				table.WriteUInt16(row.Flags);
 				WriteStringIndex(row.Name, table);
 				WriteBlobIndex(row.Signature, table);
 				fvi(row.ParamList, table);
@@ -2482,8 +2483,8 @@ namespace App.Metadata
 		{
 			foreach (ParamRow row in tableRows[8])
 			{
-				table.fyk(row.Sequence);
-				table.fyk(row.Flags);
+				table.WriteUInt16(row.Sequence);
+				table.WriteUInt16(row.Flags);
 				WriteStringIndex(row.Name, table);
 			}
 		}
@@ -2511,7 +2512,7 @@ namespace App.Metadata
 		{
 			foreach (ConstantRow row in tableRows[11])
 			{
-				table.fyk((ushort) row.ElementType);
+				table.WriteUInt16((ushort) row.ElementType);
 				fvj(row.Parent, 65, table);
 				WriteBlobIndex(row.Value, table);
 			}
@@ -2556,8 +2557,8 @@ namespace App.Metadata
 		{
 			foreach (ClassLayoutRow row in tableRows[15])
 			{
-				table.fyk(row.PackingSize);
-				table.fym(row.ClassSize);
+				table.WriteUInt16(row.PackingSize);
+				table.WriteUInt32(row.ClassSize);
 				fvi(row.Parent, table);
 			}
 		}

@@ -42,7 +42,7 @@ namespace App.Metadata
                     str2 = Path.Combine(privatePath, reference.Name + (".dll"));
                     // The fast guess is kept only if the file exists and matches the reference;
                     // otherwise the whole private folder is searched.
-                    if (!File.Exists(PathUtilities.ExpandPath(str2)) || !this.directoryLocator.IsMatch(str2, reference))
+                    if (!File.Exists(PathUtilities.ExpandPath(str2)) || !this.directoryLocator.MatchesReference(str2, reference))
                     {
                         directories = new string[] { privatePath };
                         str2 = this.directoryLocator.QueryLocation(reference, directories, 1);
@@ -319,9 +319,9 @@ namespace App.Metadata
                             }
                             current = (string) this.inner.Current;
                             reference = new ModuleLoader(null, null, current);
-                            if (reference.HasMetadata() && (reference.GetAssemblyName() != null))
+                            if (reference.HasMetadata() && (reference.GetAssemblyReference() != null))
                             {
-                                this.location = new LocatedAssemblyReference(reference.GetAssemblyName(), reference.Location);
+                                this.location = new LocatedAssemblyReference(reference.GetAssemblyReference(), reference.Location);
                             }
                         }
                         return true;

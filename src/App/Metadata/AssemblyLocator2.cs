@@ -79,6 +79,15 @@ namespace App.Metadata
 		}
 
 		/// <summary>
+		/// Whether the file is an assembly whose identity matches the reference.
+		/// </summary>
+		internal bool MatchesReference(string sLocation, IAssemblyReference oAssemblyReference)
+		{
+			ModuleLoader objModule = new ModuleLoader(null, null, sLocation);
+			return objModule.HasMetadata() && objModule.GetAssemblyReference() != null && AssemblyUtilities.Equals(objModule.GetAssemblyReference(), oAssemblyReference);
+		}
+
+		/// <summary>
 		/// Returns the first file that matches the reference, in folder order with .dll before .exe
 		/// within each folder; null when nothing matches.
 		/// </summary>

@@ -336,7 +336,7 @@ namespace App.Metadata
 				if (this.status == null && this.modules.Count != 0)
 				{
 					ModuleLoader module = (ModuleLoader)this.modules[0];
-					module.EnsureCustomAttributesLoaded();
+					module.LoadCustomAttributes();
 				}
 				if (this.attributes == null)
 				{
@@ -444,9 +444,9 @@ namespace App.Metadata
 			// decides the value.
 			this.hashAlgorithm = module.HashAlgorithm;
 			// Only the first module that supplies a reference sets the assembly identity.
-			if (this.reference == null && module.GetReference() != null)
+			if (this.reference == null && module.GetAssemblyReference() != null)
 			{
-				this.reference = module.GetReference();
+				this.reference = module.GetAssemblyReference();
 			}
 		}
 

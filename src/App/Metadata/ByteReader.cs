@@ -122,6 +122,51 @@ namespace App.Metadata
 			return _buffer[ _position++ ];
 		}
 
+		public UInt16 ReadUInt16( )
+		{
+			return ( UInt16 ) this.ReadInt16( );
+		}
+
+		public int ReadInt32( )
+		{
+			int value = _buffer[ _position ] | _buffer[ _position + 1 ] << 8 | _buffer[ _position + 2 ] << 16 | _buffer[ _position + 3 ] << 24;
+			_position += 4;
+			return value;
+		}
+
+		public UInt32 ReadUInt32( )
+		{
+			return ( UInt32 ) this.ReadInt32( );
+		}
+
+		public long ReadInt64( )
+		{
+			uint low = this.ReadUInt32( );
+			return ( long ) this.ReadInt32( ) << 32 | low;
+		}
+
+		public byte[ ] ReadBytes( int count )
+		{
+			byte[ ] bytes = new byte[ count ];
+			Buffer.BlockCopy( _buffer, _position, bytes, 0, count );
+			_position += count;
+			return bytes;
+		}
+
+		/// <summary>
+		/// Reads count bytes as UTF-8 text; a count of -1, the null string of a serialized
+		/// string, gives null.
+		/// </summary>
+		public string ReadString( int count )
+		{
+			return count == -1 ? null : System.Text.Encoding.UTF8.GetString( this.ReadBytes( count ) );
+		}
+
+		public void Skip( int count )
+		{
+			_position += count;
+		}
+
 		public int Position
 		{
 			get

@@ -154,7 +154,7 @@ namespace App.Metadata
 						if (this.blob is int)
 						{
 							blobIndex = (int)this.blob;
-							reader = this.module.GetBlobReader(blobIndex);
+							reader = this.module.AcquireBlobReader(blobIndex);
 							// The absolute end position is kept so the named-argument check
 							// compares against the blob end, not its length.
 							end = reader.Position + reader.Length;
@@ -222,7 +222,7 @@ namespace App.Metadata
 							}
 							// The reader is handed back only after all reads finish, so no field
 							// may keep it.
-							this.module.ReleaseReader(reader);
+							this.module.ReleaseBlobReader(reader);
 							this.blob = null;
 						}
 						// Checked after the int branch, which sets blob to null, so a blob index
@@ -298,6 +298,159 @@ namespace App.Metadata
 					ExceptionReporter.Report(ex, 5134, new object[] { blobIndex, reader, end, fixedArguments, namedArguments, parameters, fixedIndex, namedIndex, snippetExpression, fixedCount, namedCount, data, dataReader, dataParameters, dataFixedArguments, dataNamedArguments, dataFixedIndex, dataNamedIndex, dataSnippetExpression, dataFixedCount, dataNamedCount, expressionCollection, fallbackArguments, this });
 					throw;
 				}
+			}
+		}
+
+		/// <summary>
+		/// The serialization codes of the types an attribute argument may have, and their names
+		/// in the System namespace; any other type is an enumeration (0x55). A type matches by
+		/// that name or by the name of the module's primitive type for the code.
+		/// </summary>
+		private static readonly string[] serializedTypeNames = new string[] { "Boolean", "Char", "SByte", "Byte", "Int16", "UInt16", "Int32", "UInt32", "Int64", "UInt64", "Single", "Double", "String", "Type", "Object" };
+		private static readonly int[] serializedTypeCodes = new int[] { 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x50, 0x51 };
+
+		private int GetSerializedTypeCode(Reflector.CodeModel.IType type)
+		{
+			if (type is Reflector.CodeModel.IArrayType)
+			{
+				return 0x1D;
+			}
+			Reflector.CodeModel.ITypeReference reference = type as Reflector.CodeModel.ITypeReference;
+			for (int i = 0; (reference != null) && (i < serializedTypeCodes.Length); i++)
+			{
+				Reflector.CodeModel.ITypeReference primitive = this.module.GetPrimitiveType((Reflector.CodeModel.Assembly.ElementType) serializedTypeCodes[i]);
+				if ((reference.Namespace == primitive.Namespace && reference.Name == primitive.Name) || (reference.Namespace == "System" && reference.Name == serializedTypeNames[i]))
+				{
+					return serializedTypeCodes[i];
+				}
+			}
+			return 0x55;
+		}
+
+		/// <summary>
+		/// The code of an enumeration's underlying type, from the type of its instance field;
+		/// Int32 when the enumeration can't be resolved.
+		/// </summary>
+		private int GetEnumTypeCode(Reflector.CodeModel.IType type)
+		{
+			Reflector.CodeModel.ITypeReference reference = type as Reflector.CodeModel.ITypeReference;
+			Reflector.CodeModel.ITypeDeclaration declaration = (reference != null) ? reference.Resolve() : null;
+			if (declaration != null)
+			{
+				foreach (Reflector.CodeModel.IFieldDeclaration field in declaration.Fields)
+				{
+					if (!field.Static)
+					{
+						int code = this.GetSerializedTypeCode(field.FieldType);
+						return (code < 0x0E) ? code : 0x08;
+					}
+				}
+			}
+			return 0x08;
+		}
+
+		private Reflector.CodeModel.IExpression ReadFixedArgument(ByteReader reader, Reflector.CodeModel.IType type)
+		{
+			return this.ReadValue(reader, this.GetSerializedTypeCode(type), type);
+		}
+
+		/// <summary>
+		/// A named argument: field (0x53) or property (0x54), its type, name and value.
+		/// </summary>
+		private Reflector.CodeModel.IExpression ReadNamedArgument(ByteReader reader)
+		{
+			bool field = reader.ReadByte() == 0x53;
+			int code;
+			Reflector.CodeModel.IType type = this.ReadArgumentType(reader, out code);
+			string name = reader.ReadString(reader.ReadCompressedInt());
+			Reflector.CodeModel.IMemberReference member;
+			if (field)
+			{
+				member = this.module.CreateFieldReference(this.constructor.DeclaringType, name, type);
+			}
+			else
+			{
+				member = this.module.CreatePropertyReference(this.constructor.DeclaringType, name, type);
+			}
+			return this.module.CreateNamedArgument(member, this.ReadValue(reader, code, type));
+		}
+
+		/// <summary>
+		/// The type of a named or boxed argument as the blob gives it: a code, followed by the
+		/// element type of an array or the name of an enumeration.
+		/// </summary>
+		private Reflector.CodeModel.IType ReadArgumentType(ByteReader reader, out int code)
+		{
+			code = reader.ReadByte();
+			if (code == 0x1D)
+			{
+				int elementCode;
+				Reflector.CodeModel.IArrayType array = new Reflector.CodeModel.Memory.ArrayType();
+				array.ElementType = this.ReadArgumentType(reader, out elementCode);
+				return array;
+			}
+			if (code == 0x55)
+			{
+				return this.module.ReadSerializedType(reader);
+			}
+			return this.module.GetPrimitiveType((Reflector.CodeModel.Assembly.ElementType) code);
+		}
+
+		private Reflector.CodeModel.IExpression ReadValue(ByteReader reader, int code, Reflector.CodeModel.IType type)
+		{
+			switch (code)
+			{
+				case 0x02: return this.module.CreateLiteral(reader.ReadBoolean());
+				case 0x03: return this.module.CreateLiteral(reader.ReadChar());
+				case 0x04: return this.module.CreateLiteral(reader.ReadSByte());
+				case 0x05: return this.module.CreateLiteral(reader.ReadByte());
+				case 0x06: return this.module.CreateLiteral(reader.ReadInt16());
+				case 0x07: return this.module.CreateLiteral(reader.ReadUInt16());
+				case 0x08: return this.module.CreateLiteral(reader.ReadInt32());
+				case 0x09: return this.module.CreateLiteral(reader.ReadUInt32());
+				case 0x0A: return this.module.CreateLiteral(reader.ReadInt64());
+				case 0x0B: return this.module.CreateLiteral((ulong) reader.ReadInt64());
+				case 0x0C: return this.module.CreateLiteral(reader.ReadSingle());
+				case 0x0D: return this.module.CreateLiteral(reader.ReadDouble());
+				case 0x0E: return this.module.CreateLiteral(reader.ReadString(reader.ReadCompressedInt()));
+				case 0x50:
+				{
+					Reflector.CodeModel.IType value = this.module.ReadSerializedType(reader);
+					if (value == null)
+					{
+						return this.module.CreateLiteral(null);
+					}
+					Reflector.CodeModel.ITypeOfExpression expression = new Reflector.CodeModel.Memory.TypeOfExpression();
+					expression.Type = value;
+					return expression;
+				}
+				case 0x51:
+				{
+					// A boxed value carries its own type.
+					int valueCode;
+					Reflector.CodeModel.IType valueType = this.ReadArgumentType(reader, out valueCode);
+					return this.ReadValue(reader, valueCode, valueType);
+				}
+				case 0x1D:
+				{
+					int count = reader.ReadInt32();
+					if (count == -1)
+					{
+						return this.module.CreateLiteral(null);
+					}
+					Reflector.CodeModel.IType elementType = ((Reflector.CodeModel.IArrayType) type).ElementType;
+					Reflector.CodeModel.IArrayCreateExpression array = new Reflector.CodeModel.Memory.ArrayCreateExpression();
+					array.Type = elementType;
+					array.Initializer = new Reflector.CodeModel.Memory.BlockExpression();
+					for (int i = 0; i < count; i++)
+					{
+						array.Initializer.Expressions.Add(this.ReadValue(reader, this.GetSerializedTypeCode(elementType), elementType));
+					}
+					return array;
+				}
+				default:
+					// An enumeration is written as its underlying value.
+					return this.ReadValue(reader, this.GetEnumTypeCode(type), type);
 			}
 		}
 

@@ -31,6 +31,29 @@ namespace App.Metadata
 			writer.Write( ( UInt32 ) _dataOrSubDirOffset );
 		}
 
+		public UInt32 GetNameOrIdRva( )
+		{
+			return _nameOrIdRVA;
+		}
+
+		public int GetDataOffset( )
+		{
+			return _dataOrSubDirOffset;
+		}
+
+		/// <summary>
+		/// Used as a data directory, the first field is the address and the second the size.
+		/// </summary>
+		public void SetAddress( UInt32 address )
+		{
+			_nameOrIdRVA = address;
+		}
+
+		public void SetSize( int size )
+		{
+			_dataOrSubDirOffset = size;
+		}
+
 		public override string ToString( )
 		{
 			return "FileRVA: " + this.GetNameOrIdRva( ).ToString( "X8", CultureInfo.InvariantCulture ) + " Offset: " + this.GetDataOffset( ).ToString( "X8", CultureInfo.InvariantCulture );

@@ -87,11 +87,11 @@ namespace App.Metadata
                 // ReadType then runs without that context.
                 ITypeReference declaringType = this.DeclaringType as ITypeReference;
 
-                ByteReader reader = this._metadataModule.GetSignatureReader(this._specificationIndex);
+                ByteReader reader = this._metadataModule.AcquireBlobReader(this._specificationIndex);
                 // Skip the leading signature byte so the reader is positioned at the type.
                 reader.ReadByte();
                 IType type = this._metadataModule.ReadType(reader, declaringType, null);
-                this._metadataModule.ReleaseSignatureReader(reader);
+                this._metadataModule.ReleaseBlobReader(reader);
                 return type;
             }
             set
@@ -357,6 +357,14 @@ namespace App.Metadata
         public override string ToString()
         {
             return this.Name;
+        }
+
+        internal void AddConstraint(IType constraint)
+        {
+            IType[] constraints = (this._constraints == null) ? new IType[0] : this._constraints;
+            this._constraints = new IType[constraints.Length + 1];
+            constraints.CopyTo(this._constraints, 0);
+            this._constraints[constraints.Length] = constraint;
         }
 
         internal void AddGenericAttribute(ICustomAttribute customAttribute)

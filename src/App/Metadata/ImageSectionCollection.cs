@@ -74,6 +74,30 @@ namespace App.Metadata {
 		}
 
 		/// <summary>
+		/// The file offset of an address, from the first section that holds it; -1 when none
+		/// does.
+		/// </summary>
+		public int ToFileOffset(uint address)
+		{
+			int index, offset;
+			for(index = 0; index < this.sections.Length; index++)
+			{
+				offset = this.sections[index].GetFileOffset(address);
+				if(offset != -1)
+					return offset;
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// The byte size of the section table: 40 bytes a section.
+		/// </summary>
+		public int GetSize()
+		{
+			return this.sections.Length * 40;
+		}
+
+		/// <summary>
 		/// True when any section maps the address to a file offset, that is, when GetFileOffset
 		/// returns something other than -1.
 		/// </summary>

@@ -205,7 +205,7 @@ namespace App.Metadata
                     for (int index = 0; index < ((ICollection) methods).Count; index++)
                     {
                         IMethodDeclaration method = methods[index];
-                        if (AssemblyUtilities.MethodsMatch(this, method))
+                        if (AssemblyUtilities.MatchesDeclaration(this, method))
                         {
                             this.resolvedMethod = new WeakReference(method);
                             // Returns through the weak reference; the local method holds the
@@ -221,7 +221,7 @@ namespace App.Metadata
 
         public override string ToString()
         {
-            return AssemblyUtilities.GetMethodText(this);
+            return AssemblyUtilities.GetMethodReferenceText(this);
         }
 
         private void LoadSignature()
@@ -231,7 +231,7 @@ namespace App.Metadata
             // part-way leaves it pending and the next access parses again.
             if (this.signature != -1)
             {
-                ByteReader reader = this.loader.OpenSignature(this.signature);
+                ByteReader reader = this.loader.AcquireBlobReader(this.signature);
                 this.callingConvention = (byte) reader.ReadCompressedInt();
                 // The low four bits hold the calling convention kind; kinds above 5 are rejected
                 // before anything else is read from the blob.
@@ -284,7 +284,7 @@ namespace App.Metadata
                 // The reader is handed back only on the success path; an exception above skips
                 // ReleaseReader.
                 this.signature = -1;
-                this.loader.ReleaseReader(reader);
+                this.loader.ReleaseBlobReader(reader);
             }
         }
 
@@ -313,7 +313,7 @@ namespace App.Metadata
             IMethodReference reference = obj as IMethodReference;
             if (reference != null)
             {
-                return AssemblyUtilities.MethodReferencesEqual(this, reference);
+                return AssemblyUtilities.MethodReferenceEquals(this, reference);
             }
             return false;
         }

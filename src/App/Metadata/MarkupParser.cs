@@ -220,6 +220,41 @@ namespace App.Metadata
 		}
 
 		/// <summary>
+		/// The current character, or '\0' past the end of the text.
+		/// </summary>
+		private char gvi()
+		{
+			return this.gvi(0);
+		}
+
+		/// <summary>
+		/// The character this far ahead of the current one, or '\0' past the end of the text.
+		/// </summary>
+		private char gvi(int offset)
+		{
+			int index = this.position + offset;
+			return (index < this.text.Length) ? this.text[index] : '\0';
+		}
+
+		private void gvh()
+		{
+			this.position++;
+		}
+
+		/// <summary>
+		/// The text from the current character up to the next '&lt;', taken raw.
+		/// </summary>
+		private string gvf()
+		{
+			int start = this.position;
+			while (this.gvi() != '<' && this.gvi() != '\0')
+			{
+				this.gvh();
+			}
+			return this.text.Substring(start, this.position - start);
+		}
+
+		/// <summary>
 		/// Parses the first element only; anything after its closing tag is ignored.
 		/// </summary>
 		public static MarkupElement Load(string text)

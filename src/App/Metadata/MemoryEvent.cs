@@ -103,7 +103,7 @@ namespace App.Metadata
 			{
 				// Name is an index into the module's string storage, so it is looked up on each
 				// read.
-				return this.declaringType.GetModule().GetString(this.nameIndex);
+				return this.declaringType.GetModule().GetHeapString(this.nameIndex);
 			}
 			set
 			{
@@ -115,7 +115,7 @@ namespace App.Metadata
 		{
 			get
 			{
-				return (ITypeReference) this.declaringType.GetModule().ResolveTypeSignature(this.typeIndex, this.declaringType, null);
+				return (ITypeReference) this.declaringType.GetModule().ResolveGenericType(this.typeIndex, this.declaringType, null);
 			}
 			set
 			{
@@ -206,7 +206,7 @@ namespace App.Metadata
 		{
 			get
 			{
-				return this.declaringType.GetModule().GetDocumentation(this);
+				return this.declaringType.GetModule().FormatValue(this);
 			}
 			set
 			{

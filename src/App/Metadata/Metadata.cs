@@ -8,8 +8,8 @@ namespace App.Metadata
 	internal sealed class MetadataRoot
 	{
 		private MetadataTablesStream root;
-		private byte[] metadata;
-		private byte[] resources;
+		private byte[] blobs;
+		private byte[] guids;
 		private byte[] strings;
 		private byte[] us;
 		private bool isBsjb;
@@ -36,59 +36,89 @@ namespace App.Metadata
 					throw new InvalidOperationException("Invalid stream header.");
 				}
 				reader.BaseStream.Position = start;
-				// string.IsInterned returns null for a name that is not in the intern pool. Such a
-				// name falls to the default branch, while the literal case labels are always
-				// interned and so can match.
-				switch (header.Name == null ? null : string.IsInterned(header.Name))
+				// Besides the standard names, each stream is known by the name that
+				// AssemblyImageWriter gives it from the program's string table.
+				string name = header.Name;
+				if (name == "#-" || name == "#~" || name == Resources2.StringTable.adu(56430))
 				{
-					case "#-":
-					case "#~":
-						// Each known stream may appear only once; a second copy throws instead of
-						// replacing the first.
-						if (this.root != null)
-						{
-							throw new InvalidOperationException("Invalid 'root' stream.");
-						}
-						// The "#-" name sets isBsjb; both names parse through the same tables
-						// reader.
-						this.isBsjb = header.Name == "#-";
-						this.root = new MetadataTablesStream(reader);
-						break;
-					case "#Blob":
-						if (this.metadata != null)
-						{
-							throw new InvalidOperationException("Invalid 'blob' stream.");
-						}
-						this.metadata = reader.ReadBytes(header.Length);
-						break;
-					case "#GUID":
-						if (this.resources != null)
-						{
-							throw new InvalidOperationException("Invalid 'guid' stream.");
-						}
-						this.resources = reader.ReadBytes(header.Length);
-						break;
-					case "#Strings":
-						if (this.strings != null)
-						{
-							throw new InvalidOperationException("Invalid 'strings' stream.");
-						}
-						this.strings = reader.ReadBytes(header.Length);
-						break;
-					case "#US":
-						if (this.us != null)
-						{
-							throw new InvalidOperationException("Invalid 'us' stream.");
-						}
-						this.us = reader.ReadBytes(header.Length);
-						break;
-					default:
-						// Unknown streams are read past. Position is set again at the top of each
-						// iteration anyway.
-						reader.ReadBytes(header.Length);
-						break;
+					// Each known stream may appear only once; a second copy throws instead of
+					// replacing the first.
+					if (this.root != null)
+					{
+						throw new InvalidOperationException("Invalid 'root' stream.");
+					}
+					// The "#-" name sets isBsjb; both names parse through the same tables
+					// reader.
+					this.isBsjb = header.Name == "#-";
+					this.root = new MetadataTablesStream(reader);
+				}
+				else if (name == "#Blob" || name == Resources2.StringTable.adu(56462))
+				{
+					if (this.blobs != null)
+					{
+						throw new InvalidOperationException("Invalid 'blob' stream.");
+					}
+					this.blobs = reader.ReadBytes(header.Length);
+				}
+				else if (name == "#GUID" || name == Resources2.StringTable.adu(56453))
+				{
+					if (this.guids != null)
+					{
+						throw new InvalidOperationException("Invalid 'guid' stream.");
+					}
+					this.guids = reader.ReadBytes(header.Length);
+				}
+				else if (name == "#Strings" || name == Resources2.StringTable.adu(56435))
+				{
+					if (this.strings != null)
+					{
+						throw new InvalidOperationException("Invalid 'strings' stream.");
+					}
+					this.strings = reader.ReadBytes(header.Length);
+				}
+				else if (name == "#US" || name == Resources2.StringTable.adu(56448))
+				{
+					if (this.us != null)
+					{
+						throw new InvalidOperationException("Invalid 'us' stream.");
+					}
+					this.us = reader.ReadBytes(header.Length);
+				}
+				else
+				{
+					// Unknown streams are read past. Position is set again at the top of each
+					// iteration anyway.
+					reader.ReadBytes(header.Length);
 				}
 			}
+		}
+
+		public MetadataTablesStream Tables
+		{
+			get { return this.root; }
+		}
+
+		/// <summary>
+		/// The heaps; a heap the module lacks is empty rather than null.
+		/// </summary>
+		public byte[] Strings
+		{
+			get { return this.strings ?? new byte[0]; }
+		}
+
+		public byte[] UserStrings
+		{
+			get { return this.us ?? new byte[0]; }
+		}
+
+		public byte[] Guids
+		{
+			get { return this.guids ?? new byte[0]; }
+		}
+
+		public byte[] Blobs
+		{
+			get { return this.blobs ?? new byte[0]; }
 		}
 	}
 
@@ -363,6 +393,15 @@ namespace App.Metadata
 		public string Name
 		{
 			get { return name; }
+		}
+
+		/// <summary>
+		/// The byte size of the header as Write puts it: offset, length, and the name with its
+		/// terminating zero padded to 4 bytes.
+		/// </summary>
+		public int ggl()
+		{
+			return 8 + ((Encoding.ASCII.GetByteCount(name) + 4) & ~3);
 		}
 
 		public int Offset

@@ -181,7 +181,7 @@ namespace App.Metadata
             this.getMethod = null;
             this.setMethod = null;
             ModuleLoader module = declaringType.GetModule();
-            ByteReader reader = module.GetBlobReader(signature);
+            ByteReader reader = module.AcquireBlobReader(signature);
             int callingConvention = reader.ReadCompressedInt();
             // Only a property signature (low nibble 8) is parsed; any other kind leaves the type
             // and parameters null, and the reader is still released below.
@@ -225,7 +225,7 @@ namespace App.Metadata
             {
                 // Equality is structural, so a different object describing the same property
                 // compares equal.
-                return AssemblyUtilities.ArePropertiesEqual(this, propertyReference);
+                return AssemblyUtilities.PropertyEquals(this, propertyReference);
             }
             return false;
         }
@@ -317,7 +317,7 @@ namespace App.Metadata
             get
             {
                 // Looked up in the module's string heap each time rather than cached.
-                return this.declaringType.GetModule().GetString(this.nameIndex);
+                return this.declaringType.GetModule().GetHeapString(this.nameIndex);
             }
             set
             {

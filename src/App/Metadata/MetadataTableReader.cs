@@ -63,6 +63,38 @@ namespace App.Metadata
             return this.reader.ReadInt32();
         }
 
+        public ushort ReadUInt16()
+        {
+            return this.reader.ReadUInt16();
+        }
+
+        public uint ReadUInt32()
+        {
+            return this.reader.ReadUInt32();
+        }
+
+        public int ReadStringIndex()
+        {
+            if (!this.largeStrings)
+            {
+                return this.reader.ReadUInt16();
+            }
+            return this.reader.ReadInt32();
+        }
+
+        /// <summary>
+        /// An index into the blob heap. Its width is kept in largeGuids, because the tables
+        /// stream's GetGuidIndexSize gives the blob width (and ReadBlobIndex reads GUID indexes).
+        /// </summary>
+        public int ReadBlobPointer()
+        {
+            if (!this.largeGuids)
+            {
+                return this.reader.ReadUInt16();
+            }
+            return this.reader.ReadInt32();
+        }
+
         public int ReadTableToken(int table)
         {
             // A table index is 2 bytes when the table has at most 65535 rows, otherwise 4; the

@@ -268,7 +268,7 @@ namespace App.Metadata
             Reflector.CodeModel.IType type = obj as Reflector.CodeModel.IType;
             if (type != null)
             {
-                return AssemblyUtilities.AreTypesEqual(this, type);
+                return AssemblyUtilities.TypeEquals(this, type);
             }
             return false;
         }

@@ -21,9 +21,9 @@ namespace App.Metadata
 
             byte[] tmp;
 
-            this.maxStack = reader.fzp();
-            codeSizeInBytes = reader.fzq();
-            this.options = reader.fzq();
+            this.maxStack = reader.ReadUInt16();
+            codeSizeInBytes = reader.ReadInt32();
+            this.options = reader.ReadInt32();
             // With flag 0x10 set, only the low 24 bits of the options word are kept.
             if( (flags & (0x10)) != 0 )
                 this.options  &= unchecked((int)0xffffff);
@@ -36,7 +36,7 @@ namespace App.Metadata
                 return;
                 
             }
-            this.code = reader.fzu( codeSizeInBytes );
+            this.code = reader.ReadBytes( codeSizeInBytes );
             if( (flags & 8 ) != 0 ) // MoreSects flag
             {
                 // Extra sections start on a four-byte boundary. For example, position 13 advances
@@ -51,26 +51,24 @@ namespace App.Metadata
                     codeSize = 0;
                     b = reader.ReadByte();
                     // Bit 0x40 clear marks a small section with a one-byte size. Bit 0x40 set
-                    // marks a fat section whose size is three little-endian bytes.
+                    // marks a fat section whose size is three little-endian bytes. Either size
+                    // counts the section's 4-byte header.
                     if( ( b & 0x40 ) == 0 )
                     {
                         codeSize = reader.ReadByte();
-                        reader.fzw( 2 + codeSize );
+                        reader.Skip( codeSize - 2 );
                     }
                     else
                     {
-                        tmp = reader.fzu( 3 );
-                        // The top byte is shifted by 12, not 16, so it overlaps the middle byte.
-                        // For example, bytes 01 00 01 give 0x1001, not 0x10001.
-                        codeSize = (tmp[2] << (12)) | (tmp[1] << 8) | tmp[0];
-                        reader.fzw( codeSize );
+                        tmp = reader.ReadBytes( 3 );
+                        codeSize = (tmp[2] << (16)) | (tmp[1] << 8) | tmp[0];
+                        reader.Skip( codeSize - 4 );
                     }
-                    // Each section adds its size plus 4 to the total copied.
-                    count   += codeSize + 4;
+                    count   += codeSize;
                 }
                 while( ( b & 0x80 ) != 0 );
                 reader.Position = pos;
-                this.exceptionHandlers = reader.fzu( count );
+                this.exceptionHandlers = reader.ReadBytes( count );
             }
         }
         public Boolean InitializeLocalVariables
@@ -89,6 +87,14 @@ namespace App.Metadata
         public byte[] Code
         {
             get { return this.code; }
+        }
+        /// <summary>
+        /// The row of the local variable signature in the stand-alone signature table; 0 when
+        /// the method has no locals.
+        /// </summary>
+        public int GetLocalVariablesToken()
+        {
+            return this.options & 0xffffff;
         }
         public byte[] GetExceptionData()
         {

@@ -66,7 +66,7 @@ namespace App.Metadata
 						ITypeDeclaration type = this.method.DeclaringType as ITypeDeclaration;
 						int index = reader.GetSignatureOffset(token);
 
-						ByteReader blob = reader.GetTypeReferenceBlob(index);
+						ByteReader blob = reader.AcquireBlobReader(index);
 
 						int signatureType = blob.ReadCompressedInt();
 						// A local variable signature has to start with the value 7, and any other
@@ -113,20 +113,20 @@ namespace App.Metadata
 								// The types are read one after another from the same blob. This
 								// order has to match the signature, and the blob is released only
 								// after the last local is read.
-								variables[i].VariableType = reader.GetVariableType(blob, (IGenericArgumentProvider)type, (IGenericArgumentProvider)this.method, ref pinned);
+								variables[i].VariableType = reader.ReadType(blob, (IGenericArgumentProvider)type, (IGenericArgumentProvider)this.method, ref pinned);
 								variables[i].Pinned = pinned;
 								// The name is generated from the local's type. It can later be
 								// replaced when symbols are loaded through the collection.
 								variables[i].Name = symbolGenerator.CreateSymbol(variables[i].VariableType);
 								variables[i].Identifier = i;
 							}
-							reader.ReleaseTypeReferenceBlob(blob);
+							reader.ReleaseBlobReader(blob);
 
 							return collection;
 						}
 						// A signature that declares zero locals still has its blob released. The
 						// empty collection is then returned.
-						reader.ReleaseTypeReferenceBlob(blob);
+						reader.ReleaseBlobReader(blob);
 					}
 				}
 
@@ -161,9 +161,8 @@ namespace App.Metadata
 						{
 							byte[] data = reader.ReadBytes(3);
 							// The 3-byte fat size is assembled little-endian from the bytes just
-							// read. Because the top byte is shifted by 12 rather than 16, it
-							// overlaps the middle byte's bits.
-							dataSize = (data[2] << 12) | (data[1] << 8) | data[0];
+							// read.
+							dataSize = (data[2] << 16) | (data[1] << 8) | data[0];
 						}
 
 						// Small sections are always read as clause lists. Fat sections are read as
@@ -289,7 +288,8 @@ namespace App.Metadata
 						}
 						else
 						{
-							reader.Position = reader.Position + dataSize;
+							// The size counts the 4-byte section header already read.
+							reader.Position = reader.Position + dataSize - 4;
 						}
 					} while ((k & 0x80) != 0);
 
@@ -325,11 +325,6 @@ namespace App.Metadata
 					{
 						ILInstruction instruction = ReadInstruction(instructions);
 						instructionList.Add(instruction);
-
-						// Reading stops at the first instruction that has no successor, even if
-						// bytes remain in the body.
-						if (!instruction.HasSuccessor())
-							break;
 					}
 
 					IInstruction[] array = new IInstruction[instructionList.Count];
@@ -339,6 +334,74 @@ namespace App.Metadata
 				}
 				return InstructionCollection2.GetEmpty();
 			}
+		}
+
+		/// <summary>
+		/// Reads one instruction: its one- or two-byte opcode (two-byte ones as 0xFExx) and its
+		/// operand. Branch and switch targets become absolute offsets, ldstr's operand its string,
+		/// tokens stay boxed ints until ILInstruction.Value resolves them.
+		/// </summary>
+		private ILInstruction ReadInstruction(ByteReader reader)
+		{
+			int offset = reader.Position;
+			int code = reader.ReadByte();
+			if (code == 0xFE)
+			{
+				code = 0xFE00 | reader.ReadByte();
+			}
+			object value = null;
+			switch ((System.Reflection.Emit.OperandType) StatusCodes.goj(code))
+			{
+				case System.Reflection.Emit.OperandType.InlineNone:
+					break;
+				case System.Reflection.Emit.OperandType.ShortInlineBrTarget:
+					int shortTarget = reader.ReadSByte();
+					value = shortTarget + reader.Position;
+					break;
+				case System.Reflection.Emit.OperandType.InlineBrTarget:
+					int target = reader.ReadInt32();
+					value = target + reader.Position;
+					break;
+				case System.Reflection.Emit.OperandType.ShortInlineI:
+					value = reader.ReadSByte();
+					break;
+				case System.Reflection.Emit.OperandType.ShortInlineVar:
+					value = (int) reader.ReadByte();
+					break;
+				case System.Reflection.Emit.OperandType.InlineVar:
+					value = (int) reader.ReadUInt16();
+					break;
+				case System.Reflection.Emit.OperandType.InlineI8:
+					value = reader.ReadInt64();
+					break;
+				case System.Reflection.Emit.OperandType.ShortInlineR:
+					value = reader.ReadSingle();
+					break;
+				case System.Reflection.Emit.OperandType.InlineR:
+					value = reader.ReadDouble();
+					break;
+				case System.Reflection.Emit.OperandType.InlineString:
+					value = this.method.GetMetadataReader().ReadString(reader.ReadInt32() & 0xFFFFFF);
+					break;
+				case System.Reflection.Emit.OperandType.InlineSwitch:
+					int[] targets = new int[reader.ReadInt32()];
+					for (int i = 0; i < targets.Length; i++)
+					{
+						targets[i] = reader.ReadInt32();
+					}
+					// The targets count from the instruction after the jump table.
+					for (int i = 0; i < targets.Length; i++)
+					{
+						targets[i] += reader.Position;
+					}
+					value = targets;
+					break;
+				default:
+					// InlineI and the tokens.
+					value = reader.ReadInt32();
+					break;
+			}
+			return new ILInstruction(this.method, offset, code, value);
 		}
 
 		private sealed class LocalVariableDeclaration : IVariableDeclaration, IDynamicVariableDeclaration
@@ -565,6 +628,30 @@ namespace App.Metadata
 			{
 				return LocalVariableCollection.empty;
 			}
+
+			/// <summary>
+			/// Replaces the generated names with those of the module's debug symbols, once. Without
+			/// a symbol file, or without names for the method, the generated names stay.
+			/// </summary>
+			internal void LoadSymbols()
+			{
+				if (this.symbolFile != null)
+				{
+					IDictionary names = SymbolReader.GetLocalNames(this.symbolFile, this.symbolToken);
+					this.symbolFile = null;
+					if (names != null)
+					{
+						for (int i = 0; i < this.variables.Length; i++)
+						{
+							if (names.Contains(i))
+							{
+								this.variables[i].Name = (string) names[i];
+								((LocalVariableDeclaration) this.variables[i]).Symbol = true;
+							}
+						}
+					}
+				}
+			}
 		}
 
 		private sealed partial class TypeNameMatcher
@@ -609,6 +696,43 @@ namespace App.Metadata
 			public TypeNameMatcher(string[] names)
 			{
 				this.names.AddRange(names);
+			}
+
+			/// <summary>
+			/// A name for a local of this type: the type's name with a lower-case first letter,
+			/// "Array" added for arrays, and a number added where the name is already taken or is
+			/// one of the fixed names. For example, two Exception locals give "exception" and
+			/// "exception2".
+			/// </summary>
+			public string CreateSymbol(IType type)
+			{
+				string baseName = "local";
+				IType elementType = type;
+				while (elementType is IReferenceType || elementType is IPointerType)
+				{
+					elementType = (elementType is IReferenceType) ? ((IReferenceType) elementType).ElementType : ((IPointerType) elementType).ElementType;
+				}
+				IArrayType arrayType = elementType as IArrayType;
+				string suffix = (arrayType != null) ? "Array" : string.Empty;
+				if (arrayType != null)
+				{
+					elementType = arrayType.ElementType;
+				}
+				string name = (elementType is ITypeReference) ? ((ITypeReference) elementType).Name : (elementType is IGenericParameter) ? ((IGenericParameter) elementType).Name : null;
+				if (name != null && name.Length != 0)
+				{
+					baseName = char.ToLower(name[0], CultureInfo.InvariantCulture) + name.Substring(1) + suffix;
+				}
+				int count = (this.name2Count[baseName] == null) ? 0 : (int) this.name2Count[baseName];
+				string symbol = baseName;
+				while (this.names.Contains(symbol) || Array.IndexOf(symbols, symbol) != -1)
+				{
+					count++;
+					symbol = baseName + (count + 1).ToString(CultureInfo.InvariantCulture);
+				}
+				this.name2Count[baseName] = count;
+				this.names.Add(symbol);
+				return symbol;
 			}
 
 			/// <summary>

@@ -330,6 +330,17 @@ namespace App.Metadata {
 			}
 		}
 
+		/// <summary>
+		/// Fills the generic argument slot that the signature made for the parameter at this
+		/// position.
+		/// </summary>
+		internal void SetGenericArgument(int position, GenericParameterType value) {
+			EnsureSignatureLoaded();
+			if (this.genericArguments != null && position < this.genericArguments.Length) {
+				this.genericArguments[position] = value;
+			}
+		}
+
 		internal void AddCustomAttribute(ICustomAttribute attribute) {
 			if (this.customAttributes == null) {
 				this.customAttributes = new ICustomAttribute[] {
@@ -373,7 +384,7 @@ namespace App.Metadata {
 			// generic, HasThis.
 			if ((this.flags & 32768) == 0) {
 				ModuleLoader module = this.declaringType.GetModule();
-				ByteReader reader = module.GetBlobReader(this.signature);
+				ByteReader reader = module.AcquireBlobReader(this.signature);
 				int header = (int)reader.ReadCompressedInt();
 				this.callingConvention = (MethodCallingConvention)(header & 15);
 				// These go through the property setters, which only write bits and do not call
@@ -411,7 +422,7 @@ namespace App.Metadata {
 			if ((this.flags & 512) == 0) {
 				this.EnsureSignatureLoaded();
 				ModuleLoader module = this.declaringType.GetModule();
-				ByteReader reader = module.GetBlobReader(this.signature);
+				ByteReader reader = module.AcquireBlobReader(this.signature);
 				int header = (int)reader.ReadCompressedInt();
 				// Conventions above 5 are not method signatures this reader can walk, so it fails
 				// here instead of misreading the blob.
@@ -515,7 +526,7 @@ namespace App.Metadata {
 				get {
 					// For example, data 0x20000005 has flag value 1 and name index 5.
 					if ((this.data & 536870911u) != 536870911u) {
-						return this.method.GetMetadataReader().GetString((int)(this.data & 536870911u));
+						return this.method.GetMetadataReader().GetHeapString((int)(this.data & 536870911u));
 					}
 					return string.Empty;
 				}

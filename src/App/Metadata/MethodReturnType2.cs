@@ -37,7 +37,7 @@ namespace App.Metadata
                 var tr = this._type as MethodDefinition;
                 // For a MethodDefinition, this call on its metadata reader runs before the
                 // attribute list is read.
-                if (tr != null) tr.GetMetadataReader().fjk();
+                if (tr != null) tr.GetMetadataReader().LoadCustomAttributes();
                 // With no attributes added, an empty collection is returned instead of null.
                 return _attrs == null ? 
                     CustomAttributeCollection2.GetEmpty() :  

@@ -599,8 +599,8 @@ namespace App.Metadata
 			m_inAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31195)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
 			m_outAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(29069)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
 			m_optionalAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31170)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
-			m_preserveSigAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31774)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
-			m_comImportAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(34622)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
+			m_preserveSigAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(34622)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
+			m_comImportAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31774)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
 			m_serializableAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(33872)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
 			m_nonSerializedAttributeConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(56864)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[0]);
 			m_marshalAsConstructor = this.CreateMethodReference(new MetadataTypeReference(core, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(34244)), this.GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType.Void), new Reflector.CodeModel.IType[] { this.GetWellKnownType(WellKnownType.Int16Type) });
@@ -742,7 +742,7 @@ namespace App.Metadata
 					// The offset is relative to the resources area. Each resource begins with a
 					// 4-byte length followed by its bytes. Example: offset 0x10 reads the length
 					// at m_resourcesOffset + 0x10 and the data after it.
-					if ((m_resourcesOffset != -1) && (resOffset < reader.Length))
+					if ((m_resourcesOffset != -1) && (m_resourcesOffset + resOffset < reader.Length))
 					{
 						reader.Position = (int) (m_resourcesOffset + resOffset);
 						resLength = reader.ReadUInt32();
@@ -1546,14 +1546,12 @@ namespace App.Metadata
 			return expressions;
 		}
 		/// <summary>
-		/// Native type codes without a name here are shown as a plain number rather than rejected.
+		/// The UnmanagedType member that a native type code stands for, or null for a code
+		/// without a name.
 		/// </summary>
-		private Reflector.CodeModel.IExpression CreateUnmanagedTypeValue(short nativeType)
+		internal static string GetUnmanagedTypeName(short nativeType)
 		{
 			string member = null;
-			Reflector.CodeModel.ITypeReference memberType = default(Reflector.CodeModel.ITypeReference);
-			Reflector.CodeModel.ILiteralExpression expressionLiteral = default(Reflector.CodeModel.ILiteralExpression);
-
 			switch (nativeType)
 			{
 				case 35: member = Resources2.StringTable.GetString(33418); break;
@@ -1592,6 +1590,18 @@ namespace App.Metadata
 				case 37: member = Resources2.StringTable.GetString(33440); break;
 				case 34: member = Resources2.StringTable.GetString(33401); break;
 			}
+			return member;
+		}
+		/// <summary>
+		/// Native type codes without a name here are shown as a plain number rather than rejected.
+		/// </summary>
+		private Reflector.CodeModel.IExpression CreateUnmanagedTypeValue(short nativeType)
+		{
+			string member = null;
+			Reflector.CodeModel.ITypeReference memberType = default(Reflector.CodeModel.ITypeReference);
+			Reflector.CodeModel.ILiteralExpression expressionLiteral = default(Reflector.CodeModel.ILiteralExpression);
+
+			member = GetUnmanagedTypeName(nativeType);
 			if (member != null)
 			{
 				memberType = this.GetWellKnownType(WellKnownType.Int16Type);
@@ -2144,7 +2154,7 @@ namespace App.Metadata
 		/// The table is indexed by element type code and sized 85 so that every code up to 0x54
 		/// fits. Codes without an entry return null.
 		/// </summary>
-		private Reflector.CodeModel.ITypeReference GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType elementType)
+		internal Reflector.CodeModel.ITypeReference GetPrimitiveType(Reflector.CodeModel.Assembly.ElementType elementType)
 		{
 			Reflector.CodeModel.IAssemblyReference core = default(Reflector.CodeModel.IAssemblyReference);
 
@@ -2708,7 +2718,7 @@ namespace App.Metadata
 				return byReference;
 
 				case Reflector.CodeModel.Assembly.ElementType.SzArray:
-				return new ArrayTypeReference(this.ReadType(value, provider, providerMethod, ref pinned));
+				return new Reflector.CodeModel.Memory.ArrayType { ElementType = this.ReadType(value, provider, providerMethod, ref pinned) };
 
 				case Reflector.CodeModel.Assembly.ElementType.Array:
 				return this.ReadArrayType(value, provider, providerMethod);
@@ -2890,10 +2900,9 @@ namespace App.Metadata
 			byte[] buffer = default(byte[]);
 			if (offset != 0)
 			{
-				// GUID heap indexes are 1-based and 0 means none. The stored offset is decremented
-				// and then shifted by 4 before it is passed on as the position.
+				// GUID heap indexes are 1-based and count 16-byte entries; 0 means none.
 				offset--;
-				buffer = CompressedIntReader.ReadBlock(m_guidHeap, offset >> 4, 16);
+				buffer = CompressedIntReader.ReadBlock(m_guidHeap, offset << 4, 16);
 				return new System.Guid(buffer);
 			}
 			return System.Guid.Empty;

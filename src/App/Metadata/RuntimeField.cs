@@ -26,7 +26,7 @@ namespace App.Metadata
             this._nameIndex = nameIndex;
 
             ModuleLoader metadataSignature = this._declaringType.GetModule();
-            ByteReader reader = metadataSignature.GetSignatureReader(signatureIndex);
+            ByteReader reader = metadataSignature.AcquireBlobReader(signatureIndex);
 
             // The low four bits of the first signature byte must equal 6 before the type is read.
             // Any other value leaves _fieldType null.
@@ -36,7 +36,7 @@ namespace App.Metadata
             }
 
             // Hand the reader back on both paths, whether or not the type was read.
-            metadataSignature.ReleaseSignatureReader(reader);
+            metadataSignature.ReleaseBlobReader(reader);
         }
 
         public IFieldReference GenericField
@@ -73,7 +73,7 @@ namespace App.Metadata
             get
             {
                 // The name is looked up in the module on every call and is not cached.
-                return this._declaringType.GetModule().GetIdentifierName(this._nameIndex);
+                return this._declaringType.GetModule().GetHeapString(this._nameIndex);
             }
             set
             {

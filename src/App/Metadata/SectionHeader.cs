@@ -68,6 +68,49 @@ namespace App.Metadata {
 			}
 		}
 
+		public uint GetVirtualAddress()
+		{
+			return this.virtualAddress;
+		}
+
+		public void SetVirtualAddress(uint value)
+		{
+			this.virtualAddress = value;
+		}
+
+		public int GetVirtualSize()
+		{
+			return this.virtualSize;
+		}
+
+		public void SetVirtualSize(int value)
+		{
+			this.virtualSize = value;
+		}
+
+		public uint GetPointerToRawData()
+		{
+			return this.pointerToRawData;
+		}
+
+		public void SetPointerToRawData(uint value)
+		{
+			this.pointerToRawData = value;
+		}
+
+		/// <summary>
+		/// The file offset of an address inside this section's raw data, or -1 when the section
+		/// doesn't hold it.
+		/// </summary>
+		public int GetFileOffset(uint address)
+		{
+			if ((address >= this.virtualAddress) && (address < this.virtualAddress + (uint)Math.Max(this.virtualSize, this.sizeOfRawData)))
+			{
+				return (int)(address - this.virtualAddress + this.pointerToRawData);
+			}
+			return -1;
+		}
+
 		public int GetRawSize()
 		{
 			return this.sizeOfRawData;

@@ -28,12 +28,14 @@ namespace App.Metadata {
             }
         }
 
-        public DirectoryEntry get_Resources() {
-            try {
-                return this.resources;
-            } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.Report(exception, 5092, this);
-                throw;
+        public DirectoryEntry Resources {
+            get {
+                try {
+                    return this.resources;
+                } catch (Exception exception) {
+                    Diagnostics.ExceptionReporter.Report(exception, 5092, this);
+                    throw;
+                }
             }
         }
 
@@ -46,15 +48,32 @@ namespace App.Metadata {
             }
         }
 
-        public bool get_Required32Bit() {
-            try {
-                // Bit 2 of the flags marks code that must run as 32-bit. Other bits are ignored
-                // here.
-                return ((this.flags & 2) > 0);
-            } catch (Exception exception) {
-                Diagnostics.ExceptionReporter.Report(exception, 5094, this);
-                throw;
+        public bool Required32Bit {
+            get {
+                try {
+                    // Bit 2 of the flags marks code that must run as 32-bit. Other bits are
+                    // ignored here.
+                    return ((this.flags & 2) > 0);
+                } catch (Exception exception) {
+                    Diagnostics.ExceptionReporter.Report(exception, 5094, this);
+                    throw;
+                }
             }
+        }
+
+        /// <summary>
+        /// The byte size of the header as it is written.
+        /// </summary>
+        public int GetSize() {
+            return this.size;
+        }
+
+        public int GetEntryPointToken() {
+            return this.entryPointToken;
+        }
+
+        public void SetEntryPointToken(int token) {
+            this.entryPointToken = token;
         } // Methods
         /// <summary>
         /// Builds a header with every directory entry empty and no entry point token.
@@ -65,7 +84,7 @@ namespace App.Metadata {
                 this.majorRuntimeVersion = 2;
                 this.minorRuntimeVersion = 0;
                 this.metadata = new DirectoryEntry(0, 0);
-                // The default header has only bit 1 set, so get_Required32Bit returns false for a
+                // The default header has only bit 1 set, so Required32Bit returns false for a
                 // new instance.
                 this.flags = 1;
                 this.entryPointToken = 0;
@@ -141,14 +160,24 @@ namespace App.Metadata {
         private ushort flags;
 
         // Properties
-        public string get_TargetRuntimeVersion() {
-            try {
-                return this.version;
+        public string TargetRuntimeVersion {
+            get {
+                try {
+                    return this.version;
+                }
+                catch (Exception exception) {
+                    Diagnostics.ExceptionReporter.Report(exception, 5410, this);
+                    throw;
+                }
             }
-            catch (Exception exception) {
-                Diagnostics.ExceptionReporter.Report(exception, 5410, this);
-                throw;
-            }
+        }
+
+        /// <summary>
+        /// The byte size of the header that Write puts before the stream headers: signature,
+        /// versions, reserved word, the 12-byte version string with its length, and flags.
+        /// </summary>
+        public int GetStreamHeaders() {
+            return 30;
         }
 
         // Methods
@@ -194,10 +223,10 @@ namespace App.Metadata {
                 // Both checks run only after the whole header has been read, so when they throw,
                 // the reader is already past the flags field.
                 if (this.signature != 0x424a5342) {
-                    throw new InvalidOperationException(b.StringTable.adu(0xdc07));
+                    throw new InvalidOperationException(Resources2.StringTable.adu(0xdc07));
                 }
                 if ((this.majorVersion != 1) || (this.minorVersion != 1)) {
-                    throw new InvalidOperationException(b.StringTable.adu(0xdc44));
+                    throw new InvalidOperationException(Resources2.StringTable.adu(0xdc44));
                 }
             } catch (Exception exception) {
                 Diagnostics.ExceptionReporter.Report(exception, 5407, num2, trimChars, this, A_1);

@@ -91,12 +91,12 @@ namespace App.Metadata {
   public Boolean ValueType {
    get {
     ITypeReference baseType = this.BaseType;
-    // A base type of System.ValueType, or of System.String, with no generic arguments marks this
+    // A base type of System.ValueType, or of System.Enum, with no generic arguments marks this
     // type as a value type.
-    if (baseType != null && (baseType.Name == "String" || baseType.Name == "ValueType") && baseType.Namespace == "System" && ((ICollection)baseType.GenericArguments).Count == 0) {
-     // System.ValueType itself derives from a type of the same shape but is not a value type, so
-     // it is excluded here.
-     if (this.Name == "ValueType" && this.Namespace == "System" && ((ICollection)this.GenericArguments).Count == 0) {
+    if (baseType != null && (baseType.Name == "Enum" || baseType.Name == "ValueType") && baseType.Namespace == "System" && ((ICollection)baseType.GenericArguments).Count == 0) {
+     // System.Enum itself derives from System.ValueType but is not a value type, so it is
+     // excluded here.
+     if (this.Name == "Enum" && this.Namespace == "System" && ((ICollection)this.GenericArguments).Count == 0) {
       return false;
      } else {
       return true;
@@ -247,7 +247,7 @@ namespace App.Metadata {
    get {
     // This call must come before the null check, because the attribute array stays null until the
     // module has loaded attributes.
-    this.GetModule().LoadAttributes();
+    this.GetModule().LoadCustomAttributes();
     if (this.attributes == null) {
      return CustomAttributeCollection2.GetEmpty();
     }
@@ -318,6 +318,9 @@ namespace App.Metadata {
    }
    this.nestedTypes.Add(value);
   }
+  internal void SetGenericParameters(IGenericParameter[] value) {
+   this.genericParameters = value;
+  }
   internal void AddInterface(ITypeReference value) {
    if (this.interfaces == null) {
     this.interfaces = new TypeReferenceCollection();
@@ -335,7 +338,7 @@ namespace App.Metadata {
    }
    type = obj as IType;
    if (type != null) {
-    return AssemblyUtilities.AreEqual(this, type);
+    return AssemblyUtilities.TypeEquals(this, type);
    } else {
     return false;
    }
@@ -380,7 +383,7 @@ namespace App.Metadata {
    }
    type_reference = obj as ITypeReference;
    if (type_reference != null) {
-    return AssemblyUtilities.Compare(this, type_reference);
+    return AssemblyUtilities.CompareTypes(this, type_reference);
    } else {
     return -1;
    }

@@ -163,7 +163,7 @@ namespace App.Metadata
 			int dataSize = reader.ReadInt32( );
 			resource.CodePage = reader.ReadInt32( );
 
-			int dataPosition = sections.ToFilePosition( dataRVA );
+			int dataPosition = sections.ToFileOffset( dataRVA );
 			// Rejects a size or position outside the reader's bytes; the size check is written as
 			// a subtraction so that position plus size cannot overflow.
 			if ( dataSize < 0 || dataPosition < 0 || dataPosition > reader.Length || dataSize > reader.Length - dataPosition )
@@ -206,11 +206,14 @@ namespace App.Metadata
 				this.AlignOnBoundary( buffer, 8 );
             }
 
+            // The directory entries of named types and names point at these strings.
+            IDictionary nameOffsets = new Hashtable( );
             for ( int i = 0; i < resources.Length; i++ )
             {
                 object type = resources[ i ].Type;
                 if ( type is string )
                 {
+                    nameOffsets[ type ] = buffer.Position;
                     this.WriteString( buffer, ( string ) type );
                 }
             }
@@ -220,6 +223,7 @@ namespace App.Metadata
                 object name = resources[ i ].Name;
                 if ( name is string )
                 {
+                    nameOffsets[ name ] = buffer.Position;
                     this.WriteString( buffer, ( string ) name );
                 }
             }
@@ -233,7 +237,7 @@ namespace App.Metadata
             // Adds 16 bytes per resource to delta, the size of one data entry.
             delta += ( uint ) ( resources.Length * 16 );
             ResourceBuffer dataBuffer = new ResourceBuffer( );
-            tree.Write( dataBuffer, delta );
+            tree.Write( dataBuffer, delta, nameOffsets, resources.Length * 16 );
             dataBuffer.WriteTo( writer.BaseStream );
 
             buffer.WriteTo( writer.BaseStream );
@@ -288,7 +292,7 @@ namespace App.Metadata
             /// The tree is written level by level, breadth first, so a subdirectory's offset is the
             /// running total of the entries of the levels already written.
             /// </summary>
-            public void Write( ResourceBuffer writer, uint delta )
+            public void Write( ResourceBuffer writer, uint delta, IDictionary nameOffsets, int entriesSize )
             {
                 // count ...
                 int step = 0;
@@ -302,6 +306,8 @@ namespace App.Metadata
                 }
 
                 int level1Count = step;
+                // The strings follow the tables, the data entries and the data.
+                int namesStart = level1Count + entriesSize;
                 // The first pass sums GetCount over all nodes of the three levels; data entries
                 // are placed from that position on.
                 delta += ( uint ) level1Count;
@@ -326,7 +332,14 @@ namespace App.Metadata
                         {
                             DictionaryEntry pair = ( DictionaryEntry ) enumerator.Current;
                             // write name or ID ...
-                            writer.WriteUInt32( ( uint ) ( int ) pair.Key );
+                            if ( pair.Key is string )
+                            {
+                                writer.WriteUInt32( ( uint ) ( namesStart + ( int ) nameOffsets[ pair.Key ] ) | 0x80000000 );
+                            }
+                            else
+                            {
+                                writer.WriteUInt32( ( uint ) ( int ) pair.Key );
+                            }
 
                             DirectoryNode node = pair.Value as DirectoryNode;
                             if ( node != null )
@@ -353,6 +366,15 @@ namespace App.Metadata
                         }
                     }
                 }
+            }
+
+            /// <summary>
+            /// The byte size of this node's table: the 16-byte header and an 8-byte entry for each
+            /// value.
+            /// </summary>
+            public int GetCount( )
+            {
+                return 16 + 8 * this.values.Count;
             }
 
             void WriteHeader( ResourceBuffer writer )
@@ -416,6 +438,7 @@ namespace App.Metadata
                 {
                     nameOrId = resource.Language;
                     this.values.Add( nameOrId, new DataEntry( offset, resource.Value.Length, resource.CodePage ) );
+                    ++this.idEntryCount;
                 }
             }
 

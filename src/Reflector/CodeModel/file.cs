@@ -551,5 +551,27 @@ namespace App.Metadata
 	    public const int Status17 = 0x11;
 	    public const int Status18 = 0x12;
 	    public const int Status19 = 0x13;
+
+	    private static System.Collections.Hashtable operandTypes;
+
+	    /// <summary>
+	    /// The operand type (System.Reflection.Emit.OperandType) of an opcode, two-byte opcodes
+	    /// given as 0xFExx; InlineNone for an unknown opcode.
+	    /// </summary>
+	    public static int goj(int code)
+	    {
+	        if (operandTypes == null)
+	        {
+	            System.Collections.Hashtable table = new System.Collections.Hashtable();
+	            foreach (System.Reflection.FieldInfo field in typeof(System.Reflection.Emit.OpCodes).GetFields())
+	            {
+	                System.Reflection.Emit.OpCode opCode = (System.Reflection.Emit.OpCode) field.GetValue(null);
+	                table[opCode.Value & 0xFFFF] = (int) opCode.OperandType;
+	            }
+	            operandTypes = table;
+	        }
+	        object operandType = operandTypes[code & 0xFFFF];
+	        return (operandType == null) ? (int) System.Reflection.Emit.OperandType.InlineNone : (int) operandType;
+	    }
 	}
 }

@@ -8,15 +8,15 @@ namespace Reflector.CodeModel.Memory
 	/// </summary>
 	internal static class ExceptionMessages
 	{
-		private static ResourceManager resourceManager;
+		private static System.Resources.ResourceManager resourceManager;
 
-		internal static ResourceManager ResourceManager
+		internal static System.Resources.ResourceManager ResourceManager
 		{
 			get
 			{
 				if (resourceManager == null)
 				{
-					resourceManager = new ResourceManager("Reflector.CodeModel.Memory.ExceptionMessages", typeof(ExceptionMessages).Assembly);
+					resourceManager = new System.Resources.ResourceManager("Reflector.CodeModel.Memory.ExceptionMessages", typeof(ExceptionMessages).Assembly);
 				}
 				return resourceManager;
 			}

@@ -120,6 +120,8 @@ namespace App.Metadata
                 // .pdb extension; with no such file the method returns null and no binder is
                 // created.
                 pdbpath = Path.ChangeExtension( filename, ".pdb" );
+                if (File.Exists(pdbpath) && SymbolBinderBase.IsPortable(pdbpath))
+                    return SymbolBinderBase.GetLocalNames(pdbpath, methodToken);
                 if (File.Exists(pdbpath)) {
                     try {
                         object importer = new SymbolBinder();
