@@ -232,4 +232,15 @@ namespace Sample
 	}
 
 	public delegate int Operation(int left, int right);
+
+	[Note("self", typeof(Point), new int[] { 1, 2 }, Color.Blue, Tag = 3)]
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class NoteAttribute : Attribute
+	{
+		public NoteAttribute(string text, Type type, int[] values, Color color)
+		{
+		}
+
+		public object Tag;
+	}
 }
