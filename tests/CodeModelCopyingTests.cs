@@ -1,4 +1,6 @@
+using System.Collections;
 using CodeModelCopying;
+using CSharpOutput;
 using Reflector.CodeModel;
 using Reflector.CodeModel.Memory;
 using Xunit;
@@ -215,6 +217,178 @@ namespace Security.Tests
 			Assert.NotSame(resource, resourceCopy);
 			Assert.Equal(new byte[] { 1, 2, 3 }, resourceCopy.Value);
 			Assert.Same(fullModule, resourceCopy.Module);
+		}
+
+		private static CastExpression NewCast(string namespaceName, IExpression expression)
+		{
+			CastExpression cast = new CastExpression();
+			cast.TargetType = NewTypeReference(namespaceName, "T");
+			cast.Expression = expression;
+			return cast;
+		}
+
+		private static CastExpression NewCast(string namespaceName)
+		{
+			return NewCast(namespaceName, new LiteralExpression());
+		}
+
+		private static ExpressionStatement NewStatement(IExpression expression)
+		{
+			ExpressionStatement statement = new ExpressionStatement();
+			statement.Expression = expression;
+			return statement;
+		}
+
+		private static TypeReferenceExpression NewTypeTarget(string namespaceName)
+		{
+			TypeReferenceExpression target = new TypeReferenceExpression();
+			target.Type = NewTypeReference(namespaceName, "T");
+			return target;
+		}
+
+		[Fact]
+		public void TypeReferenceCollectorReachesTheTypesUsedInEveryKindOfStatementAndNestedExpression()
+		{
+			TypeDeclaration type = new TypeDeclaration();
+			type.Namespace = "Sample";
+			type.Name = "Shape";
+			Namespace sample = new Namespace();
+			sample.Name = "Sample";
+			sample.Types.Add(type);
+			FieldDeclaration field = new FieldDeclaration();
+			field.Name = "cache";
+			field.FieldType = NewTypeReference("Sample", "Shape");
+			field.Initializer = NewCast("N01");
+			type.Fields.Add(field);
+
+			// if (x is N02.T) { N03.T.Run((N04.T)x); } else { while (x as N05.T) { } }
+			CanCastExpression canCast = new CanCastExpression();
+			canCast.TargetType = NewTypeReference("N02", "T");
+			canCast.Expression = new LiteralExpression();
+			MethodReferenceExpression run = new MethodReferenceExpression();
+			run.Target = NewTypeTarget("N03");
+			MethodInvokeExpression call = new MethodInvokeExpression();
+			call.Method = run;
+			call.Arguments.Add(NewCast("N04"));
+			TryCastExpression tryCast = new TryCastExpression();
+			tryCast.TargetType = NewTypeReference("N05", "T");
+			tryCast.Expression = new LiteralExpression();
+			WhileStatement whileStatement = new WhileStatement();
+			whileStatement.Condition = tryCast;
+			whileStatement.Body = NewBlock();
+			ConditionStatement condition = new ConditionStatement();
+			condition.Condition = canCast;
+			condition.Then = NewBlock(NewStatement(call));
+			condition.Else = NewBlock(whileStatement);
+
+			// for (x = (N06.T)x; (N07.T)x + 1; -(N08.T)x) { }  foreach (v in (N09.T)x) { label: throw (N10.T)x; }
+			BinaryExpression sum = new BinaryExpression();
+			sum.Left = NewCast("N07");
+			sum.Operator = BinaryOperator.Add;
+			sum.Right = new LiteralExpression();
+			UnaryExpression negate = new UnaryExpression();
+			negate.Operator = UnaryOperator.Negate;
+			negate.Expression = NewCast("N08");
+			ForStatement forStatement = new ForStatement();
+			forStatement.Initializer = NewAssign(new LiteralExpression(), NewCast("N06"));
+			forStatement.Condition = sum;
+			forStatement.Increment = NewStatement(negate);
+			forStatement.Body = NewBlock();
+			ThrowExceptionStatement throwStatement = new ThrowExceptionStatement();
+			throwStatement.Expression = NewCast("N10");
+			LabeledStatement labeled = new LabeledStatement();
+			labeled.Name = "label";
+			labeled.Statement = throwStatement;
+			ForEachStatement forEach = new ForEachStatement(-1);
+			forEach.Variable = new VariableDeclaration();
+			forEach.Expression = NewCast("N09");
+			forEach.Body = NewBlock(labeled);
+
+			// do { } while ((N11.T)x);  try { lock ((N12.T)x) { } } catch { using ((N13.T)x) { } }
+			// finally { switch ((N14.T)x) { case (N15.T)x: return c ? (N16.T)x : y; default: } }
+			DoStatement doStatement = new DoStatement();
+			doStatement.Condition = NewCast("N11");
+			doStatement.Body = NewBlock();
+			LockStatement lockStatement = new LockStatement();
+			lockStatement.Expression = NewCast("N12");
+			lockStatement.Body = NewBlock();
+			UsingStatement usingStatement = new UsingStatement();
+			usingStatement.Expression = NewCast("N13");
+			usingStatement.Body = NewBlock();
+			CatchClause catchClause = new CatchClause();
+			catchClause.Body = NewBlock(usingStatement);
+			ConditionExpression choice = new ConditionExpression();
+			choice.Condition = new LiteralExpression();
+			choice.Then = NewCast("N16");
+			choice.Else = new LiteralExpression();
+			MethodReturnStatement returnChoice = new MethodReturnStatement();
+			returnChoice.Expression = choice;
+			ConditionCase conditionCase = new ConditionCase();
+			conditionCase.Condition = NewCast("N15");
+			conditionCase.Body = NewBlock(returnChoice);
+			DefaultCase defaultCase = new DefaultCase();
+			defaultCase.Body = NewBlock();
+			SwitchStatement switchStatement = new SwitchStatement();
+			switchStatement.Expression = NewCast("N14");
+			switchStatement.Cases.Add(conditionCase);
+			switchStatement.Cases.Add(defaultCase);
+			TryCatchFinallyStatement tryStatement = new TryCatchFinallyStatement();
+			tryStatement.Try = NewBlock(lockStatement);
+			tryStatement.CatchClauses.Add(catchClause);
+			tryStatement.Finally = NewBlock(switchStatement);
+			tryStatement.Fault = NewBlock();
+
+			// N17.T.field = v => (N18.T)v;  new int[] { (N19.T)x }[(N20.T)x] = new Shape((N21.T)x);
+			// delegate { (N22.T)x; }(from v in (N23.T)x where (N24.T)v select v);
+			FieldReferenceExpression staticField = new FieldReferenceExpression();
+			staticField.Field = field;
+			staticField.Target = NewTypeTarget("N17");
+			LambdaExpression lambda = new LambdaExpression();
+			lambda.Parameters.Add(new VariableDeclaration());
+			lambda.Body = NewCast("N18");
+			BlockExpression initializer = new BlockExpression();
+			initializer.Expressions.Add(NewCast("N19"));
+			ArrayCreateExpression array = new ArrayCreateExpression();
+			array.Type = NewTypeReference("System", "Int32");
+			array.Initializer = initializer;
+			ArrayIndexerExpression element = new ArrayIndexerExpression();
+			element.Target = array;
+			element.Indices.Add(NewCast("N20"));
+			ObjectCreateExpression create = new ObjectCreateExpression();
+			create.Type = NewTypeReference("Sample", "Shape");
+			create.Arguments.Add(NewCast("N21"));
+			AnonymousMethodExpression anonymousMethod = new AnonymousMethodExpression();
+			anonymousMethod.Body = NewBlock(NewStatement(NewCast("N22")));
+			FromClause from = new FromClause();
+			from.Variable = new VariableDeclaration();
+			from.Expression = NewCast("N23");
+			WhereClause where = new WhereClause();
+			where.Expression = NewCast("N24");
+			SelectOperation select = new SelectOperation();
+			select.Expression = new LiteralExpression();
+			QueryBody queryBody = new QueryBody();
+			queryBody.Clauses.Add(where);
+			queryBody.Operation = select;
+			QueryExpression query = new QueryExpression();
+			query.From = from;
+			query.Body = queryBody;
+			DelegateInvokeExpression invoke = new DelegateInvokeExpression();
+			invoke.Target = anonymousMethod;
+			invoke.Arguments.Add(query);
+
+			NewMethod(type, "Draw", NewBlock(condition, forStatement, forEach, doStatement, tryStatement,
+				NewAssign(staticField, lambda), NewAssign(element, create), NewStatement(invoke)));
+
+			TypeReferenceCollector collector = new TypeReferenceCollector();
+			collector.VisitNamespace(sample);
+
+			ArrayList expected = new ArrayList();
+			for (int i = 1; i <= 24; i++)
+			{
+				expected.Add("N" + i.ToString("00"));
+			}
+			expected.Add("System");
+			Assert.Equal(expected.ToArray(), new ArrayList(collector.GetNamespaces()).ToArray());
 		}
 	}
 }
