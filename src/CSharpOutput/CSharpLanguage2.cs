@@ -15,7 +15,9 @@ namespace CSharpOutput
 
         public CSharpLanguage2()
         {
-            this.useAlternateName = false;
+            // The alternate name keeps this language apart from CSharpLanguage, so a saved choice
+            // restores the language that was chosen.
+            this.useAlternateName = true;
         }
 
         public string Name

@@ -20,7 +20,7 @@ namespace CSharpOutput
 
 		public string Name
 		{
-			get { return "C#"; }
+			get { return "Pascal"; }
 		}
 
 		public string FileExtension

@@ -209,6 +209,72 @@ namespace CSharpOutput {
             output.Write(Resources2.StringTable.adu(0x53c7));
         }
 
+        private void cgj(IConditionExpression condition, IFormatter output)
+        {
+            output.Write(Resources2.StringTable.adu(0x52d1));
+            output.WriteKeyword("if");
+            output.Write(Resources2.StringTable.adu(0xba));
+            this.WriteExpression(condition.Condition, output);
+            output.Write(Resources2.StringTable.adu(0xba));
+            output.WriteKeyword("then");
+            output.Write(Resources2.StringTable.adu(0xba));
+            this.WriteExpression(condition.Then, output);
+            output.Write(Resources2.StringTable.adu(0xba));
+            output.WriteKeyword("else");
+            output.Write(Resources2.StringTable.adu(0xba));
+            this.WriteExpression(condition.Else, output);
+            output.Write(Resources2.StringTable.adu(0xc1f));
+        }
+
+        /// <summary>
+        /// A field is written after its target, or alone when it has none.
+        /// </summary>
+        private void cgi(IFieldReferenceExpression fieldReference, IFormatter output)
+        {
+            if (fieldReference.Target != null) {
+                this.WriteExpression(fieldReference.Target, output);
+                output.Write(Resources2.StringTable.adu(22080));
+            }
+            output.Write(fieldReference.Field.Name);
+        }
+
+        /// <summary>
+        /// A new object is written as its type applied to the arguments, like a call.
+        /// </summary>
+        private void cgf(IObjectCreateExpression objectCreate, IFormatter output)
+        {
+            ITypeReference type = objectCreate.Type as ITypeReference;
+            output.Write((type != null) ? type.Name : objectCreate.Type.ToString());
+            foreach (IExpression argument in objectCreate.Arguments) {
+                output.Write(Resources2.StringTable.adu(0xba));
+                this.WriteExpression(argument, output);
+            }
+        }
+
+        /// <summary>
+        /// The branches are indented under their keywords; an empty else is left out.
+        /// </summary>
+        private void cgp(IConditionStatement condition, IFormatter output)
+        {
+            output.WriteKeyword("if");
+            output.Write(Resources2.StringTable.adu(0xba));
+            this.WriteExpression(condition.Condition, output);
+            output.Write(Resources2.StringTable.adu(0xba));
+            output.WriteKeyword("then");
+            output.WriteLine();
+            output.WriteIndent();
+            this.WriteBlock(condition.Then, output);
+            output.WriteOutdent();
+            if ((condition.Else != null) && (condition.Else.Statements.Count > 0)) {
+                output.WriteLine();
+                output.WriteKeyword("else");
+                output.WriteLine();
+                output.WriteIndent();
+                this.WriteBlock(condition.Else, output);
+                output.WriteOutdent();
+            }
+        }
+
         private bool IsCallTo(IMethodInvokeExpression invoke, int argumentCount, string methodName)
         {
             if (invoke.Arguments.Count == argumentCount) {
@@ -375,9 +441,8 @@ namespace CSharpOutput {
                 // Each non-final statement opens one indent level, counted in depth.
                 depth++;
             }
-            // The loop starts at 1, so one fewer outdent than depth is written; for depth 3 it
-            // writes 2 outdents.
-            for (int level = 1; level < depth; level++) {
+            // One outdent for each level opened above, so the block ends where it started.
+            for (int level = 0; level < depth; level++) {
                 output.WriteOutdent();
             }
         }

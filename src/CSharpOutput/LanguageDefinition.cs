@@ -20,7 +20,7 @@ namespace CSharpOutput
             {
                 try
                 {
-                    return "C#";
+                    return "ML";
                 }
                 catch(Exception exc)
                 {
