@@ -2653,7 +2653,7 @@ namespace CSharpOutput
 				{
 					this.WriteStatements(statement.Statements, formatter);
 				}
-				this.IndentBody++;
+				this.IndentBody--;
 			}
 
 			private void WriteStatements(IStatementCollection statements, IFormatter formatter)
@@ -2914,8 +2914,8 @@ namespace CSharpOutput
 			}
 
 			/// <summary>
-			/// A return assigns the result; only a return before the end of the body also leaves
-			/// the method.
+			/// A return assigns the result; only the last statement of the method's own block
+			/// (IndentBody 1) does not also leave the method.
 			/// </summary>
 			private void WriteMethodReturnStatement(IMethodReturnStatement statement, IFormatter formatter, bool lastStatement)
 			{
@@ -2925,7 +2925,7 @@ namespace CSharpOutput
 					formatter.WriteKeyword("Result");
 					formatter.Write(" := ");
 					this.WriteExpression(statement.Expression, formatter);
-					if (lastStatement)
+					if (lastStatement && this.IndentBody == 1)
 					{
 						return;
 					}

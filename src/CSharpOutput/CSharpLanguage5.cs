@@ -2935,7 +2935,7 @@ namespace CSharpOutput
 				{
 					ArrangeBlockStatement(block.Statements, formatter);
 				}
-				this.curlyBrace++;
+				this.curlyBrace--;
 			}
 
 			private void ArrangeBlockStatement(IStatementCollection list, IFormatter formatter)
@@ -3088,8 +3088,8 @@ namespace CSharpOutput
 			}
 
 			/// <summary>
-			/// A return assigns the result; only a return before the end of the body also leaves
-			/// the method.
+			/// A return assigns the result; only the last statement of the method's own block
+			/// (curlyBrace 1) does not also leave the method.
 			/// </summary>
 			private void WriteMethodReturnStatement(IMethodReturnStatement statement, IFormatter formatter, bool lastStatement)
 			{
@@ -3099,7 +3099,7 @@ namespace CSharpOutput
 					formatter.WriteKeyword("Result");
 					formatter.Write(StringTable.Get(28748));
 					this.WriteExpression(statement.Expression, formatter);
-					if (lastStatement)
+					if (lastStatement && this.curlyBrace == 1)
 					{
 						return;
 					}

@@ -173,6 +173,7 @@ namespace CSharpOutput {
 
             private void WriteExpressionStatement(IExpressionStatement statement, IFormatter formatter) {
                 using (this.constituentOffsets.IlOffset(statement.StartIlOffset)) {
+                    this.inBinaryOperand = false;
                     WriteExpression(statement.Expression, formatter);
                     formatter.Write(StringTable.GetString(28237));
                 }
