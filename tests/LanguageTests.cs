@@ -351,11 +351,12 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void IlLanguageWritesTheMethodBodyAsInstructionsWithTheirOperandsLocalsAndHandlers()
+		public void IlLanguageWritesTheAssemblyTheTypeAndAMethodBodyAsInstructionsWithOperandsLocalsAndHandlers()
 		{
 			// The IL of:
 			// object Parse(object text) { try { Check(text); if (...) "parsed"; } catch (Error) {} return total; }
-			TypeDeclaration type = new Sample().Type;
+			Sample sample = new Sample();
+			TypeDeclaration type = sample.Type;
 			TypeReference objectType = NewType(null, "Sample", "Value");
 			MethodDeclaration check = NewMethod(type, "Check", objectType, "value");
 			MethodDeclaration parse = NewMethod(type, "Parse", objectType, "text");
@@ -385,7 +386,8 @@ namespace Security.Tests
 
 			TextFormatter formatter = new TextFormatter();
 			ILanguageWriter writer = new IlLanguage().GetWriter(formatter, NewConfiguration());
-			writer.WriteMethodDeclaration(parse);
+			writer.WriteAssembly(sample.Assembly);
+			writer.WriteTypeDeclaration(type);
 			string text = formatter.ToString();
 
 			string label = Resources2.StringTable.GetString(34426);
@@ -402,6 +404,17 @@ namespace Security.Tests
 			Assert.Contains("total" + Resources2.StringTable.GetString(3103), text);
 			Assert.Contains(Resources2.StringTable.GetString(30304) + space + "Sample" + Resources2.StringTable.GetString(22080) + "Error", text);
 			Assert.Contains(" cil managed", text.Replace(space, " "));
+			// The assembly header with its version, and the type with its field, property and
+			// event, each under its directive.
+			Assert.Contains(Resources2.StringTable.GetString(33567) + space + "Sample", text);
+			Assert.Contains("1" + Resources2.StringTable.GetString(23185) + "2" + Resources2.StringTable.GetString(23185) + "3", text);
+			Assert.Contains("auto" + space + "ansi" + space + "Calculator", text);
+			Assert.Contains(Resources2.StringTable.GetString(34141) + space, text);
+			Assert.Contains("Int32" + space + "total", text);
+			Assert.Contains(Resources2.StringTable.GetString(34538) + space, text);
+			Assert.Contains("Int32" + space + "Total", text);
+			Assert.Contains(Resources2.StringTable.GetString(34582) + space, text);
+			Assert.Contains("EventHandler" + space + "Changed", text);
 		}
 
 		[Theory]
