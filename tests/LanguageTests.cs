@@ -351,6 +351,25 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void TheCSharpNumberFormatFollowsTheOptionThatTheOptionsPageSets()
+		{
+			LiteralExpression value = new LiteralExpression();
+			value.Value = 255;
+			string[] written = new string[3];
+			int[] settings = new int[] { 23870, 23879, 23896 };
+			for (int index = 0; index < settings.Length; index++)
+			{
+				LanguageWriterConfiguration configuration = NewConfiguration();
+				configuration[Resources2.StringTable.GetString(23853)] = Resources2.StringTable.GetString(settings[index]);
+				TextFormatter formatter = new TextFormatter();
+				new CSharpLanguage().GetWriter(formatter, configuration).WriteExpression(value);
+				written[index] = formatter.ToString();
+			}
+			// Automatic writes 255 in hex, like the explicit hex choice; decimal keeps it.
+			Assert.Equal(new string[] { "0xFF", "0xFF", "255" }, written);
+		}
+
+		[Fact]
 		public void IlLanguageWritesTheAssemblyTheTypeAndAMethodBodyAsInstructionsWithOperandsLocalsAndHandlers()
 		{
 			// The IL of:
