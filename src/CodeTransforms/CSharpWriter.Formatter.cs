@@ -64,7 +64,7 @@ namespace CodeTransforms
 						return ex2;
 					}
 				}
-				return PatternMatcher.hky(type, le);
+				return PatternMatcher.CreateCastExpression(type, le);
 			}
 			
 			private static IExpression MatchFieldOrBitwiseNot(ILiteralExpression le, ITypeDeclaration td)
@@ -394,7 +394,7 @@ namespace CodeTransforms
 				{
 					scope = declaringType;
 				}
-				return PatternMatcher.hig(scope, ns, name);
+				return PatternMatcher.FindType(scope, ns, name);
 			}
 
 			private IType TargetType

@@ -242,6 +242,20 @@ namespace CodeTransforms
 			}
 
 
+			/// <summary>
+			/// The object a member expression reads from: a null instance stands for a static member,
+			/// which is read through its declaring type. Null when the instance cannot be rewritten.
+			/// </summary>
+			private IExpression RewriteMemberTarget( IExpression instance, IType declaringType )
+			{
+				if ( PatternMatcher.IsLiteralValue( instance, null ) )
+				{
+					return PatternMatcher.CreateTypeReferenceExpression( (ITypeReference) declaringType );
+				}
+				return this.RewriteExpression( instance );
+			}
+
+
 			private IDictionary variableMap = new Hashtable();
 			/// <summary>
 			/// Starts at -1, so the first level entered is 0.
@@ -261,7 +275,7 @@ namespace CodeTransforms
 				{
 					// Only applies inside a scope whose name has one of the two prefixes.
 					// Anonymous methods anywhere else keep their form.
-					if ( PatternMatcher.FindByNamePrefix( this.GetCurrentScope(), Resources2.StringTable.GetString( 63819 ) ) != null || PatternMatcher.FindByNamePrefix( this.GetCurrentScope(), Resources2.StringTable.GetString( 41518 ) ) != null )
+					if ( PatternMatcher.FindByNamePrefix( this.GetDeclaringType(), Resources2.StringTable.GetString( 63819 ) ) != null || PatternMatcher.FindByNamePrefix( this.GetDeclaringType(), Resources2.StringTable.GetString( 41518 ) ) != null )
 					{
 						// A body made of "x = e; return f(x);" with x used exactly once in the
 						// return is folded into "return f(e);", so that the one-statement lambda
@@ -279,7 +293,7 @@ namespace CodeTransforms
 									counter.VisitStatement( returnStatement );
 									if ( counter.GetUseCount( declaration.Variable ) == 1 )
 									{
-										ExpressionPair pair = new ExpressionPair( PatternMatcher.CreateVariableReference( declaration.Variable ), assign.Expression );
+										ExpressionPair pair = new ExpressionPair( PatternMatcher.CreateVariableReferenceExpression( declaration.Variable ), assign.Expression );
 										returnStatement.Expression = pair.TransformExpression( returnStatement.Expression );
 										value.Body.Statements.RemoveAt( 0 );
 									}
@@ -304,7 +318,7 @@ namespace CodeTransforms
 									parameter.Name = value.Parameters[i].Name;
 									parameter.Identifier = this.identifierCounter++;
 									parameter.Symbol = true;
-									new ContinuationAppender( PatternMatcher.CreateParameterReference( value.Parameters[i] ), PatternMatcher.CreateVariableReference( parameter ) ).TransformStatement( bodyReturn );
+									new ContinuationAppender( PatternMatcher.CreateParameterReference( value.Parameters[i] ), PatternMatcher.CreateVariableReferenceExpression( parameter ) ).TransformStatement( bodyReturn );
 									lambda.Parameters.Add( parameter );
 								}
 								lambda.Body = bodyReturn.Expression;
@@ -375,7 +389,7 @@ namespace CodeTransforms
 								declaration.Identifier = this.identifierCounter++;
 								declaration.Symbol = true;
 								this.declarations[target] = declaration;
-								this.references[target] = PatternMatcher.CreateVariableReference( declaration );
+								this.references[target] = PatternMatcher.CreateVariableReferenceExpression( declaration );
 							}
 							else
 							{
@@ -407,6 +421,22 @@ namespace CodeTransforms
 				/// Equals the number of declarations created, because each one takes the next
 				/// identifier.
 				/// </summary>
+				public void SetInitialCount( int count )
+				{
+					this.identifierCounter = count;
+				}
+
+
+				/// <summary>
+				/// Maps each parameter variable of the factory calls to a reference to the
+				/// declaration made for it.
+				/// </summary>
+				public IDictionary GetVariableMap()
+				{
+					return this.references;
+				}
+
+
 				public int VariableCount()
 				{
 					return this.identifierCounter;
@@ -460,6 +490,20 @@ namespace CodeTransforms
 			public UsageCounter()
 			{
 			}
+
+			/// <summary>
+			/// Every reference counts, the ones that assign the variable included; a declaration
+			/// does not.
+			/// </summary>
+			public override void VisitVariableReferenceExpression( IVariableReferenceExpression value )
+			{
+				IVariableDeclaration declaration = value.Variable.Resolve();
+				if ( declaration != null )
+				{
+					this.useCounts[declaration] = this.GetUseCount( declaration ) + 1;
+				}
+				base.VisitVariableReferenceExpression( value );
+			}
 		}
 
 
@@ -497,6 +541,146 @@ namespace CodeTransforms
 					return query;
 				}
 				return base.TransformMethodInvokeExpression( value );
+			}
+
+
+			/// <summary>
+			/// The one-parameter lambda passed as the argument at the index of a call of the named
+			/// query operator of System.Linq.Enumerable; null for any other call.
+			/// </summary>
+			private static ILambdaExpression GetQueryLambda( IMethodInvokeExpression value, string name, int argumentCount, int index, int parameterCount )
+			{
+				IMethodReferenceExpression method = value.Method as IMethodReferenceExpression;
+				if ( method == null || method.Method.Name != name || value.Arguments.Count != argumentCount || !PatternMatcher.MatchTypeName( method.Method.DeclaringType, "System.Linq", "Enumerable" ) )
+				{
+					return null;
+				}
+				ILambdaExpression lambda = value.Arguments[index] as ILambdaExpression;
+				if ( lambda == null || lambda.Parameters.Count != parameterCount )
+				{
+					return null;
+				}
+				return lambda;
+			}
+
+
+			private static IQueryExpression CreateQuery( IVariableDeclaration variable, IExpression source, IQueryOperation operation, int ilOffset )
+			{
+				IQueryExpression query = new QueryExpression();
+				IFromClause from = new FromClause();
+				from.Variable = variable;
+				from.Expression = source;
+				query.From = from;
+				query.Body = new QueryBody();
+				query.Body.Operation = operation;
+				query.IlOffset = ilOffset;
+				return query;
+			}
+
+
+			private static ISelectOperation CreateSelect( IExpression expression )
+			{
+				ISelectOperation select = new SelectOperation();
+				select.Expression = expression;
+				return select;
+			}
+
+
+			/// <summary>
+			/// source.Select(x => e) is "from x in source select e".
+			/// </summary>
+			private IQueryExpression MatchFirstQueryPattern( IMethodInvokeExpression value )
+			{
+				ILambdaExpression selector = GetQueryLambda( value, "Select", 2, 1, 1 );
+				if ( selector == null )
+				{
+					return null;
+				}
+				return CreateQuery( selector.Parameters[0], this.TransformExpression( value.Arguments[0] ), CreateSelect( this.TransformExpression( selector.Body ) ), value.IlOffset );
+			}
+
+
+			/// <summary>
+			/// source.Where(x => c) is "from x in source where c select x".
+			/// </summary>
+			private IQueryExpression MatchSecondQueryPattern( IMethodInvokeExpression value )
+			{
+				ILambdaExpression predicate = GetQueryLambda( value, "Where", 2, 1, 1 );
+				if ( predicate == null )
+				{
+					return null;
+				}
+				IQueryExpression query = CreateQuery( predicate.Parameters[0], this.TransformExpression( value.Arguments[0] ), CreateSelect( PatternMatcher.CreateVariableReferenceExpression( predicate.Parameters[0] ) ), value.IlOffset );
+				IWhereClause where = new WhereClause();
+				where.Expression = this.TransformExpression( predicate.Body );
+				query.Body.Clauses.Add( where );
+				return query;
+			}
+
+
+			/// <summary>
+			/// source.OrderBy(x => k), or OrderByDescending, is "from x in source orderby k select x".
+			/// </summary>
+			private IQueryExpression MatchThirdQueryPattern( IMethodInvokeExpression value )
+			{
+				ILambdaExpression key = GetQueryLambda( value, "OrderBy", 2, 1, 1 );
+				ILambdaExpression descendingKey = GetQueryLambda( value, "OrderByDescending", 2, 1, 1 );
+				if ( key == null && descendingKey == null )
+				{
+					return null;
+				}
+				IOrderClause order = new OrderClause();
+				order.Direction = ( key != null ) ? OrderDirection.Ascending : OrderDirection.Descending;
+				key = ( key != null ) ? key : descendingKey;
+				order.Expression = this.TransformExpression( key.Body );
+				IQueryExpression query = CreateQuery( key.Parameters[0], this.TransformExpression( value.Arguments[0] ), CreateSelect( PatternMatcher.CreateVariableReferenceExpression( key.Parameters[0] ) ), value.IlOffset );
+				query.Body.Clauses.Add( order );
+				return query;
+			}
+
+
+			/// <summary>
+			/// source.GroupBy(x => k) is "from x in source group x by k", and with an element
+			/// selector x => e, "group e by k".
+			/// </summary>
+			private IQueryExpression MatchFourthQueryPattern( IMethodInvokeExpression value )
+			{
+				ILambdaExpression key = GetQueryLambda( value, "GroupBy", 2, 1, 1 );
+				ILambdaExpression element = null;
+				if ( key == null )
+				{
+					key = GetQueryLambda( value, "GroupBy", 3, 1, 1 );
+					element = ( key != null ) ? GetQueryLambda( value, "GroupBy", 3, 2, 1 ) : null;
+					if ( element == null )
+					{
+						return null;
+					}
+				}
+				IGroupOperation group = new GroupOperation();
+				group.Key = this.TransformExpression( key.Body );
+				group.Item = ( element != null ) ? new ExpressionPair( PatternMatcher.CreateVariableReferenceExpression( element.Parameters[0] ), PatternMatcher.CreateVariableReferenceExpression( key.Parameters[0] ) ).TransformExpression( this.TransformExpression( element.Body ) ) : PatternMatcher.CreateVariableReferenceExpression( key.Parameters[0] );
+				return CreateQuery( key.Parameters[0], this.TransformExpression( value.Arguments[0] ), group, value.IlOffset );
+			}
+
+
+			/// <summary>
+			/// source.SelectMany(x => c, (x, y) => r) is "from x in source from y in c select r".
+			/// </summary>
+			private IQueryExpression MatchFifthQueryPattern( IMethodInvokeExpression value )
+			{
+				ILambdaExpression collection = GetQueryLambda( value, "SelectMany", 3, 1, 1 );
+				ILambdaExpression result = ( collection != null ) ? GetQueryLambda( value, "SelectMany", 3, 2, 2 ) : null;
+				if ( result == null )
+				{
+					return null;
+				}
+				IExpression body = new ExpressionPair( PatternMatcher.CreateVariableReferenceExpression( result.Parameters[0] ), PatternMatcher.CreateVariableReferenceExpression( collection.Parameters[0] ) ).TransformExpression( this.TransformExpression( result.Body ) );
+				IQueryExpression query = CreateQuery( collection.Parameters[0], this.TransformExpression( value.Arguments[0] ), CreateSelect( body ), value.IlOffset );
+				IFromClause from = new FromClause();
+				from.Variable = result.Parameters[1];
+				from.Expression = this.TransformExpression( collection.Body );
+				query.Body.Clauses.Add( from );
+				return query;
 			}
 		}
 	}

@@ -249,6 +249,25 @@ namespace CodeTransforms
 				}
 			}
 
+			private static int CountLabelReferences(ILabeledStatement label, IStatement statement)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitStatement(statement);
+				return analyzer.GetReferences(label);
+			}
+
+			private static int CountLabelReferences(ILabeledStatement label, IMethodDeclaration method)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitMethodDeclaration(method);
+				return analyzer.GetReferences(label);
+			}
+
+			/// <summary>
+			/// The label follows the switch, so a goto to it from a case leaves the switch: it
+			/// becomes a break. A goto in a loop inside the case is left, as a break there would
+			/// leave the loop instead.
+			/// </summary>
 			internal sealed class LabelTarget : CodeModelTransformer
 			{
 				private ILabeledStatement targetLabel;
@@ -256,6 +275,42 @@ namespace CodeTransforms
 				public LabelTarget(ILabeledStatement labeledStatement_1)
 				{
 					targetLabel = labeledStatement_1;
+				}
+
+				public override IStatement TransformGotoStatement(IGotoStatement value)
+				{
+					if (value.Name == targetLabel.Name)
+					{
+						IBreakStatement breakStatement = new Reflector.CodeModel.Memory.BreakStatement();
+						breakStatement.IlOffset = value.IlOffset;
+						return breakStatement;
+					}
+					return base.TransformGotoStatement(value);
+				}
+
+				public override IStatement TransformWhileStatement(IWhileStatement value)
+				{
+					return value;
+				}
+
+				public override IStatement TransformDoStatement(IDoStatement value)
+				{
+					return value;
+				}
+
+				public override IStatement TransformForStatement(IForStatement value)
+				{
+					return value;
+				}
+
+				public override IStatement TransformForEachStatement(IForEachStatement value)
+				{
+					return value;
+				}
+
+				public override IStatement TransformSwitchStatement(ISwitchStatement value)
+				{
+					return value;
 				}
 			}
 		}
@@ -586,7 +641,7 @@ namespace CodeTransforms
 
 					if (varRefExp != null)
 					{
-						type = PatternMatcher.ResolveVariableType(varRefExp, GetResolutionContext());
+						type = PatternMatcher.GetVariableType(varRefExp, GetDeclaringType());
 
 						if (PatternMatcher.IsGenericEnumerable(type) && PatternMatcher.MatchPropertyGetter(propertyRefExp.Property, StringTable.GetString(16598),
 								StringTable.GetString(31494), 1, StringTable.GetString(69020), StringTable.GetString(16598), StringTable.GetString(23313)))

@@ -15,7 +15,7 @@ namespace CodeTransforms
 			/// </summary>
 			public override IStatement TransformBlockStatement(IBlockStatement block)
 			{
-				IMethodDeclaration method = (IMethodDeclaration)GetMethod();
+				IMethodDeclaration method = (IMethodDeclaration)GetCurrentMethod();
 
 				for (int i = 0; i < block.Statements.Count; i++)
 				{
@@ -23,7 +23,7 @@ namespace CodeTransforms
 					if (condition != null && condition.Then.Statements.Count > 0 && condition.Else.Statements.Count > 0)
 					{
 						IVariableReferenceExpression variable = PatternMatcher.GetComparedVariable(condition.Condition, true);
-						if (variable != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetResolutionContext())))
+						if (variable != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetDeclaringType())))
 						{
 							IStatement last = PatternMatcher.GetStatementAt(condition.Else, condition.Else.Statements.Count - 1);
 							if (last is IGotoStatement || PatternMatcher.AlwaysReturns(last))
@@ -120,7 +120,7 @@ namespace CodeTransforms
 							if (assign != null)
 							{
 								IVariableReferenceExpression variable = assign.Target as IVariableReferenceExpression;
-								if (variable != null && IsSelfAssignedCall(PatternMatcher.GetAssignment(condition.Then.Statements[0]), variable))
+								if (variable != null && IsSelfAssignedCall(PatternMatcher.GetAssignExpression(condition.Then.Statements[0]), variable))
 								{
 									IConditionStatement nested = new ConditionStatement();
 									nested.Condition = andExpression.Right;
@@ -176,7 +176,7 @@ namespace CodeTransforms
 								// that first statement is left out of the case list, so the
 								// remaining statements can become cases.
 								int skip = 0;
-								if (IsSelfAssignedCall(PatternMatcher.GetAssignment(condition.Then.Statements[0]), variable))
+								if (IsSelfAssignedCall(PatternMatcher.GetAssignExpression(condition.Then.Statements[0]), variable))
 								{
 									skip = 1;
 								}
@@ -231,7 +231,7 @@ namespace CodeTransforms
 				// one.
 				for (int i = 0; i < block.Statements.Count - 1; i++)
 				{
-					IAssignExpression assign = PatternMatcher.GetAssignment(block.Statements[i]);
+					IAssignExpression assign = PatternMatcher.GetAssignExpression(block.Statements[i]);
 					IConditionStatement condition = block.Statements[i + 1] as IConditionStatement;
 					if (assign != null && condition != null && condition.Then.Statements.Count > 0 && condition.Else.Statements.Count == 0)
 					{
@@ -282,7 +282,7 @@ namespace CodeTransforms
 						IVariableReferenceExpression variable = PatternMatcher.GetComparedVariable(condition.Condition, true);
 						if (variable != null)
 						{
-							IType type = PatternMatcher.GetVariableType(variable, GetResolutionContext());
+							IType type = PatternMatcher.GetVariableType(variable, GetDeclaringType());
 							if (PatternMatcher.IsPrimitiveSimpleType(type) || PatternMatcher.IsStructType(type))
 							{
 								IConditionStatement inner = condition.Then.Statements[0] as IConditionStatement;
@@ -320,7 +320,7 @@ namespace CodeTransforms
 						if (end != -1 && PatternMatcher.IsTerminalStatement(condition.Then.Statements[condition.Then.Statements.Count - 1]))
 						{
 							IVariableReferenceExpression variable = PatternMatcher.GetComparedVariable(condition.Condition, true);
-							if (variable != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetResolutionContext())) && AllAreConditions(condition.Then, 0, condition.Then.Statements.Count - 1))
+							if (variable != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetDeclaringType())) && AllAreConditions(condition.Then, 0, condition.Then.Statements.Count - 1))
 							{
 								IExpression negated = PatternMatcher.NegateCondition(condition.Condition);
 								if (negated != null)
@@ -401,7 +401,7 @@ namespace CodeTransforms
 							{
 								IVariableReferenceExpression variable = comparison.Left as IVariableReferenceExpression;
 								ILiteralExpression literal = comparison.Right as ILiteralExpression;
-								if (variable != null && literal != null && literal.Value != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetResolutionContext())) && variable.Equals(switchStatement.Expression))
+								if (variable != null && literal != null && literal.Value != null && PatternMatcher.IsPrimitiveSimpleType(PatternMatcher.GetVariableType(variable, GetDeclaringType())) && variable.Equals(switchStatement.Expression))
 								{
 									IConditionStatement next = block.Statements[i + 1] as IConditionStatement;
 									if (next != null)

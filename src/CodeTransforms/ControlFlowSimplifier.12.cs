@@ -148,6 +148,40 @@ namespace CodeTransforms {
                     return value;
                 }
 
+                /// <summary>
+                /// A condition that assigns the variable while testing it, as in "(v = e) != null".
+                /// </summary>
+                private static bool IsGuardAssignment(IExpression condition, IVariableReferenceExpression variable) {
+                    IBinaryExpression binary = condition as IBinaryExpression;
+                    if (binary != null) {
+                        IAssignExpression assign = binary.Left as IAssignExpression;
+                        return assign != null && variable.Equals(assign.Target);
+                    }
+                    return false;
+                }
+
+                /// <summary>
+                /// True when one of the statements of the block up to the index assigns the variable.
+                /// </summary>
+                private static bool IsAssignedBefore(IBlockStatement block, int index, IVariableReferenceExpression variable) {
+                    for (int i = 0; i <= index && i < block.Statements.Count; i++) {
+                        IAssignExpression assign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, i));
+                        if (assign != null && variable.Equals(assign.Target)) {
+                            return true;
+                        }
+                    }
+                    return false;
+                }
+
+                /// <summary>
+                /// A break in the block would leave the switch instead of the loop around it.
+                /// </summary>
+                private static bool ContainsUnsupportedJumps(IBlockStatement block) {
+                    CaseCollector collector = new CaseCollector();
+                    collector.VisitStatement(block);
+                    return collector.Count != 0;
+                }
+
                 private bool IsReferencedInPriorCondition(IVariableReferenceExpression variable) {
                     if (previousCondition != null) {
                         // A guard-style assignment in the enclosing condition does not count as a
@@ -198,7 +232,18 @@ namespace CodeTransforms {
                                     // active, and i is stepped past it so it is not processed a
                                     // second time by the loop.
                                     value.Statements[i + 1] = TransformStatement(value.Statements[i + 1]);
-                                    trackingDepth--;
+                                    // A flag that the condition left unchanged and that nothing
+                                    // else reads is folded into the condition: "if (e)".
+                                    if (trackedVariable != null && !(trackedBlock.Statements[trackedIndex] is ILabeledStatement)) {
+                                        UsageCounter counter = new UsageCounter();
+                                        counter.VisitMethodDeclaration(GetCurrentMethod());
+                                        if (counter.GetUseCount(trackedVariable) == 2) {
+                                            condition.Condition = new ExpressionPair(assign.Target, assign.Expression).TransformExpression(condition.Condition);
+                                            trackedBlock.Statements.RemoveAt(trackedIndex);
+                                            i--;
+                                        }
+                                        trackedVariable = null;
+                                    }
                                     i++;
                                 }
                             }
@@ -231,6 +276,19 @@ namespace CodeTransforms {
         }
 
         private sealed class ConditionNormalizer : RewriterBase {
+            /// <summary>
+            /// Only a condition whose negation is simpler is turned around: one that is itself a
+            /// negation, "!c" or "a != b".
+            /// </summary>
+            private static bool CanNegateCondition(IExpression condition) {
+                IUnaryExpression unary = condition as IUnaryExpression;
+                if (unary != null) {
+                    return unary.Operator == UnaryOperator.BooleanNot;
+                }
+                IBinaryExpression binary = condition as IBinaryExpression;
+                return binary != null && (binary.Operator == BinaryOperator.IdentityInequality || binary.Operator == BinaryOperator.ValueInequality);
+            }
+
             public override IStatement TransformBlockStatement(IBlockStatement value) {
                 // Stops one before the end because each step reads the following statement.
                 for (int i = 0; i < value.Statements.Count - 1; i++) {
@@ -278,6 +336,60 @@ namespace CodeTransforms {
 
         private sealed class GotoEliminator : RewriterBase {
             private int nestingDepth = 0;
+
+            /// <summary>
+            /// In the body of a loop that the label stands on, a goto to the label starts the next
+            /// round: it becomes continue. Loops nested in the body keep their gotos.
+            /// </summary>
+            internal static void RewriteLoopGotos(IBlockStatement body, ILabeledStatement label) {
+                for (int i = 0; i < body.Statements.Count; i++) {
+                    IStatement statement = PatternMatcher.GetStatementAt(body, i);
+                    IGotoStatement gotoStatement = statement as IGotoStatement;
+                    if (gotoStatement != null && gotoStatement.Name == label.Name) {
+                        IContinueStatement continueStatement = new ContinueStatement();
+                        continueStatement.IlOffset = gotoStatement.IlOffset;
+                        PatternMatcher.ReplaceStatement(body, i, continueStatement);
+                    }
+                    IConditionStatement condition = statement as IConditionStatement;
+                    if (condition != null) {
+                        RewriteLoopGotos(condition.Then, label);
+                        RewriteLoopGotos(condition.Else, label);
+                    }
+                    IBlockStatement block = statement as IBlockStatement;
+                    if (block != null) {
+                        RewriteLoopGotos(block, label);
+                    }
+                }
+            }
+
+            /// <summary>
+            /// A block that ends in a goto to a label holding a plain return ends in that return
+            /// instead. At the level of the method a goto to a label with nothing after it, the end
+            /// of the method, becomes a bare return as well.
+            /// </summary>
+            private void FoldTrailingGotos(IBlockStatement block, bool nested) {
+                IGotoStatement gotoStatement = PatternMatcher.GetLastStatement(block) as IGotoStatement;
+                IBlockStatement body = GetCurrentMethod().Body as IBlockStatement;
+                if (gotoStatement == null || body == null) {
+                    return;
+                }
+                ILabeledStatement label = PatternMatcher.FindLabeledStatement(gotoStatement, body);
+                if (label == null) {
+                    return;
+                }
+                IMethodReturnStatement target = label.Statement as IMethodReturnStatement;
+                if (target != null && (target.Expression == null || target.Expression is ILiteralExpression)) {
+                    IMethodReturnStatement returnStatement = new MethodReturnStatement();
+                    returnStatement.Expression = target.Expression;
+                    returnStatement.IlOffset = gotoStatement.IlOffset;
+                    block.Statements[block.Statements.Count - 1] = returnStatement;
+                }
+                else if (!nested && label.Statement == null && body.Statements.IndexOf(label) == body.Statements.Count - 1) {
+                    IMethodReturnStatement returnStatement = new MethodReturnStatement();
+                    returnStatement.IlOffset = gotoStatement.IlOffset;
+                    block.Statements[block.Statements.Count - 1] = returnStatement;
+                }
+            }
 
             public override IStatement TransformBlockStatement(IBlockStatement value) {
                 // Depth counts nesting of blocks during this pass; it is restored before base

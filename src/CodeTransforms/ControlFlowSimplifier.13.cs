@@ -11,6 +11,35 @@ namespace CodeTransforms
 		// --------------------------------------------------------------------------
 		private sealed class ControlFlowSimplifier2 : RewriterBase
 		{
+			/// <summary>
+			/// The goto that ends the block, looked for through a label around it.
+			/// </summary>
+			private static IGotoStatement GetTrailingGoto(IBlockStatement block)
+			{
+				if (block.Statements.Count == 0)
+				{
+					return null;
+				}
+				return PatternMatcher.GetStatementAt(block, block.Statements.Count - 1) as IGotoStatement;
+			}
+
+			/// <summary>
+			/// Removes the trailing goto; a label standing on it stays, with no statement.
+			/// </summary>
+			private static void RemoveGoto(IBlockStatement block, IGotoStatement gotoStatement)
+			{
+				int index = block.Statements.Count - 1;
+				ILabeledStatement label = block.Statements[index] as ILabeledStatement;
+				if (label != null && label.Statement == gotoStatement)
+				{
+					label.Statement = null;
+				}
+				else
+				{
+					block.Statements.RemoveAt(index);
+				}
+			}
+
 			public override IStatement TransformBlockStatement(IBlockStatement value)
 			{
 				for (int i = 0; i < value.Statements.Count; i ++)
@@ -59,7 +88,7 @@ namespace CodeTransforms
 
 						if (whileStatement != null && whileStatement.Body.Statements.Count > 0)
 						{
-							ProcessLoopBody(whileStatement.Body, labelStatement);
+							GotoEliminator.RewriteLoopGotos(whileStatement.Body, labelStatement);
 						}
 					}
 				}
@@ -283,6 +312,31 @@ namespace CodeTransforms
 			/// </summary>
 			private IType currentReturnType;
 
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				IType returnType = currentReturnType;
+				currentReturnType = value.ReturnType.Type;
+				value = base.TransformMethodDeclaration(value);
+				currentReturnType = returnType;
+				return value;
+			}
+
+			/// <summary>
+			/// A literal where another type is expected is written as a literal of that type.
+			/// </summary>
+			private static IExpression ConvertExpression(IExpression expression, IType type)
+			{
+				return PatternMatcher.ConvertLiteral(expression, type);
+			}
+
+			/// <summary>
+			/// Only something that can be assigned can be incremented or decremented.
+			/// </summary>
+			private static bool IsValidExpression(IExpression expression, UnaryOperator unaryOperator)
+			{
+				return expression is IVariableReferenceExpression || expression is IArgumentReferenceExpression || expression is IFieldReferenceExpression || expression is IPropertyReferenceExpression || expression is IArrayIndexerExpression;
+			}
+
 			public override IExpression TransformAssignExpression(IAssignExpression value)
 			{
 				IAddressDereferenceExpression target = value.Target as IAddressDereferenceExpression;
@@ -291,7 +345,7 @@ namespace CodeTransforms
 				// from a pointer and not from a plain target.
 				if (target == null)
 				{
-					IType type = PatternMatcher.GetExpressionType(value.Target, GetDeclaringType());
+					IType type = PatternMatcher.InferExpressionType(value.Target, GetDeclaringType());
 					value.Expression = ConvertExpression(value.Expression, type);
 				}
 
@@ -400,7 +454,7 @@ namespace CodeTransforms
 				for (int i = 0; i < value.Indices.Count; i ++)
 				{
 					IExpression index = value.Indices[i];
-					IType indexType = PatternMatcher.GetExpressionType(index, GetDeclaringType());
+					IType indexType = PatternMatcher.InferExpressionType(index, GetDeclaringType());
 					IExpression expression = index;
 
 					ICastExpression cast = index as ICastExpression;
@@ -409,7 +463,7 @@ namespace CodeTransforms
 					// checked below is that of the inner expression.
 					if (cast != null && PatternMatcher.MatchTypeName(cast.TargetType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23434)))
 					{
-						indexType = PatternMatcher.GetExpressionType(cast.Expression, GetDeclaringType());
+						indexType = PatternMatcher.InferExpressionType(cast.Expression, GetDeclaringType());
 						expression = cast.Expression;
 					}
 
@@ -426,7 +480,7 @@ namespace CodeTransforms
 					// index is converted to the first of them.
 					if (!PatternMatcher.MatchTypeName(indexType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23362)) && !PatternMatcher.MatchTypeName(indexType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23371)))
 					{
-						expression = ConvertExpression(index, PatternMatcher.ResolveType(GetDeclaringType(), Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23362)));
+						expression = ConvertExpression(index, PatternMatcher.FindType(GetDeclaringType(), Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23362)));
 					}
 
 					// When no conversion is needed, the index may end up as the inner expression
@@ -477,7 +531,7 @@ namespace CodeTransforms
 
 				if (implicitExpression != null)
 				{
-					IType expressionType = PatternMatcher.GetExpressionType(implicitExpression.Expression, GetDeclaringType());
+					IType expressionType = PatternMatcher.InferExpressionType(implicitExpression.Expression, GetDeclaringType());
 
 					if (PatternMatcher.AreTypesEquivalent(implicitExpression.TargetType, expressionType))
 					{
@@ -505,15 +559,15 @@ namespace CodeTransforms
 					// and e is a delegate or enum base; e then gets a cast to the target type.
 					if (thenLiteral != null && thenLiteral.Value == null)
 					{
-						IType assignType = PatternMatcher.GetExpressionType(value.Target, GetDeclaringType());
+						IType assignType = PatternMatcher.InferExpressionType(value.Target, GetDeclaringType());
 
 						if (PatternMatcher.MatchTypeName(assignType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(1210)))
 						{
-							IType elseType = PatternMatcher.GetExpressionType(condition.Else, GetDeclaringType());
+							IType elseType = PatternMatcher.InferExpressionType(condition.Else, GetDeclaringType());
 
 							if (PatternMatcher.IsDelegateOrEnumBase(elseType as ITypeReference))
 							{
-								condition.Else = PatternMatcher.CreateCast(assignType, condition.Else);
+								condition.Else = PatternMatcher.CreateCastExpression(assignType, condition.Else);
 							}
 						}
 					}
@@ -526,6 +580,21 @@ namespace CodeTransforms
 			{
 				ProcessIndices(value.Indices);
 				return base.TransformArrayIndexerExpression(value);
+			}
+
+			/// <summary>
+			/// An index converted to a native-sized integer is written as the index itself.
+			/// </summary>
+			private static void ProcessIndices(IExpressionCollection indices)
+			{
+				for (int i = 0; i < indices.Count; i++)
+				{
+					ICastExpression cast = indices[i] as ICastExpression;
+					if (cast != null && (PatternMatcher.MatchTypeName(cast.TargetType, "System", "IntPtr") || PatternMatcher.MatchTypeName(cast.TargetType, "System", "UIntPtr")))
+					{
+						indices[i] = cast.Expression;
+					}
+				}
 			}
 		}
 
@@ -620,7 +689,7 @@ namespace CodeTransforms
 							{
 								IArrayIndexerExpression source = binary.Left as IArrayIndexerExpression;
 
-								if (source != null && source.Indices.Count == 1 && IsConstantExpression(binary.Right))
+								if (source != null && source.Indices.Count == 1 && PatternMatcher.IsConstantExpression(binary.Right))
 								{
 									IAssignExpression arrayAssign = target.Target as IAssignExpression;
 
@@ -667,7 +736,7 @@ namespace CodeTransforms
 
 														if (valueCast != null &&
 															PatternMatcher.MatchTypeName(valueCast.TargetType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23434)) &&
-															PatternMatcher.MatchTypeName(PatternMatcher.GetExpressionType(valueCast.Expression, GetDeclaringType()), Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23362)) &&
+															PatternMatcher.MatchTypeName(PatternMatcher.InferExpressionType(valueCast.Expression, GetDeclaringType()), Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23362)) &&
 															IsSimpleExpression(valueCast.Expression))
 														{
 															UsageCounter indexCounter = new UsageCounter();

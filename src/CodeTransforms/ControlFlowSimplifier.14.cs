@@ -516,6 +516,15 @@ namespace CodeTransforms
 		[SmartAssembly.SmartExceptionsCore.TypeId(1030)]
 		private sealed class OperatorCallSimplifier : ControlFlowSimplifier.RewriterBase
 		{
+			/// <summary>
+			/// A two-argument call of String.Concat, which a + b of strings becomes; a chain of them
+			/// is one concatenation.
+			/// </summary>
+			private static bool IsChainedCall(Reflector.CodeModel.IExpression expression)
+			{
+				return PatternMatcher.IsMethodInvokeOf(expression, "System", "String", 0, "Concat", 0, 2);
+			}
+
 			public override Reflector.CodeModel.IExpression TransformMethodInvokeExpression(Reflector.CodeModel.IMethodInvokeExpression expression)
 			{
 				Reflector.CodeModel.IMethodReferenceExpression methodReferenceExpression = default(Reflector.CodeModel.IMethodReferenceExpression);

@@ -8,11 +8,43 @@ namespace CodeTransforms
     {
         private sealed class ReturnFoldingPass : ControlFlowSimplifier.RewriterBase
         {
+            /// <summary>
+            /// The block ends by assigning the variable.
+            /// </summary>
+            private static bool EndsWithAssignmentTo(IBlockStatement block, IVariableReferenceExpression variable)
+            {
+                if (block.Statements.Count == 0)
+                {
+                    return false;
+                }
+                IAssignExpression assign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, block.Statements.Count - 1));
+                return assign != null && variable.Equals(assign.Target);
+            }
+
+            /// <summary>
+            /// The assignment that ends the block becomes a return of the assigned value.
+            /// </summary>
+            private static void ConvertAssignmentToReturn(IBlockStatement block)
+            {
+                if (block.Statements.Count == 0)
+                {
+                    return;
+                }
+                IAssignExpression assign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, block.Statements.Count - 1));
+                if (assign != null)
+                {
+                    IMethodReturnStatement returnStatement = new Reflector.CodeModel.Memory.MethodReturnStatement();
+                    returnStatement.Expression = assign.Expression;
+                    returnStatement.IlOffset = assign.IlOffset;
+                    PatternMatcher.ReplaceStatement(block, block.Statements.Count - 1, returnStatement);
+                }
+            }
+
             public override IStatement TransformBlockStatement(IBlockStatement block)
             {
                 // The method body is fetched once so goto targets can be looked up anywhere in it,
                 // not only in the block being rewritten.
-                IMethodDeclaration method = (IMethodDeclaration)GetCurrentMember();
+                IMethodDeclaration method = (IMethodDeclaration)GetCurrentMethod();
                 IBlockStatement body = (IBlockStatement)method.Body;
 
                 // `using (...) { ...; v = e; } return v;` becomes `using (...) { ...; return e;
@@ -161,7 +193,7 @@ namespace CodeTransforms
                                     if (trailingReturn.Expression.Equals((object)precedingAssign.Target))
                                     {
                                         trailingReturn.Expression = precedingAssign.Expression;
-                                        PatternMatcher.ReplaceStatementAt(block, statementIndex - 1, (IStatement)trailingReturn);
+                                        PatternMatcher.ReplaceStatement(block, statementIndex - 1, (IStatement)trailingReturn);
                                         block.Statements.RemoveAt(statementIndex);
                                         // The preceding statement has been replaced by the return
                                         // and the trailing return removed. Indices are now stale,
@@ -190,7 +222,7 @@ namespace CodeTransforms
                         IMethodReturnStatement thenReturn = conditionStatement.Then.Statements[0] as IMethodReturnStatement;
                         if (thenReturn != null && thenReturn.Expression != null)
                         {
-                            IType thenType = PatternMatcher.GetExpressionType(thenReturn.Expression, GetTypeContext());
+                            IType thenType = PatternMatcher.InferExpressionType(thenReturn.Expression, GetDeclaringType());
                             if (PatternMatcher.MatchTypeName((IType)thenType, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23313)))
                             {
                                 // `if (c) return x; return false;` becomes `return c && x;`. This
@@ -224,9 +256,106 @@ namespace CodeTransforms
 
         private sealed class StatementInliningPass : ControlFlowSimplifier.RewriterBase
         {
+            /// <summary>
+            /// The variable, assigned just before the statement, is read there once and nowhere
+            /// else in the method.
+            /// </summary>
+            private bool CanInline(IVariableReferenceExpression variable, IStatement statement)
+            {
+                IVariableDeclaration declaration = variable.Variable.Resolve();
+                ControlFlowSimplifier.UsageCounter methodCounter = new ControlFlowSimplifier.UsageCounter();
+                methodCounter.VisitMethodDeclaration(GetCurrentMethod());
+                ControlFlowSimplifier.UsageCounter statementCounter = new ControlFlowSimplifier.UsageCounter();
+                statementCounter.VisitStatement(statement);
+                return methodCounter.GetUseCount(declaration) == 2 && statementCounter.GetUseCount(declaration) == 1;
+            }
+
+            /// <summary>
+            /// 1 when the variable is the object the method is called on, 2 when it is the first
+            /// argument, and 0 for any other place.
+            /// </summary>
+            private static int GetUsagePosition(IVariableReferenceExpression variable, IMethodInvokeExpression invoke)
+            {
+                IMethodReferenceExpression method = invoke.Method as IMethodReferenceExpression;
+                if (method != null && variable.Equals(method.Target))
+                {
+                    return 1;
+                }
+                if (invoke.Arguments.Count > 0 && variable.Equals(invoke.Arguments[0]))
+                {
+                    return 2;
+                }
+                return 0;
+            }
+
+            /// <summary>
+            /// Puts the value in place of the variable inside the argument; false when the argument
+            /// does not hold the variable below its top.
+            /// </summary>
+            private static bool ReplaceInArgument(IExpression argument, IVariableReferenceExpression variable, IExpression value)
+            {
+                if (variable.Equals(argument))
+                {
+                    return false;
+                }
+                IVariableDeclaration declaration = variable.Variable.Resolve();
+                ControlFlowSimplifier.UsageCounter counter = new ControlFlowSimplifier.UsageCounter();
+                counter.VisitExpression(argument);
+                if (counter.GetUseCount(declaration) != 1)
+                {
+                    return false;
+                }
+                new ExpressionPair(variable, value).TransformExpression(argument);
+                return true;
+            }
+
+            /// <summary>
+            /// The constant that a condition compares the variable with, as in "v == 3".
+            /// </summary>
+            private static IExpression GetCaseValue(IExpression condition, IVariableReferenceExpression variable)
+            {
+                IBinaryExpression binary = condition as IBinaryExpression;
+                if (binary != null && (binary.Operator == BinaryOperator.ValueEquality || binary.Operator == BinaryOperator.IdentityEquality) && variable.Equals(binary.Left) && PatternMatcher.IsConstantExpression(binary.Right))
+                {
+                    return binary.Right;
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// The constant stored into the variable is never read when the next statement of the
+            /// block that refers to the variable assigns it anew without reading it.
+            /// </summary>
+            internal static bool CanRemoveLiteralAssignment(IBlockStatement block, IVariableDeclaration variable, ILiteralExpression literal)
+            {
+                bool found = false;
+                for (int i = 0; i < block.Statements.Count; i++)
+                {
+                    IAssignExpression assign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, i));
+                    if (!found)
+                    {
+                        found = assign != null && assign.Expression == literal;
+                        continue;
+                    }
+                    ControlFlowSimplifier.UsageCounter counter = new ControlFlowSimplifier.UsageCounter();
+                    counter.VisitStatement(block.Statements[i]);
+                    if (counter.GetUseCount(variable) != 0)
+                    {
+                        if (assign == null || PatternMatcher.GetAssignedVariable(assign.Target) != variable)
+                        {
+                            return false;
+                        }
+                        ControlFlowSimplifier.UsageCounter valueCounter = new ControlFlowSimplifier.UsageCounter();
+                        valueCounter.VisitExpression(assign.Expression);
+                        return valueCounter.GetUseCount(variable) == 0 && !(block.Statements[i] is ILabeledStatement);
+                    }
+                }
+                return false;
+            }
+
             public override IStatement TransformBlockStatement(IBlockStatement block)
             {
-                IMethodDeclaration method = (IMethodDeclaration)GetCurrentMember();
+                IMethodDeclaration method = (IMethodDeclaration)GetCurrentMethod();
                 bool changed = false;
 
                 for (int index = 0; index < ((ICollection)block.Statements).Count - 1; index++)
@@ -295,8 +424,8 @@ namespace CodeTransforms
                                                     bool isInterfaceCast = false;
                                                     if (usage == 1 || usage == 2)
                                                     {
-                                                        ITypeReference targetType = PatternMatcher.GetExpressionType(assign.Target, GetTypeContext()) as ITypeReference;
-                                                        IType valueType = (IType)PatternMatcher.GetExpressionType(assign.Expression, GetTypeContext());
+                                                        ITypeReference targetType = PatternMatcher.InferExpressionType(assign.Target, GetDeclaringType()) as ITypeReference;
+                                                        IType valueType = (IType)PatternMatcher.InferExpressionType(assign.Expression, GetDeclaringType());
                                                         if (targetType != null && !targetType.Equals((object)valueType))
                                                         {
                                                             ITypeDeclaration targetDeclaration = targetType.Resolve();

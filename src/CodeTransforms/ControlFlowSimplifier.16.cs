@@ -107,6 +107,23 @@ namespace CodeTransforms
             }
         }
 
+        /// <summary>
+        /// An accessor that the compiler made, as it does for an auto-property.
+        /// </summary>
+        private static bool hur(IMethodDeclaration A_0)
+        {
+            return PatternMatcher.FindAttribute(A_0, "System.Runtime.CompilerServices", "CompilerGeneratedAttribute") != null;
+        }
+
+        /// <summary>
+        /// A field of the property's own type that the compiler made to back it.
+        /// </summary>
+        private static bool hup(IFieldReference A_0, IType A_1)
+        {
+            IFieldDeclaration field = A_0.Resolve();
+            return field != null && A_1 != null && A_1.Equals(A_0.DeclaringType) && PatternMatcher.FindAttribute(field, "System.Runtime.CompilerServices", "CompilerGeneratedAttribute") != null;
+        }
+
         public AutoPropertySimplifier()
         {
             try{
@@ -168,7 +185,7 @@ namespace CodeTransforms
                     }
                     // Gets the static type of the call target, so it can be compared with the type
                     // that actually declares the method.
-                    type = PatternMatcher.hke(reference.Target, hmr());
+                    type = PatternMatcher.InferExpressionType(reference.Target, GetDeclaringType());
                     type2 = method.DeclaringType;
                     // When the target's inferred type already equals the declaring type, no cast
                     // is added.
@@ -178,7 +195,7 @@ namespace CodeTransforms
                         // target. For other types, the target is left as inferred.
                         if (PatternMatcher.IsNumericType(type2) || PatternMatcher.MatchTypeName(type2, Resources2.StringTable.adu(16598), Resources2.StringTable.adu(23425)))
                         {
-                            reference.Target = PatternMatcher.hky(type2, reference.Target);
+                            reference.Target = PatternMatcher.CreateCastExpression(type2, reference.Target);
                         }
                     }
                 }
@@ -251,9 +268,9 @@ namespace CodeTransforms
                 }
                 // Without a type context from hmr, the type of the expression cannot be inferred.
                 // The answer is then false unless an earlier rule already applied.
-                if (hmr() != null)
+                if (GetDeclaringType() != null)
                 {
-                    type = PatternMatcher.hke(A_1, hmr());
+                    type = PatternMatcher.InferExpressionType(A_1, GetDeclaringType());
                     // If no type can be inferred, no cast is requested.
                     if ((type != null) && (!type.Equals(A_2)))
                     {
@@ -366,6 +383,31 @@ namespace CodeTransforms
             }
         }
 
+        /// <summary>
+        /// When the method has overloads that the arguments could bind to instead, each argument
+        /// that would not bind to its parameter without help is cast to the parameter's type.
+        /// </summary>
+        private void hus(IExpressionCollection A_1, IMethodReference A_2)
+        {
+            IMethodDeclaration[] overloads = FindOverloads(A_2);
+            if (overloads.Length == 0 || !ArgumentsRequireCast(A_1, A_2))
+            {
+                return;
+            }
+            for (int i = 0; i < A_2.Parameters.Count; i++)
+            {
+                IType type = A_2.Parameters[i].ParameterType;
+                foreach (IType other in CollectParameterTypes(overloads, i))
+                {
+                    if (!other.Equals(type) && ExpressionRequiresCast(A_1[i], type))
+                    {
+                        A_1[i] = PatternMatcher.CreateCastExpression(type, A_1[i]);
+                        break;
+                    }
+                }
+            }
+        }
+
         public MethodCallNormalizer()
         {
             try{
@@ -407,7 +449,7 @@ namespace CodeTransforms
                     // element. For example, p + 4 on a 4-byte pointee becomes p + 1.
                     if (IsSizeOfOrOne(A_1.Right, A_2))
                     {
-                        A_1.Right = PatternMatcher.hkz(1);
+                        A_1.Right = PatternMatcher.CreateLiteral(1);
                         return A_1;
                     }
                     return A_1;
@@ -499,7 +541,7 @@ namespace CodeTransforms
                 IType type = null;
                 IPointerType type2 = null;
                 try{
-                    type = PatternMatcher.hke(A_1, hmr());
+                    type = PatternMatcher.InferExpressionType(A_1, GetDeclaringType());
                     type2 = type as IPointerType;
                     if (type2 != null)
                     {
@@ -602,6 +644,130 @@ namespace CodeTransforms
             private ITypeDeclaration declaringType;
             private IType expectedType;
             private IType currentReturnType;
+
+            public override ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration A_1)
+            {
+                ITypeDeclaration type = this.currentType;
+                this.currentType = A_1;
+                A_1 = base.TransformTypeDeclaration(A_1);
+                this.currentType = type;
+                return A_1;
+            }
+
+            /// <summary>
+            /// Returns in the body are matched against the method's return type; a method rewritten
+            /// on its own finds the core types through its declaring type.
+            /// </summary>
+            public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration A_1)
+            {
+                IMemberDeclaration member = this.currentMember;
+                IType returnType = this.currentReturnType;
+                this.currentMember = A_1;
+                this.currentReturnType = A_1.ReturnType.Type;
+                ITypeReference owner = A_1.DeclaringType as ITypeReference;
+                if (this.declaringType == null && owner != null)
+                {
+                    this.declaringType = owner as ITypeDeclaration ?? owner.Resolve();
+                }
+                A_1 = base.TransformMethodDeclaration(A_1);
+                this.currentMember = member;
+                this.currentReturnType = returnType;
+                return A_1;
+            }
+
+            private ITypeDeclaration hwg()
+            {
+                return this.currentType;
+            }
+
+            /// <summary>
+            /// Rewrites the expression and, where it is a literal and the expected type is known,
+            /// writes the literal as that type: false and true for a bool, a character for a char,
+            /// the named constants of float, double and the unsigned types, and the members of an
+            /// enumeration. A test or comparison passes the expected type on to its operands.
+            /// </summary>
+            private IExpression hwe(IExpression A_1, IType A_2)
+            {
+                if (A_1 == null)
+                {
+                    return null;
+                }
+                IType type = this.expectedType;
+                this.expectedType = A_2;
+                A_1 = this.TransformExpression(A_1);
+                this.expectedType = type;
+                IConditionExpression condition = A_1 as IConditionExpression;
+                if (condition != null)
+                {
+                    condition.Then = this.hwe(condition.Then, A_2);
+                    condition.Else = this.hwe(condition.Else, A_2);
+                    return condition;
+                }
+                IBinaryExpression binary = A_1 as IBinaryExpression;
+                if (binary != null)
+                {
+                    switch (binary.Operator)
+                    {
+                        case BinaryOperator.IdentityEquality:
+                        case BinaryOperator.IdentityInequality:
+                        case BinaryOperator.ValueEquality:
+                        case BinaryOperator.ValueInequality:
+                        case BinaryOperator.LessThan:
+                        case BinaryOperator.LessThanOrEqual:
+                        case BinaryOperator.GreaterThan:
+                        case BinaryOperator.GreaterThanOrEqual:
+                            if (binary.Right is ILiteralExpression)
+                            {
+                                binary.Right = this.hwe(binary.Right, PatternMatcher.InferExpressionType(binary.Left, this.ResolveScope()));
+                            }
+                            else if (binary.Left is ILiteralExpression)
+                            {
+                                binary.Left = this.hwe(binary.Left, PatternMatcher.InferExpressionType(binary.Right, this.ResolveScope()));
+                            }
+                            return binary;
+                        case BinaryOperator.BooleanOr:
+                            return this.RewriteCondition(binary, A_2);
+                    }
+                    return binary;
+                }
+                ILiteralExpression literal = A_1 as ILiteralExpression;
+                ITypeReference typeReference = UnwrapReferenceType(A_2) as ITypeReference;
+                if (literal == null || literal.Value == null || typeReference == null)
+                {
+                    return A_1;
+                }
+                if (typeReference.Namespace == "System")
+                {
+                    switch (typeReference.Name)
+                    {
+                        case "Boolean":
+                            return this.NormalizeBoolLiteral(literal);
+                        case "Char":
+                            return this.NormalizeCharLiteral(literal);
+                        case "Single":
+                            return this.NormalizeFloatLiteral(literal);
+                        case "Double":
+                            return this.NormalizeDoubleLiteral(literal);
+                        case "UInt32":
+                            return this.NormalizeUIntLiteral(literal);
+                        case "UInt64":
+                            return this.NormalizeULongLiteral(literal);
+                        case "IntPtr":
+                            return this.NormalizeZeroLiteral(literal);
+                    }
+                }
+                ITypeDeclaration declaration = typeReference.Resolve();
+                if (declaration != null && declaration.BaseType != null && PatternMatcher.MatchTypeName(declaration.BaseType, "System", "Enum"))
+                {
+                    return this.ConvertLiteral(literal, typeReference);
+                }
+                return A_1;
+            }
+
+            private ITypeDeclaration ResolveScope()
+            {
+                return (this.hwg() != null) ? this.hwg() : this.declaringType;
+            }
 
             /// <summary>
             /// currentMember is saved and restored around each member, so nested transforms see the
@@ -715,7 +881,7 @@ namespace CodeTransforms
             {
                 IType type = default (IType);
                 try{
-                    type = PatternMatcher.hke(A_1.Target, hwg());
+                    type = PatternMatcher.InferExpressionType(A_1.Target, hwg());
                     A_1.Target = this.hwe(A_1.Target, null);
                     A_1.Expression = this.hwe(A_1.Expression, type);
                     return A_1;
@@ -835,7 +1001,7 @@ namespace CodeTransforms
                     // hkq runs for any initializer that is not empty.
                     if ((A_1.Initializer != null) && (A_1.Initializer.Expressions.Count > 0))
                     {
-                        if (PatternMatcher.hkp(A_1.Initializer))
+                        if (PatternMatcher.IsMemberInitializerExpression(A_1.Initializer))
                         {
                             num2 = 0;
                             while (num2 < A_1.Initializer.Expressions.Count)

@@ -129,6 +129,46 @@ namespace CodeTransforms
 		}
 		private sealed partial class ExpressionNormalizer : ControlFlowSimplifier.RewriterBase
 		{
+			public override IExpression TransformExpression(IExpression value)
+			{
+				return this.NormalizeExpression(base.TransformExpression(value));
+			}
+
+			/// <summary>
+			/// A negated comparison or test is written as the opposite one: !(a == b) as a != b.
+			/// </summary>
+			private IExpression ApplyFirstPass(IExpression expression)
+			{
+				IUnaryExpression unary = expression as IUnaryExpression;
+				if (unary != null && unary.Operator == UnaryOperator.BooleanNot && (unary.Expression is IBinaryExpression || unary.Expression is IUnaryExpression))
+				{
+					IExpression negated = PatternMatcher.NegateCondition(unary.Expression);
+					if (!(negated is IUnaryExpression && ((IUnaryExpression)negated).Expression == unary.Expression))
+					{
+						return negated;
+					}
+				}
+				return expression;
+			}
+
+			/// <summary>
+			/// A comparison with true or false is written as the test itself or its negation.
+			/// </summary>
+			private IExpression ApplySecondPass(IExpression expression)
+			{
+				IBinaryExpression binary = expression as IBinaryExpression;
+				if (binary != null && (binary.Operator == BinaryOperator.ValueEquality || binary.Operator == BinaryOperator.IdentityEquality || binary.Operator == BinaryOperator.ValueInequality || binary.Operator == BinaryOperator.IdentityInequality))
+				{
+					ILiteralExpression literal = binary.Right as ILiteralExpression;
+					if (literal != null && literal.Value is bool)
+					{
+						bool equality = binary.Operator == BinaryOperator.ValueEquality || binary.Operator == BinaryOperator.IdentityEquality;
+						return (equality == (bool)literal.Value) ? binary.Left : PatternMatcher.NegateCondition(binary.Left);
+					}
+				}
+				return expression;
+			}
+
 			private IExpression NormalizeExpression(IExpression expression)
 			{
 				// The two passes run in this fixed order, and the second one sees the output of
@@ -145,6 +185,41 @@ namespace CodeTransforms
 			private ITypeDeclaration fallbackDeclaration;
 
 			private IType anonymousReturnType;
+
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+			{
+				ITypeReference owner = method.DeclaringType as ITypeReference;
+				if (owner != null)
+				{
+					this.fallbackDeclaration = owner as ITypeDeclaration ?? owner.Resolve();
+				}
+				return base.TransformMethodDeclaration(method);
+			}
+
+			/// <summary>
+			/// Rewrites the expression with the type it is expected to have: a literal becomes a
+			/// literal of that type, and both results of a conditional expression get it. Without
+			/// a type only the parts of the expression are rewritten.
+			/// </summary>
+			private IExpression CoerceExpression(IExpression expression, IType type)
+			{
+				if (expression == null)
+				{
+					return null;
+				}
+				IType saved = this.targetType;
+				this.targetType = type;
+				expression = this.TransformExpression(expression);
+				this.targetType = saved;
+				IConditionExpression condition = expression as IConditionExpression;
+				if (condition != null)
+				{
+					condition.Then = this.CoerceExpression(condition.Then, type);
+					condition.Else = this.CoerceExpression(condition.Else, type);
+					return condition;
+				}
+				return PatternMatcher.ConvertLiteral(expression, type);
+			}
 
 			private IType GetReturnType()
 			{
@@ -182,7 +257,7 @@ namespace CodeTransforms
 			{
 				// When no type is being transformed, lookups fall back to the stored declaration
 				// so that type names can still be found.
-				ITypeDeclaration declaration = this.GetCurrentType();
+				ITypeDeclaration declaration = this.GetDeclaringType();
 				if (declaration == null)
 				{
 					declaration = this.fallbackDeclaration;
@@ -229,7 +304,7 @@ namespace CodeTransforms
 			{
 				// The target type is taken before the target itself is rewritten. The target is
 				// then coerced with no type, so only its subexpressions are affected.
-				IType type = PatternMatcher.GetTargetType(assignExpression.Target, this.GetCurrentType());
+				IType type = PatternMatcher.InferExpressionType(assignExpression.Target, this.GetDeclaringType());
 				assignExpression.Target = this.CoerceExpression(assignExpression.Target, null);
 				assignExpression.Expression = this.CoerceExpression(assignExpression.Expression, type);
 				return assignExpression;
@@ -304,6 +379,15 @@ namespace CodeTransforms
 		}
 		private sealed partial class RedundantInitializerRemover : CodeModelTransformer
 		{
+			/// <summary>
+			/// The null stored into the variable is never read: the next statement that refers to
+			/// the variable assigns it anew.
+			/// </summary>
+			private bool IsRedundantInitializer(IBlockStatement block, IVariableReferenceExpression variable, ILiteralExpression literal)
+			{
+				return StatementInliningPass.CanRemoveLiteralAssignment(block, variable.Variable.Resolve(), literal);
+			}
+
 			public override IStatement TransformBlockStatement(IBlockStatement blockStatement)
 			{
 				// The first loop leaves i at the first statement that is not a variable
@@ -601,6 +685,32 @@ namespace CodeTransforms
 				return base.TransformBlockStatement(blockStatement);
 			}
 
+			/// <summary>
+			/// The declaration at the index moves to the start of the nested block when every use
+			/// of its variable in the method lies in that block.
+			/// </summary>
+			private bool TryMoveDeclarationInto(IBlockStatement target, IBlockStatement block, int index)
+			{
+				IExpressionStatement statement = block.Statements[index] as IExpressionStatement;
+				IVariableDeclarationExpression declaration = (statement != null) ? statement.Expression as IVariableDeclarationExpression : null;
+				if (target == null || declaration == null || this.CountVariableUses(declaration.Variable, target) == 0 || this.CountVariableUses(declaration.Variable) != this.CountVariableUses(declaration.Variable, target))
+				{
+					return false;
+				}
+				block.Statements.RemoveAt(index);
+				target.Statements.Insert(0, statement);
+				return true;
+			}
+
+			/// <summary>
+			/// Folding "T x = a; y = x;" into "y = a;" moves a past the evaluation of y; that is safe
+			/// when one of the two has no effect.
+			/// </summary>
+			private bool HasConflictingAccess(IAssignExpression first, IAssignExpression second)
+			{
+				return !IsSimpleExpression(first.Expression) && !(second.Target is IVariableReferenceExpression || second.Target is IVariableDeclarationExpression || IsSimpleExpression(second.Target));
+			}
+
 			private int CountVariableUses(IVariableDeclaration variableDeclaration)
 			{
 				// The whole-method use counts are computed once, on first request, and reused for
@@ -626,6 +736,25 @@ namespace CodeTransforms
 		private sealed partial class DeclaredTypeHolder : CodeModelTransformer
 		{
 			private IType OwnerType;
+
+			public override ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration value)
+			{
+				IType ownerType = OwnerType;
+				OwnerType = value;
+				value = base.TransformTypeDeclaration(value);
+				OwnerType = ownerType;
+				return value;
+			}
+
+			/// <summary>
+			/// The uses of the method's variables are counted before its blocks are pruned.
+			/// </summary>
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				UsageTracker = new UsageCounter();
+				UsageTracker.VisitMethodDeclaration(value);
+				return base.TransformMethodDeclaration(value);
+			}
 		}
 	}
 }

@@ -159,6 +159,78 @@ namespace CodeTransforms
 			private CapturedVariableNames CurrentLabel = null;
 			private ArrayList PendingItems = new ArrayList();
 
+			public CapturedScopeRewriter()
+			{
+				this.ScopeStack.PushFilter(new NameValidator.NameFilter(EncodedNames));
+			}
+
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				CapturedVariableNames names = this.CurrentLabel;
+				this.CurrentLabel = new CapturedVariableNames();
+				this.CurrentLabel.VisitMethodDeclaration(value);
+				this.ScopeStack.PushFilter(CreateFilter(value));
+				value = base.TransformMethodDeclaration(value);
+				this.ScopeStack.PopFilter();
+				this.CurrentLabel = names;
+				return value;
+			}
+
+			/// <summary>
+			/// The names of the method's parameters, which its variables may not take.
+			/// </summary>
+			private static NameValidator.NameFilter CreateFilter(IMethodDeclaration method)
+			{
+				ArrayList names = new ArrayList();
+				if (method != null)
+				{
+					foreach (IParameterDeclaration parameter in method.Parameters)
+					{
+						names.Add(parameter.Name);
+					}
+				}
+				return new NameValidator.NameFilter((string[])names.ToArray(typeof(string)));
+			}
+
+			/// <summary>
+			/// A variable declared in the block whose name did not come from the debug symbols takes
+			/// the name its use suggests, such as the name of the parameter it is passed to, when
+			/// that name is free in this scope.
+			/// </summary>
+			private void RenameVariables(IBlockStatement block)
+			{
+				foreach (IStatement statement in block.Statements)
+				{
+					IExpressionStatement expressionStatement = statement as IExpressionStatement;
+					if (expressionStatement == null)
+					{
+						continue;
+					}
+					IVariableDeclarationExpression declaration = expressionStatement.Expression as IVariableDeclarationExpression;
+					IAssignExpression assign = expressionStatement.Expression as IAssignExpression;
+					if (declaration == null && assign != null)
+					{
+						declaration = assign.Target as IVariableDeclarationExpression;
+					}
+					if (declaration == null || declaration.Variable.Symbol || this.CurrentLabel == null)
+					{
+						continue;
+					}
+					string name = this.CurrentLabel[declaration.Variable];
+					if (name != null && name != declaration.Variable.Name && this.ScopeStack.IsValidIdentifier(name))
+					{
+						declaration.Variable.Name = name;
+						this.ScopeStack.PushFilter(new NameValidator.NameFilter(new string[] { name }));
+						this.PendingItems.Add(declaration.Variable);
+					}
+				}
+				for (int i = 0; i < this.PendingItems.Count; i++)
+				{
+					this.ScopeStack.PopFilter();
+				}
+				this.PendingItems.Clear();
+			}
+
 			internal sealed partial class CapturedVariableNames : CodeModelWalker
 			{
 				public string this[IVariableDeclaration variableDeclaration]
@@ -217,16 +289,71 @@ namespace CodeTransforms
 				}
 
 				private IDictionary variableValues = new Hashtable();
+
+				private bool IsGetPropertyMethod(IMethodReference method)
+				{
+					return method.Name.StartsWith("get_") && method.Parameters.Count == 0;
+				}
+
+				/// <summary>
+				/// A variable passed to the method is first named after the parameter it is passed
+				/// to.
+				/// </summary>
+				private void CheckIterator(IMethodReference method, IExpressionCollection arguments)
+				{
+					for (int i = 0; i < arguments.Count && i < method.Parameters.Count; i++)
+					{
+						IVariableReferenceExpression reference = arguments[i] as IVariableReferenceExpression;
+						if (reference != null)
+						{
+							IVariableDeclaration key = reference.Variable.Resolve();
+							if (key != null && !variableValues.Contains(key) && method.Parameters[i].Name != null)
+							{
+								variableValues[key] = method.Parameters[i].Name;
+							}
+						}
+					}
+				}
 			}
 
+			/// <summary>
+			/// Collects the variables declared in the walked block, whose names the variables of the
+			/// block may not take.
+			/// </summary>
 			internal sealed partial class FirstScopeCollector : CodeModelWalker
 			{
 				private ArrayList Collected = new ArrayList();
+
+				public override void VisitVariableDeclarationExpression(IVariableDeclarationExpression value)
+				{
+					Collected.Add(value.Variable);
+					base.VisitVariableDeclarationExpression(value);
+				}
+
+				public NameValidator.NameFilter CreateFilter()
+				{
+					return new NameValidator.NameFilter((IVariableDeclaration[])Collected.ToArray(typeof(IVariableDeclaration)));
+				}
 			}
 
+			/// <summary>
+			/// Collects the variables of the block after they are renamed, for the blocks nested in
+			/// it.
+			/// </summary>
 			internal sealed partial class SecondScopeCollector : CodeModelWalker
 			{
 				private ArrayList Collected = new ArrayList();
+
+				public override void VisitVariableDeclarationExpression(IVariableDeclarationExpression value)
+				{
+					Collected.Add(value.Variable);
+					base.VisitVariableDeclarationExpression(value);
+				}
+
+				public NameValidator.NameFilter CreateFilter()
+				{
+					return new NameValidator.NameFilter((IVariableDeclaration[])Collected.ToArray(typeof(IVariableDeclaration)));
+				}
 			}
 
 			internal sealed partial class NameValidator
@@ -255,6 +382,16 @@ namespace CodeTransforms
 				}
 
 				private ArrayList Filters = new ArrayList();
+
+				public void PushFilter(NameFilter filter)
+				{
+					Filters.Add(filter);
+				}
+
+				public void PopFilter()
+				{
+					Filters.RemoveAt(Filters.Count - 1);
+				}
 
 				internal sealed class NameFilter
 				{
@@ -324,6 +461,31 @@ namespace CodeTransforms
 		private sealed partial class LabelInliner : RewriterBase
 		{
 			private JumpTargetAnalyzer labelUsage;
+
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				labelUsage = new JumpTargetAnalyzer();
+				labelUsage.VisitMethodDeclaration(value);
+				return base.TransformMethodDeclaration(value);
+			}
+
+			private static int GetReferences(IBlockStatement block, ILabeledStatement label)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitStatement(block);
+				return analyzer.GetReferences(label);
+			}
+
+			/// <summary>
+			/// The block holds a label of the same name, so every goto inside it jumps to that one
+			/// and the label around the block has no use.
+			/// </summary>
+			private static bool AllReferences(IBlockStatement block, ILabeledStatement label)
+			{
+				GotoStatement gotoStatement = new GotoStatement();
+				gotoStatement.Name = label.Name;
+				return PatternMatcher.FindLabeledStatement(gotoStatement, block) != null;
+			}
 
 			public override IStatement TransformBlockStatement(IBlockStatement value)
 			{
@@ -465,6 +627,15 @@ namespace CodeTransforms
 					FirstLabel = firstLabel;
 					SecondLabel = secondLabel;
 				}
+
+				public override IStatement TransformGotoStatement(IGotoStatement value)
+				{
+					if (value.Name == FirstLabel)
+					{
+						value.Name = SecondLabel;
+					}
+					return base.TransformGotoStatement(value);
+				}
 			}
 		}
 
@@ -513,7 +684,7 @@ namespace CodeTransforms
 				        gotoStm = PatternMatcher.GetStatementAt(value, i) as IGotoStatement;
 				        if (gotoStm != null)
 				        {
-				            labeled1 = PatternMatcher.FindLabel(gotoStm, noGotoBlock);
+				            labeled1 = PatternMatcher.FindLabeledStatement(gotoStm, noGotoBlock);
 				            if (labeled1 != null)
 				            {
 				                gotoStm1 = labeled1.Statement as IGotoStatement;
@@ -614,6 +785,30 @@ namespace CodeTransforms
 
 			private JumpTargetAnalyzer LabelUsage = new JumpTargetAnalyzer();
 
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				LabelUsage = new JumpTargetAnalyzer();
+				LabelUsage.VisitMethodDeclaration(value);
+				return base.TransformMethodDeclaration(value);
+			}
+
+			/// <summary>
+			/// A statement that does nothing: none, or an empty block. A label is never useless, as
+			/// gotos may land on it.
+			/// </summary>
+			private static bool IsUseless(IStatement statement)
+			{
+				if (statement == null)
+				{
+					return true;
+				}
+				IBlockStatement block = statement as IBlockStatement;
+				return block != null && block.Statements.Count == 0;
+			}
+
+			/// <summary>
+			/// The goto to the label is replaced by what the label holds.
+			/// </summary>
 			internal sealed class LabelWrapper : CodeModelTransformer
 			{
 				private ILabeledStatement Label;
@@ -621,6 +816,15 @@ namespace CodeTransforms
 				public LabelWrapper(ILabeledStatement label)
 				{
 					Label = label;
+				}
+
+				public override IStatement TransformGotoStatement(IGotoStatement value)
+				{
+					if (value.Name == Label.Name && Label.Statement != null)
+					{
+						return new ModelCopier().TransformStatement(Label.Statement);
+					}
+					return base.TransformGotoStatement(value);
 				}
 			}
 		}

@@ -134,7 +134,7 @@ namespace CodeTransforms
 					for (int index = 1; index < value.Statements.Count; index++)
 					{
 						IStatement startStatement = value.Statements[index - 1];
-						if (!CanBreakBeforeLabeledStatement(startStatement)) continue;
+						if (!IsTerminatingStatement(startStatement)) continue;
 
 						ILabeledStatement labeledStatement = value.Statements[index] as ILabeledStatement;
 
@@ -142,7 +142,7 @@ namespace CodeTransforms
 						{
 							// Two control-transfer statements in a row: the second one can never
 							// be reached and is removed.
-							if (CanBreakBeforeLabeledStatement(value.Statements[index]))
+							if (IsTerminatingStatement(value.Statements[index]))
 							{
 								value.Statements.RemoveAt(index);
 							}
@@ -174,7 +174,7 @@ namespace CodeTransforms
 									}
 								}
 
-								bool canBreak = CanBreakBeforeLabeledStatement(value.Statements[nextIndex]);
+								bool canBreak = IsTerminatingStatement(value.Statements[nextIndex]);
 
 								// When the run reaches the end of the block without leaving it, an
 								// object-returning method gets a synthetic return. This gives the
@@ -264,6 +264,23 @@ namespace CodeTransforms
 			}
 
 			/// <summary>
+			/// The run from the label up to the statement at the end index may be cut out and put
+			/// in place of the goto to the label: that goto is the only one in the method, and it
+			/// is not part of the run itself.
+			/// </summary>
+			private static bool CanBreakBetweenStatements(ILabeledStatement label, IBlockStatement block, int index, int endIndex, IMethodDeclaration method)
+			{
+				JumpTargetAnalyzer methodAnalyzer = new JumpTargetAnalyzer();
+				methodAnalyzer.VisitMethodDeclaration(method);
+				JumpTargetAnalyzer runAnalyzer = new JumpTargetAnalyzer();
+				for (int i = index; i <= endIndex && i < block.Statements.Count; i++)
+				{
+					runAnalyzer.VisitStatement(block.Statements[i]);
+				}
+				return methodAnalyzer.GetReferences(label) == 1 && runAnalyzer.GetReferences(label) == 0;
+			}
+
+			/// <summary>
 			/// Replaces only the first goto that names the target label. Afterwards target and
 			/// replacement are cleared, so the rest of the walk just recurses.
 			/// </summary>
@@ -311,6 +328,25 @@ namespace CodeTransforms
 
 		private sealed partial class ExplicitOverrideResolver : RewriterBase
 		{
+			/// <summary>
+			/// The declaration of the type that the target expression has.
+			/// </summary>
+			private ITypeDeclaration GetTargetTypeDeclaration(IExpression target)
+			{
+				ITypeReference type = PatternMatcher.InferExpressionType(target, GetDeclaringType()) as ITypeReference;
+				return (type != null) ? type.Resolve() : null;
+			}
+
+			/// <summary>
+			/// The interface that declares the member, or null for a member of a class or struct.
+			/// </summary>
+			private static ITypeReference GetDeclaringInterface(IMemberReference member)
+			{
+				ITypeReference type = member.DeclaringType as ITypeReference;
+				ITypeDeclaration declaration = (type != null) ? type.Resolve() : null;
+				return (declaration != null && declaration.Interface) ? type : null;
+			}
+
 			/// <summary>
 			/// Calls to a private method that explicitly implements exactly one interface method
 			/// get their target cast to that interface. Without the cast the call cannot be
@@ -535,12 +571,57 @@ namespace CodeTransforms
 				return removed;
 			}
 	
+			/// <summary>
+			/// In a loop, a goto to the loop's own label starts the next round and a goto to the
+			/// label after the loop leaves it.
+			/// </summary>
+			public override IStatement TransformGotoStatement(IGotoStatement value)
+			{
+				if (currentLabel != null && value.Name == currentLabel)
+				{
+					IContinueStatement continueStatement = new ContinueStatement();
+					continueStatement.IlOffset = value.IlOffset;
+					return continueStatement;
+				}
+				if (nextLabel != null && value.Name == nextLabel)
+				{
+					IBreakStatement breakStatement = new BreakStatement();
+					breakStatement.IlOffset = value.IlOffset;
+					return breakStatement;
+				}
+				return base.TransformGotoStatement(value);
+			}
+
+			/// <summary>
+			/// A break in a switch leaves the switch, so the label after the loop is not reached by
+			/// one there.
+			/// </summary>
+			public override IStatement TransformSwitchStatement(ISwitchStatement value)
+			{
+				string oldTargetLabel = nextLabel;
+				nextLabel = null;
+				IStatement result = base.TransformSwitchStatement(value);
+				nextLabel = oldTargetLabel;
+				return result;
+			}
+
 			private string	currentLabel	= null;
 			private string	nextLabel	= null;
 		}
 
 		private sealed partial class LoopBodyVisitor : CodeModelTransformer
 		{
+			/// <summary>
+			/// A continue that ends a loop body does what the end of the body does anyway.
+			/// </summary>
+			private static void StitchLoopStatements(IBlockStatement body)
+			{
+				while (body.Statements.Count > 0 && body.Statements[body.Statements.Count - 1] is IContinueStatement)
+				{
+					body.Statements.RemoveAt(body.Statements.Count - 1);
+				}
+			}
+
 			public override IStatement TransformForEachStatement(IForEachStatement value)
 			{
 				StitchLoopStatements(value.Body);
@@ -654,6 +735,13 @@ namespace CodeTransforms
 			}
 
 			private UsageCounter usageCounter = new UsageCounter();
+
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+			{
+				usageCounter = new UsageCounter();
+				usageCounter.VisitMethodDeclaration(value);
+				return base.TransformMethodDeclaration(value);
+			}
 		}
 
 		private sealed class EmptySwitchRemover : CodeModelTransformer

@@ -108,6 +108,128 @@ namespace CodeTransforms
                 return base.TransformMethodInvokeExpression(expression);
             }
 
+            private MethodInvokeExpression CreateMethodInvoke(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                DynamicMethodReferenceExpression method = new DynamicMethodReferenceExpression();
+                method.Target = expression.Arguments[1];
+                method.MethodName = (string)directCallMap[site];
+                method.IlOffset = expression.IlOffset;
+                MethodInvokeExpression invoke = new MethodInvokeExpression();
+                invoke.Method = method;
+                for (int i = 2; i < expression.Arguments.Count; i++)
+                {
+                    invoke.Arguments.Add(expression.Arguments[i]);
+                }
+                invoke.IlOffset = expression.IlOffset;
+                return invoke;
+            }
+
+            private DynamicPropertyReferenceExpression CreateDynamicProperty(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                return CreateDynamicProperty(expression.Arguments[1], (string)dynamicPropertyMap[site], expression.IlOffset);
+            }
+
+            private static DynamicPropertyReferenceExpression CreateDynamicProperty(IExpression target, string name, int ilOffset)
+            {
+                DynamicPropertyReferenceExpression property = new DynamicPropertyReferenceExpression();
+                property.Target = target;
+                property.PropertyName = name;
+                property.IlOffset = ilOffset;
+                return property;
+            }
+
+            /// <summary>
+            /// A site that sets a member: "target.Name = value".
+            /// </summary>
+            private AssignExpression CreateAdd(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                AssignExpression assign = new AssignExpression();
+                assign.Target = CreateDynamicProperty(expression.Arguments[1], (string)assignMap[site], expression.IlOffset);
+                assign.Expression = expression.Arguments[2];
+                assign.IlOffset = expression.IlOffset;
+                return assign;
+            }
+
+            private DynamicPropertyIndexerExpression CreateIndexer(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                return CreateIndexer(expression, expression.Arguments.Count);
+            }
+
+            private static DynamicPropertyIndexerExpression CreateIndexer(IMethodInvokeExpression expression, int end)
+            {
+                DynamicPropertyIndexerExpression indexer = new DynamicPropertyIndexerExpression();
+                indexer.Target = CreateDynamicProperty(expression.Arguments[1], null, expression.IlOffset);
+                for (int i = 2; i < end; i++)
+                {
+                    indexer.Indices.Add(expression.Arguments[i]);
+                }
+                indexer.IlOffset = expression.IlOffset;
+                return indexer;
+            }
+
+            /// <summary>
+            /// A site that sets an element: "target[index] = value", the value being the last
+            /// argument.
+            /// </summary>
+            private AssignExpression CreateRemove(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                AssignExpression assign = new AssignExpression();
+                assign.Target = CreateIndexer(expression, expression.Arguments.Count - 1);
+                assign.Expression = expression.Arguments[expression.Arguments.Count - 1];
+                assign.IlOffset = expression.IlOffset;
+                return assign;
+            }
+
+            /// <summary>
+            /// The operation of the site is noted by its System.Linq.Expressions.ExpressionType
+            /// value.
+            /// </summary>
+            private DynamicUnaryExpression CreateDynamicUnaryExpression(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                DynamicUnaryExpression unary = new DynamicUnaryExpression();
+                switch ((int)dynamicUnaryMap[site])
+                {
+                    case 34: unary.Operator = UnaryOperator.BooleanNot; break;
+                    case 82: unary.Operator = UnaryOperator.BitwiseNot; break;
+                    case 54: unary.Operator = UnaryOperator.PreIncrement; break;
+                    case 44: unary.Operator = UnaryOperator.PreDecrement; break;
+                    default: unary.Operator = UnaryOperator.Negate; break;
+                }
+                unary.Expression = expression.Arguments[1];
+                unary.IlOffset = expression.IlOffset;
+                return unary;
+            }
+
+            private DynamicBinaryExpression CreateDynamicBinaryExpression(IMethodInvokeExpression expression, IFieldReferenceExpression site)
+            {
+                DynamicBinaryExpression binary = new DynamicBinaryExpression();
+                switch ((int)dynamicBinaryMap[site])
+                {
+                    case 0: case 1: binary.Operator = BinaryOperator.Add; break;
+                    case 2: binary.Operator = BinaryOperator.BitwiseAnd; break;
+                    case 3: binary.Operator = BinaryOperator.BooleanAnd; break;
+                    case 12: binary.Operator = BinaryOperator.Divide; break;
+                    case 13: binary.Operator = BinaryOperator.ValueEquality; break;
+                    case 14: binary.Operator = BinaryOperator.BitwiseExclusiveOr; break;
+                    case 15: binary.Operator = BinaryOperator.GreaterThan; break;
+                    case 16: binary.Operator = BinaryOperator.GreaterThanOrEqual; break;
+                    case 19: binary.Operator = BinaryOperator.ShiftLeft; break;
+                    case 20: binary.Operator = BinaryOperator.LessThan; break;
+                    case 21: binary.Operator = BinaryOperator.LessThanOrEqual; break;
+                    case 25: binary.Operator = BinaryOperator.Modulus; break;
+                    case 35: binary.Operator = BinaryOperator.ValueInequality; break;
+                    case 36: binary.Operator = BinaryOperator.BitwiseOr; break;
+                    case 37: binary.Operator = BinaryOperator.BooleanOr; break;
+                    case 41: binary.Operator = BinaryOperator.ShiftRight; break;
+                    case 42: case 43: binary.Operator = BinaryOperator.Subtract; break;
+                    default: binary.Operator = BinaryOperator.Multiply; break;
+                }
+                binary.Left = expression.Arguments[1];
+                binary.Right = expression.Arguments[2];
+                binary.IlOffset = expression.IlOffset;
+                return binary;
+            }
+
             private readonly Hashtable directCallMap = new Hashtable();
             private readonly Hashtable dynamicPropertyMap = new Hashtable();
             private readonly Hashtable assignMap = new Hashtable();
@@ -453,7 +575,7 @@ namespace CodeTransforms
                     // comparison with the dynamic class reference.
                     if ((refType != null) && (refType.GenericType != null))
                         refType = refType.GenericType;
-                    if (GetDynamicClassReference().Equals(refType))
+                    if (GetDeclaringType().Equals(refType))
                     {
                         IAnonymousMethodExpression methodInvoke = BuildAnonymousMethod(expression.DelegateType, expression.Method, expression.IlOffset);
                         if (methodInvoke != null)
@@ -469,7 +591,7 @@ namespace CodeTransforms
             {
                 // Only a method that matches the dynamic site's target accessor is inlined; for
                 // any other method null is returned and the caller keeps the delegate.
-                if (PatternMatcher.IsMatchingAccessor(methodReference, (IMethodDeclaration) GetDynamicSiteTargetMethod()))
+                if (PatternMatcher.IsMatchingAccessor(methodReference, (IMethodDeclaration) GetCurrentMethod()))
                 {
                     IMethodDeclaration methodDeclaration = methodReference.Resolve();
                     if (methodDeclaration != null)
@@ -528,7 +650,7 @@ namespace CodeTransforms
             /// </summary>
             private int CountUsages(IExpression expression)
             {
-                IMethodDeclaration methodDeclaration = (IMethodDeclaration) GetDynamicSiteTargetMethod();
+                IMethodDeclaration methodDeclaration = (IMethodDeclaration) GetCurrentMethod();
                 CountedExpression fieldCounter = new CountedExpression(expression);
                 fieldCounter.VisitMethodDeclaration(methodDeclaration);
                 return fieldCounter.Count;
@@ -610,6 +732,22 @@ namespace CodeTransforms
                 {
                     get { return identifier; }
                 }
+
+                /// <summary>
+                /// Each variable declared in the nested body gets the next identifier, so it never
+                /// shares one with a variable of the outer method.
+                /// </summary>
+                public override IVariableDeclaration TransformVariableDeclaration(IVariableDeclaration variable)
+                {
+                    if (variable != null && !this.renumbered.Contains(variable))
+                    {
+                        this.renumbered.Add(variable);
+                        variable.Identifier = this.identifier--;
+                    }
+                    return base.TransformVariableDeclaration(variable);
+                }
+
+                private ArrayList renumbered = new ArrayList();
             }
         }
 

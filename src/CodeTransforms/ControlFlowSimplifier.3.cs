@@ -19,6 +19,33 @@ namespace CodeTransforms
 				pendingItems.AddRange(items);
 			}
 
+			/// <summary>
+			/// In the body of an anonymous method, a field of the closure whose name is one of the
+			/// captured names is read as the captured variable itself; every use of one name shares
+			/// one variable.
+			/// </summary>
+			public override IExpression TransformFieldReferenceExpression(IFieldReferenceExpression expression)
+			{
+				string name = expression.Field.Name;
+				if (expression.Target is IThisReferenceExpression && pendingItems.Contains(name))
+				{
+					IVariableDeclaration variable = (IVariableDeclaration)itemIndex[name];
+					if (variable == null)
+					{
+						variable = new Reflector.CodeModel.Memory.VariableDeclaration();
+						variable.Name = name;
+						variable.VariableType = expression.Field.FieldType;
+						variable.Symbol = true;
+						itemIndex[name] = variable;
+						completedItems.Add(name);
+					}
+					IVariableReferenceExpression reference = PatternMatcher.CreateVariableReferenceExpression(variable);
+					reference.IlOffset = expression.IlOffset;
+					return reference;
+				}
+				return base.TransformFieldReferenceExpression(expression);
+			}
+
 			internal sealed class ListWrapper : CodeModelWalker
 			{
 				private IList wrappedList = new ArrayList();
@@ -48,6 +75,15 @@ namespace CodeTransforms
 					return this.count;
 				}
 			}
+
+			public override void VisitExpression(IExpression value)
+			{
+				if (value != null && value.Equals(this.expression))
+				{
+					this.count++;
+				}
+				base.VisitExpression(value);
+			}
 		}
 
 		private sealed class ExpressionPair : CodeModelTransformer
@@ -59,6 +95,18 @@ namespace CodeTransforms
 			{
 				this.leftOperand = leftOperand;
 				this.rightOperand = rightOperand;
+			}
+
+			/// <summary>
+			/// Each match of the left operand is replaced with its own copy of the right one.
+			/// </summary>
+			public override IExpression TransformExpression(IExpression value)
+			{
+				if (value != null && value.Equals(this.leftOperand))
+				{
+					return new ModelCopier().TransformExpression(this.rightOperand);
+				}
+				return base.TransformExpression(value);
 			}
 		}
 

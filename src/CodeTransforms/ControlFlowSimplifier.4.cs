@@ -22,7 +22,7 @@ namespace CodeTransforms {
 					// The cast assumes the current member is a method declaration; it is captured
 					// before any other work so the exception report below can name it even when a
 					// later step throws.
-					methodDeclaration = (IMethodDeclaration)GetCurrentMember();
+					methodDeclaration = (IMethodDeclaration)GetCurrentMethod();
 
 					var variableReference = expression as IVariableReferenceExpression;
 
@@ -498,9 +498,9 @@ namespace CodeTransforms {
 								// when the inferred operand type already matches, so for example a
 								// conversion of an int operand to int yields the bare operand.
 								if (!PatternMatcher.MatchTypeName(typeOf.Type, StringTable.GetString(16598), StringTable.GetString(1210))) {
-									var operandType = PatternMatcher.InferExpressionType(operand, GetCurrentMethod());
+									var operandType = PatternMatcher.InferExpressionType(operand, GetDeclaringType());
 
-									if (!PatternMatcher.IsSameType(typeOf.Type, operandType)) {
+									if (!PatternMatcher.AreTypesEquivalent(typeOf.Type, operandType)) {
 										return PatternMatcher.CreateCastExpression(typeOf.Type, operand);
 									}
 								}
@@ -643,8 +643,8 @@ namespace CodeTransforms {
 								var collector = new ParameterCollector(variables);
 
 								collector.SetInitialCount(nestingDepth);
-								collector.VisitExpression(invoke.Arguments[0]);
-								collector.VisitExpression(invoke.Arguments[1]);
+								collector.TransformExpression(invoke.Arguments[0]);
+								collector.TransformExpression(invoke.Arguments[1]);
 
 								nestingDepth = collector.VariableCount();
 

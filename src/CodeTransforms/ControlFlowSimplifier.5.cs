@@ -12,7 +12,7 @@ namespace CodeTransforms
 			{
 				// Resolved once up front so every new range variable in this method can get a
 				// fresh identifier from it.
-				IMethodDeclaration method = (IMethodDeclaration)this.hmq();
+				IMethodDeclaration method = (IMethodDeclaration)this.GetCurrentMethod();
 				IExpression expression = base.TransformQueryExpression(A_1);
 				if (expression is IQueryExpression)
 				{
@@ -116,7 +116,7 @@ namespace CodeTransforms
 												for (int m = 0; m < array3.Length; m++)
 												{
 													array3[m] = new PropertyReferenceExpression();
-													array3[m].Target = PatternMatcher.hkx(iqueryExpression2.Body.Continuation.Variable);
+													array3[m].Target = PatternMatcher.CreateVariableReferenceExpression(iqueryExpression2.Body.Continuation.Variable);
 													array3[m].Property = array2[m];
 													// IL offset -2 marks expressions built here rather
 													// than read from the method body.
@@ -127,7 +127,7 @@ namespace CodeTransforms
 													if (m != num2)
 													{
 														IVariableReferenceExpression variableReferenceExpression2 = (IVariableReferenceExpression)array[m].Value;
-														iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[m], PatternMatcher.hkx(variableReferenceExpression2.Variable.Resolve())).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
+														iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[m], PatternMatcher.CreateVariableReferenceExpression(variableReferenceExpression2.Variable.Resolve())).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
 													}
 												}
 												IVariableDeclaration variableDeclaration = new VariableDeclaration();
@@ -138,7 +138,7 @@ namespace CodeTransforms
 												variableDeclaration.VariableType = array2[num2].PropertyType;
 												variableDeclaration.Identifier = PatternMatcher.CountStatements(method);
 												joinClause.Into = variableDeclaration;
-												iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[num2], PatternMatcher.hkx(variableDeclaration)).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
+												iqueryExpression2.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(array3[num2], PatternMatcher.CreateVariableReferenceExpression(variableDeclaration)).TransformQueryContinuation(iqueryExpression2.Body.Continuation);
 												// Once every reference has been substituted, the
 												// continuation's clauses and operation move into the
 												// outer body and the continuation is dropped.
@@ -163,7 +163,7 @@ namespace CodeTransforms
 						IObjectCreateExpression objectCreateExpression2 = (selectOperation2 != null) ? (selectOperation2.Expression as IObjectCreateExpression) : null;
 						// Handles the two-member form, one member holding the from variable and
 						// the other a computed value, which becomes a let clause.
-						if (objectCreateExpression2 != null && PatternMatcher.hir(objectCreateExpression2.Type) && objectCreateExpression2.Arguments.Count == 0 && objectCreateExpression2.Initializer != null && objectCreateExpression2.Initializer.Expressions.Count == 2 && PatternMatcher.hkp(objectCreateExpression2.Initializer))
+						if (objectCreateExpression2 != null && PatternMatcher.hir(objectCreateExpression2.Type) && objectCreateExpression2.Arguments.Count == 0 && objectCreateExpression2.Initializer != null && objectCreateExpression2.Initializer.Expressions.Count == 2 && PatternMatcher.IsMemberInitializerExpression(objectCreateExpression2.Initializer))
 						{
 							IMemberInitializerExpression memberInitializerExpression2 = null;
 							IMemberInitializerExpression memberInitializerExpression3 = null;
@@ -193,11 +193,11 @@ namespace CodeTransforms
 									if (variableReferenceExpression5 != null && variableReferenceExpression5.Variable.Resolve().Equals(iqueryExpression3.From.Variable))
 									{
 										IPropertyReferenceExpression propertyReferenceExpression = new PropertyReferenceExpression();
-										propertyReferenceExpression.Target = PatternMatcher.hkx(iqueryExpression3.Body.Continuation.Variable);
+										propertyReferenceExpression.Target = PatternMatcher.CreateVariableReferenceExpression(iqueryExpression3.Body.Continuation.Variable);
 										propertyReferenceExpression.Property = propertyReference2;
 										propertyReferenceExpression.IlOffset = -2;
 										IPropertyReferenceExpression propertyReferenceExpression2 = new PropertyReferenceExpression();
-										propertyReferenceExpression2.Target = PatternMatcher.hkx(iqueryExpression3.Body.Continuation.Variable);
+										propertyReferenceExpression2.Target = PatternMatcher.CreateVariableReferenceExpression(iqueryExpression3.Body.Continuation.Variable);
 										propertyReferenceExpression2.Property = propertyReference3;
 										propertyReferenceExpression2.IlOffset = -2;
 										IVariableReferenceExpression variableReferenceExpression6 = memberInitializerExpression2.Value as IVariableReferenceExpression;
@@ -207,7 +207,7 @@ namespace CodeTransforms
 										if (variableReferenceExpression6 != null)
 										{
 											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, variableReferenceExpression6).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.CreateVariableReferenceExpression(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
 										}
 										else
 										{
@@ -218,8 +218,8 @@ namespace CodeTransforms
 											ILetClause letClause = new LetClause();
 											letClause.Variable = variableDeclaration2;
 											letClause.Expression = memberInitializerExpression2.Value;
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, PatternMatcher.hkx(variableDeclaration2)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
-											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.hkx(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression, PatternMatcher.CreateVariableReferenceExpression(variableDeclaration2)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
+											iqueryExpression3.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(propertyReferenceExpression2, PatternMatcher.CreateVariableReferenceExpression(iqueryExpression3.From.Variable)).TransformQueryContinuation(iqueryExpression3.Body.Continuation);
 											// The let clause goes in ahead of the continuation's
 											// clauses added below, so it is declared before they
 											// use it.
@@ -269,7 +269,7 @@ namespace CodeTransforms
 							IVariableReferenceExpression variableReferenceExpression7 = selectOperation4.Expression as IVariableReferenceExpression;
 							if (variableReferenceExpression7 != null)
 							{
-								iqueryExpression5.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(PatternMatcher.hkx(iqueryExpression5.Body.Continuation.Variable), variableReferenceExpression7).TransformQueryContinuation(iqueryExpression5.Body.Continuation);
+								iqueryExpression5.Body.Continuation = new ControlFlowSimplifier.ContinuationAppender(PatternMatcher.CreateVariableReferenceExpression(iqueryExpression5.Body.Continuation.Variable), variableReferenceExpression7).TransformQueryContinuation(iqueryExpression5.Body.Continuation);
 								iqueryExpression5.Body.Operation = iqueryExpression5.Body.Continuation.Body.Operation;
 								iqueryExpression5.Body.Continuation = null;
 							}

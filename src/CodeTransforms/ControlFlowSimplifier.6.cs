@@ -264,7 +264,7 @@ namespace CodeTransforms
 						{
 							if ((@catch.Body.Statements.Count > 0) && (@catch.Condition == null))
 							{
-								IAssignExpression assign = PatternMatcher.GetAssignFromStatement(@catch.Body.Statements[0]);
+								IAssignExpression assign = PatternMatcher.GetAssignExpression(@catch.Body.Statements[0]);
 								if (assign != null)
 								{
 									IVariableReferenceExpression left = assign.Expression as IVariableReferenceExpression;
@@ -366,6 +366,68 @@ namespace CodeTransforms
 				return base.TransformBlockStatement(block);
 			}
 			#endregion
+
+			/// <summary>
+			/// A local that became the variable of a catch clause loses its separate declaration.
+			/// </summary>
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+			{
+				IMethodDeclaration savedMethod = currentMethod;
+				currentMethod = method;
+				method = base.TransformMethodDeclaration(method);
+				foreach (IVariableDeclaration variable in touchedVariables)
+				{
+					new ForEachRewriter.RedundantDeclarationRemover(variable).TransformMethodDeclaration(method);
+				}
+				currentMethod = savedMethod;
+				return method;
+			}
+
+			/// <summary>
+			/// The parts of the try statement other than the one whose trailing goto is removed must
+			/// not jump to the label from inside, or removing one jump would leave the label used
+			/// from a place that no longer leads to it the same way: the try part, the catch
+			/// clauses, the finally part and the fault part.
+			/// </summary>
+			private static bool CanMoveToTry(ITryCatchFinallyStatement @try, ILabeledStatement labeled)
+			{
+				return CountInnerReferences(@try.Try, labeled) == 0;
+			}
+
+			private static bool CanMoveToBegin(ITryCatchFinallyStatement @try, ILabeledStatement labeled)
+			{
+				foreach (ICatchClause @catch in @try.CatchClauses)
+				{
+					if (CountInnerReferences(@catch.Body, labeled) != 0)
+					{
+						return false;
+					}
+				}
+				return true;
+			}
+
+			private static bool CanMoveToEnd(ITryCatchFinallyStatement @try, ILabeledStatement labeled)
+			{
+				return CountInnerReferences(@try.Finally, labeled) == 0;
+			}
+
+			private static bool CanMoveToFault(ITryCatchFinallyStatement @try, ILabeledStatement labeled)
+			{
+				return CountInnerReferences(@try.Fault, labeled) == 0;
+			}
+
+			/// <summary>
+			/// The gotos to the label in the block, its trailing statement left out.
+			/// </summary>
+			private static int CountInnerReferences(IBlockStatement block, ILabeledStatement labeled)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				for (int i = 0; i < block.Statements.Count - 1; i++)
+				{
+					analyzer.VisitStatement(block.Statements[i]);
+				}
+				return analyzer.GetReferences(labeled);
+			}
 
 			/// <summary>
 			/// This walks the whole method on every call, so the cost grows with method size for

@@ -16,7 +16,7 @@ namespace CodeTransforms
 			/// </summary>
 			public override IStatement TransformBlockStatement(IBlockStatement block)
 			{
-				IMethodDeclaration method = (IMethodDeclaration)GetMethod();
+				IMethodDeclaration method = (IMethodDeclaration)GetCurrentMethod();
 				// Block.Statements.Count is read again on every pass because a rewrite can insert
 				// a trailing statement into the block.
 				for (int num = 0; num < block.Statements.Count; num++)
@@ -84,7 +84,7 @@ namespace CodeTransforms
 														variableDeclaration2 = CloneVariable(variableReferenceExpression.Variable.Resolve());
 														// Uses inside the loop are redirected to the clone,
 														// so the outer variable keeps its other meanings.
-														new ContinuationAppender(variableReferenceExpression, PatternMatcher.CreateVariableReference(variableDeclaration2)).TransformWhileStatement(whileStatement);
+														new ContinuationAppender(variableReferenceExpression, PatternMatcher.CreateVariableReferenceExpression(variableDeclaration2)).TransformWhileStatement(whileStatement);
 													}
 												}
 											}
@@ -151,7 +151,7 @@ namespace CodeTransforms
 					if (assignExpression3 != null && whileStatement2 != null)
 					{
 						IVariableDeclaration variableDeclaration3 = PatternMatcher.GetAssignedVariable(assignExpression3.Target);
-						IExpression expression2 = GetEnumerableSource(assignExpression3);
+						IExpression expression2 = GetEnumerableSource(assignExpression3.Expression);
 						if (variableDeclaration3 != null && expression2 != null && IsMoveNextLoop(whileStatement2, variableDeclaration3))
 						{
 							IAssignExpression assignExpression4 = PatternMatcher.GetAssignExpression(whileStatement2.Body.Statements[0]);
@@ -208,7 +208,7 @@ namespace CodeTransforms
 						IAssignExpression assignExpression6 = PatternMatcher.GetAssignExpression(forStatement.Body.Statements[0]);
 						if (variableReferenceExpression3 != null && assignExpression6 != null)
 						{
-							IType type = PatternMatcher.GetExpressionType(variableReferenceExpression3, GetTypeContext());
+							IType type = PatternMatcher.InferExpressionType(variableReferenceExpression3, GetDeclaringType());
 							// Only array types, or the one type named by the string-table pair,
 							// can be iterated this way.
 							if (type != null && (type is IArrayType || PatternMatcher.MatchTypeName(type, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(23416))))
@@ -217,8 +217,8 @@ namespace CodeTransforms
 								IVariableReferenceExpression variableReferenceExpression4 = assignExpression6.Target as IVariableReferenceExpression;
 								if (indexReference != null && variableReferenceExpression4 != null)
 								{
-									IType type2 = PatternMatcher.GetExpressionType(variableReferenceExpression4, GetTypeContext());
-									IType type3 = PatternMatcher.GetExpressionType(assignExpression6.Expression, GetTypeContext());
+									IType type2 = PatternMatcher.InferExpressionType(variableReferenceExpression4, GetDeclaringType());
+									IType type3 = PatternMatcher.InferExpressionType(assignExpression6.Expression, GetDeclaringType());
 									// The element variable must have exactly the element's type.
 									// This avoids changing the meaning through a conversion the
 									// foreach would hide.
@@ -226,7 +226,7 @@ namespace CodeTransforms
 									{
 										IVariableDeclaration variableDeclaration5 = variableReferenceExpression4.Variable.Resolve();
 										UsageCounter usageCounter5 = new UsageCounter();
-										usageCounter5.VisitMethodDeclaration((IMethodDeclaration)GetMethod());
+										usageCounter5.VisitMethodDeclaration((IMethodDeclaration)GetCurrentMethod());
 										UsageCounter usageCounter6 = new UsageCounter();
 										usageCounter6.VisitStatement(forStatement);
 										// The collection and index variables may be used only by
@@ -244,7 +244,7 @@ namespace CodeTransforms
 											if (usageCounter5.GetUseCount(variableDeclaration5) != usageCounter6.GetUseCount(variableDeclaration5))
 											{
 												variableDeclaration5 = CloneVariable(variableReferenceExpression4.Variable.Resolve());
-												new ContinuationAppender(variableReferenceExpression4, PatternMatcher.CreateVariableReference(variableDeclaration5)).TransformBlockStatement(forStatement.Body);
+												new ContinuationAppender(variableReferenceExpression4, PatternMatcher.CreateVariableReferenceExpression(variableDeclaration5)).TransformBlockStatement(forStatement.Body);
 											}
 											IForEachStatement forEachStatement3 = new ForEachStatement(forStatement.Condition.StartIlOffset);
 											forEachStatement3.Variable = variableDeclaration5;

@@ -1,5 +1,5 @@
 using System.Collections;
-using b;
+using Resources2;
 using CodeModelCopying;
 using Reflector.CodeModel;
 using Reflector.CodeModel.Memory;
@@ -62,12 +62,12 @@ namespace CodeTransforms
 						continue;
 					}
 
-					IAssignExpression pointerAssign = PatternMatcher.hjw(PatternMatcher.GetStatementAt(block, index + 1));
+					IAssignExpression pointerAssign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, index + 1));
 					IGotoStatement endGoto = block.Statements[index + 2] as IGotoStatement;
 					// The fallback assignment is read through the statement at index + 3, which is
 					// also expected to be the empty label, so the label wraps the fallback
 					// assignment.
-					IAssignExpression fallbackAssign = PatternMatcher.hjw(PatternMatcher.GetStatementAt(block, index + 3));
+					IAssignExpression fallbackAssign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, index + 3));
 					ILabeledStatement emptyLabel = block.Statements[index + 3] as ILabeledStatement;
 					ILabeledStatement endLabel = block.Statements[index + 4] as ILabeledStatement;
 					// The fallback must assign the array variable itself to the same pointer, and
@@ -85,7 +85,7 @@ namespace CodeTransforms
 					}
 
 					IPointerType pointerType = GetPinnedVariableType(pointerVariable.Variable.Resolve()) as IPointerType;
-					IArrayType arrayType = PatternMatcher.hke(arrayAssign.Expression, hmr()) as IArrayType;
+					IArrayType arrayType = PatternMatcher.InferExpressionType(arrayAssign.Expression, GetDeclaringType()) as IArrayType;
 					// Only single-dimension arrays whose element type matches the pinned pointer's
 					// element type are rebuilt; an unresolved type on either side skips the match.
 					if (pointerType == null || arrayType == null || !pointerType.ElementType.Equals(arrayType.ElementType) || arrayType.Dimensions.Count != 0)
@@ -301,13 +301,84 @@ namespace CodeTransforms
 					if (PatternMatcher.MatchTypeName(variable.VariableType, StringTable.adu(16598), StringTable.adu(23416)))
 					{
 						IPointerType pointerType2 = new PointerType();
-						pointerType2.ElementType = PatternMatcher.hig(hmr(), StringTable.adu(16598), StringTable.adu(23425));
+						pointerType2.ElementType = PatternMatcher.FindType(GetDeclaringType(), StringTable.adu(16598), StringTable.adu(23425));
 						return pointerType2;
 					}
 				}
 				return null;
 			}
 
+			/// <summary>
+			/// The assignment at the index when it stores into a pinned variable, which pins a value
+			/// or releases the pin.
+			/// </summary>
+			private static IAssignExpression hrn(IBlockStatement block, int index)
+			{
+				IAssignExpression assign = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, index));
+				if (assign != null)
+				{
+					IVariableDeclaration variable = PatternMatcher.GetAssignedVariable(assign.Target);
+					if (variable != null && variable.Pinned)
+					{
+						return assign;
+					}
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// The assignment at the index when it releases the pin of the variable by storing null
+			/// or zero into it; null otherwise.
+			/// </summary>
+			private static IAssignExpression hro(IBlockStatement block, int index, IVariableReferenceExpression variable)
+			{
+				IAssignExpression assign = hrn(block, index);
+				if (assign != null && assign.Target.Equals(variable))
+				{
+					IExpression value = assign.Expression;
+					ICastExpression cast = value as ICastExpression;
+					if (cast != null)
+					{
+						value = cast.Expression;
+					}
+					if (PatternMatcher.IsLiteralValue(value, null) || PatternMatcher.IsLiteralValue(value, 0))
+					{
+						return assign;
+					}
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// Puts the statement at the index, keeping a label that stands there; without a
+			/// statement the one at the index is removed, a label again staying in place.
+			/// </summary>
+			private static void hrp(IBlockStatement block, int index, IStatement statement)
+			{
+				if (index >= block.Statements.Count)
+				{
+					return;
+				}
+				if (statement == null)
+				{
+					ILabeledStatement label = block.Statements[index] as ILabeledStatement;
+					if (label != null)
+					{
+						label.Statement = null;
+					}
+					else
+					{
+						block.Statements.RemoveAt(index);
+					}
+					return;
+				}
+				PatternMatcher.ReplaceStatement(block, index, statement);
+			}
+
+			/// <summary>
+			/// In the body of the fixed statement the variable is a pointer already, so the
+			/// conversions of it to a pointer are dropped.
+			/// </summary>
 			internal sealed class PinnedVariableHolder : CodeModelTransformer
 			{
 				private IVariableDeclaration variable;
@@ -315,6 +386,16 @@ namespace CodeTransforms
 				public PinnedVariableHolder(IVariableDeclaration variable)
 				{
 					this.variable = variable;
+				}
+
+				public override IExpression TransformCastExpression(ICastExpression value)
+				{
+					IVariableReferenceExpression reference = value.Expression as IVariableReferenceExpression;
+					if (reference != null && reference.Variable.Resolve() == variable && value.TargetType is IPointerType)
+					{
+						return reference;
+					}
+					return base.TransformCastExpression(value);
 				}
 			}
 		}
@@ -327,7 +408,7 @@ namespace CodeTransforms
 				// statement at index + 1.
 				for (int index = 0; index < block.Statements.Count - 1; index++)
 				{
-					IAssignExpression assignExpression = PatternMatcher.hjw(PatternMatcher.GetStatementAt(block, index));
+					IAssignExpression assignExpression = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, index));
 					ITryCatchFinallyStatement tryStatement = block.Statements[index + 1] as ITryCatchFinallyStatement;
 					bool assignInsideTry = false;
 					// When neither the assignment nor the following try is found, the statement
@@ -337,7 +418,7 @@ namespace CodeTransforms
 						tryStatement = PatternMatcher.GetStatementAt(block, index) as ITryCatchFinallyStatement;
 						if (tryStatement != null && tryStatement.Try.Statements.Count > 0)
 						{
-							assignExpression = PatternMatcher.hjw(tryStatement.Try.Statements[0]);
+							assignExpression = PatternMatcher.GetAssignExpression(tryStatement.Try.Statements[0]);
 							assignInsideTry = true;
 						}
 					}
@@ -351,7 +432,7 @@ namespace CodeTransforms
 					IExpression value = assignExpression.Expression;
 					// The finally must be a null-guarded disposal of the same target for this to
 					// be a using block.
-					if (PatternMatcher.hju(target) != null && PatternMatcher.IsNullGuardPattern(tryStatement.Finally, target))
+					if (PatternMatcher.GetAssignedVariable(target) != null && PatternMatcher.IsNullGuardPattern(tryStatement.Finally, target))
 					{
 						IUsingStatement usingStatement = new UsingStatement();
 						usingStatement.Expression = assignExpression;
@@ -392,6 +473,25 @@ namespace CodeTransforms
 		private sealed partial class BlockOptimizer : RewriterBase
 		{
 			private IDictionary fieldTargets;
+
+			/// <summary>
+			/// The tables that the method fills for its switches on strings are read first; the
+			/// block rewrite then looks the switch values up in them.
+			/// </summary>
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+			{
+				ConditionTableRewriter tables = new ConditionTableRewriter();
+				method = tables.TransformMethodDeclaration(method);
+				this.fieldTargets = tables.CaseTables;
+				return base.TransformMethodDeclaration(method);
+			}
+
+			private static int CountGotoReferences(ILabeledStatement label, IMethodDeclaration method)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitMethodDeclaration(method);
+				return analyzer.GetReferences(label);
+			}
 		}
 	}
 }

@@ -642,7 +642,7 @@ namespace CodeTransforms
 												analyzer.VisitMethodDeclaration(method);
 												// The target label is replaced by its own statement
 												// only when no goto still refers to it.
-												if (analyzer.CountReferences(targetLabel) != 0)
+												if (analyzer.GetReferences(targetLabel) != 0)
 												{
 													break;
 												}

@@ -76,7 +76,7 @@ namespace CodeTransforms
 					// The method declaration serves as the search scope when counting label
 					// references in the first and third passes, so a label jumped to from outside
 					// this block is never treated as singly used.
-					body = (IMethodDeclaration) GetMethod();
+					body = (IMethodDeclaration) GetCurrentMethod();
 					i = 0;
 					while (i < block.Statements.Count)
 					{
@@ -303,7 +303,7 @@ namespace CodeTransforms
 												// must refer to that same declaration. Resolve() is
 												// used so a declaration and a reference compare as
 												// one variable.
-												if (variableDeclaration != null && !VariableUsageChecker.IsVariableReferenced(variableDeclaration, (IStatement) whileStatement3, body) && (object) variableDeclaration == variableReferenceExpression.Variable.Resolve())
+												if (variableDeclaration != null && !VariableUsageChecker.IsVariableUsed(variableDeclaration, (IStatement) whileStatement3, body) && (object) variableDeclaration == variableReferenceExpression.Variable.Resolve())
 												{
 													expression2 = new ForStatement();
 													expression2.Initializer = statement;
@@ -482,6 +482,75 @@ namespace CodeTransforms
 				}
 			}
 
+			/// <summary>
+			/// Counts the gotos to the label in the whole method, in the statements of the block from
+			/// start up to end, in one statement, or by name in a block.
+			/// </summary>
+			private static int AnalyzeReferences(ILabeledStatement label, IMethodDeclaration method)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitMethodDeclaration(method);
+				return analyzer.GetReferences(label.Name);
+			}
+
+			private static int AnalyzeReferences(ILabeledStatement label, IBlockStatement block, int start, int end)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				for (int i = start; i <= end && i < block.Statements.Count; i++)
+				{
+					analyzer.VisitStatement(block.Statements[i]);
+				}
+				return analyzer.GetReferences(label.Name);
+			}
+
+			private static int AnalyzeReferences(ILabeledStatement label, IStatement statement)
+			{
+				return AnalyzeReferences(label.Name, statement);
+			}
+
+			private static int AnalyzeReferences(string name, IStatement statement)
+			{
+				JumpTargetAnalyzer analyzer = new JumpTargetAnalyzer();
+				analyzer.VisitStatement(statement);
+				return analyzer.GetReferences(name);
+			}
+
+			/// <summary>
+			/// The variable that a loop's last statement updates: the first variable the statement
+			/// refers to, the target of an assignment coming before its value.
+			/// </summary>
+			private static IVariableReferenceExpression RecursiveGetFirstVariableReference(object node)
+			{
+				IVariableReferenceExpression reference = node as IVariableReferenceExpression;
+				if (reference != null)
+				{
+					return reference;
+				}
+				IExpressionStatement statement = node as IExpressionStatement;
+				if (statement != null)
+				{
+					return RecursiveGetFirstVariableReference(statement.Expression);
+				}
+				IAssignExpression assign = node as IAssignExpression;
+				if (assign != null)
+				{
+					reference = RecursiveGetFirstVariableReference(assign.Target);
+					return (reference != null) ? reference : RecursiveGetFirstVariableReference(assign.Expression);
+				}
+				IUnaryExpression unary = node as IUnaryExpression;
+				if (unary != null)
+				{
+					return RecursiveGetFirstVariableReference(unary.Expression);
+				}
+				IBinaryExpression binary = node as IBinaryExpression;
+				if (binary != null)
+				{
+					reference = RecursiveGetFirstVariableReference(binary.Left);
+					return (reference != null) ? reference : RecursiveGetFirstVariableReference(binary.Right);
+				}
+				return null;
+			}
+
 			public BlockRestructurer()
 			{
 				try
@@ -525,6 +594,37 @@ namespace CodeTransforms
 						throw;
 					}
 				}
+
+				/// <summary>
+				/// Counts the continue statements of a loop body; a continue in a loop nested in it
+				/// belongs to that loop and is not counted. In a for loop a continue would run the
+				/// increment, which the while loop did not.
+				/// </summary>
+				public void AnalyzeBlockStatement(IBlockStatement block)
+				{
+					VisitBlockStatement(block);
+				}
+
+				public override void VisitContinueStatement(IContinueStatement value)
+				{
+					count++;
+				}
+
+				public override void VisitWhileStatement(IWhileStatement value)
+				{
+				}
+
+				public override void VisitDoStatement(IDoStatement value)
+				{
+				}
+
+				public override void VisitForStatement(IForStatement value)
+				{
+				}
+
+				public override void VisitForEachStatement(IForEachStatement value)
+				{
+				}
 			}
 		}
 
@@ -547,6 +647,31 @@ namespace CodeTransforms
 			}
 
 			private int count = 0;
+
+			/// <summary>
+			/// Counts the break statements, except those of loops nested in the walked statement.
+			/// Code placed after the statement would be reached by such a break.
+			/// </summary>
+			public override void VisitBreakStatement(IBreakStatement value)
+			{
+				count++;
+			}
+
+			public override void VisitWhileStatement(IWhileStatement value)
+			{
+			}
+
+			public override void VisitDoStatement(IDoStatement value)
+			{
+			}
+
+			public override void VisitForStatement(IForStatement value)
+			{
+			}
+
+			public override void VisitForEachStatement(IForEachStatement value)
+			{
+			}
 
 			public CaseCollector()
 			{
@@ -615,9 +740,14 @@ namespace CodeTransforms
 					{
 						isTarget = (object) value == (object) statement;
 					}
+					if (isTarget)
+					{
+						flagged = true;
+					}
 					base.VisitStatement(value);
 					if (isTarget)
 					{
+						flagged = false;
 						targetFound = isTarget;
 						statement = null;
 					}
@@ -627,6 +757,106 @@ namespace CodeTransforms
 					ExceptionReporter.Report(p, 9905, (object) isTarget, this, value);
 					throw;
 				}
+			}
+
+			/// <summary>
+			/// What counts as a use: a reference after the target, a read after the target, or a
+			/// reference outside the target.
+			/// </summary>
+			private int mode;
+
+			private const int After = 0;
+			private const int ReadAfter = 1;
+			private const int Outside = 2;
+
+			public override void VisitExpression(IExpression value)
+			{
+				bool isTarget = expression != null && (object)value == (object)expression;
+				if (isTarget)
+				{
+					flagged = true;
+				}
+				base.VisitExpression(value);
+				if (isTarget)
+				{
+					flagged = false;
+					targetFound = true;
+					expression = null;
+				}
+			}
+
+			public override void VisitVariableReferenceExpression(IVariableReferenceExpression value)
+			{
+				if (value.Variable.Resolve() == variable)
+				{
+					if (mode == Outside ? !flagged : targetFound)
+					{
+						isUsed = true;
+					}
+				}
+				base.VisitVariableReferenceExpression(value);
+			}
+
+			public override void VisitAssignExpression(IAssignExpression value)
+			{
+				// When only reads count, the variable being assigned is not visited as a use.
+				IVariableReferenceExpression target = value.Target as IVariableReferenceExpression;
+				if (mode == ReadAfter && target != null && target.Variable.Resolve() == variable)
+				{
+					VisitExpression(value.Expression);
+					return;
+				}
+				base.VisitAssignExpression(value);
+			}
+
+			private static VariableUsageChecker Create(IVariableDeclaration variable, IHasIlOffset target, int mode)
+			{
+				VariableUsageChecker checker = (target is IStatement) ? new VariableUsageChecker(variable, (IStatement)target) : new VariableUsageChecker(variable, (IExpression)target);
+				checker.mode = mode;
+				return checker;
+			}
+
+			private static bool Check(IVariableDeclaration variable, IHasIlOffset target, IMethodDeclaration method, int mode)
+			{
+				VariableUsageChecker checker = Create(variable, target, mode);
+				checker.VisitMethodDeclaration(method);
+				return checker.HasUsage;
+			}
+
+			/// <summary>
+			/// True when the block refers to the variable.
+			/// </summary>
+			public static bool IsVariableUsed(IVariableDeclaration variable, IBlockStatement block)
+			{
+				VariableUsageChecker checker = new VariableUsageChecker(variable, (IStatement)null);
+				checker.targetFound = true;
+				checker.VisitStatement(block);
+				return checker.HasUsage;
+			}
+
+			/// <summary>
+			/// True when the method refers to the variable after the statement or expression.
+			/// </summary>
+			public static bool IsVariableUsed(IVariableDeclaration variable, IHasIlOffset target, IMethodDeclaration method)
+			{
+				return Check(variable, target, method, After);
+			}
+
+			/// <summary>
+			/// True when the method reads the variable after the statement or expression; an
+			/// assignment to it is no read.
+			/// </summary>
+			public static bool IsVariableDereferenced(IVariableDeclaration variable, IHasIlOffset target, IMethodDeclaration method)
+			{
+				return Check(variable, target, method, ReadAfter);
+			}
+
+			/// <summary>
+			/// True when the method refers to the variable anywhere outside the statement.
+			/// </summary>
+			public static bool IsUsedElsewhere(IVariableDeclaration variable, IHasIlOffset target, IMethodDeclaration method)
+			{
+				return Check(variable, target, method, Outside);
 			}
 
 			private bool HasUsage
@@ -662,11 +892,169 @@ namespace CodeTransforms
 					throw;
 				}
 			}
+
+			public override void VisitGotoStatement(IGotoStatement value)
+			{
+				labelMap[value.Name] = GetReferences(value.Name) + 1;
+				base.VisitGotoStatement(value);
+			}
+
+			/// <summary>
+			/// The number of gotos to the label among the statements walked.
+			/// </summary>
+			public int GetReferences(ILabeledStatement label)
+			{
+				return GetReferences(label.Name);
+			}
+
+			public int GetReferences(string name)
+			{
+				return labelMap.Contains(name) ? (int)labelMap[name] : 0;
+			}
 		}
 
 		private sealed partial class ForEachRewriter : RewriterBase
 		{
 			private IMethodDeclaration currentMethod;
+
+			/// <summary>
+			/// A variable that became the variable of a foreach loses its separate declaration.
+			/// </summary>
+			public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+			{
+				IMethodDeclaration savedMethod = currentMethod;
+				currentMethod = method;
+				method = base.TransformMethodDeclaration(method);
+				foreach (IVariableDeclaration variable in promotedVariables)
+				{
+					new RedundantDeclarationRemover(variable).TransformMethodDeclaration(method);
+				}
+				currentMethod = savedMethod;
+				return method;
+			}
+
+			/// <summary>
+			/// The collection an enumerator comes from: x in "x.GetEnumerator()".
+			/// </summary>
+			private static IExpression GetEnumerableSource(IExpression expression)
+			{
+				IMethodInvokeExpression invoke = expression as IMethodInvokeExpression;
+				if (invoke != null && invoke.Arguments.Count == 0)
+				{
+					IMethodReferenceExpression method = invoke.Method as IMethodReferenceExpression;
+					if (method != null && method.Method.Name == "GetEnumerator" && !(method.Target is ITypeReferenceExpression))
+					{
+						ICastExpression cast = method.Target as ICastExpression;
+						return (cast != null) ? cast.Expression : method.Target;
+					}
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// "while (e.MoveNext()) { ... }" over the enumerator, with a body to take the item from.
+			/// </summary>
+			private static bool IsMoveNextLoop(IWhileStatement loop, IVariableDeclaration enumerator)
+			{
+				if (loop == null || loop.Body.Statements.Count == 0)
+				{
+					return false;
+				}
+				IMethodInvokeExpression invoke = loop.Condition as IMethodInvokeExpression;
+				if (invoke != null && invoke.Arguments.Count == 0)
+				{
+					IMethodReferenceExpression method = invoke.Method as IMethodReferenceExpression;
+					return method != null && method.Method.Name == "MoveNext" && IsVariable(method.Target, enumerator);
+				}
+				return false;
+			}
+
+			/// <summary>
+			/// A read of the enumerator's current item, possibly converted to the item type.
+			/// </summary>
+			private static bool IsCurrentAccess(IExpression expression, IVariableDeclaration enumerator)
+			{
+				ICastExpression cast = expression as ICastExpression;
+				if (cast != null)
+				{
+					expression = cast.Expression;
+				}
+				IPropertyReferenceExpression property = expression as IPropertyReferenceExpression;
+				if (property != null)
+				{
+					return property.Property.Name == "Current" && IsVariable(property.Target, enumerator);
+				}
+				IMethodInvokeExpression invoke = expression as IMethodInvokeExpression;
+				if (invoke != null && invoke.Arguments.Count == 0)
+				{
+					IMethodReferenceExpression method = invoke.Method as IMethodReferenceExpression;
+					return method != null && method.Method.Name == "get_Current" && IsVariable(method.Target, enumerator);
+				}
+				return false;
+			}
+
+			private static bool IsVariable(IExpression expression, IVariableDeclaration variable)
+			{
+				IVariableReferenceExpression reference = expression as IVariableReferenceExpression;
+				return reference != null && reference.Variable.Resolve() == variable;
+			}
+
+			/// <summary>
+			/// The index of "for (i = 0; i &lt; a.Length; ...)" over the collection a.
+			/// </summary>
+			private static IVariableReferenceExpression GetIndexVariable(IForStatement loop, IVariableReferenceExpression collection)
+			{
+				IBinaryExpression condition = loop.Condition as IBinaryExpression;
+				IAssignExpression initializer = PatternMatcher.GetAssignExpression(loop.Initializer);
+				if (condition == null || condition.Operator != BinaryOperator.LessThan || initializer == null || !PatternMatcher.IsLiteralValue(initializer.Expression, 0))
+				{
+					return null;
+				}
+				IVariableReferenceExpression index = condition.Left as IVariableReferenceExpression;
+				IExpression length = condition.Right;
+				ICastExpression cast = length as ICastExpression;
+				if (cast != null)
+				{
+					length = cast.Expression;
+				}
+				IPropertyReferenceExpression property = length as IPropertyReferenceExpression;
+				if (index != null && index.Equals(initializer.Target) && property != null && collection.Equals(property.Target))
+				{
+					return index;
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// "a[i]" for the collection a and the index i.
+			/// </summary>
+			private static bool IsElementAccess(IExpression expression, IVariableReferenceExpression index, IVariableReferenceExpression collection, IType elementType)
+			{
+				IArrayIndexerExpression arrayIndexer = expression as IArrayIndexerExpression;
+				if (arrayIndexer != null)
+				{
+					return arrayIndexer.Indices.Count == 1 && index.Equals(arrayIndexer.Indices[0]) && collection.Equals(arrayIndexer.Target);
+				}
+				IPropertyIndexerExpression propertyIndexer = expression as IPropertyIndexerExpression;
+				if (propertyIndexer != null)
+				{
+					return propertyIndexer.Indices.Count == 1 && index.Equals(propertyIndexer.Indices[0]) && collection.Equals(propertyIndexer.Target.Target);
+				}
+				return false;
+			}
+
+			/// <summary>
+			/// A new variable like the given one, for the loop to use in its place.
+			/// </summary>
+			private static IVariableDeclaration CloneVariable(IVariableDeclaration variable)
+			{
+				IVariableDeclaration clone = new VariableDeclaration();
+				clone.Name = variable.Name;
+				clone.VariableType = variable.VariableType;
+				clone.Identifier = variable.Identifier;
+				clone.Symbol = variable.Symbol;
+				return clone;
+			}
 		}
 	}
 }

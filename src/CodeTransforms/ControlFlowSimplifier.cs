@@ -62,8 +62,163 @@ namespace CodeTransforms
             return evt;
         }
 
+        /// <summary>
+        /// The members are simplified first; then the accessors that implement interface members
+        /// are linked to properties and events, and the field assignments that open the
+        /// constructors become field initializers.
+        /// </summary>
+        public override ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration type)
+        {
+            type = base.TransformTypeDeclaration(type);
+            type = new AccessorLinker().TransformTypeDeclaration(type);
+            type = new FieldInitializerHoister().TransformTypeDeclaration(type);
+            return type;
+        }
+
+        /// <summary>
+        /// Runs the passes over a method whose body has been translated. The gotos and labels are
+        /// first turned into ifs, loops, switches and try statements; the passes that do this
+        /// feed one another, so they run until the body holds no goto or a round changes nothing.
+        /// The compiler's patterns for the higher-level statements and expressions are then
+        /// recognised, and last the declarations and names are tidied.
+        /// </summary>
+        public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+        {
+            if (!(method.Body is IBlockStatement))
+            {
+                return method;
+            }
+            method = this.Apply(new MethodPreparer(), method);
+            method = this.Apply(new TypeInferenceRewriter(), method);
+            string previous = null;
+            for (int round = 0; round < 8; round++)
+            {
+                method = this.Apply(new BlockRewriter(), method);
+                method = this.Apply(new GotoTargetFinder(), method);
+                method = this.Apply(new GotoSimplifier(), method);
+                method = this.Apply(new BlockRestructurer(), method);
+                method = this.Apply(new GotoEliminator(), method);
+                method = this.Apply(new ControlFlowSimplifier2(), method);
+                method = this.Apply(new ConditionNormalizer(), method);
+                method = this.Apply(new LabelInliner(), method);
+                method = this.Apply(new UnusedLabelRemover(), method);
+                method = this.Apply(new GotoCaseFolder(), method);
+                method = this.Apply(new BlockOptimizer(), method);
+                method = this.Apply(new GotoChainMerger(), method);
+                method = this.Apply(new NullStatementRemover(), method);
+                string current = method.Body.ToString();
+                if (current == previous)
+                {
+                    break;
+                }
+                previous = current;
+            }
+            method = this.Apply(new BlockSimplifier(), method);
+            method = this.Apply(new BlockSimplifier.SwitchStatementBuilder(), method);
+            method = this.Apply(new DoWhileRewriter(), method);
+            method = this.Apply(new LoopBodyVisitor(), method);
+            method = this.Apply(new EmptySwitchRemover(), method);
+            if (this.owner.InliningDynamicExpression())
+            {
+                method = this.Apply(new ConditionPruner(), method);
+            }
+            if (this.owner.GetFlag13())
+            {
+                method = this.Apply(new ClosureStatementRewriter(), method);
+            }
+            if (this.owner.SimplifyLambdas())
+            {
+                method = this.Apply(new ExpressionRewriter(), method);
+                method = this.Apply(new ExpressionRewriter.AnonymousMethodToLambda(), method);
+            }
+            if (this.owner.SimplifyQueries())
+            {
+                method = this.Apply(new JoinContinuationRewriter(), method);
+            }
+            method = this.Apply(new ArgumentTypeRewriter(), method);
+            method = this.Apply(new UsingStatementBuilder(), method);
+            method = this.Apply(new LockStatementRewriter(), method);
+            method = this.Apply(new FixedStatementBuilder(), method);
+            method = this.Apply(new ForEachRewriter(), method);
+            method = this.Apply(new TempVariableInliner(), method);
+            method = this.Apply(new StatementInliningPass(), method);
+            method = this.Apply(new StatementInliner(), method);
+            method = this.Apply(new AssignmentReorderer(), method);
+            method = this.Apply(new ReturnFoldingPass(), method);
+            method = this.Apply(new ReturnStatementCleaner(), method);
+            method = this.Apply(new ConstructorCallRewriter(), method);
+            method = this.Apply(new ConstructorChainer(), method);
+            if (this.owner.SimplifyObjectInitializers())
+            {
+                method = this.Apply(new ObjectInitializerFolder(), method);
+                method = this.Apply(new AnonymousInitializerRewriter(), method);
+            }
+            method = this.Apply(new StringConstructorFolder(), method);
+            method = this.Apply(new OperatorCallSimplifier(), method);
+            method = this.Apply(new TypeCoercionRewriter(), method);
+            method = this.Apply(new PostfixIncrementRewriter(), method);
+            method = this.Apply(new ExpressionNormalizer(), method);
+            method = this.Apply(new RedundantCastRemover(), method);
+            method = this.Apply(new NullConditionalSimplifier(), method);
+            method = this.Apply(new InterfaceCallRewriter(), method);
+            method = this.Apply(new ExplicitOverrideResolver(), method);
+            method = this.Apply(new EnumLiteralRewriter(), method);
+            method = this.Apply(new DecimalConstructorRewriter(), method);
+            method = this.Apply(new MethodCallNormalizer(), method);
+            method = this.Apply(new BinaryExpressionSimplifier(), method);
+            method = this.Apply(new AddressOfRemover(), method);
+            method = this.Apply(new PointerFieldToArrayRewriter(), method);
+            method = this.Apply(new ArrayIndexFolder(), method);
+            method = this.Apply(new AssignmentInliner(), method);
+            method = this.Apply(new LoopVariableInliner(), method);
+            method = this.Apply(new RedundantInitializerRemover(), method);
+            method = this.Apply(new DeclaredTypeHolder(), method);
+            method = this.Apply(new CapturedScopeRewriter(), method);
+            method = this.Apply(new BlockTransformer(), method);
+            return method;
+        }
+
+        private IMethodDeclaration Apply(CodeModelTransformer pass, IMethodDeclaration method)
+        {
+            string name = pass.GetType().Name;
+            LogWriter.Begin(name);
+            method = pass.TransformMethodDeclaration(method);
+            LogWriter.End(name);
+            return method;
+        }
+
         private sealed partial class AccessorLinker : CodeModelTransformer
         {
+            public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+            {
+                TranslateMethodDeclaration(method);
+                return method;
+            }
+
+            private static bool SameParameters(IPropertyReference property, IPropertyReference other)
+            {
+                if (property.Parameters.Count != other.Parameters.Count)
+                {
+                    return false;
+                }
+                for (int i = 0; i < property.Parameters.Count; i++)
+                {
+                    if (!property.Parameters[i].ParameterType.Equals(other.Parameters[i].ParameterType))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+
+            /// <summary>
+            /// Events have no parameters; two events match when they carry the same handler type.
+            /// </summary>
+            private static bool SameParameters(IEventReference evt, IEventReference other)
+            {
+                return evt.EventType.Equals(other.EventType);
+            }
+
             private static void TranslateMethodDeclaration(IMethodDeclaration method)
             {
                 // A special-name method overriding exactly one interface member is an accessor; a
@@ -229,6 +384,84 @@ namespace CodeTransforms
             private ITypeDeclaration enclosingType;
             private IMemberDeclaration currentMember;
 
+            /// <summary>
+            /// The method whose body is being rewritten, or null outside a method.
+            /// </summary>
+            protected IMethodDeclaration GetCurrentMethod()
+            {
+                return this.currentMember as IMethodDeclaration;
+            }
+
+            /// <summary>
+            /// An expression that reads a constant, a local, an argument, this, or a field of a type
+            /// or of this: evaluating it has no effect and it may be moved.
+            /// </summary>
+            protected static bool IsSimpleExpression(IExpression expression)
+            {
+                if (expression is ILiteralExpression || expression is IVariableReferenceExpression || expression is IArgumentReferenceExpression || expression is IThisReferenceExpression || expression is IBaseReferenceExpression || expression is ITypeReferenceExpression)
+                {
+                    return true;
+                }
+                IFieldReferenceExpression field = expression as IFieldReferenceExpression;
+                return field != null && (field.Target is ITypeReferenceExpression || field.Target is IThisReferenceExpression);
+            }
+
+            /// <summary>
+            /// A statement after which control does not go on to the next one.
+            /// </summary>
+            protected static bool IsTerminatingStatement(IStatement statement)
+            {
+                return PatternMatcher.IsTerminalStatement(statement) || statement is IBreakStatement || statement is IContinueStatement;
+            }
+
+            /// <summary>
+            /// The type that declares the member being rewritten; the passes read the type of this
+            /// and find the core types through it.
+            /// </summary>
+            protected ITypeDeclaration GetDeclaringType()
+            {
+                return this.enclosingType;
+            }
+
+            public override ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration typeDeclaration)
+            {
+                ITypeDeclaration saved = this.enclosingType;
+                try
+                {
+                    this.enclosingType = typeDeclaration;
+                    typeDeclaration = base.TransformTypeDeclaration(typeDeclaration);
+                }
+                finally
+                {
+                    this.enclosingType = saved;
+                }
+                return typeDeclaration;
+            }
+
+            /// <summary>
+            /// A method rewritten on its own takes its declaring type from its declaration.
+            /// </summary>
+            public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration method)
+            {
+                IMemberDeclaration saved = this.currentMember;
+                ITypeDeclaration savedType = this.enclosingType;
+                try
+                {
+                    this.currentMember = method;
+                    if (this.enclosingType == null && method.DeclaringType is ITypeReference declaringType)
+                    {
+                        this.enclosingType = declaringType as ITypeDeclaration ?? declaringType.Resolve();
+                    }
+                    method = base.TransformMethodDeclaration(method);
+                }
+                finally
+                {
+                    this.currentMember = saved;
+                    this.enclosingType = savedType;
+                }
+                return method;
+            }
+
             public override IFieldDeclaration TransformFieldDeclaration(IFieldDeclaration field)
             {
                 // The outer member is saved and restored in finally, so nested member transforms
@@ -286,7 +519,7 @@ namespace CodeTransforms
                     IMethodReference method = methodReference.Method;
                     if (method.DeclaringType is ITypeReference declaringType)
                     {
-                        ITypeReference targetType = PatternMatcher.InferExpressionType(methodReference.Target, this.GetMethodContext()) as ITypeReference;
+                        ITypeReference targetType = PatternMatcher.InferExpressionType(methodReference.Target, this.GetDeclaringType()) as ITypeReference;
                         if (targetType != null)
                         {
                             ITypeDeclaration declaringTypeDeclaration = declaringType.Resolve();
@@ -301,7 +534,7 @@ namespace CodeTransforms
                                     // Cast the receiver to the interface so the call binds to the
                                     // interface member rather than to a class member that cannot
                                     // be reached by that name.
-                                    methodReference.Target = PatternMatcher.CreateCast(declaringType, methodReference.Target);
+                                    methodReference.Target = PatternMatcher.CreateCastExpression(declaringType, methodReference.Target);
                                 }
                             }
                         }
@@ -340,6 +573,25 @@ namespace CodeTransforms
 
         private sealed class FieldInitializerHoister : RewriterBase
         {
+            /// <summary>
+            /// The leading field assignments of the static constructor, and of the only instance
+            /// constructor when it calls no other constructor, become initializers of their fields.
+            /// </summary>
+            public override ITypeDeclaration TransformTypeDeclaration(ITypeDeclaration type)
+            {
+                IMethodDeclaration staticConstructor = FindStaticInitMethod(type);
+                if (staticConstructor != null && staticConstructor.Body is IBlockStatement)
+                {
+                    HoistFieldInitializers(type, (IBlockStatement)staticConstructor.Body, type.Methods.IndexOf(staticConstructor));
+                }
+                IConstructorDeclaration constructor = FindSimpleConstructor(type);
+                if (constructor != null && constructor.Body is IBlockStatement)
+                {
+                    HoistFieldInitializers(type, (IBlockStatement)constructor.Body, type.Methods.IndexOf(constructor));
+                }
+                return base.TransformTypeDeclaration(type);
+            }
+
             private static void HoistFieldInitializers(ITypeDeclaration declaringType, IBlockStatement current, int i)
             {
                 int index = 0;
@@ -585,6 +837,68 @@ namespace CodeTransforms
                 // Nested blocks are pruned by the base walk after this block's own statements are
                 // removed.
                 return base.TransformBlockStatement(statement);
+            }
+
+            /// <summary>
+            /// The statement that creates a call site on first use: "if (site == null) site =
+            /// CallSite.Create(Binder.Kind(...))". What the binder call asks for is noted under the
+            /// site's field, so the calls through the site can be rebuilt, and the statement is then
+            /// dropped.
+            /// </summary>
+            private bool IsCorruptConditionStatement(IConditionStatement condition)
+            {
+                if (condition.Then.Statements.Count != 1 || condition.Else.Statements.Count != 0 || !PatternMatcher.IsNullComparison(condition.Condition, BinaryOperator.IdentityEquality))
+                {
+                    return false;
+                }
+                IFieldReferenceExpression site = ((IBinaryExpression)condition.Condition).Left as IFieldReferenceExpression;
+                IAssignExpression assign = PatternMatcher.GetAssignExpression(condition.Then.Statements[0]);
+                if (site == null || assign == null || !site.Equals(assign.Target) || !site.Field.Name.StartsWith(Resources2.StringTable.GetString(68006)))
+                {
+                    return false;
+                }
+                IMethodInvokeExpression create = assign.Expression as IMethodInvokeExpression;
+                IMethodInvokeExpression binder = (create != null && create.Arguments.Count == 1) ? create.Arguments[0] as IMethodInvokeExpression : null;
+                IMethodReferenceExpression binderMethod = (binder != null) ? binder.Method as IMethodReferenceExpression : null;
+                if (binderMethod == null || binder.Arguments.Count < 2)
+                {
+                    return false;
+                }
+                IExpression operand = binder.Arguments[1];
+                switch (binderMethod.Method.Name)
+                {
+                    case "InvokeMember":
+                        return RecordStringFieldLiteral(operand, directCallMap, site);
+                    case "GetMember":
+                        return RecordStringFieldLiteral(operand, dynamicPropertyMap, site);
+                    case "SetMember":
+                        return RecordStringFieldLiteral(operand, assignMap, site);
+                    case "GetIndex":
+                        dynamicIndexerMap[site] = true;
+                        return true;
+                    case "SetIndex":
+                        assignTargetMap[site] = true;
+                        return true;
+                    case "Convert":
+                        ITypeOfExpression typeOf = operand as ITypeOfExpression;
+                        if (typeOf == null)
+                        {
+                            return false;
+                        }
+                        castTypeMap[site] = typeOf.Type;
+                        elidedOffsetMap[site] = new ArrayList(new int[] { condition.IlOffset });
+                        return true;
+                    case "UnaryOperation":
+                    case "BinaryOperation":
+                        ILiteralExpression kind = operand as ILiteralExpression;
+                        if (kind == null || !(kind.Value is int))
+                        {
+                            return false;
+                        }
+                        (binderMethod.Method.Name == "UnaryOperation" ? dynamicUnaryMap : dynamicBinaryMap)[site] = kind.Value;
+                        return true;
+                }
+                return false;
             }
 
             private static bool RecordStringFieldLiteral(IExpression expression, Hashtable fields, IFieldReferenceExpression field)

@@ -18,7 +18,7 @@ namespace CodeTransforms
             {
                 // The owning method is fetched once so the variable-usage check in the
                 // assignment-folding pass can look beyond this block.
-                var method = (IMethodDeclaration)this.hmq();
+                var method = (IMethodDeclaration)this.GetCurrentMethod();
                 for (var i = 0; i < block.Statements.Count; i += 1)
                 {
                     var statement = block.Statements[i] as IConditionStatement;
@@ -169,7 +169,7 @@ namespace CodeTransforms
                 // switch.
                 for (var num3 = 0; num3 < block.Statements.Count - 1; num3++)
                 {
-                    var assignment = PatternMatcher.hjw(PatternMatcher.GetStatementAt(block, num3));
+                    var assignment = PatternMatcher.GetAssignExpression(PatternMatcher.GetStatementAt(block, num3));
                     if (assignment != null)
                     {
                         var statement5 = block.Statements[num3 + 1] as ISwitchStatement;
@@ -186,7 +186,7 @@ namespace CodeTransforms
                                     // The switch must use the variable exactly once, and it must
                                     // not be needed elsewhere in the method; either would make
                                     // removing the assignment change behaviour.
-                                    if (usageCounter.GetUseCount(variableReferenceExpression.Variable.Resolve()) == 1 && !VariableUsageChecker.hqy(variableReferenceExpression.Variable.Resolve(), statement5, method))
+                                    if (usageCounter.GetUseCount(variableReferenceExpression.Variable.Resolve()) == 1 && !VariableUsageChecker.IsUsedElsewhere(variableReferenceExpression.Variable.Resolve(), statement5, method))
                                     {
                                         statement5.Expression = assignment.Expression;
                                         // If the assignment carried a label, the label is kept and
@@ -209,7 +209,7 @@ namespace CodeTransforms
                             {
                                 var usageCounter2 = new UsageCounter();
                                 usageCounter2.VisitStatement(statement5);
-                                if (usageCounter2.GetUseCount(variableReferenceExpression2.Variable.Resolve()) == 1 && !VariableUsageChecker.hqy(variableReferenceExpression2.Variable.Resolve(), statement5, method))
+                                if (usageCounter2.GetUseCount(variableReferenceExpression2.Variable.Resolve()) == 1 && !VariableUsageChecker.IsUsedElsewhere(variableReferenceExpression2.Variable.Resolve(), statement5, method))
                                 {
                                     unaryExpression.Expression = assignment.Expression;
                                     if (block.Statements[num3] is ILabeledStatement labeledStatement2)
@@ -400,10 +400,10 @@ namespace CodeTransforms
                                         // label where it did not before.
                                         if (variableReferenceExpression3 != null && PatternMatcher.IsTerminalStatement(last))
                                         {
-                                            var variableReferenceExpression4 = PatternMatcher.hjv(conditionStatement2.Condition, true);
+                                            var variableReferenceExpression4 = PatternMatcher.GetComparedVariable(conditionStatement2.Condition, true);
                                             if (variableReferenceExpression4 != null && variableReferenceExpression3.Equals(variableReferenceExpression4))
                                             {
-                                                var typeReferenceDereference = PatternMatcher.hke(variableReferenceExpression4, this.hmr());
+                                                var typeReferenceDereference = PatternMatcher.InferExpressionType(variableReferenceExpression4, this.GetDeclaringType());
                                                 // Only primitive or struct variables are accepted.
                                                 if (PatternMatcher.IsPrimitiveSimpleType(typeReferenceDereference) || PatternMatcher.IsStructType(typeReferenceDereference))
                                                 {
@@ -522,7 +522,7 @@ namespace CodeTransforms
                                     var variableReferenceExpression5 = binaryExpression8.Left as IVariableReferenceExpression;
                                     if (variableReferenceExpression5 != null && PatternMatcher.IsConstantExpression(binaryExpression8.Right))
                                     {
-                                        var typeReferenceDereference2 = PatternMatcher.hke(variableReferenceExpression5, this.hmr());
+                                        var typeReferenceDereference2 = PatternMatcher.InferExpressionType(variableReferenceExpression5, this.GetDeclaringType());
                                         if (PatternMatcher.IsPrimitiveSimpleType(typeReferenceDereference2) || PatternMatcher.IsStructType(typeReferenceDereference2))
                                         {
                                             // The first switch's case values must fit with the
@@ -566,7 +566,7 @@ namespace CodeTransforms
                                     var variableReferenceExpression6 = binaryExpression9.Left as IVariableReferenceExpression;
                                     if (variableReferenceExpression6 != null && PatternMatcher.IsConstantExpression(binaryExpression9.Right))
                                     {
-                                        var typeReferenceDereference3 = PatternMatcher.hke(variableReferenceExpression6, this.hmr());
+                                        var typeReferenceDereference3 = PatternMatcher.InferExpressionType(variableReferenceExpression6, this.GetDeclaringType());
                                         if (PatternMatcher.IsPrimitiveSimpleType(typeReferenceDereference3) || PatternMatcher.IsStructType(typeReferenceDereference3))
                                         {
                                             if (CaseValuesOrdered(firstSwitchStatement, binaryExpression9.Right) && variableReferenceExpression6.Equals(firstSwitchStatement.Expression) && variableReferenceExpression6.Equals(secondSwitchStatement.Expression) && !CasesOverlap(firstSwitchStatement, secondSwitchStatement))

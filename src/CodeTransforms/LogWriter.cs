@@ -12,5 +12,13 @@ namespace CodeTransforms
         public static void Write(string message)
         {
         }
+
+        public static void Begin(string message)
+        {
+        }
+
+        public static void End(string message)
+        {
+        }
     }
 }

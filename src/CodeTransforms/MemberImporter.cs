@@ -17,6 +17,37 @@ namespace CodeTransforms
 		public MemberImporter(FeatureFlags flags)
 		{
 			this.flags = flags;
+			this.memberMap = new Hashtable();
+		}
+
+		/// <summary>
+		/// A copy of the method whose IL is translated to statements and then simplified. Each
+		/// method is imported once, so the accessors of a property or event are the same objects
+		/// as the methods imported on their own.
+		/// </summary>
+		public override IMethodDeclaration TransformMethodDeclaration(IMethodDeclaration value)
+		{
+			if (this.memberMap.Contains(value))
+			{
+				return (IMethodDeclaration)this.memberMap[value];
+			}
+			IMethodDeclaration method = new ModelCopier(
+				this.flags.CopierArgument1(),
+				this.flags.CopierArgument2(),
+				this.flags.CopierArgument3(),
+				false,
+				this.flags.CopierArgument5()
+			).TransformMethodDeclaration(value);
+			method.DeclaringType = (this.targetType != null) ? ((IType) this.targetType) : value.DeclaringType;
+			new global::BlockOptimizer(this.flags).TranslateMethodDeclaration(method, value.Body as IMethodBody);
+			if (this.flags.SimplifyControlFlow())
+			{
+				method = new ControlFlowSimplifier(
+					this.flags
+				).TransformMethodDeclaration(method);
+			}
+			this.memberMap[value] = method;
+			return method;
 		}
 
 		public override IFieldDeclaration TransformFieldDeclaration(IFieldDeclaration value)

@@ -1012,6 +1012,693 @@ namespace CodeTransforms
 		
 		#endregion
 
+		#region Construction
+
+		public static ILiteralExpression CreateLiteral(object value)
+		{
+			return CreateLiteral(value, -1);
+		}
+
+		public static ILiteralExpression CreateLiteral(object value, int ilOffset)
+		{
+			ILiteralExpression literal = new LiteralExpression();
+			literal.Value = value;
+			literal.IlOffset = ilOffset;
+			return literal;
+		}
+
+		public static IVariableReferenceExpression CreateVariableReferenceExpression(IVariableDeclaration variable)
+		{
+			IVariableReferenceExpression reference = new VariableReferenceExpression();
+			reference.Variable = variable;
+			return reference;
+		}
+
+		public static IArgumentReferenceExpression CreateParameterReference(IParameterDeclaration parameter)
+		{
+			IArgumentReferenceExpression reference = new ArgumentReferenceExpression();
+			reference.Parameter = parameter;
+			return reference;
+		}
+
+		public static ITypeReferenceExpression CreateTypeReferenceExpression(ITypeReference type)
+		{
+			ITypeReferenceExpression reference = new TypeReferenceExpression();
+			reference.Type = type;
+			return reference;
+		}
+
+		/// <summary>
+		/// The cast has no IL position of its own, so it is marked -2 like the other nodes the
+		/// passes build.
+		/// </summary>
+		public static ICastExpression CreateCastExpression(IType type, IExpression expression)
+		{
+			ICastExpression cast = new CastExpression();
+			cast.TargetType = type;
+			cast.Expression = expression;
+			cast.IlOffset = -2;
+			return cast;
+		}
+
+		public static IBinaryExpression CreateBinaryExpression(BinaryOperator binaryOperator, IExpression left, IExpression right)
+		{
+			IBinaryExpression binary = new BinaryExpression();
+			binary.Operator = binaryOperator;
+			binary.Left = left;
+			binary.Right = right;
+			binary.IlOffset = -2;
+			return binary;
+		}
+
+		#endregion
+
+		#region Statement Access
+
+		/// <summary>
+		/// The assignment an expression statement consists of, or null. A label is not looked
+		/// through, so a caller that replaces the statement keeps the label it sees.
+		/// </summary>
+		public static IAssignExpression GetAssignExpression(IStatement statement)
+		{
+			IExpressionStatement expressionStatement = statement as IExpressionStatement;
+			if (expressionStatement != null)
+			{
+				return expressionStatement.Expression as IAssignExpression;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The variable an assignment target names, whether the target only refers to it or also
+		/// declares it; null for any other target.
+		/// </summary>
+		public static IVariableDeclaration GetAssignedVariable(IExpression target)
+		{
+			IVariableReferenceExpression reference = target as IVariableReferenceExpression;
+			if (reference != null)
+			{
+				return reference.Variable.Resolve();
+			}
+			IVariableDeclarationExpression declaration = target as IVariableDeclarationExpression;
+			if (declaration != null)
+			{
+				return declaration.Variable;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Puts the statement at the index; when a label stands there, the label is kept and holds
+		/// the new statement.
+		/// </summary>
+		public static void ReplaceStatement(IBlockStatement block, int index, IStatement statement)
+		{
+			ILabeledStatement labeledStatement = block.Statements[index] as ILabeledStatement;
+			if (labeledStatement != null && labeledStatement != statement)
+			{
+				labeledStatement.Statement = statement;
+			}
+			else
+			{
+				block.Statements[index] = statement;
+			}
+		}
+
+		/// <summary>
+		/// The label that the goto jumps to, searched anywhere in the block and the blocks nested in
+		/// it; null when the block holds no such label.
+		/// </summary>
+		public static ILabeledStatement FindLabeledStatement(IGotoStatement gotoStatement, IBlockStatement block)
+		{
+			GotoTargetFinder finder = new GotoTargetFinder(gotoStatement);
+			finder.VisitStatement(block);
+			return finder.GetLabel();
+		}
+
+		/// <summary>
+		/// The variable that a condition compares with a constant: "v == c", or a chain of such
+		/// tests joined by ||. With inequality allowed, "v != c" and chains joined by && count as
+		/// well, being the negated forms of the first two.
+		/// </summary>
+		public static IVariableReferenceExpression GetComparedVariable(IExpression condition, bool allowInequality)
+		{
+			IBinaryExpression binary = condition as IBinaryExpression;
+			if (binary == null)
+			{
+				return null;
+			}
+			switch (binary.Operator)
+			{
+				case BinaryOperator.IdentityEquality:
+				case BinaryOperator.ValueEquality:
+					break;
+				case BinaryOperator.IdentityInequality:
+				case BinaryOperator.ValueInequality:
+					if (!allowInequality)
+					{
+						return null;
+					}
+					break;
+				case BinaryOperator.BooleanOr:
+				case BinaryOperator.BooleanAnd:
+				{
+					if (binary.Operator == BinaryOperator.BooleanAnd && !allowInequality)
+					{
+						return null;
+					}
+					IVariableReferenceExpression left = GetComparedVariable(binary.Left, allowInequality);
+					IVariableReferenceExpression right = GetComparedVariable(binary.Right, allowInequality);
+					if (left != null && right != null && left.Equals(right))
+					{
+						return left;
+					}
+					return null;
+				}
+				default:
+					return null;
+			}
+			IVariableReferenceExpression variable = binary.Left as IVariableReferenceExpression;
+			if (variable != null && IsConstantExpression(binary.Right))
+			{
+				return variable;
+			}
+			return null;
+		}
+
+		public static BinaryOperator InvertComparison(BinaryOperator binaryOperator)
+		{
+			switch (binaryOperator)
+			{
+				case BinaryOperator.IdentityEquality:
+					return BinaryOperator.IdentityInequality;
+				case BinaryOperator.IdentityInequality:
+					return BinaryOperator.IdentityEquality;
+				case BinaryOperator.ValueEquality:
+					return BinaryOperator.ValueInequality;
+				case BinaryOperator.ValueInequality:
+					return BinaryOperator.ValueEquality;
+				case BinaryOperator.LessThan:
+					return BinaryOperator.GreaterThanOrEqual;
+				case BinaryOperator.LessThanOrEqual:
+					return BinaryOperator.GreaterThan;
+				case BinaryOperator.GreaterThan:
+					return BinaryOperator.LessThanOrEqual;
+				case BinaryOperator.GreaterThanOrEqual:
+					return BinaryOperator.LessThan;
+			}
+			return binaryOperator;
+		}
+
+		/// <summary>
+		/// A reference to a constant field, whose value is known when the program is compiled.
+		/// </summary>
+		public static bool IsConstantFieldReference(IFieldReferenceExpression expression)
+		{
+			IFieldDeclaration field = expression.Field.Resolve();
+			return field != null && field.Literal;
+		}
+
+		/// <summary>
+		/// True for an initializer whose every entry sets a member, as an object initializer does;
+		/// a collection initializer, or none at all, gives false.
+		/// </summary>
+		public static bool IsMemberInitializerExpression(IBlockExpression initializer)
+		{
+			if (initializer == null || initializer.Expressions.Count == 0)
+			{
+				return false;
+			}
+			foreach (IExpression expression in initializer.Expressions)
+			{
+				if (!(expression is IMemberInitializerExpression))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Gives a literal stored into a member of an object initializer the member's type, so 1
+		/// stored into a bool member is written as true.
+		/// </summary>
+		public static void hkq(IBlockExpression initializer)
+		{
+			foreach (IExpression expression in initializer.Expressions)
+			{
+				IMemberInitializerExpression memberInitializer = expression as IMemberInitializerExpression;
+				if (memberInitializer != null)
+				{
+					IType type = null;
+					IFieldReference field = memberInitializer.Member as IFieldReference;
+					if (field != null)
+					{
+						type = field.FieldType;
+					}
+					IPropertyReference property = memberInitializer.Member as IPropertyReference;
+					if (property != null)
+					{
+						type = property.PropertyType;
+					}
+					memberInitializer.Value = ConvertLiteral(memberInitializer.Value, type);
+				}
+			}
+		}
+
+		/// <summary>
+		/// An integer literal where a bool or a char is expected becomes a literal of that type,
+		/// and where another number type is expected a literal of that number type; any other
+		/// expression is returned as it is.
+		/// </summary>
+		internal static IExpression ConvertLiteral(IExpression expression, IType type)
+		{
+			ILiteralExpression literal = expression as ILiteralExpression;
+			if (literal == null || type == null || !(literal.Value is int || literal.Value is long))
+			{
+				return expression;
+			}
+			ITypeReference typeReference = type as ITypeReference;
+			if (typeReference == null || typeReference.Namespace != "System")
+			{
+				return expression;
+			}
+			long value = Convert.ToInt64(literal.Value, CultureInfo.InvariantCulture);
+			object converted = null;
+			switch (typeReference.Name)
+			{
+				case "Boolean":
+					if (value == 0 || value == 1)
+					{
+						converted = value != 0;
+					}
+					break;
+				case "Char":
+					converted = (char)value;
+					break;
+				case "SByte": converted = (sbyte)value; break;
+				case "Byte": converted = (byte)value; break;
+				case "Int16": converted = (short)value; break;
+				case "UInt16": converted = (ushort)value; break;
+				case "UInt32": converted = (uint)value; break;
+				case "Int64": converted = value; break;
+				case "UInt64": converted = (ulong)value; break;
+				case "Single": converted = (float)value; break;
+				case "Double": converted = (double)value; break;
+			}
+			if (converted == null)
+			{
+				return expression;
+			}
+			return CreateLiteral(converted, literal.IlOffset);
+		}
+
+		/// <summary>
+		/// Reads one value of the given primitive type from the reader, as the literal it stands
+		/// for; null for a type it does not know.
+		/// </summary>
+		public static ILiteralExpression hku(BinaryReader reader, IType type)
+		{
+			ITypeReference typeReference = type as ITypeReference;
+			if (typeReference == null || typeReference.Namespace != "System")
+			{
+				return null;
+			}
+			object value = null;
+			switch (typeReference.Name)
+			{
+				case "Boolean": value = reader.ReadBoolean(); break;
+				case "Char": value = reader.ReadChar(); break;
+				case "SByte": value = reader.ReadSByte(); break;
+				case "Byte": value = reader.ReadByte(); break;
+				case "Int16": value = reader.ReadInt16(); break;
+				case "UInt16": value = reader.ReadUInt16(); break;
+				case "Int32": value = reader.ReadInt32(); break;
+				case "UInt32": value = reader.ReadUInt32(); break;
+				case "Int64": value = reader.ReadInt64(); break;
+				case "UInt64": value = reader.ReadUInt64(); break;
+				case "Single": value = reader.ReadSingle(); break;
+				case "Double": value = reader.ReadDouble(); break;
+				default: return null;
+			}
+			return CreateLiteral(value);
+		}
+
+		#endregion
+
+		#region Types and Members
+
+		/// <summary>
+		/// A reference to a type of the core library by its name, owned by the reference that the
+		/// context's module holds to that library; null without a context.
+		/// </summary>
+		public static ITypeReference FindType(ITypeDeclaration context, string @namespace, string name)
+		{
+			if (context == null)
+			{
+				return null;
+			}
+			object owner = context.Owner;
+			while (owner is ITypeReference)
+			{
+				owner = ((ITypeReference)owner).Owner;
+			}
+			IModule module = owner as IModule;
+			object library = module;
+			if (module != null)
+			{
+				foreach (IAssemblyReference assemblyReference in module.AssemblyReferences)
+				{
+					if (assemblyReference.Name == "mscorlib" || assemblyReference.Name == "netstandard" || assemblyReference.Name == "System.Runtime")
+					{
+						library = assemblyReference;
+						break;
+					}
+				}
+			}
+			ITypeReference typeReference = new TypeReference();
+			typeReference.Namespace = @namespace;
+			typeReference.Name = name;
+			typeReference.Owner = library;
+			return typeReference;
+		}
+
+		public static bool AreTypesEquivalent(IType left, IType right)
+		{
+			if (left == null || right == null)
+			{
+				return left == right;
+			}
+			return left.Equals(right);
+		}
+
+		public static IType GetVariableType(IVariableReferenceExpression variable, ITypeDeclaration context)
+		{
+			IVariableDeclaration declaration = variable.Variable.Resolve();
+			return (declaration != null) ? declaration.VariableType : null;
+		}
+
+		/// <summary>
+		/// The static type of an expression as far as the code model tells it, or null when it is
+		/// not known. The context is the type whose method holds the expression; it gives the type
+		/// of this and finds the core types of literals and conditions.
+		/// </summary>
+		public static IType InferExpressionType(IExpression expression, ITypeDeclaration context)
+		{
+			if (expression is IVariableReferenceExpression)
+			{
+				return GetVariableType((IVariableReferenceExpression)expression, context);
+			}
+			if (expression is IVariableDeclarationExpression)
+			{
+				return ((IVariableDeclarationExpression)expression).Variable.VariableType;
+			}
+			if (expression is IArgumentReferenceExpression)
+			{
+				IParameterDeclaration parameter = ((IArgumentReferenceExpression)expression).Parameter.Resolve();
+				return (parameter != null) ? parameter.ParameterType : null;
+			}
+			if (expression is IThisReferenceExpression)
+			{
+				return context;
+			}
+			if (expression is IBaseReferenceExpression)
+			{
+				return (context != null) ? context.BaseType : null;
+			}
+			if (expression is IFieldReferenceExpression)
+			{
+				return ((IFieldReferenceExpression)expression).Field.FieldType;
+			}
+			if (expression is IPropertyReferenceExpression)
+			{
+				return ((IPropertyReferenceExpression)expression).Property.PropertyType;
+			}
+			if (expression is IPropertyIndexerExpression)
+			{
+				return ((IPropertyIndexerExpression)expression).Target.Property.PropertyType;
+			}
+			if (expression is IMethodInvokeExpression)
+			{
+				IMethodReferenceExpression methodReference = ((IMethodInvokeExpression)expression).Method as IMethodReferenceExpression;
+				if (methodReference != null && methodReference.Method.ReturnType != null)
+				{
+					return methodReference.Method.ReturnType.Type;
+				}
+				return null;
+			}
+			if (expression is IObjectCreateExpression)
+			{
+				return ((IObjectCreateExpression)expression).Type;
+			}
+			if (expression is IDelegateCreateExpression)
+			{
+				return ((IDelegateCreateExpression)expression).DelegateType;
+			}
+			if (expression is IAnonymousMethodExpression)
+			{
+				return ((IAnonymousMethodExpression)expression).DelegateType;
+			}
+			if (expression is ICastExpression)
+			{
+				return ((ICastExpression)expression).TargetType;
+			}
+			if (expression is ITryCastExpression)
+			{
+				return ((ITryCastExpression)expression).TargetType;
+			}
+			if (expression is IArrayCreateExpression)
+			{
+				IArrayCreateExpression arrayCreate = (IArrayCreateExpression)expression;
+				IArrayType arrayType = new ArrayType();
+				arrayType.ElementType = arrayCreate.Type;
+				return arrayType;
+			}
+			if (expression is IArrayIndexerExpression)
+			{
+				IArrayType arrayType = InferExpressionType(((IArrayIndexerExpression)expression).Target, context) as IArrayType;
+				if (arrayType != null)
+				{
+					return arrayType.ElementType;
+				}
+				IPointerType pointerType = InferExpressionType(((IArrayIndexerExpression)expression).Target, context) as IPointerType;
+				return (pointerType != null) ? pointerType.ElementType : null;
+			}
+			if (expression is IAddressDereferenceExpression)
+			{
+				IType type = InferExpressionType(((IAddressDereferenceExpression)expression).Expression, context);
+				if (type is IPointerType)
+				{
+					return ((IPointerType)type).ElementType;
+				}
+				if (type is IReferenceType)
+				{
+					return ((IReferenceType)type).ElementType;
+				}
+				return null;
+			}
+			if (expression is IAddressOfExpression)
+			{
+				IType type = InferExpressionType(((IAddressOfExpression)expression).Expression, context);
+				if (type == null)
+				{
+					return null;
+				}
+				IPointerType pointerType = new PointerType();
+				pointerType.ElementType = type;
+				return pointerType;
+			}
+			if (expression is IAssignExpression)
+			{
+				return InferExpressionType(((IAssignExpression)expression).Target, context);
+			}
+			if (expression is IConditionExpression)
+			{
+				IConditionExpression condition = (IConditionExpression)expression;
+				IType type = InferExpressionType(condition.Then, context);
+				return (type != null) ? type : InferExpressionType(condition.Else, context);
+			}
+			if (expression is INullCoalescingExpression)
+			{
+				return InferExpressionType(((INullCoalescingExpression)expression).Condition, context);
+			}
+			if (expression is ICanCastExpression)
+			{
+				return FindType(context, "System", "Boolean");
+			}
+			if (expression is ITypeOfExpression)
+			{
+				return FindType(context, "System", "Type");
+			}
+			if (expression is ISizeOfExpression)
+			{
+				return FindType(context, "System", "Int32");
+			}
+			if (expression is IUnaryExpression)
+			{
+				IUnaryExpression unary = (IUnaryExpression)expression;
+				if (unary.Operator == UnaryOperator.BooleanNot)
+				{
+					return FindType(context, "System", "Boolean");
+				}
+				return InferExpressionType(unary.Expression, context);
+			}
+			if (expression is IBinaryExpression)
+			{
+				IBinaryExpression binary = (IBinaryExpression)expression;
+				switch (binary.Operator)
+				{
+					case BinaryOperator.IdentityEquality:
+					case BinaryOperator.IdentityInequality:
+					case BinaryOperator.ValueEquality:
+					case BinaryOperator.ValueInequality:
+					case BinaryOperator.LessThan:
+					case BinaryOperator.LessThanOrEqual:
+					case BinaryOperator.GreaterThan:
+					case BinaryOperator.GreaterThanOrEqual:
+					case BinaryOperator.BooleanAnd:
+					case BinaryOperator.BooleanOr:
+						return FindType(context, "System", "Boolean");
+				}
+				IType type = InferExpressionType(binary.Left, context);
+				return (type != null) ? type : InferExpressionType(binary.Right, context);
+			}
+			if (expression is ILiteralExpression)
+			{
+				object value = ((ILiteralExpression)expression).Value;
+				if (value == null)
+				{
+					return null;
+				}
+				if (value is byte[])
+				{
+					return null;
+				}
+				return FindType(context, "System", value.GetType().Name);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// True for a method whose declaration carries the special name flag, as accessors and
+		/// operators do.
+		/// </summary>
+		public static bool IsSpecialMethod(IMethodReference method)
+		{
+			IMethodDeclaration declaration = method.Resolve();
+			return declaration != null && declaration.SpecialName;
+		}
+
+		/// <summary>
+		/// The property that the method is the get or set accessor of, found on the declaring type
+		/// of the method; null for a method that is no accessor.
+		/// </summary>
+		public static IPropertyDeclaration GetPropertyFromAccessor(IMethodReference method)
+		{
+			ITypeReference typeReference = method.DeclaringType as ITypeReference;
+			if (typeReference != null)
+			{
+				ITypeDeclaration type = typeReference.Resolve();
+				if (type != null)
+				{
+					IMethodReference generic = (method.GenericMethod != null) ? method.GenericMethod : method;
+					foreach (IPropertyDeclaration property in type.Properties)
+					{
+						if (generic.Equals(property.GetMethod) || generic.Equals(property.SetMethod))
+						{
+							return property;
+						}
+					}
+				}
+			}
+			return null;
+		}
+
+		public static IType[] GetParameterTypes(IParameterDeclarationCollection parameters)
+		{
+			IType[] types = new IType[parameters.Count];
+			for (int i = 0; i < types.Length; i++)
+			{
+				types[i] = parameters[i].ParameterType;
+			}
+			return types;
+		}
+
+		/// <summary>
+		/// The property of the type with that name whose parameters have the given types; the
+		/// types come from an accessor, so a set accessor's last parameter, the value, is not
+		/// compared.
+		/// </summary>
+		public static IPropertyDeclaration FindProperty(ITypeReference typeReference, string name, IType[] parameterTypes)
+		{
+			if (typeReference != null)
+			{
+				ITypeDeclaration type = typeReference.Resolve();
+				if (type != null)
+				{
+					foreach (IPropertyDeclaration property in type.Properties)
+					{
+						if (property.Name == name && property.Parameters.Count <= parameterTypes.Length)
+						{
+							bool match = true;
+							for (int i = 0; i < property.Parameters.Count; i++)
+							{
+								if (!property.Parameters[i].ParameterType.Equals(parameterTypes[i]))
+								{
+									match = false;
+								}
+							}
+							if (match)
+							{
+								return property;
+							}
+						}
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The reference, held by the module of the scope, to an assembly whose name starts with
+		/// the prefix; null when the module refers to no such assembly.
+		/// </summary>
+		public static IAssemblyReference FindByNamePrefix(ITypeDeclaration scope, string prefix)
+		{
+			object owner = (scope != null) ? scope.Owner : null;
+			while (owner is ITypeReference)
+			{
+				owner = ((ITypeReference)owner).Owner;
+			}
+			IModule module = owner as IModule;
+			if (module != null)
+			{
+				foreach (IAssemblyReference assemblyReference in module.AssemblyReferences)
+				{
+					if (assemblyReference.Name != null && assemblyReference.Name.StartsWith(prefix))
+					{
+						return assemblyReference;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A type generated for an anonymous object, recognised by its name.
+		/// </summary>
+		public static bool hir(IType type)
+		{
+			ITypeReference typeReference = type as ITypeReference;
+			if (typeReference != null && typeReference.GenericType != null)
+			{
+				typeReference = typeReference.GenericType;
+			}
+			return typeReference != null && typeReference.Name != null && IsGeneratedNamePattern(typeReference.Name);
+		}
+
+		#endregion
+
 		#region Enumerations
 
 		/// <summary>
@@ -1049,6 +1736,33 @@ namespace CodeTransforms
 		{
 			private ArrayList gotoStmts = new ArrayList();
 			private ArrayList labelStmts = new ArrayList();
+
+			public override void VisitGotoStatement(IGotoStatement value)
+			{
+				gotoStmts.Add(value.Name);
+				base.VisitGotoStatement(value);
+			}
+
+			public override void VisitLabeledStatement(ILabeledStatement value)
+			{
+				labelStmts.Add(value.Name);
+				base.VisitLabeledStatement(value);
+			}
+
+			/// <summary>
+			/// True when every goto of the method jumps to a label that the method holds.
+			/// </summary>
+			public bool GetResult()
+			{
+				foreach (string name in gotoStmts)
+				{
+					if (!labelStmts.Contains(name))
+					{
+						return false;
+					}
+				}
+				return true;
+			}
 		}
 		
 		#endregion
@@ -1082,6 +1796,16 @@ namespace CodeTransforms
 					base.VisitStatement(node);
 				}
 			}
+
+			public override void VisitLabeledStatement(ILabeledStatement node)
+			{
+				if (node.Name == gotoStatement.Name)
+				{
+					label = node;
+					return;
+				}
+				base.VisitLabeledStatement(node);
+			}
 		}
 		
 		#endregion
@@ -1097,6 +1821,15 @@ namespace CodeTransforms
 
 			private ArrayList methodReturnStmts = new ArrayList();
 			private int maxState = -1;
+
+			public override void VisitVariableDeclaration(IVariableDeclaration value)
+			{
+				if (value != null && value.Identifier > maxState)
+				{
+					maxState = value.Identifier;
+				}
+				base.VisitVariableDeclaration(value);
+			}
 		}
 		
 		#endregion

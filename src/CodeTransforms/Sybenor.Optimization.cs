@@ -46,7 +46,7 @@ namespace CodeTransforms
 							{
 								isNegative = true;
 							}
-							return PatternMatcher.hkz(new decimal(lowValue, middleValue, highValue, isNegative, scaleValue));
+							return PatternMatcher.CreateLiteral(new decimal(lowValue, middleValue, highValue, isNegative, scaleValue));
 						}
 					}
 					// Single-argument constructors from integral or floating literals fold to a
@@ -59,27 +59,27 @@ namespace CodeTransforms
 						{
 							if (argument.Value is int)
 							{
-								return PatternMatcher.hkz(new decimal((int)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((int)argument.Value), expression.StartIlOffset);
 							}
 							if (argument.Value is uint)
 							{
-								return PatternMatcher.hkz(new decimal((uint)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((uint)argument.Value), expression.StartIlOffset);
 							}
 							if (argument.Value is long)
 							{
-								return PatternMatcher.hkz(new decimal((long)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((long)argument.Value), expression.StartIlOffset);
 							}
 							if (argument.Value is ulong)
 							{
-								return PatternMatcher.hkz(new decimal((ulong)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((ulong)argument.Value), expression.StartIlOffset);
 							}
 							if (argument.Value is float)
 							{
-								return PatternMatcher.hkz(new decimal((float)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((float)argument.Value), expression.StartIlOffset);
 							}
 							if (argument.Value is double)
 							{
-								return PatternMatcher.hkz(new decimal((double)argument.Value), expression.StartIlOffset);
+								return PatternMatcher.CreateLiteral(new decimal((double)argument.Value), expression.StartIlOffset);
 							}
 						}
 					}
@@ -118,7 +118,7 @@ namespace CodeTransforms
 
 			public override IExpression TransformAssignExpression(IAssignExpression expression)
 			{
-				IPointerType pointerType = PatternMatcher.hke(expression.Target, hmr()) as IPointerType;
+				IPointerType pointerType = PatternMatcher.InferExpressionType(expression.Target, GetDeclaringType()) as IPointerType;
 
 				if (pointerType != null)
 				{
@@ -177,7 +177,7 @@ namespace CodeTransforms
 				// pointer type. Otherwise the addition is left as it is.
 				if ((binaryExpression != null) && (binaryExpression.Operator == BinaryOperator.Add))
 				{
-					IPointerType pointerType = PatternMatcher.hke(binaryExpression.Left, hmr()) as IPointerType;
+					IPointerType pointerType = PatternMatcher.InferExpressionType(binaryExpression.Left, GetDeclaringType()) as IPointerType;
 
 					if (pointerType != null)
 					{
@@ -198,7 +198,7 @@ namespace CodeTransforms
 		{
 			public override IExpression TransformAssignExpression(IAssignExpression expression)
 			{
-				IType targetType = PatternMatcher.hke(expression.Target, hmr());
+				IType targetType = PatternMatcher.InferExpressionType(expression.Target, GetDeclaringType());
 				IReferenceType refType = targetType as IReferenceType;
 
 				if (refType != null)
@@ -211,7 +211,7 @@ namespace CodeTransforms
 
 			public override IStatement TransformMethodReturnStatement(IMethodReturnStatement statement)
 			{
-				IMethodDeclaration method = (IMethodDeclaration)hmq();
+				IMethodDeclaration method = (IMethodDeclaration)GetCurrentMethod();
 
 				statement.Expression = WrapAddressOfReference(statement.Expression, method.ReturnType.Type);
 				return base.TransformMethodReturnStatement(statement);

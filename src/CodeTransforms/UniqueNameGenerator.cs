@@ -32,5 +32,50 @@ namespace CodeTransforms
             while (Array.IndexOf<string>(existingNames, result) != -1);
             return result;
         }
+
+        /// <summary>
+        /// The type's own name with its first letter in lower case and any generic arity suffix
+        /// cut off; arrays add "Array" and pointers and by-reference types "Pointer" to their
+        /// element's base name. Example: List`1 gives "list", Int32[] gives "int32Array".
+        /// </summary>
+        private static string GetBaseName(IType type)
+        {
+            IArrayType arrayType = type as IArrayType;
+            if (arrayType != null)
+            {
+                return GetBaseName(arrayType.ElementType) + "Array";
+            }
+            IPointerType pointerType = type as IPointerType;
+            if (pointerType != null)
+            {
+                return GetBaseName(pointerType.ElementType) + "Pointer";
+            }
+            IReferenceType referenceType = type as IReferenceType;
+            if (referenceType != null)
+            {
+                return GetBaseName(referenceType.ElementType) + "Pointer";
+            }
+            string name = null;
+            ITypeReference typeReference = type as ITypeReference;
+            if (typeReference != null)
+            {
+                name = typeReference.Name;
+            }
+            IGenericParameter genericParameter = type as IGenericParameter;
+            if (genericParameter != null)
+            {
+                name = genericParameter.Name;
+            }
+            if (name == null || name.Length == 0)
+            {
+                return "obj";
+            }
+            int index = name.IndexOf('`');
+            if (index > 0)
+            {
+                name = name.Substring(0, index);
+            }
+            return char.ToLower(name[0], CultureInfo.InvariantCulture) + name.Substring(1);
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace Configuration2 {
 			// The threshold equals the configured default version, so a default setting never
 			// drops these two features.
 			if(codeVersion.CompareTo(Resources2.StringTable.adu(11396))==-1) {
-				c.cvd(false);
+				c.SetInliningDynamicExpression(false);
 				c.cvh(false);
 			}
 		}
