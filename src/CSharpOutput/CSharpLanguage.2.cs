@@ -129,13 +129,13 @@ namespace CSharpOutput
 					}
 					formatter.Write(Resources2.StringTable.adu(186));
 					bool flag2 = false;
-					bool flag3 = MemberNameFormatter.bbd(type);
+					bool flag3 = MemberNameFormatter.IsEnumeration(type);
 					// This branch writes a one-line signature built from a method found on the
 					// type. When that method is missing, a comment takes the place of both the
 					// return type and the parameters.
-					if (MemberNameFormatter.bbc(type))
+					if (MemberNameFormatter.IsDelegate(type))
 					{
-						IMethodDeclaration methodSignature = MemberNameFormatter.bbg(type, Resources2.StringTable.adu(21509));
+						IMethodDeclaration methodSignature = MemberNameFormatter.GetMethod(type, Resources2.StringTable.adu(21509));
 						if (dla(methodSignature))
 						{
 							formatter.WriteKeyword(Resources2.StringTable.adu(30421));
@@ -185,7 +185,7 @@ namespace CSharpOutput
 					}
 					else
 					{
-						if (MemberNameFormatter.bbb(type) && !type.Abstract)
+						if (MemberNameFormatter.IsValueType(type) && !type.Abstract)
 						{
 							formatter.WriteKeyword(Resources2.StringTable.adu(30403));
 							formatter.Write(Resources2.StringTable.adu(186));
@@ -246,13 +246,13 @@ namespace CSharpOutput
 						}
 						WriteGenericConstraints(dlu(type), formatter);
 					}
-					formatter.WriteProperty(Resources2.StringTable.adu(1346), MemberNameFormatter.baz(type));
-					dkg(MemberNameFormatter.bbe(type), formatter);
+					formatter.WriteProperty(Resources2.StringTable.adu(1346), MemberNameFormatter.GetFullName(type));
+					dkg(MemberNameFormatter.GetAssemblyReference(type), formatter);
 					if (configuration[Resources2.StringTable.adu(11518)] == Resources2.StringTable.adu(12733))
 					{
 						// A type that takes the signature branch gets only a terminator and no
 						// body.
-						if (MemberNameFormatter.bbc(type))
+						if (MemberNameFormatter.IsDelegate(type))
 						{
 							formatter.Write(Resources2.StringTable.adu(28237));
 							formatter.WriteLine();
@@ -382,7 +382,7 @@ namespace CSharpOutput
 									}
 								}
 								ArrayList arrayList4 = new ArrayList();
-								foreach (IFieldDeclaration item6 in MemberNameFormatter.bbi(type, configuration.Visibility))
+								foreach (IFieldDeclaration item6 in MemberNameFormatter.GetFields(type, configuration.Visibility))
 								{
 									// A field is kept unless it is both special and
 									// runtime-special with a type other than this type. Fields
@@ -439,7 +439,7 @@ namespace CSharpOutput
 										}
 									}
 								}
-								ICollection collection = MemberNameFormatter.bbl(type, configuration.Visibility);
+								ICollection collection = MemberNameFormatter.GetEvents(type, configuration.Visibility);
 								if (collection.Count > 0)
 								{
 									if (flag4)
@@ -467,7 +467,7 @@ namespace CSharpOutput
 									}
 								}
 								ArrayList arrayList5 = new ArrayList();
-								arrayList5.AddRange(MemberNameFormatter.bbj(type, configuration.Visibility));
+								arrayList5.AddRange(MemberNameFormatter.GetMethods(type, configuration.Visibility));
 								// After a removal, n is decremented so the element that shifted
 								// into slot n is still checked.
 								for (int n = 0; n < arrayList5.Count; n++)
@@ -502,7 +502,7 @@ namespace CSharpOutput
 										num5++;
 									}
 								}
-								ICollection collection2 = MemberNameFormatter.bbk(type, configuration.Visibility);
+								ICollection collection2 = MemberNameFormatter.GetProperties(type, configuration.Visibility);
 								if (collection2.Count > 0)
 								{
 									if (flag4)
@@ -528,7 +528,7 @@ namespace CSharpOutput
 									}
 								}
 							}
-							ICollection collection3 = MemberNameFormatter.bbm(type, configuration.Visibility);
+							ICollection collection3 = MemberNameFormatter.GetNestedTypes(type, configuration.Visibility);
 							if (collection3.Count > 0)
 							{
 								if (flag4)
@@ -688,6 +688,190 @@ namespace CSharpOutput
 					dkf(field.DeclaringType as ITypeReference, formatter);
 				}
 				currentDeclaringType = type;
+			}
+
+			/// <summary>
+			/// The types that enclose a type, innermost first.
+			/// </summary>
+			private ArrayList dlw(ITypeDeclaration type)
+			{
+				ArrayList list = new ArrayList();
+				for (ITypeReference owner = type.Owner as ITypeReference; owner != null; owner = owner.Owner as ITypeReference)
+				{
+					list.Add(owner);
+				}
+				return list;
+			}
+
+			/// <summary>
+			/// A member whose signature or body uses a pointer type is unsafe.
+			/// </summary>
+			private bool dla(object member)
+			{
+				PointerTypeDetector detector = new PointerTypeDetector();
+				if (member is IMethodDeclaration)
+				{
+					detector.VisitMethodDeclaration((IMethodDeclaration)member);
+				}
+				else if (member is IFieldDeclaration)
+				{
+					detector.VisitFieldDeclaration((IFieldDeclaration)member);
+				}
+				return detector.HasPointerType();
+			}
+
+			/// <summary>
+			/// The generic parameters a type adds to those of its owner.
+			/// </summary>
+			private ICollection dlu(ITypeDeclaration type)
+			{
+				ITypeReference owner = type.Owner as ITypeReference;
+				ArrayList list = new ArrayList();
+				for (int i = (owner != null) ? owner.GenericArguments.Count : 0; i < type.GenericArguments.Count; i++)
+				{
+					list.Add(type.GenericArguments[i]);
+				}
+				return list;
+			}
+
+			/// <summary>
+			/// The assembly of a type or member, as a property.
+			/// </summary>
+			private void dkg(IAssemblyReference assembly, IFormatter formatter)
+			{
+				if (assembly != null)
+				{
+					formatter.WriteProperty("Assembly", assembly.ToString());
+				}
+			}
+
+			/// <summary>
+			/// Every member ends with its declaring type and that type's assembly as properties.
+			/// </summary>
+			private void dkf(ITypeReference declaringType, IFormatter formatter)
+			{
+				if (declaringType != null)
+				{
+					formatter.WriteProperty("Declaring Type", MemberNameFormatter.GetFullName(declaringType));
+					dkg(MemberNameFormatter.GetAssemblyReference(declaringType), formatter);
+				}
+			}
+
+			/// <summary>
+			/// The layout kind named by a type's layout attribute, as an enum member or its
+			/// number; null without one.
+			/// </summary>
+			private static string GetLayoutKind(ITypeDeclaration type)
+			{
+				ICustomAttribute attribute = FindCustomAttribute(type, "System.Runtime.InteropServices", "StructLayoutAttribute");
+				if (attribute == null || attribute.Arguments.Count == 0)
+				{
+					return null;
+				}
+				IFieldReferenceExpression fieldReferenceExpression = attribute.Arguments[0] as IFieldReferenceExpression;
+				if (fieldReferenceExpression != null)
+				{
+					return fieldReferenceExpression.Field.Name;
+				}
+				ILiteralExpression literalExpression = attribute.Arguments[0] as ILiteralExpression;
+				if (literalExpression != null && literalExpression.Value is IConvertible)
+				{
+					return Enum.GetName(typeof(System.Runtime.InteropServices.LayoutKind), Convert.ToInt32(literalExpression.Value, CultureInfo.InvariantCulture));
+				}
+				return null;
+			}
+
+			/// <summary>
+			/// Explicit layout.
+			/// </summary>
+			private bool dlf(ITypeDeclaration type)
+			{
+				return GetLayoutKind(type) == "Explicit";
+			}
+
+			/// <summary>
+			/// Sequential layout.
+			/// </summary>
+			private bool dlg(ITypeDeclaration type)
+			{
+				return GetLayoutKind(type) == "Sequential";
+			}
+
+			/// <summary>
+			/// A method whose body is written ends its own last line.
+			/// </summary>
+			private bool dln(IMethodDeclaration method)
+			{
+				return configuration[Resources2.StringTable.adu(11551)] == Resources2.StringTable.adu(12733) && method.Body is IBlockStatement;
+			}
+
+			/// <summary>
+			/// The members of an enumeration in the order of their values; members whose value is
+			/// not a number keep their place relative to each other.
+			/// </summary>
+			private IFieldDeclaration[] dlr(ArrayList fields)
+			{
+				IFieldDeclaration[] array = (IFieldDeclaration[])fields.ToArray(typeof(IFieldDeclaration));
+				for (int i = 1; i < array.Length; i++)
+				{
+					IFieldDeclaration field = array[i];
+					int j = i - 1;
+					while (j >= 0 && CompareEnumValues(array[j], field) > 0)
+					{
+						array[j + 1] = array[j];
+						j--;
+					}
+					array[j + 1] = field;
+				}
+				return array;
+			}
+
+			private static int CompareEnumValues(IFieldDeclaration left, IFieldDeclaration right)
+			{
+				ILiteralExpression leftValue = left.Initializer as ILiteralExpression;
+				ILiteralExpression rightValue = right.Initializer as ILiteralExpression;
+				if (leftValue == null || rightValue == null || !(leftValue.Value is IConvertible) || !(rightValue.Value is IConvertible) || leftValue.Value is string || rightValue.Value is string)
+				{
+					return 0;
+				}
+				return Convert.ToDecimal(leftValue.Value, CultureInfo.InvariantCulture).CompareTo(Convert.ToDecimal(rightValue.Value, CultureInfo.InvariantCulture));
+			}
+
+			/// <summary>
+			/// Accessors are written with their property or event, not as methods of their own.
+			/// </summary>
+			private bool dlb(IMethodDeclaration method, ITypeDeclaration type)
+			{
+				foreach (IPropertyDeclaration property in type.Properties)
+				{
+					if (IsMethod(property.GetMethod, method) || IsMethod(property.SetMethod, method))
+					{
+						return true;
+					}
+				}
+				foreach (IEventDeclaration eventDeclaration in type.Events)
+				{
+					if (IsMethod(eventDeclaration.AddMethod, method) || IsMethod(eventDeclaration.RemoveMethod, method) || IsMethod(eventDeclaration.InvokeMethod, method))
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+
+			private static bool IsMethod(IMethodReference reference, IMethodDeclaration method)
+			{
+				return reference != null && method.Equals(reference.Resolve());
+			}
+
+			/// <summary>
+			/// A member of an enumeration is written as its name and value only.
+			/// </summary>
+			private bool dlt(IFieldDeclaration field)
+			{
+				ITypeReference declaringType = field.DeclaringType as ITypeReference;
+				ITypeDeclaration type = (declaringType != null) ? declaringType.Resolve() : null;
+				return type != null && MemberNameFormatter.IsEnumeration(type);
 			}
 		}
 	}
