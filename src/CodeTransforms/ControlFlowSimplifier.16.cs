@@ -189,7 +189,7 @@ namespace CodeTransforms
                     type2 = method.DeclaringType;
                     // When the target's inferred type already equals the declaring type, no cast
                     // is added.
-                    if (!type.Equals(type2))
+                    if (type != null && !type.Equals(type2))
                     {
                         // Only numeric declaring types and one named type get a cast on the
                         // target. For other types, the target is left as inferred.

@@ -145,6 +145,7 @@ namespace CodeTransforms
 							if (IsTerminatingStatement(value.Statements[index]))
 							{
 								value.Statements.RemoveAt(index);
+								index--;
 							}
 						}
 						else

@@ -95,16 +95,16 @@ namespace CodeTransforms
             {
                 method = this.Apply(new BlockRewriter(), method);
                 method = this.Apply(new GotoTargetFinder(), method);
+                method = this.Apply(new LabelInliner(), method);
+                method = this.Apply(new GotoChainMerger(), method);
                 method = this.Apply(new GotoSimplifier(), method);
                 method = this.Apply(new BlockRestructurer(), method);
                 method = this.Apply(new GotoEliminator(), method);
                 method = this.Apply(new ControlFlowSimplifier2(), method);
                 method = this.Apply(new ConditionNormalizer(), method);
-                method = this.Apply(new LabelInliner(), method);
                 method = this.Apply(new UnusedLabelRemover(), method);
                 method = this.Apply(new GotoCaseFolder(), method);
                 method = this.Apply(new BlockOptimizer(), method);
-                method = this.Apply(new GotoChainMerger(), method);
                 method = this.Apply(new NullStatementRemover(), method);
                 string current = method.Body.ToString();
                 if (current == previous)
@@ -407,10 +407,16 @@ namespace CodeTransforms
             }
 
             /// <summary>
-            /// A statement after which control does not go on to the next one.
+            /// A statement after which control does not go on to the next one, looked for through a
+            /// label around it.
             /// </summary>
             protected static bool IsTerminatingStatement(IStatement statement)
             {
+                ILabeledStatement label = statement as ILabeledStatement;
+                if (label != null)
+                {
+                    statement = label.Statement;
+                }
                 return PatternMatcher.IsTerminalStatement(statement) || statement is IBreakStatement || statement is IContinueStatement;
             }
 

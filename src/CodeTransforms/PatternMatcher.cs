@@ -1422,6 +1422,10 @@ namespace CodeTransforms
 			{
 				return context;
 			}
+			if (expression is ITypeReferenceExpression)
+			{
+				return ((ITypeReferenceExpression)expression).Type;
+			}
 			if (expression is IBaseReferenceExpression)
 			{
 				return (context != null) ? context.BaseType : null;
