@@ -96,12 +96,12 @@ namespace CodeTransforms
                 method = this.Apply(new BlockRewriter(), method);
                 method = this.Apply(new GotoTargetFinder(), method);
                 method = this.Apply(new LabelInliner(), method);
-                method = this.Apply(new GotoChainMerger(), method);
                 method = this.Apply(new GotoSimplifier(), method);
                 method = this.Apply(new BlockRestructurer(), method);
                 method = this.Apply(new GotoEliminator(), method);
                 method = this.Apply(new ControlFlowSimplifier2(), method);
                 method = this.Apply(new ConditionNormalizer(), method);
+                method = this.Apply(new GotoChainMerger(), method);
                 method = this.Apply(new UnusedLabelRemover(), method);
                 method = this.Apply(new GotoCaseFolder(), method);
                 method = this.Apply(new BlockOptimizer(), method);

@@ -36,7 +36,7 @@ namespace CodeTransforms
         /// <summary>
         /// The type's own name with its first letter in lower case and any generic arity suffix
         /// cut off; arrays add "Array" and pointers and by-reference types "Pointer" to their
-        /// element's base name. Example: List`1 gives "list", Int32[] gives "int32Array".
+        /// element's base name. Example: List`1 gives "list", Int32[] gives "intArray".
         /// </summary>
         private static string GetBaseName(IType type)
         {
@@ -74,6 +74,13 @@ namespace CodeTransforms
             if (index > 0)
             {
                 name = name.Substring(0, index);
+            }
+            // Trailing digits would run into the number appended to the name, so Int32 gives
+            // "int" rather than "int32".
+            name = name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
+            if (name.Length == 0)
+            {
+                return "obj";
             }
             return char.ToLower(name[0], CultureInfo.InvariantCulture) + name.Substring(1);
         }

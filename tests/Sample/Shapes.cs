@@ -195,6 +195,41 @@ namespace Sample
 		{
 			return "Hello, " + name + "!";
 		}
+
+		public static int FirstNegative(int[] values)
+		{
+			int index = -1;
+			for (int i = 0; i < values.Length; i++)
+			{
+				if (values[i] == 0)
+				{
+					continue;
+				}
+				if (values[i] < 0)
+				{
+					index = i;
+					break;
+				}
+			}
+			return index;
+		}
+
+		public static int Digits(int n)
+		{
+			int count = 0;
+			do
+			{
+				n /= 10;
+				count++;
+			}
+			while (n != 0);
+			return count;
+		}
+
+		public static string Sign(int x, bool verbose)
+		{
+			return x > 0 && verbose ? "positive" : (x < 0 || !verbose ? "other" : "zero");
+		}
 	}
 
 	public struct Point
