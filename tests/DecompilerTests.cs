@@ -8,7 +8,6 @@ using Reflector;
 using Reflector.CodeModel;
 using Reflector.CodeModel.Memory;
 using Xunit;
-using Xunit.Abstractions;
 using Assembly = System.Reflection.Assembly;
 using Module = Reflector.CodeModel.Memory.Module;
 using ExceptionHandler = Reflector.CodeModel.Memory.ExceptionHandler;
@@ -17,19 +16,36 @@ namespace Security.Tests
 {
 	public class DecompilerTests
 	{
-		private readonly ITestOutputHelper output;
-
-		public DecompilerTests(ITestOutputHelper output)
-		{
-			this.output = output;
-		}
-
 		private static readonly SampleModel Sample = new SampleModel(typeof(Sample.Calculator).Assembly);
 
+		/// <summary>
+		/// The translator that the program gets for a language that translates; the version value
+		/// sorts after every threshold, so every simplification is on.
+		/// </summary>
 		private static IMethodDeclaration Translate(string typeName, string methodName)
 		{
 			ITranslator translator = new TranslatorManager(null).CreateDisassembler("s1", "s99999");
 			return translator.TranslateMethodDeclaration(Sample.Method(typeName, methodName));
+		}
+
+		private static ArrayList Statements(IMethodDeclaration method)
+		{
+			StatementCollector collector = new StatementCollector();
+			collector.VisitStatement((IStatement)method.Body);
+			return collector.Statements;
+		}
+
+		private static ArrayList OfKind(IMethodDeclaration method, Type kind)
+		{
+			ArrayList result = new ArrayList();
+			foreach (IStatement statement in Statements(method))
+			{
+				if (kind.IsInstanceOfType(statement))
+				{
+					result.Add(statement);
+				}
+			}
+			return result;
 		}
 
 		private static string Write(IMethodDeclaration method)
@@ -41,44 +57,239 @@ namespace Security.Tests
 			return formatter.ToString();
 		}
 
+		[Fact]
+		public void MethodsTranslateToStructuredStatementsAndAreWrittenAsCSharp()
+		{
+			// foreach, using and lock stay try statements here: their patterns are matched by names
+			// that the hidden strings hold.
+			string[][] expected = new string[][]
+			{
+				new string[] { "Max", "IConditionStatement" },
+				new string[] { "Sum", "IForStatement" },
+				new string[] { "CountDown", "IWhileStatement" },
+				new string[] { "Digits", "IDoStatement" },
+				new string[] { "FirstNegative", "IBreakStatement" },
+				new string[] { "Describe", "ISwitchStatement" },
+				new string[] { "Parse", "ITryCatchFinallyStatement" },
+				new string[] { "SumAll", "IWhileStatement" },
+				new string[] { "ReadFirstLine", "ITryCatchFinallyStatement" },
+				new string[] { "Increment", "ITryCatchFinallyStatement" },
+				new string[] { "Evens", "IMethodReturnStatement" },
+				new string[] { "Sign", "IConditionStatement" },
+			};
+			foreach (string[] entry in expected)
+			{
+				IMethodDeclaration method = Translate("Calculator", entry[0]);
+				Assert.Empty(OfKind(method, typeof(IGotoStatement)));
+				Assert.Empty(OfKind(method, typeof(ILabeledStatement)));
+				Assert.NotEmpty(OfKind(method, typeof(IStatement).Assembly.GetType("Reflector.CodeModel." + entry[1])));
+			}
+
+			IMethodDeclaration area = Sample.Method("Circle", "get_Area");
+			Assert.IsAssignableFrom<IMethodReturnStatement>(((IBlockStatement)new TranslatorManager(null).CreateDisassembler("s1", "s99999").TranslateMethodDeclaration(area).Body).Statements[0]);
+
+			string text = Write(Translate("Calculator", "Describe"));
+			Assert.DoesNotContain("goto", text);
+			Assert.True(text.IndexOf("zero") < text.IndexOf("one") && text.IndexOf("one") < text.IndexOf("two") && text.IndexOf("two") < text.IndexOf("many"));
+		}
+
+		[Fact]
+		public void WithoutSimplificationTheTranslationKeepsItsGotos()
+		{
+			// One optimization value turns the passes off; the statements then stay as the IL
+			// gave them, a switch of gotos.
+			ITranslator translator = new TranslatorManager(null).CreateDisassembler("s1", "s21817");
+			IMethodDeclaration method = translator.TranslateMethodDeclaration(Sample.Method("Calculator", "Describe"));
+			Assert.Equal(4, OfKind(method, typeof(IGotoStatement)).Count);
+			Assert.Equal(4, OfKind(method, typeof(ILabeledStatement)).Count);
+		}
+
+		[Fact]
+		public void ValuesLeftOnTheStackAcrossABranchAreKeptInOneVariable()
+		{
+			// string.Concat(count.ToString(), count == 1 ? " item" : " items"): the call made before
+			// the test is kept in a variable, each branch stores its string into one other variable,
+			// and the call after the join reads the two.
+			IMethodDeclaration source = Sample.Method("Calculator", "Plural");
+			IMethodDeclaration method = new CodeModelCopying.ModelCopier().TransformMethodDeclaration(source);
+			new global::BlockOptimizer(new CodeTransforms.FeatureFlags()).TranslateMethodDeclaration(method, (IMethodBody)source.Body);
+			Hashtable stores = new Hashtable();
+			IMethodInvokeExpression concat = null;
+			foreach (IStatement statement in Statements(method))
+			{
+				IExpressionStatement expressionStatement = statement as IExpressionStatement;
+				IAssignExpression assign = (expressionStatement != null) ? expressionStatement.Expression as IAssignExpression : null;
+				if (assign != null)
+				{
+					IVariableDeclaration variable = ((IVariableReferenceExpression)assign.Target).Variable.Resolve();
+					if (!stores.Contains(variable))
+					{
+						stores[variable] = new ArrayList();
+					}
+					((ArrayList)stores[variable]).Add(assign.Expression);
+				}
+				IMethodReturnStatement returnStatement = statement as IMethodReturnStatement;
+				if (returnStatement != null)
+				{
+					concat = (IMethodInvokeExpression)returnStatement.Expression;
+				}
+			}
+			ArrayList first = (ArrayList)stores[((IVariableReferenceExpression)concat.Arguments[0]).Variable.Resolve()];
+			ArrayList second = (ArrayList)stores[((IVariableReferenceExpression)concat.Arguments[1]).Variable.Resolve()];
+			Assert.IsAssignableFrom<IMethodInvokeExpression>(Assert.Single(first));
+			Assert.Equal(2, second.Count);
+			Assert.Equal(" items", ((ILiteralExpression)second[0]).Value);
+			Assert.Equal(" item", ((ILiteralExpression)second[1]).Value);
+		}
+
+		[Fact]
+		public void TranslationKeepsTheOrderAndCountOfEvaluations()
+		{
+			// A created delegate that is both stored and used is created once; a reference tested by
+			// brtrue is compared with null, and a catch clause gets a variable of its type.
+			IMethodDeclaration evens = Translate("Calculator", "Evens");
+			ExpressionCounter counter = new ExpressionCounter();
+			counter.VisitStatement((IStatement)evens.Body);
+			Assert.Equal(1, counter.DelegateCreations);
+
+			IConditionStatement test = (IConditionStatement)OfKind(Translate("Circle", "Touch"), typeof(IConditionStatement))[0];
+			IBinaryExpression comparison = (IBinaryExpression)test.Condition;
+			Assert.Equal(BinaryOperator.IdentityInequality, comparison.Operator);
+			Assert.Null(((ILiteralExpression)comparison.Right).Value);
+
+			ITryCatchFinallyStatement parse = (ITryCatchFinallyStatement)OfKind(Translate("Calculator", "Parse"), typeof(ITryCatchFinallyStatement))[0];
+			Assert.Equal("FormatException", ((ITypeReference)parse.CatchClauses[0].Variable.VariableType).Name);
+			Assert.Single(parse.Finally.Statements);
+		}
+
+		[Fact]
+		public void SwitchKeepsOnlyItsCasesAndLeavesTheDefaultPathAfterIt()
+		{
+			// The jumps to the cases' code leave that code unreachable; it must be dropped, not
+			// moved into a default case.
+			IMethodDeclaration method = Translate("Calculator", "Describe");
+			ISwitchStatement switchStatement = (ISwitchStatement)OfKind(method, typeof(ISwitchStatement))[0];
+			Assert.Equal(3, switchStatement.Cases.Count);
+			foreach (ISwitchCase switchCase in switchStatement.Cases)
+			{
+				Assert.IsAssignableFrom<IConditionCase>(switchCase);
+				Assert.Single(switchCase.Body.Statements);
+			}
+			IBlockStatement body = (IBlockStatement)method.Body;
+			Assert.Equal(2, body.Statements.Count);
+			Assert.Equal("many", ((ILiteralExpression)((IMethodReturnStatement)body.Statements[1]).Expression).Value);
+		}
+
+		[Fact]
+		public void LoopExitsBecomeBreakAndTheTestBeforeThemIsJoined()
+		{
+			// "if (v == 0) continue; if (v < 0) { index = i; break; }" in a for loop.
+			IMethodDeclaration method = Translate("Calculator", "FirstNegative");
+			IForStatement loop = (IForStatement)OfKind(method, typeof(IForStatement))[0];
+			IConditionStatement test = (IConditionStatement)loop.Body.Statements[0];
+			Assert.Equal(BinaryOperator.BooleanAnd, ((IBinaryExpression)test.Condition).Operator);
+			Assert.IsAssignableFrom<IBreakStatement>(test.Then.Statements[1]);
+			Assert.Empty(OfKind(method, typeof(IContinueStatement)));
+		}
+
+		[Fact]
+		public void AFlagTestedOnceIsFoldedIntoItsCondition()
+		{
+			// flag = a > b; if (flag) return a; return b;
+			MethodDeclaration method = new MethodDeclaration();
+			method.Name = "Max";
+			method.ReturnType = new MethodReturnType();
+			ParameterDeclaration a = new ParameterDeclaration();
+			a.Name = "a";
+			ParameterDeclaration b = new ParameterDeclaration();
+			b.Name = "b";
+			method.Parameters.Add(a);
+			method.Parameters.Add(b);
+			VariableDeclaration flag = new VariableDeclaration();
+			flag.Name = "flag";
+			flag.Symbol = true;
+			BinaryExpression greater = new BinaryExpression();
+			greater.Left = Argument(a);
+			greater.Operator = BinaryOperator.GreaterThan;
+			greater.Right = Argument(b);
+			AssignExpression assign = new AssignExpression();
+			assign.Target = Variable(flag);
+			assign.Expression = greater;
+			ExpressionStatement store = new ExpressionStatement();
+			store.Expression = assign;
+			ConditionStatement test = new ConditionStatement();
+			test.Condition = Variable(flag);
+			test.Then = new BlockStatement();
+			test.Else = new BlockStatement();
+			MethodReturnStatement returnA = new MethodReturnStatement();
+			returnA.Expression = Argument(a);
+			test.Then.Statements.Add(returnA);
+			MethodReturnStatement returnB = new MethodReturnStatement();
+			returnB.Expression = Argument(b);
+			BlockStatement body = new BlockStatement();
+			body.Statements.Add(store);
+			body.Statements.Add(test);
+			body.Statements.Add(returnB);
+			method.Body = body;
+
+			new CodeTransforms.ControlFlowSimplifier(new CodeTransforms.FeatureFlags()).TransformMethodDeclaration(method);
+
+			Assert.Equal(2, body.Statements.Count);
+			Assert.Equal(BinaryOperator.GreaterThan, ((IBinaryExpression)((IConditionStatement)body.Statements[0]).Condition).Operator);
+		}
+
+		private static IExpression Argument(IParameterDeclaration parameter)
+		{
+			ArgumentReferenceExpression reference = new ArgumentReferenceExpression();
+			reference.Parameter = parameter;
+			return reference;
+		}
+
+		private static IExpression Variable(IVariableDeclaration variable)
+		{
+			VariableReferenceExpression reference = new VariableReferenceExpression();
+			reference.Variable = variable;
+			return reference;
+		}
+
+		private sealed class ExpressionCounter : CodeModelCopying.CodeModelWalker
+		{
+			public int DelegateCreations;
+
+			public override void VisitDelegateCreateExpression(IDelegateCreateExpression value)
+			{
+				this.DelegateCreations++;
+				base.VisitDelegateCreateExpression(value);
+			}
+		}
+
+		private sealed class StatementCollector : CodeModelCopying.CodeModelWalker
+		{
+			public readonly ArrayList Statements = new ArrayList();
+
+			public override void VisitStatement(IStatement value)
+			{
+				this.Statements.Add(value);
+				base.VisitStatement(value);
+			}
+		}
+
 		private sealed class TextFormatter : IFormatter
 		{
 			private readonly System.Text.StringBuilder text = new System.Text.StringBuilder();
-			private int indent;
-			private bool lineStart = true;
 
-			public void Write(string value)
-			{
-				if (this.lineStart)
-				{
-					this.text.Append(new string(' ', this.indent * 4));
-					this.lineStart = false;
-				}
-				this.text.Append(value);
-			}
-
+			public void Write(string value) { this.text.Append(value); }
 			public void WriteKeyword(string value) { this.Write(value); }
 			public void WriteLiteral(string value) { this.Write(value); }
 			public void WriteComment(string value) { this.Write(value); }
 			public void WriteDeclaration(string value) { this.Write(value); }
 			public void WriteDeclaration(string value, object target) { this.Write(value); }
 			public void WriteReference(string value, string description, object target) { this.Write(value); }
-			public void WriteIndent() { this.indent++; }
-			public void WriteOutdent() { this.indent--; }
-			public void WriteLine() { this.text.Append('\n'); this.lineStart = true; }
+			public void WriteIndent() { }
+			public void WriteOutdent() { }
+			public void WriteLine() { this.text.Append('\n'); }
 			public void WriteProperty(string name, string value) { }
 			public override string ToString() { return this.text.ToString(); }
-		}
-
-		[Fact]
-		public void Dump()
-		{
-			string names = Environment.GetEnvironmentVariable("DECOMP_METHODS") ?? "Max,Sum,CountDown,SumAll,Describe,Parse,ReadFirstLine,Increment,Evens,Squares,First,Greet";
-			foreach (string name in names.Split(','))
-			{
-				IMethodDeclaration method = Translate("Calculator", name);
-				this.output.WriteLine(name + ":\n" + Write(method));
-			}
 		}
 	}
 

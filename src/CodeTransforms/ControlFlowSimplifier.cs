@@ -90,7 +90,7 @@ namespace CodeTransforms
             }
             method = this.Apply(new MethodPreparer(), method);
             method = this.Apply(new TypeInferenceRewriter(), method);
-            string previous = null;
+            int previous = -1;
             for (int round = 0; round < 8; round++)
             {
                 method = this.Apply(new BlockRewriter(), method);
@@ -106,12 +106,13 @@ namespace CodeTransforms
                 method = this.Apply(new GotoCaseFolder(), method);
                 method = this.Apply(new BlockOptimizer(), method);
                 method = this.Apply(new NullStatementRemover(), method);
-                string current = method.Body.ToString();
-                if (current == previous)
+                StatementCounter counter = new StatementCounter();
+                counter.VisitMethodDeclaration(method);
+                if (counter.Count == previous)
                 {
                     break;
                 }
-                previous = current;
+                previous = counter.Count;
             }
             method = this.Apply(new BlockSimplifier(), method);
             method = this.Apply(new BlockSimplifier.SwitchStatementBuilder(), method);
@@ -176,6 +177,21 @@ namespace CodeTransforms
             method = this.Apply(new CapturedScopeRewriter(), method);
             method = this.Apply(new BlockTransformer(), method);
             return method;
+        }
+
+        /// <summary>
+        /// Counts the statements, each goto and label counting twice, so a round that changes
+        /// nothing leaves the count as it was.
+        /// </summary>
+        private sealed class StatementCounter : CodeModelWalker
+        {
+            public int Count;
+
+            public override void VisitStatement(IStatement value)
+            {
+                this.Count += (value is IGotoStatement || value is ILabeledStatement) ? 2 : 1;
+                base.VisitStatement(value);
+            }
         }
 
         private IMethodDeclaration Apply(CodeModelTransformer pass, IMethodDeclaration method)

@@ -226,6 +226,11 @@ namespace Sample
 			return count;
 		}
 
+		public static string Plural(int count)
+		{
+			return string.Concat(count.ToString(), count == 1 ? " item" : " items");
+		}
+
 		public static string Sign(int x, bool verbose)
 		{
 			return x > 0 && verbose ? "positive" : (x < 0 || !verbose ? "other" : "zero");
