@@ -12,6 +12,7 @@ using Configuration2;
 using Editing;
 using Reflector;
 using Resources2;
+using Ui;
 
 namespace Dialogs
 {
@@ -104,7 +105,7 @@ namespace Dialogs
 			this.editor.Font = this.Font;
 			this.editor.TabStop = true;
 			this.editor.Dock = DockStyle.Fill;
-			this.editor.AddNavigatingHandler(new ProgressChangedHandler(this.OnNavigating));
+			this.editor.AddNavigatingHandler(new NavigatingHandler(this.OnNavigating));
 			this.editor.AddMessageHandler(new StatusChangedHandler(this.OnEditorMessage));
 			this.editor.ContextMenu = (ContextMenu)this.contextMenu;
 			// The last body is reapplied, so content survives a handle recreation.
@@ -143,6 +144,11 @@ namespace Dialogs
 			{
 				this.editor.Body = this.body;
 			}
+		}
+
+		private void OnCopyClick(object sender, EventArgs e)
+		{
+			this.editor.Copy();
 		}
 
 		private void OnUndoClick(object sender, EventArgs e)

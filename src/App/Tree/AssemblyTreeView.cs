@@ -40,20 +40,20 @@ namespace App.Tree {
             base.HotTracking = true;
             base.HideSelection = false;
             base.ShowLines = false;
-            base.ImageList = StaticHelper.azy();
+            base.ImageList = StaticHelper.GetImageList();
             registry = (IComposablePathRegistry) serviceProvider.GetService(typeof(IComposablePathRegistry));
             registry.AddRegistry(this);
             commandBarManager = (ICommandBarManager) serviceProvider.GetService(typeof(ICommandBarManager));
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Assembly");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19068));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             // Until a node becomes active, the Assembly menu is the control's context menu.
             base.ContextMenu = (ContextMenu) commandBar;
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Module");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19417));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -66,16 +66,16 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.GetIcon6(), "serProperties", Keys.Control | Keys.F4, "serShowFileProperties");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Namespace");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, "serShowInAssemblyView", Keys.None, "serShowInAssemblyViewOnly");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Resource");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19471));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -84,15 +84,15 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.bam(), "serViewOnly", Keys.None, "serOpenOnlyThisAssembly");
             this.AddButton(commandBar, null, "serOpenReferences", Keys.Control | Keys.R, "serOpenReferencedAssemblies");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Type");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(19625));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Method");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -102,8 +102,8 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.GetIcon2(), "serOpenGraphEditor", Keys.F12, "serBuildGraphEditor");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.adu(19600));
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
@@ -111,9 +111,9 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenReferences", Keys.Control | Keys.R, "serOpenReferencedAssemblies");
             this.AddButton(commandBar, null, "serOpenGraph", Keys.Control | Keys.M, "serOpenGraph");
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Field");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(20053));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -126,17 +126,17 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(19658), Keys.Control | Keys.I, StringTable.adu(19695));
             this.AddButton(commandBar, null, StringTable.adu(19740), Keys.Control | Keys.T, StringTable.adu(19765));
 
-            commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Property");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(20144));
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, StringTable.adu(19827), Keys.Control | Keys.T, StringTable.adu(19860));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Event");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -147,16 +147,16 @@ namespace App.Tree {
             this.AddButton(commandBar, null, "serOpenGraph", Keys.Control | Keys.M, "serOpenGraph");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:Constructor");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, null, StringTable.adu(19971), Keys.None, StringTable.adu(20008));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedConstructor");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -169,8 +169,8 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20086), Keys.Control | Keys.T, StringTable.adu(20111));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedMethod");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -183,8 +183,8 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20181), Keys.Control | Keys.T, StringTable.adu(20210));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu(StringTable.adu(20247));
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.bak(), "serMakeTreeViewText", Keys.Control | Keys.K, "serNextTab");
             commandBar.Items.AddSeparator();
@@ -197,14 +197,14 @@ namespace App.Tree {
             this.AddButton(commandBar, null, StringTable.adu(20280), Keys.Control | Keys.T, StringTable.adu(20305));
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedField");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
 
             commandBar = commandBarManager.CommandBars.AddContextMenu("AssemblyBrowser:OverloadedProperty");
-            this.AddButton(commandBar, ImageStrip.bah(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
-            this.AddButton(commandBar, ImageStrip.bai(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
+            this.AddButton(commandBar, ImageStrip.GetBackIcon(), "serNormalView", Keys.Alt | Keys.Left, "serShowAllMembers");
+            this.AddButton(commandBar, ImageStrip.GetForwardIcon(), "serShowNamespaceView", Keys.Alt | Keys.Right, "serShowAssemblyView");
             commandBar.Items.AddSeparator();
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
         }
@@ -256,7 +256,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show("The selected assembly could not be found in any of the assembly directories.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected assembly could not be found in any of the assembly directories.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 typeReference = value as ITypeReference;
                 if (typeReference != null) {
@@ -273,7 +273,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.baz(typeReference) }), AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "The selected type [{0}] could not be found in any of the loaded assemblies.", new object[] { MemberNameFormatter.GetFullName(typeReference) }), Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 // Each of the four member checks can overwrite memberDeclaration, so the last
                 // matching interface in this order wins: method, field, property, event.
@@ -315,14 +315,14 @@ namespace App.Tree {
                         declaringType = (memberDeclaration.DeclaringType as ITypeReference).Resolve();
                         declaringTypeNode = this.FindTypeNode(declaringType);
                         if (declaringTypeNode != null) {
-                            memberNode = declaringTypeNode.caq(memberDeclaration);
+                            memberNode = declaringTypeNode.FindMemberNode(memberDeclaration);
                             if (memberNode != null) {
                                 this.SelectNode(memberNode);
                                 return;
                             }
                         }
                     }
-                    MessageBox.Show("The selected member could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected member could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 resource = value as IResource;
                 if (resource != null) {
@@ -331,7 +331,7 @@ namespace App.Tree {
                         this.SelectNode(resourceNode);
                         return;
                     }
-                    MessageBox.Show("The selected resource could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected resource could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 module = value as IModule;
                 // A module with no owning assembly is skipped entirely, with no message.
@@ -344,7 +344,7 @@ namespace App.Tree {
                             return;
                         }
                     }
-                    MessageBox.Show("The selected module could not be found in any of the loaded assemblies.", AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("The selected module could not be found in any of the loaded assemblies.", Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
         }
@@ -357,8 +357,7 @@ namespace App.Tree {
         /// The old active node is taken out of the path registry before the new one is added. This
         /// way only the active node's commands are registered at any time. The context menu is then
         /// swapped to the bar named by the node's label. With no node, the Assembly bar is used.
-        /// The label must match a bar created in the constructor, or the indexer lookup will not
-        /// find it.
+        /// A label that matches no bar created in the constructor leaves the tree without one.
         /// </summary>
         public void SetActiveNode(ServiceTreeNode node) {
             ICommandBarManager commandBarManager;
@@ -374,11 +373,13 @@ namespace App.Tree {
             if (this.activeNode != null) {
                 registry.AddRegistry(this.activeNode);
             }
-            label = (this.activeNode == null) ? "AssemblyBrowser:Assembly" : this.activeNode.GetLabel();
+            label = (this.activeNode == null) ? StringTable.GetString(19068) : this.activeNode.GetLabel();
             commandBar = commandBarManager.CommandBars[label];
             // Button states are refreshed before the menu is shown, after the registry holds the
-            // new node's paths.
-            this.UpdateCommandStates(commandBar);
+            // new node's paths. A node whose label names no menu has none.
+            if (commandBar != null) {
+                this.UpdateCommandStates(commandBar);
+            }
             base.ContextMenu = (ContextMenu) commandBar;
             this.OnActiveItemChanged(EventArgs.Empty);
         }
@@ -415,7 +416,7 @@ namespace App.Tree {
 
         /// <summary>
         /// Return toggles the selected node and Space activates it. Delete or Backspace closes only
-        /// an assembly node. Ctrl+D shows the viewSource window with the first registered language.
+        /// an assembly node. Ctrl+D shows the code window with the first registered language.
         /// Keys that are handled return true and do not reach the base control.
         /// </summary>
         protected override bool ProcessDialogKey(Keys keyData) {
@@ -450,9 +451,9 @@ namespace App.Tree {
             if (keyData == (Keys.Control | Keys.D)) {
                 languageManager = (ILanguageManager) this.serviceProvider.GetService(typeof(ILanguageManager));
                 windowManager = (IWindowManager) this.GetServiceProvider().GetService(typeof(IWindowManager));
-                // The window named viewSource is expected to exist and to hold a BrowserPanel. The
+                // The code window is expected to exist and to hold a BrowserPanel. The
                 // language manager must list at least one language.
-                window = windowManager.Windows["viewSource"];
+                window = windowManager.Windows[StringTable.GetString(9954)];
                 browserPanel = (BrowserPanel) window.Content;
                 browserPanel.ActiveLanguage = languageManager.Languages[0];
                 window.Visible = true;
@@ -494,7 +495,7 @@ namespace App.Tree {
                         Clipboard.SetDataObject(codeIdentifier.Identifier, true);
                     }
                     catch (SystemException exception) {
-                        MessageBox.Show(null, exception.Message, AppInfo.axw("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show(null, exception.Message, Localizer.Localize("Reflector for .NET"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
             }
@@ -749,7 +750,7 @@ namespace App.Tree {
                         foreach (ITypeDeclaration typeDeclaration in module.Types) {
                             // Only types that pass the visibility filter are merged, so namespaces
                             // whose types are all filtered out get no node.
-                            if (MemberNameFormatter.bbf(typeDeclaration, visibility)) {
+                            if (MemberNameFormatter.IsVisible(typeDeclaration, visibility)) {
                                 addedNamespaces.AddType(typeDeclaration);
                             }
                         }
@@ -935,6 +936,28 @@ namespace App.Tree {
                 path = (string) button.Value;
                 registry.RegisterPath(path);
             }
+        }
+
+        /// <summary>
+        /// The tree takes back and forward, from the main menu and from its context menus.
+        /// </summary>
+        public void RegisterPath(string path) {
+            if ((path == StringTable.GetString(12196)) || (path == "serShowAllMembers")) {
+                this.GoBack();
+            }
+            if ((path == StringTable.GetString(12242)) || (path == "serShowAssemblyView")) {
+                this.GoForward();
+            }
+        }
+
+        public bool IsPathRegistered(string path) {
+            if ((path == StringTable.GetString(12196)) || (path == "serShowAllMembers")) {
+                return this.CanGoBack();
+            }
+            if ((path == StringTable.GetString(12242)) || (path == "serShowAssemblyView")) {
+                return this.CanGoForward();
+            }
+            return false;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace App.Tree
 			if (this.Value != null)
 			{
 				this.Text = value.Name;
-				this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetIconIndex(value);
+				this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetImageIndex(value);
 				IEmbeddedResource embeddedResource = value as IEmbeddedResource;
 				// An embedded resource with no data gets a separate icon.
 				if ((embeddedResource != null) && (embeddedResource.Value == null))
@@ -51,7 +51,7 @@ namespace App.Tree
 
 		public void LoadContent()
 		{
-			this.ActivateSelectedNode();
+			this.ShowContent();
 		}
 
 		public void SaveResource()
@@ -74,11 +74,11 @@ namespace App.Tree
 			}
 			catch (ArgumentException exception)
 			{
-				MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			catch (InvalidOperationException exception)
 			{
-				MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			if (result == DialogResult.OK)
 			{
@@ -97,11 +97,11 @@ namespace App.Tree
 					}
 					catch (UnauthorizedAccessException exception)
 					{
-						MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 					catch (IOException exception)
 					{
-						MessageBox.Show(null, exception.Message, AppInfo.GetString(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(null, exception.Message, Localizer.Localize(StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 				}
 			}
