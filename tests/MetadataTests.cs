@@ -190,6 +190,37 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void Win32ResourcesReadBackWithTheirNamesAndLanguages()
+		{
+			IUnmanagedResourceCollection resources = new Reflector.CodeModel.Memory.UnmanagedResourceCollection();
+			foreach (object[] key in new object[][] { new object[] { "PNG", "LOGO", 1033 }, new object[] { 16, 1, 0 }, new object[] { 16, 1, 1031 } })
+			{
+				IUnmanagedResource resource = new Reflector.CodeModel.Memory.UnmanagedResource();
+				resource.Type = key[0];
+				resource.Name = key[1];
+				resource.Language = (int) key[2];
+				resource.Value = new byte[] { 1, 2, 3 };
+				resources.Add(resource);
+			}
+			MemoryStream stream = new MemoryStream();
+			new Win32ResourceWriter(resources).Write(new BinaryWriter(stream), 0x4000);
+			SectionHeader section = new SectionHeader(".rsrc", 0);
+			section.SetVirtualAddress(0x4000);
+			section.SetVirtualSize((int) stream.Length);
+			ImageSectionCollection sections = new ImageSectionCollection();
+			sections.Add(section);
+
+			IUnmanagedResourceCollection read = new Win32ResourceWriter(new ByteReader(stream.ToArray()), sections).UnmanagedResources;
+
+			StringBuilder text = new StringBuilder();
+			foreach (IUnmanagedResource resource in read)
+			{
+				text.Append(resource.Type + "/" + resource.Name + "/" + resource.Language + "/" + resource.Value.Length + " ");
+			}
+			Assert.Equal("PNG/LOGO/1033/3 16/1/0/3 16/1/1031/3", text.ToString().Trim());
+		}
+
+		[Fact]
 		public void SignaturesDecodeGenericInstancesGenericParametersArraysAndValueTypes()
 		{
 			IAssembly sample = LoadSample();

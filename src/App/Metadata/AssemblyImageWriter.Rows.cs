@@ -400,7 +400,7 @@ namespace App.Metadata
 					row.ImplFlags |= 128;
 				}
 
-				if (IsType(attributeType, Resources2.StringTable.adu(25276), Resources2.StringTable.adu(31930)) && attribute.Arguments[0] is ILiteralExpression)
+				if (IsType(attributeType, Resources2.StringTable.adu(25276), Resources2.StringTable.adu(31930)) && attribute.Arguments.Count > 0 && attribute.Arguments[0] is ILiteralExpression)
 				{
 					row.ImplFlags |= (ushort) Convert.ToInt32(((ILiteralExpression) attribute.Arguments[0]).Value, CultureInfo.InvariantCulture);
 				}

@@ -33,11 +33,11 @@ namespace App.Metadata
 		{
 			BinaryReader reader = new BinaryReader(stream);
 			if (stream.Length < 0x40 || reader.ReadUInt16() != 0x5A4D)
-				throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources2.StringTable.GetString(57876), new object[] { m_location }));
+				throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, Reflector.ResourceManager.manager.GetString("Reflector.CodeModel.LoaderException.FileTypeNotRecognized"), new object[] { m_location }));
 			stream.Position = 0x3C;
 			stream.Position = reader.ReadInt32();
 			if (reader.ReadUInt32() != 0x00004550)
-				throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources2.StringTable.GetString(57876), new object[] { m_location }));
+				throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, Reflector.ResourceManager.manager.GetString("Reflector.CodeModel.LoaderException.FileTypeNotRecognized"), new object[] { m_location }));
 
 			// FILE HEADER
 			reader.ReadUInt16();
