@@ -1,13 +1,7 @@
+using Reflector;
+
 namespace Configuration2
 {
-	/// <summary>
-	/// The program's named strings (Resources/Strings.resx).
-	/// </summary>
-	internal static class ResourceManager
-	{
-		public static readonly System.Resources.ResourceManager manager = new System.Resources.ResourceManager("Configuration2.Strings", typeof(ResourceManager).Assembly);
-	}
-
 	internal static class Resources
 	{
 		public static string GetString(string name)
