@@ -238,6 +238,52 @@ namespace AssemblyBrowserUi
 				}
 			}
 
+			/// <summary>
+			/// Only one node loads at a time: a new load cancels the one under way.
+			/// </summary>
+			private void BeginLoading(LoadingNode node)
+			{
+				this.CancelLoading();
+				this.loadingNode = node;
+				node.Start(this.windowManager, this.assemblyManager);
+			}
+
+			public void CancelLoading()
+			{
+				if (this.loadingNode != null)
+				{
+					this.loadingNode.Cancel();
+					this.loadingNode = null;
+				}
+			}
+
+			/// <summary>
+			/// Copies the text of the tree as it is expanded.
+			/// </summary>
+			private void CopyClick(object sender, EventArgs e)
+			{
+				using (StringWriter writer = new StringWriter(System.Globalization.CultureInfo.InvariantCulture))
+				{
+					this.Write(writer, string.Empty, base.Nodes);
+					Clipboard.SetDataObject(writer.ToString(), true);
+				}
+			}
+
+			private void RemoveClick(object sender, EventArgs e)
+			{
+				if ((base.SelectedNode != null) && (base.Nodes.IndexOf(base.SelectedNode) != -1))
+				{
+					this.CancelLoading();
+					base.Nodes.Remove(base.SelectedNode);
+				}
+			}
+
+			private void ClearClick(object sender, EventArgs e)
+			{
+				this.CancelLoading();
+				base.Nodes.Clear();
+			}
+
 			private IAssemblyBrowser assemblyBrowser;
 
 			private IAssemblyManager assemblyManager;
@@ -279,6 +325,57 @@ namespace AssemblyBrowserUi
 					return base.Text.CompareTo(other.Text);
 				}
 				return -1;
+			}
+
+			/// <summary>
+			/// Adds the analyses that fit the value: what a type, method, assembly, module or
+			/// namespace depends on, and what uses a type, method or field, within the given
+			/// assembly or, for null, all loaded ones.
+			/// </summary>
+			public void Initialize(object assembly)
+			{
+				object value = this.Value;
+				if ((value is ITypeReference) || (value is IMethodReference) || (value is IAssemblyReference) || (value is IModuleReference) || (value is INamespace))
+				{
+					base.Nodes.Add(new ContentsNode(value));
+				}
+				if ((value is ITypeReference) || (value is IMethodReference))
+				{
+					base.Nodes.Add(new TypesInAssemblyNode(value, assembly));
+				}
+				if (value is IFieldReference)
+				{
+					base.Nodes.Add(new FieldsInAssemblyNode((IFieldReference)value, assembly));
+				}
+			}
+
+			/// <summary>
+			/// The nodes of the items, each with its own analyses, in text order. Items that have
+			/// no node kind are left out.
+			/// </summary>
+			internal static TreeNode[] CreateNodes(ICollection items)
+			{
+				ArrayList nodes = new ArrayList();
+				foreach (object item in items)
+				{
+					ValueNode node;
+					try
+					{
+						node = NodeFactory.CreateNode(item);
+						node.Initialize(null);
+					}
+					catch (NotSupportedException)
+					{
+						continue;
+					}
+					catch (NullReferenceException ex)
+					{
+						node = new ErrorNode(ex);
+					}
+					nodes.Add(node);
+				}
+				nodes.Sort();
+				return (TreeNode[])nodes.ToArray(typeof(TreeNode));
 			}
 
 			private object nodeValue;
@@ -418,6 +515,26 @@ namespace AssemblyBrowserUi
 			}
 
 			/// <summary>
+			/// What the target depends on: the items it refers to outside itself.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList items = new ArrayList();
+				DependencyEnumerator enumerator = this.GetEnumerator();
+				if (enumerator != null)
+				{
+					while (!this.IsCancelRequested() && enumerator.MoveNext())
+					{
+						if (enumerator.IsForeign())
+						{
+							items.Add(enumerator.Current);
+						}
+					}
+				}
+				this.SetNodes(ValueNode.CreateNodes(items));
+			}
+
+			/// <summary>
 			/// Returns null when the target is none of the handled kinds, or when a method or type
 			/// reference does not resolve.
 			/// </summary>
@@ -469,6 +586,23 @@ namespace AssemblyBrowserUi
 				this.target = target;
 				base.Text = Resources2.StringTable.GetString(9746);
 				base.Nodes.Add(new ValueNode());
+			}
+
+			/// <summary>
+			/// The types of the attributes applied to the target.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList items = new ArrayList();
+				ICustomAttributeProvider provider = this.target as ICustomAttributeProvider;
+				if (provider != null)
+				{
+					foreach (ICustomAttribute attribute in provider.Attributes)
+					{
+						items.Add(attribute.Constructor.DeclaringType);
+					}
+				}
+				this.SetNodes(ValueNode.CreateNodes(items));
 			}
 
 			private string GetAttributeArgument(ICustomAttributeProvider provider)
@@ -570,6 +704,24 @@ namespace AssemblyBrowserUi
 				base.Nodes.Add(new ValueNode());
 			}
 
+			/// <summary>
+			/// What uses the target: the items of the loaded assemblies, or of the given one,
+			/// that refer to it, leaving out the target type's own members.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList items = new ArrayList();
+				UsageFinder finder = new UsageFinder(this.target, this.GetAssemblies(this.assembly));
+				while (!this.IsCancelRequested() && finder.MoveNext())
+				{
+					if (finder.HasReference() && !this.IsMemberOfType(this.target, finder.Current))
+					{
+						items.Add(finder.Current);
+					}
+				}
+				this.SetNodes(ValueNode.CreateNodes(items));
+			}
+
 			private bool IsMemberOfType(object type, object member)
 			{
 				ITypeReference typeReference = type as ITypeReference;
@@ -594,6 +746,38 @@ namespace AssemblyBrowserUi
 				this.assembly = (IAssembly)assembly;
 				base.Text = ((this.assembly == null) ? Resources2.StringTable.GetString(9636) : (Resources2.StringTable.GetString(9619) + this.assembly.Name + Resources2.StringTable.GetString(9597)));
 				base.Nodes.Add(new ValueNode());
+			}
+
+			/// <summary>
+			/// The members of the type, with the accessors of its properties and events left to
+			/// them.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList members = new ArrayList();
+				ITypeReference type = this.GetGenericType(this.typeReference) as ITypeReference;
+				ITypeDeclaration typeDeclaration = (type != null) ? type.Resolve() : null;
+				if (typeDeclaration != null)
+				{
+					members.AddRange(typeDeclaration.Fields);
+					members.AddRange(typeDeclaration.Methods);
+					foreach (IPropertyDeclaration property in typeDeclaration.Properties)
+					{
+						this.RemoveMethod(members, property.GetMethod);
+						this.RemoveMethod(members, property.SetMethod);
+						members.Add(property);
+					}
+					foreach (IEventDeclaration eventDeclaration in typeDeclaration.Events)
+					{
+						this.RemoveMethod(members, eventDeclaration.AddMethod);
+						this.RemoveMethod(members, eventDeclaration.RemoveMethod);
+						this.RemoveMethod(members, eventDeclaration.InvokeMethod);
+						members.Add(eventDeclaration);
+					}
+				}
+				ArrayList nodes = new ArrayList(this.CreateNodes(members));
+				nodes.Sort();
+				this.SetNodes((TreeNode[])nodes.ToArray(typeof(TreeNode)));
 			}
 
 			/// <summary>
@@ -663,6 +847,27 @@ namespace AssemblyBrowserUi
 			}
 		}
 
+		private sealed partial class TypeHeaderNode
+		{
+			/// <summary>
+			/// The base type and the interfaces of the type.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList items = new ArrayList();
+				ITypeDeclaration typeDeclaration = this.typeReference.Resolve();
+				if (typeDeclaration != null)
+				{
+					if (typeDeclaration.BaseType != null)
+					{
+						items.Add(typeDeclaration.BaseType);
+					}
+					items.AddRange(typeDeclaration.Interfaces);
+				}
+				this.SetNodes(ValueNode.CreateNodes(items));
+			}
+		}
+
 		private class DeclarationNode : ValueNode
 		{
 			public DeclarationNode()
@@ -729,6 +934,24 @@ namespace AssemblyBrowserUi
 				this.assembly = (IAssembly)assembly;
 				base.Text = ((this.assembly == null) ? Resources2.StringTable.GetString(9729) : (Resources2.StringTable.GetString(9708) + this.assembly.Name + Resources2.StringTable.GetString(9597)));
 				base.Nodes.Add(new ValueNode());
+			}
+
+			/// <summary>
+			/// What uses the field: the items of the loaded assemblies, or of the given one, that
+			/// refer to it.
+			/// </summary>
+			protected override void LoadChildren()
+			{
+				ArrayList items = new ArrayList();
+				UsageFinder finder = new UsageFinder(GetGenericField(this.fieldReference), this.GetAssemblies(this.assembly));
+				while (!this.IsCancelRequested() && finder.MoveNext())
+				{
+					if (finder.HasReference())
+					{
+						items.Add(finder.Current);
+					}
+				}
+				this.SetNodes(ValueNode.CreateNodes(items));
 			}
 
 			/// <summary>
@@ -837,6 +1060,58 @@ namespace AssemblyBrowserUi
 				int selectedImageIndex;
 				base.SelectedImageIndex = (selectedImageIndex = 164);
 				base.ImageIndex = selectedImageIndex;
+			}
+
+			/// <summary>
+			/// Loads the children in the background; a load still under way is left to finish.
+			/// </summary>
+			internal void Start(IWindowManager windowManager, IAssemblyManager assemblyManager)
+			{
+				this.windowManager = windowManager;
+				this.assemblyManager = assemblyManager;
+				if ((this.asyncResult == null) || this.asyncResult.IsCompleted)
+				{
+					this.SetProgress(0);
+					this.asyncResult = new ThreadStart(this.Load).BeginInvoke(null, null);
+				}
+			}
+
+			private void Load()
+			{
+				try
+				{
+					this.LoadChildren();
+				}
+				finally
+				{
+					this.SetProgress(100);
+				}
+			}
+
+			/// <summary>
+			/// Hands the loaded children to the tree's thread.
+			/// </summary>
+			protected void SetNodes(TreeNode[] nodes)
+			{
+				TreeView treeView = base.TreeView;
+				if (treeView != null)
+				{
+					treeView.BeginInvoke(new SetChildrenDelegate(this.SetChildren), new object[] { nodes });
+				}
+			}
+
+			/// <summary>
+			/// The given assembly, or all loaded ones.
+			/// </summary>
+			protected IAssembly[] GetAssemblies(IAssembly assembly)
+			{
+				if (assembly != null)
+				{
+					return new IAssembly[] { assembly };
+				}
+				IAssembly[] assemblies = new IAssembly[this.assemblyManager.Assemblies.Count];
+				this.assemblyManager.Assemblies.CopyTo(assemblies, 0);
+				return assemblies;
 			}
 
 			public void Cancel()

@@ -111,6 +111,14 @@ private sealed class TypeListEnumerator : IEnumerator, IItemCounter
 			return this.current.Current;
 		}
 	}
+
+	/// <summary>
+	/// The number of types walked.
+	/// </summary>
+	public int GetCount()
+	{
+		return this.types.Length;
+	}
 	private ITypeDeclaration[] types;
 
 	private int index;
@@ -537,7 +545,7 @@ private sealed class DependencyCollector
 					{
 						return OwnershipTester.Contains(container, (object)iTypeReference3);
 					}
-					return container.Equals(MemberNameFormatter.GetAssembly(iTypeReference2));
+					return container.Equals(MemberNameFormatter.GetAssemblyReference(iTypeReference2));
 				}
 			}
 			return false;
@@ -727,6 +735,15 @@ private sealed class DependencyCollector
 		{
 			return this.inner.Current;
 		}
+	}
+
+	/// <summary>
+	/// The number of types walked; a method counts as one.
+	/// </summary>
+	public int GetCount()
+	{
+		IItemCounter counter = this.inner as IItemCounter;
+		return (counter != null) ? counter.GetCount() : 1;
 	}
 
 	public bool IsForeign()

@@ -82,6 +82,60 @@ namespace AssemblyBrowserUi
 			}
 		}
 
+		/// <summary>
+		/// The type and the types nested in it, at any depth: the places a private member can be
+		/// used.
+		/// </summary>
+		private static ITypeDeclaration[] GetContainingTypes(ITypeDeclaration type)
+		{
+			ArrayList types = new ArrayList();
+			if (type != null)
+			{
+				types.Add(type);
+				foreach (ITypeDeclaration nestedType in type.NestedTypes)
+				{
+					types.AddRange(GetContainingTypes(nestedType));
+				}
+			}
+			return (ITypeDeclaration[])types.ToArray(typeof(ITypeDeclaration));
+		}
+
+		/// <summary>
+		/// The assembly that declares a type, or a member's declaring type.
+		/// </summary>
+		private static IAssemblyReference GetAssemblyReference(object member)
+		{
+			IMemberReference memberReference = member as IMemberReference;
+			if (memberReference != null)
+			{
+				return MemberNameFormatter.GetAssemblyReference(memberReference.DeclaringType);
+			}
+			return MemberNameFormatter.GetAssemblyReference((IType)member);
+		}
+
+		/// <summary>
+		/// Whether code in the assembly can use the other one: it is that assembly, or one of its
+		/// modules refers to it. A member of no known assembly can be used anywhere.
+		/// </summary>
+		private static bool ReferencesAssembly(IAssembly assembly, IAssemblyReference assemblyReference)
+		{
+			if ((assemblyReference == null) || assemblyReference.Equals(assembly))
+			{
+				return true;
+			}
+			foreach (IModule module in assembly.Modules)
+			{
+				foreach (IAssemblyReference reference in module.AssemblyReferences)
+				{
+					if (reference.Equals(assemblyReference))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
 		// <summary>
 		// Restata el enumerador a su posición inicial.
 		// </summary>

@@ -79,7 +79,7 @@ namespace Configuration2
             Control[] controls = null;
             try
             {
-                if (EmbeddedResourceReader.IsEnabled())
+                if (Fusion.EmbeddedResourceReader.IsEnabled())
                 {
                     // The process ends here, before any service exists, when the embedded resource
                     // reader reports it is enabled.
@@ -2087,7 +2087,7 @@ namespace Configuration2
                         // the manager returned. The manager may hand back an assembly it already
                         // holds, so a mismatch means the file on disk no longer matches the loaded
                         // copy.
-                        if (!AssemblyUtilities.AreSame(assembly, assembly2))
+                        if (!AssemblyUtilities.Equals(assembly, assembly2))
                         {
                             flag = true;
                         }
@@ -2095,7 +2095,7 @@ namespace Configuration2
                         {
                             index = 0;
                             // Module versions are compared pairwise by index. This relies on
-                            // AreSame having already matched the two assemblies, so both module
+                            // Equals having already matched the two assemblies, so both module
                             // lists are taken to line up.
                             while (index < ((ICollection) assembly2.Modules).Count)
                             {

@@ -62,11 +62,92 @@ namespace Configuration2
 				}
 
 				string reflectorTempDirectory = Path.Combine(specialTempDirectory, Resources2.StringTable.adu(24347));
-				this.ccv(Path.Combine(reflectorTempDirectory, this.assembly.Name));
+				this.SetName(Path.Combine(reflectorTempDirectory, this.assembly.Name));
 			}
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The folder the files are written to.
+		/// </summary>
+		public string GetName()
+		{
+			return this.outputDirectory;
+		}
+
+		public void SetName(string directory)
+		{
+			this.outputDirectory = directory;
+		}
+
+		private ILogWriter ccw()
+		{
+			return this.logWriter;
+		}
+
+		public bool IsRunning()
+		{
+			return (this.asyncResult != null) && !this.asyncResult.IsCompleted;
+		}
+
+		private StreamWriter cdb(string directory, string fileName)
+		{
+			return new StreamWriter(this.CreateOutputStream(directory, fileName));
+		}
+
+		/// <summary>
+		/// Starts the export in the background; the log writer hears of each file, each error
+		/// and the progress in percent.
+		/// </summary>
+		public void Start(ILogWriter writer)
+		{
+			this.logWriter = writer;
+			this.asyncResult = new ThreadStart(this.Export).BeginInvoke(null, null);
+		}
+
+		/// <summary>
+		/// Writes the assembly's attributes, one file per top-level type in a folder per
+		/// namespace, and the resources, until done or cancelled. Compiler-made types are left
+		/// out.
+		/// </summary>
+		private void Export()
+		{
+			WriterConfiguration configuration = new WriterConfiguration(this.outputName);
+			string extension = this.GetLanguageExtension();
+			ArrayList types = new ArrayList();
+			foreach (IModule module in this.assembly.Modules)
+			{
+				foreach (ITypeDeclaration type in module.Types)
+				{
+					if (!AssemblyExporter.IsExtensionClass(type))
+					{
+						types.Add(type);
+					}
+				}
+			}
+			int count = types.Count + this.assembly.Resources.Count + 1;
+			int done = 1;
+			this.WriteAssembly(this.assembly, this.GetSafePath(string.Empty, "AssemblyInfo", extension), configuration);
+			foreach (ITypeDeclaration type in types)
+			{
+				if (this.cancelCount > 0)
+				{
+					return;
+				}
+				this.WriteTypeDeclaration(type, this.GetSafePath(type.Namespace, type.Name, extension), configuration);
+				this.logWriter.SetLimit((++done * 100) / count);
+			}
+			foreach (IResource resource in this.assembly.Resources)
+			{
+				if (this.cancelCount > 0)
+				{
+					return;
+				}
+				this.WriteResource(resource, this.GetSafePath(string.Empty, resource.Name, null));
+				this.logWriter.SetLimit((++done * 100) / count);
+			}
+		}
 
 		#region Cancel()
 
@@ -77,11 +158,11 @@ namespace Configuration2
 		/// </summary>
 		public void Cancel()
 		{
-			if (this.ccy())
+			if (this.IsRunning())
 			{
 				Interlocked.Increment(ref this.cancelCount);
 
-				while (this.ccy())
+				while (this.IsRunning())
 				{
 					Application.DoEvents();
 				}

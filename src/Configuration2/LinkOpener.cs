@@ -32,8 +32,8 @@ namespace Configuration2
             ITypeReference type = this.context as ITypeReference;
             if (type != null)
             {
-                // The query is the type name, a dot, then the text from MemberNameFormatter.bba.
-                string typeName = type.Name + "." + MemberNameFormatter.bba(type);
+                // The query is the type name, a dot, then the text from MemberNameFormatter.GetNamespace.
+                string typeName = type.Name + "." + MemberNameFormatter.GetNamespace(type);
                 this.ActivateMsdnUrl(typeName);
             }
 
@@ -43,7 +43,7 @@ namespace Configuration2
                 // Assumes DeclaringType is an ITypeReference; if it is not, the cast gives null
                 // and reading Name throws.
                 string memberName = member.Name + "." + (member.DeclaringType as ITypeReference).Name + "." +
-                    MemberNameFormatter.bba(member.DeclaringType as ITypeReference);
+                    MemberNameFormatter.GetNamespace(member.DeclaringType as ITypeReference);
                 this.ActivateMsdnUrl(memberName);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using App.Metadata;
 using Reflector.CodeModel;
 
 namespace Configuration2
@@ -146,6 +147,73 @@ namespace Configuration2
 				return GetTypeText(((IPointerType)value).ElementType) + "*";
 			}
 			return (value != null) ? value.ToString() : string.Empty;
+		}
+
+		/// <summary>
+		/// The namespace of a type, which for a nested type is its outermost owner's.
+		/// </summary>
+		public static string GetNamespace(ITypeReference value)
+		{
+			ITypeReference owner = value.Owner as ITypeReference;
+			return (owner != null) ? GetNamespace(owner) : value.Namespace;
+		}
+
+		/// <summary>
+		/// The short name of a type or member as lists show it: a type's or method's name with its
+		/// generic arguments, any other member's name.
+		/// </summary>
+		public static string GetDisplayName(object value)
+		{
+			if (value is ITypeReference)
+			{
+				return GetTypeName((ITypeReference)value);
+			}
+			if (value is IMethodReference)
+			{
+				IMethodReference method = (IMethodReference)value;
+				return method.Name + GetGenericArgumentText(method.GenericArguments, 0);
+			}
+			return ((IMemberReference)value).Name;
+		}
+
+		/// <summary>
+		/// A type or member named in full: a type by its full name, a member by its declaring
+		/// type's full name and its own name and type.
+		/// </summary>
+		public static string GetSignature(object value)
+		{
+			ITypeReference typeReference = value as ITypeReference;
+			if (typeReference != null)
+			{
+				return GetFullName(typeReference);
+			}
+			IMemberReference member = (IMemberReference)value;
+			return GetFullName((ITypeReference)member.DeclaringType) + "." + GetMemberName(member);
+		}
+
+		/// <summary>
+		/// The module that declares a type, through the owners of a nested type.
+		/// </summary>
+		public static IModule GetModule(ITypeReference value)
+		{
+			ITypeReference owner = value.Owner as ITypeReference;
+			return (owner != null) ? GetModule(owner) : value.Owner as IModule;
+		}
+
+		/// <summary>
+		/// Whether a method reference calls the method declaration: the same declaring type, the
+		/// generic definition of an instance type counting as the type, and the same name, arity
+		/// and signature.
+		/// </summary>
+		public static bool MatchesMethod(IMethodReference declaration, IMethodReference reference)
+		{
+			IType declaringType = reference.DeclaringType;
+			ITypeReference typeReference = declaringType as ITypeReference;
+			if ((typeReference != null) && (typeReference.GenericType != null))
+			{
+				declaringType = typeReference.GenericType;
+			}
+			return AssemblyUtilities.TypeEquals(declaration.DeclaringType, declaringType) && AssemblyUtilities.MatchesDeclaration(reference, declaration);
 		}
 
 		/// <summary>

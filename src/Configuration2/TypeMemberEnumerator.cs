@@ -73,6 +73,14 @@ namespace Configuration2
 		// <summary>
 		// Sets the enumerator to its initial position, which is before the first element in the collection.
 		// </summary>
+		/// <summary>
+		/// The number of types walked; their members are not counted.
+		/// </summary>
+		public int GetCount()
+		{
+			return this.typeEnumerator.GetCount();
+		}
+
 		public void Reset()
 		{
 			this.typeEnumerator.Reset();

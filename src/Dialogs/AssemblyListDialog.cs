@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
@@ -71,6 +72,35 @@ namespace Dialogs
 			Controls.Add(cancelButton);
 			CancelButton=cancelButton;
 			bxu();
+		}
+
+		/// <summary>
+		/// One row per loaded assembly.
+		/// </summary>
+		private void bxu()
+		{
+			foreach (IAssembly assembly in mAssemblyManager.Assemblies)
+			{
+				AssemblyListItem item=new AssemblyListItem();
+				item.Assembly=assembly;
+				mAssemblies.Items.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// The assemblies of the selected rows.
+		/// </summary>
+		public ICollection GetSelectedAssemblies()
+		{
+			ArrayList assemblies=new ArrayList();
+			foreach (AssemblyListItem item in mAssemblies.Items)
+			{
+				if (item.Selected)
+				{
+					assemblies.Add(item.Assembly);
+				}
+			}
+			return assemblies;
 		}
 
 		/// <summary>

@@ -134,6 +134,36 @@ namespace Dialogs
 			}
 		}
 
+        /// <summary>
+        /// In edit mode lists can be added, renamed and removed.
+        /// </summary>
+        public bool EditMode
+        {
+            set
+            {
+                this.enableEditing = value;
+                this.addinListView.LabelEdit = value;
+                this.addinAddButton.Visible = value;
+                this.addinRemoveButton.Visible = value;
+            }
+        }
+
+        public string AcceptButtonText
+        {
+            set
+            {
+                ((Button) this.AcceptButton).Text = value;
+            }
+        }
+
+        public string CancelButtonText
+        {
+            set
+            {
+                ((Button) this.CancelButton).Text = value;
+            }
+        }
+
         public string HeaderText
         {
             set
@@ -169,6 +199,101 @@ namespace Dialogs
 			this.addinListView.Items.Add( item );
 
 			item.BeginEdit();
+		}
+
+		/// <summary>
+		/// The first name of the form "List n" that no list has yet.
+		/// </summary>
+		private string GetDefaultName()
+		{
+			for ( int i = 1; ; i++ )
+			{
+				string name = "List " + i.ToString( System.Globalization.CultureInfo.InvariantCulture );
+				bool used = false;
+				foreach ( ListViewItem item in this.addinListView.Items )
+				{
+					used |= ( item.Text == name );
+				}
+				if ( !used )
+				{
+					return name;
+				}
+			}
+		}
+
+		private void OnListViewGotFocus( object sender, EventArgs e )
+		{
+			if ( ( this.addinListView.SelectedItems.Count == 0 ) && ( this.addinListView.Items.Count > 0 ) )
+			{
+				this.addinListView.Items[ 0 ].Selected = true;
+			}
+		}
+
+		/// <summary>
+		/// Activating a list chooses it and closes the dialog.
+		/// </summary>
+		private void OnListViewItemActivate( object sender, EventArgs e )
+		{
+			this.DialogResult = DialogResult.OK;
+		}
+
+		/// <summary>
+		/// In edit mode Insert adds a list, Delete removes the selected one and F2 renames it.
+		/// </summary>
+		private void OnListViewKeyDown( object sender, KeyEventArgs e )
+		{
+			if ( this.enableEditing )
+			{
+				if ( e.KeyCode == Keys.Insert )
+				{
+					this.AddItem();
+				}
+				if ( e.KeyCode == Keys.Delete )
+				{
+					this.RemoveItem();
+				}
+				if ( ( e.KeyCode == Keys.F2 ) && ( this.addinListView.SelectedItems.Count == 1 ) )
+				{
+					this.addinListView.SelectedItems[ 0 ].BeginEdit();
+				}
+			}
+		}
+
+		private void OnListViewBeforeLabelEdit( object sender, LabelEditEventArgs e )
+		{
+			e.CancelEdit = !this.enableEditing;
+			this.editing = !e.CancelEdit;
+		}
+
+		/// <summary>
+		/// An empty name is not taken.
+		/// </summary>
+		private void OnListViewAfterLabelEdit( object sender, LabelEditEventArgs e )
+		{
+			this.editing = false;
+			if ( ( e.Label != null ) && ( e.Label.Trim().Length == 0 ) )
+			{
+				e.CancelEdit = true;
+			}
+		}
+
+		/// <summary>
+		/// A list must be chosen to accept, and one must stay to remove another.
+		/// </summary>
+		private void OnListViewSelectedIndexChanged( object sender, EventArgs e )
+		{
+			((Button) this.AcceptButton).Enabled = this.addinListView.SelectedItems.Count == 1;
+			this.addinRemoveButton.Enabled = ( this.addinListView.SelectedItems.Count == 1 ) && ( this.addinListView.Items.Count > 1 );
+		}
+
+		private void OnAddButtonClick( object sender, EventArgs e )
+		{
+			this.AddItem();
+		}
+
+		private void OnRemoveButtonClick( object sender, EventArgs e )
+		{
+			this.RemoveItem();
 		}
 
 		private void RemoveItem()

@@ -171,7 +171,46 @@ namespace Dialogs
 			this.EndInvoke(asyncResult);
 		}
 
+		public void SetOperation(AssemblyExporter value)
+		{
+			this.task = value;
+		}
+
+		private void StartTask()
+		{
+			this.task.Start(this);
+		}
+
+		/// <summary>
+		/// The box above the log names the folder the task writes to.
+		/// </summary>
+		private void HandleFilterTextChanged(object sender, EventArgs e)
+		{
+			if (this.task != null)
+			{
+				this.task.SetName(this.filter.Text);
+			}
+		}
+
+		private void WriteLineInternal(string value)
+		{
+			this.text.AppendText(value + Environment.NewLine);
+		}
+
+		private void SetProgress(int value)
+		{
+			this.progress.Value = Math.Min(value, this.progress.Maximum);
+		}
+
 		#region ILogWriter Members
+		/// <summary>
+		/// The progress in percent, shown from any thread.
+		/// </summary>
+		public void SetLimit(int value)
+		{
+			this.BeginInvoke(new ProgressSetter(this.SetProgress), new object[] { value });
+		}
+
 		public void Log(string value)
 		{
 			this.WriteLine(value);

@@ -209,6 +209,13 @@ namespace App.Tree {
             this.AddButton(commandBar, ImageStrip.GetIcon4(), "serMakeTreeViewSource", Keys.Control | Keys.C, "serShowInWindow");
         }
 
+        /// <summary>
+        /// The section whose view setting picks the assembly or the namespace view.
+        /// </summary>
+        public void LoadConfiguration(IConfiguration configuration) {
+            this.configuration = configuration;
+        }
+
         internal IServiceProvider GetServiceProvider() {
             return this.serviceProvider;
         }
