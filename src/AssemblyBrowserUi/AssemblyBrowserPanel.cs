@@ -529,6 +529,7 @@ namespace AssemblyBrowserUi
 						{
 							items.Add(enumerator.Current);
 						}
+						this.SetProgress(enumerator.GetCount());
 					}
 				}
 				this.SetNodes(ValueNode.CreateNodes(items));

@@ -113,11 +113,11 @@ private sealed class TypeListEnumerator : IEnumerator, IItemCounter
 	}
 
 	/// <summary>
-	/// The number of types walked.
+	/// How far the walk has got, in percent of the types.
 	/// </summary>
 	public int GetCount()
 	{
-		return this.types.Length;
+		return (this.types.Length == 0) ? 100 : (System.Math.Max(this.index, 0) * 100) / this.types.Length;
 	}
 	private ITypeDeclaration[] types;
 
@@ -738,12 +738,13 @@ private sealed class DependencyCollector
 	}
 
 	/// <summary>
-	/// The number of types walked; a method counts as one.
+	/// How far the walk has got, in percent; a method's references are collected at once, so
+	/// they count as none done until the walk ends.
 	/// </summary>
 	public int GetCount()
 	{
 		IItemCounter counter = this.inner as IItemCounter;
-		return (counter != null) ? counter.GetCount() : 1;
+		return (counter != null) ? counter.GetCount() : 0;
 	}
 
 	public bool IsForeign()

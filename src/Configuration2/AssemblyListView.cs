@@ -100,6 +100,11 @@ namespace Configuration2
         /// Removing a path triggers a list-changed notice, which rebuilds the view while this loop
         /// still walks the selection.
         /// </summary>
+        private void OnClick_GoToItem(object sender, EventArgs e)
+        {
+            this.GoToItem();
+        }
+
         private void OnClick_UnloadAssembly(object sender, EventArgs e)
         {
             try
@@ -253,9 +258,9 @@ namespace Configuration2
                     if (obj2 != null)
                     {
                         this.assemblyBrowser.ActiveItem = obj2;
-                        // Hides the window with this key once navigation succeeds; an unresolved
-                        // item leaves it open.
-                        this.windowManager.Windows[".NET AssemblyBrowser"].Visible = false;
+                        // Hides this list's window once navigation succeeds; an unresolved item
+                        // leaves it open.
+                        this.windowManager.Windows[Resources2.StringTable.GetString(10780)].Visible = false;
                     }
                 }
             }

@@ -220,6 +220,40 @@ namespace Configuration2
 				this.Width = this.m_sizes.Right + 1;
 			}
 
+			/// <summary>
+			/// The chosen font as "name,size"; a part left at its default is empty, and both at
+			/// their defaults give an empty text.
+			/// </summary>
+			public string GetValue()
+			{
+				string name = (this.m_fonts.SelectedIndex > 0) ? (string)this.m_fonts.SelectedItem : string.Empty;
+				string size = (this.m_sizes.SelectedIndex > 0) ? (string)this.m_sizes.SelectedItem : string.Empty;
+				return ((name.Length == 0) && (size.Length == 0)) ? string.Empty : (name + "," + size);
+			}
+
+			/// <summary>
+			/// Shows a "name,size" value; a missing or unknown part shows the default.
+			/// </summary>
+			public void RestoreValue(string value)
+			{
+				string[] parts = value.Split(',');
+				string name = parts[0].Trim();
+				this.m_fonts.SelectedIndex = 0;
+				if (name.Length > 0)
+				{
+					if (!this.m_fonts.Items.Contains(name))
+					{
+						this.m_fonts.Items.Add(name);
+					}
+					this.m_fonts.SelectedItem = name;
+				}
+				this.m_sizes.SelectedIndex = 0;
+				if ((parts.Length > 1) && this.m_sizes.Items.Contains(parts[1].Trim()))
+				{
+					this.m_sizes.SelectedItem = parts[1].Trim();
+				}
+			}
+
 			internal sealed partial class FontNameBox : ComboBox
 			{
 				private bool m_fired;
@@ -231,6 +265,39 @@ namespace Configuration2
 					this.DropDownStyle = ComboBoxStyle.DropDownList;
 					this.MaxDropDownItems = 12;
 					this.Items.Add("(系统默认)");
+					this.m_fired = true;
+				}
+
+				/// <summary>
+				/// Lists the installed fonts after the default entry, the first time and again
+				/// after the installed fonts change; the chosen font stays chosen.
+				/// </summary>
+				private void LoadValues()
+				{
+					if (this.m_fired)
+					{
+						this.m_fired = false;
+						object selected = this.SelectedItem;
+						this.BeginUpdate();
+						while (this.Items.Count > 1)
+						{
+							this.Items.RemoveAt(1);
+						}
+						foreach (FontFamily family in FontFamily.Families)
+						{
+							this.Items.Add(family.Name);
+						}
+						this.EndUpdate();
+						this.SelectedIndex = 0;
+						if ((selected != null) && this.Items.Contains(selected))
+						{
+							this.SelectedItem = selected;
+						}
+					}
+				}
+
+				private void OnInstalledFontsChanged(object sender, EventArgs e)
+				{
 					this.m_fired = true;
 				}
 

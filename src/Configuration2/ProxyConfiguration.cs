@@ -107,6 +107,20 @@ namespace Configuration2
 				public static extern bool InternetCheckConnection(string url, int flags, int reserved);
 			}
 
+			/// <summary>
+			/// A proxy that sends through the inner one, or finds its proxy by automatic
+			/// detection or a configuration script; settings that can change are read again once
+			/// the interval has passed.
+			/// </summary>
+			public AutoWebProxy(IWebProxy innerProxy, bool autoDetect, Uri autoConfigUrl, TimeSpan refreshInterval)
+			{
+				this.innerProxy = innerProxy;
+				this.autoDetect = autoDetect;
+				this.autoConfigUrl = autoConfigUrl;
+				this.refreshInterval = refreshInterval;
+				this.lastRefresh = (refreshInterval == TimeSpan.MaxValue) ? DateTime.MaxValue : DateTime.Now;
+			}
+
 			private DateTime lastRefresh;
 
 			private TimeSpan refreshInterval;
@@ -288,7 +302,7 @@ namespace Configuration2
 				return result;
 			}
 
-			private static bool IsWinHttpAvailable()
+			internal static bool IsWinHttpAvailable()
 			{
 				try
 				{
@@ -300,7 +314,7 @@ namespace Configuration2
 				}
 			}
 
-			private static Uri ParseProxyUri(string address)
+			internal static Uri ParseProxyUri(string address)
 			{
 				if (address == null)
 				{
@@ -343,6 +357,53 @@ namespace Configuration2
 				}
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Makes the proxy settings the program's: direct, the system's own settings, or a
+		/// given proxy address; the user and password, when given, are its credentials.
+		/// </summary>
+		public static void Apply(string mode, string address, string userName, string password)
+		{
+			setting1 = mode;
+			setting2 = address;
+			setting3 = userName;
+			setting4 = password;
+			WebRequest.DefaultWebProxy = LoadCurrentSettings();
+		}
+
+		/// <summary>
+		/// The proxy that the applied settings describe. The system's settings come from WinHTTP
+		/// where it exists and are read again every minute; elsewhere from the runtime.
+		/// </summary>
+		private static IWebProxy LoadCurrentSettings()
+		{
+			AutoWebProxy proxy;
+			if (setting1 == Resources2.StringTable.GetString(21817))
+			{
+				proxy = new AutoWebProxy(new AutoWebProxy.DirectWebProxy(), false, null, TimeSpan.MaxValue);
+			}
+			else if (setting1 == Resources2.StringTable.GetString(41053))
+			{
+				proxy = new AutoWebProxy(new WebProxy(AutoWebProxy.ParseProxyUri(setting2)), false, null, TimeSpan.MaxValue);
+			}
+			else
+			{
+				AutoWebProxy.WinHttpNative.IeProxyConfig config = new AutoWebProxy.WinHttpNative.IeProxyConfig();
+				if (AutoWebProxy.IsWinHttpAvailable() && AutoWebProxy.WinHttpNative.WinHttpGetIEProxyConfigForCurrentUser(ref config))
+				{
+					string server = (config.Proxy != IntPtr.Zero) ? Marshal.PtrToStringUni(config.Proxy) : null;
+					string script = (config.AutoConfigUrl != IntPtr.Zero) ? Marshal.PtrToStringUni(config.AutoConfigUrl) : null;
+					IWebProxy inner = (server != null) ? (IWebProxy)new WebProxy(AutoWebProxy.ParseProxyUri(server)) : new AutoWebProxy.DirectWebProxy();
+					proxy = new AutoWebProxy(inner, config.AutoDetect, (script != null) ? new Uri(script) : null, TimeSpan.FromMinutes(1));
+				}
+				else
+				{
+					proxy = new AutoWebProxy(WebRequest.GetSystemWebProxy(), false, null, TimeSpan.MaxValue);
+				}
+			}
+			proxy.Credentials = ((setting3 != null) && (setting3.Length > 0)) ? (ICredentials)new NetworkCredential(setting3, setting4) : CredentialCache.DefaultCredentials;
+			return proxy;
 		}
 
 		private static string setting1;

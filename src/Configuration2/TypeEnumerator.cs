@@ -49,23 +49,16 @@ namespace Configuration2
 		}
 
 		/// <summary>
-		/// The number of types the enumeration yields, nested types included.
+		/// How far the walk has got, in percent: the share of the modules already started, or
+		/// of the preset types already passed.
 		/// </summary>
 		public int GetCount()
 		{
 			if (this.modules.Length == 1 && this.modules[0] == null)
 			{
-				return this.types.Count;
+				return (this.types.Count == 0) ? 100 : ((this.types_index + 1) * 100) / this.types.Count;
 			}
-			int count = 0;
-			foreach (IModule module in this.modules)
-			{
-				foreach (ITypeDeclaration type in module.Types)
-				{
-					count += 1 + this.Nested(type).Count;
-				}
-			}
-			return count;
+			return (this.modules.Length == 0) ? 100 : ((this.modules_index + 1) * 100) / this.modules.Length;
 		}
 
 		#region IEnumerator Members

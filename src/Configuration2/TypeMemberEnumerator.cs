@@ -74,7 +74,7 @@ namespace Configuration2
 		// Sets the enumerator to its initial position, which is before the first element in the collection.
 		// </summary>
 		/// <summary>
-		/// The number of types walked; their members are not counted.
+		/// How far the walk of the types has got, in percent.
 		/// </summary>
 		public int GetCount()
 		{

@@ -52,6 +52,22 @@ namespace Configuration2
 			return false;
 		}
 
+		/// <summary>
+		/// Called for each top-level window: the first whose title begins with the program's
+		/// title is the target, and the enumeration stops there.
+		/// </summary>
+		private bool bzm(IntPtr hwnd, int lparam)
+		{
+			StringBuilder text = new StringBuilder(256);
+			NativeMethods.GetWindowText(hwnd, text, text.Capacity);
+			if (text.ToString().StartsWith(Localizer.Localize(Resources2.StringTable.GetString(9073))))
+			{
+				mTargetWindow = hwnd;
+				return false;
+			}
+			return true;
+		}
+
 		private sealed class NativeMethods
 		{
 			[DllImport("user32.dll", EntryPoint="EnumWindows")]

@@ -138,6 +138,64 @@ namespace Dialogs
 			base.OnClosing( e );
 		}
 
+		/// <summary>
+		/// Lists the cache in the background while the dialog is open.
+		/// </summary>
+		private void StartLoading()
+		{
+			this.finished = false;
+			this.refresh = true;
+			this.loadResult = new SimpleCallback( this.LoadItems ).BeginInvoke( null, null );
+		}
+
+		private void StopLoading()
+		{
+			this.finished = true;
+			while ( ( this.loadResult != null ) && !this.loadResult.IsCompleted )
+			{
+				Application.DoEvents();
+			}
+		}
+
+		/// <summary>
+		/// Lists the cache's assemblies that match the search text, and lists them again when
+		/// the text changes or Refresh is pressed; a listing cut short by either starts over.
+		/// </summary>
+		private void LoadItems()
+		{
+			while ( !this.finished )
+			{
+				if ( this.refresh || this.dirtyFind )
+				{
+					this.refresh = false;
+					this.dirtyFind = false;
+					ArrayList items = new ArrayList();
+					this.enumerator = this.assemblyCache.Assemblies.GetEnumerator();
+					while ( !this.finished && !this.refresh && !this.dirtyFind && this.enumerator.MoveNext() )
+					{
+						AssemblyListItem item = new AssemblyListItem( (IAssemblyLocation) this.enumerator.Current );
+						if ( this.Compare( item ) )
+						{
+							items.Add( item );
+						}
+					}
+					if ( !this.finished && !this.refresh && !this.dirtyFind )
+					{
+						this.addResult = this.BeginInvoke( new ItemsAction( this.SetItems ), new object[] { items } );
+					}
+				}
+				System.Threading.Thread.Sleep( 100 );
+			}
+		}
+
+		private void SetItems( ArrayList items )
+		{
+			this.listView.BeginUpdate();
+			this.ClearItems();
+			this.listView.Items.AddRange( (ListViewItem[]) items.ToArray( typeof( ListViewItem ) ) );
+			this.listView.EndUpdate();
+		}
+
 		private void ClearItems()
 		{
 			this.listView.Items.Clear();

@@ -558,6 +558,101 @@ namespace Dialogs
 				this.UpdateHeight();
 			}
 
+			public string GetSearchText()
+			{
+				return this.textBox.Text;
+			}
+
+			public SearchPanel.SearchScope GetScope()
+			{
+				return this.scope;
+			}
+
+			public bool GetExactMatch()
+			{
+				return this.exactMatchButton.Checked;
+			}
+
+			public void SelectText()
+			{
+				this.textBox.SelectAll();
+			}
+
+			public void AddNavigateDownHandler(System.EventHandler handler)
+			{
+				this.navigateDown += handler;
+			}
+
+			/// <summary>
+			/// A filter button's shortcut clicks it; true when a button took the key.
+			/// </summary>
+			public bool ProcessShortcut(System.Windows.Forms.Keys keys)
+			{
+				foreach (SearchPanel.FilterButton button in new SearchPanel.FilterButton[] { this.nameButton, this.signatureButton, this.codeButton, this.exactMatchButton })
+				{
+					if ((keys != Keys.None) && (button.GetShortcut() == keys))
+					{
+						button.Checked = !button.Checked;
+						if (button == this.exactMatchButton)
+						{
+							this.OnExactMatchButtonClick(button, System.EventArgs.Empty);
+						}
+						else
+						{
+							this.OnScopeButtonClick(button, System.EventArgs.Empty);
+						}
+						return true;
+					}
+				}
+				return false;
+			}
+
+			/// <summary>
+			/// The box is as high as its text box.
+			/// </summary>
+			private void UpdateHeight()
+			{
+				base.Height = this.textBox.Height;
+			}
+
+			private void OnTextBoxSizeChanged(object sender, System.EventArgs e)
+			{
+				this.UpdateHeight();
+			}
+
+			/// <summary>
+			/// The scope buttons work as one choice: the one clicked is on and the others off.
+			/// </summary>
+			private void OnScopeButtonClick(object sender, System.EventArgs e)
+			{
+				this.nameButton.Checked = (sender == this.nameButton);
+				this.signatureButton.Checked = (sender == this.signatureButton);
+				this.codeButton.Checked = (sender == this.codeButton);
+				this.scope = (sender == this.codeButton) ? SearchPanel.SearchScope.Code : ((sender == this.signatureButton) ? SearchPanel.SearchScope.Signatures : SearchPanel.SearchScope.Names);
+				this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Scope"));
+			}
+
+			private void OnExactMatchButtonClick(object sender, System.EventArgs e)
+			{
+				this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ExactMatch"));
+			}
+
+			private void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
+			{
+				if (this.PropertyChanged != null)
+				{
+					this.PropertyChanged(this, e);
+				}
+			}
+
+			private void OnNavigateDown(System.EventArgs e)
+			{
+				if (this.navigateDown != null)
+				{
+					this.navigateDown(this, e);
+				}
+			}
+
 			protected override void OnHandleCreated(System.EventArgs e)
 			{
 				base.OnHandleCreated(e);
@@ -598,6 +693,28 @@ namespace Dialogs
 			public FilterButton()
 			{
 				base.TabStop = false;
+			}
+
+			public System.Windows.Forms.Keys GetShortcut()
+			{
+				return this.shortcut;
+			}
+
+			/// <summary>
+			/// The tool tip names the shortcut once it is set.
+			/// </summary>
+			public void SetShortcut(System.Windows.Forms.Keys value)
+			{
+				this.shortcut = value;
+				this.Text = this.Text;
+			}
+
+			private void OnCheckedChanged(System.EventArgs e)
+			{
+				if (this.checkedChanged != null)
+				{
+					this.checkedChanged(this, e);
+				}
 			}
 
 			public System.Drawing.Image Image
@@ -772,6 +889,16 @@ namespace Dialogs
 			private Reflector.IAssemblyBrowser assemblyBrowser;
 			private Reflector.IWindowManager windowManager;
 
+			public void SetAssemblyBrowser(Reflector.IAssemblyBrowser value)
+			{
+				this.assemblyBrowser = value;
+			}
+
+			public void SetWindowManager(Reflector.IWindowManager value)
+			{
+				this.windowManager = value;
+			}
+
 			public ResultList()
 			{
 				base.View = System.Windows.Forms.View.Details;
@@ -910,6 +1037,21 @@ namespace Dialogs
 
 		private sealed partial class EventResultItem : SearchPanel.ResultItem
 		{
+			public void LoadDeclaration(IEventDeclaration value)
+			{
+				base.Value = value;
+				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
+				base.Text = value.Name;
+				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
+				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());
+			}
+
+			public IEventDeclaration GetDeclaration()
+			{
+				return (IEventDeclaration)base.Value;
+			}
+
 			public override string ToString()
 			{
 				return MemberNameFormatter.GetSignature(this.GetDeclaration());
@@ -918,6 +1060,21 @@ namespace Dialogs
 
 		private sealed partial class TypeResultItem : SearchPanel.ResultItem
 		{
+			public void LoadDeclaration(ITypeDeclaration value)
+			{
+				base.Value = value;
+				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(value));
+				base.Text = MemberNameFormatter.GetDisplayName(value);
+				base.SubItems.Add(MemberNameFormatter.GetNamespace(value));
+				base.SubItems.Add(MemberNameFormatter.GetModule(value).ToString());
+			}
+
+			public ITypeDeclaration GetDeclaration()
+			{
+				return (ITypeDeclaration)base.Value;
+			}
+
 			public override string ToString()
 			{
 				return MemberNameFormatter.GetFullName(this.GetDeclaration());
@@ -1016,6 +1173,75 @@ namespace Dialogs
 				return true;
 			}
 			return base.ProcessCmdKey(ref msg, keyData);
+		}
+
+		/// <summary>
+		/// Copies the selected results, one line each.
+		/// </summary>
+		private void OnCopyClick(object sender, System.EventArgs e)
+		{
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			foreach (System.Windows.Forms.ListViewItem item in this.resultList.SelectedItems)
+			{
+				text.Append(item.ToString() + System.Environment.NewLine);
+			}
+			if (text.Length > 0)
+			{
+				Clipboard.SetDataObject(text.ToString(), true);
+			}
+		}
+
+		/// <summary>
+		/// Searches the loaded assemblies with the current text and scope in the background,
+		/// after the search under way stops: code searches the literals, the other scopes the
+		/// names.
+		/// </summary>
+		private void Search()
+		{
+			this.Cancel();
+			while ((this.searchResult != null) && !this.searchResult.IsCompleted)
+			{
+				Application.DoEvents();
+			}
+			this.ResetColumns();
+			this.matcher = (this.searchScope == SearchPanel.SearchScope.Code) ? (SearchPanel.IQueryMatcher)new SearchPanel.CodeSearchQuery(this.searchText, this.exactMatch) : new SearchPanel.NameSearchQuery(this.searchText, this.exactMatch);
+			IAssembly[] assemblies = new IAssembly[this.assemblyManager.Assemblies.Count];
+			this.assemblyManager.Assemblies.CopyTo(assemblies, 0);
+			this.enumerator = new TypeMemberEnumerator(assemblies);
+			this.searchVersion = this.cancelVersion;
+			this.searchResult = new SearchPanel.SimpleCallback(this.RunSearch).BeginInvoke(null, null);
+		}
+
+		/// <summary>
+		/// Posts the matches in batches until the walk ends or the search is cancelled; an error
+		/// is thrown again on the panel's thread.
+		/// </summary>
+		private void RunSearch()
+		{
+			ArrayList items = new ArrayList();
+			try
+			{
+				while ((this.searchVersion == this.cancelVersion) && this.enumerator.MoveNext())
+				{
+					object value = this.enumerator.Current;
+					if (this.Compare(value))
+					{
+						items.Add(this.CreateItem(value));
+						if (items.Count == 100)
+						{
+							this.PostResults(items, false);
+						}
+					}
+				}
+				if (this.searchVersion == this.cancelVersion)
+				{
+					this.PostResults(items, true);
+				}
+			}
+			catch (System.Exception exception)
+			{
+				base.BeginInvoke(new SearchPanel.ErrorCallback(this.ThrowError), new object[] { exception });
+			}
 		}
 
 		private void Cancel()

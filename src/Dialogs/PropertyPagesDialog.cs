@@ -77,6 +77,17 @@ namespace Dialogs
 		}
 
 		/// <summary>
+		/// Shows the page chosen in the list and hides the others.
+		/// </summary>
+		private void bxx(object sender, EventArgs e)
+		{
+			foreach (ListViewItem item in mPages.Items)
+			{
+				((Control)item.Tag).Visible=item.Selected;
+			}
+		}
+
+		/// <summary>
 		/// Commits pages in list order. An exception from one page stops the rest.
 		/// </summary>
 		public void Commit()
