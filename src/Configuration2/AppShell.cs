@@ -1694,14 +1694,24 @@ namespace Configuration2
             }
         }
 
-        /// <summary>
-        /// The value of a command-line option: "-name" gives an empty string and "-name:value"
-        /// the value; an absent option gives null. Names match without regard to case. On
-        /// Windows "/" also starts an option; elsewhere it starts an absolute path.
-        /// </summary>
         private string OpenParameter(string name)
         {
-            foreach (string argument in Environment.GetCommandLineArgs())
+            return FindOption(Environment.GetCommandLineArgs(), name);
+        }
+
+        private string[] GetFileArguments()
+        {
+            return FindFiles(Environment.GetCommandLineArgs());
+        }
+
+        /// <summary>
+        /// The value of an option among the program's arguments: "-name" gives an empty string
+        /// and "-name:value" the value; an absent option gives null. Names match without regard to
+        /// case. On Windows "/" also starts an option; elsewhere it starts an absolute path.
+        /// </summary>
+        internal static string FindOption(string[] arguments, string name)
+        {
+            foreach (string argument in arguments)
             {
                 if (IsOption(argument))
                 {
@@ -1722,13 +1732,12 @@ namespace Configuration2
         }
 
         /// <summary>
-        /// The arguments that are not options: the files to open, wildcards allowed.
+        /// The arguments after the program itself that are not options: the files to open,
+        /// wildcards allowed.
         /// </summary>
-        private string[] GetFileArguments()
+        internal static string[] FindFiles(string[] arguments)
         {
             ArrayList files = new ArrayList();
-            string[] arguments = Environment.GetCommandLineArgs();
-            // The first argument is the program itself.
             for (int index = 1; index < arguments.Length; index++)
             {
                 if (!IsOption(arguments[index]))
