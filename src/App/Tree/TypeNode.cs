@@ -162,9 +162,10 @@ namespace App.Tree
 		}
 
 		/// <summary>
-		/// The children in order: the base types and derived types nodes, nested types, fields, methods, properties and events. With
-		/// inherited members shown, the fields come from the whole base chain and the methods,
-		/// properties and events of the base types follow as reference nodes.
+		/// The children in order: the base types and derived types nodes, nested types, fields,
+		/// methods other than accessors, properties and events. With inherited members shown, the
+		/// fields come from the whole base chain and the methods, properties and events of the
+		/// base types follow as reference nodes.
 		/// </summary>
 		private void InitializeChildren(bool showInherited)
 		{
@@ -180,8 +181,29 @@ namespace App.Tree
 			ITypeDeclaration type = this.TypeDeclaration;
 			while (type != null)
 			{
+				// Accessors are shown under their property or event, not among the methods.
+				ArrayList accessors = new ArrayList();
+				foreach (IPropertyDeclaration property in type.Properties)
+				{
+					accessors.Add(property.GetMethod);
+					accessors.Add(property.SetMethod);
+				}
+				foreach (IEventDeclaration eventDeclaration in type.Events)
+				{
+					accessors.Add(eventDeclaration.AddMethod);
+					accessors.Add(eventDeclaration.RemoveMethod);
+					accessors.Add(eventDeclaration.InvokeMethod);
+				}
+				for (int i = 0; i < accessors.Count; i++)
+				{
+					accessors[i] = (accessors[i] != null) ? ((IMethodReference) accessors[i]).Resolve() : null;
+				}
 				foreach (IMethodDeclaration method in MemberNameFormatter.GetMethods(type, visibility))
 				{
+					if (accessors.Contains(method))
+					{
+						continue;
+					}
 					if (type == this.TypeDeclaration)
 					{
 						EventMethodNode methodNode = new EventMethodNode();
