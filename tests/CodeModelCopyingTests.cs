@@ -1,5 +1,9 @@
+using System;
 using System.Collections;
+using System.IO;
+using App.Metadata;
 using CodeModelCopying;
+using CodeTransforms;
 using CSharpOutput;
 using Reflector.CodeModel;
 using Reflector.CodeModel.Memory;
@@ -389,6 +393,160 @@ namespace Security.Tests
 			}
 			expected.Add("System");
 			Assert.Equal(expected.ToArray(), new ArrayList(collector.GetNamespaces()).ToArray());
+		}
+
+		[Fact]
+		public void ModelCopierCopiesALoadedTypeWithItsMembersAndMethodBodies()
+		{
+			IAssembly assembly = new AssemblyManager().LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.dll"));
+			ITypeDeclaration circle = null;
+			foreach (ITypeDeclaration type in assembly.Modules[0].Types)
+			{
+				if (type.Name == "Circle")
+				{
+					circle = type;
+				}
+			}
+
+			ITypeDeclaration copy = new ModelCopier().TransformTypeDeclaration(circle);
+
+			Assert.IsType<TypeDeclaration>(copy);
+			Assert.Equal("Sample", copy.Namespace);
+			Assert.Equal("Circle", copy.Name);
+			Assert.Equal(circle.BaseType, copy.BaseType);
+			Assert.Equal(circle.Interfaces.Count, copy.Interfaces.Count);
+			Assert.Equal(circle.Attributes.Count, copy.Attributes.Count);
+			Assert.Equal("Builder", copy.NestedTypes[0].Name);
+			Assert.Same(copy, copy.NestedTypes[0].Owner);
+			Assert.Equal(circle.NestedTypes[0].Methods.Count, copy.NestedTypes[0].Methods.Count);
+			Assert.Equal(circle.Fields.Count, copy.Fields.Count);
+			for (int i = 0; i < circle.Fields.Count; i++)
+			{
+				Assert.IsType<FieldDeclaration>(copy.Fields[i]);
+				Assert.Equal(circle.Fields[i].Name, copy.Fields[i].Name);
+				Assert.Equal(circle.Fields[i].FieldType, copy.Fields[i].FieldType);
+				Assert.Same(copy, copy.Fields[i].DeclaringType);
+			}
+
+			// Every method is copied with its IL body: the same instructions, locals and handlers
+			// in new collections.
+			Assert.Equal(circle.Methods.Count, copy.Methods.Count);
+			int instructions = 0;
+			for (int i = 0; i < circle.Methods.Count; i++)
+			{
+				IMethodDeclaration method = circle.Methods[i];
+				IMethodDeclaration methodCopy = copy.Methods[i];
+				Assert.IsAssignableFrom<MethodDeclaration>(methodCopy);
+				Assert.Equal(method.Name, methodCopy.Name);
+				Assert.Same(copy, methodCopy.DeclaringType);
+				Assert.Equal(method.Parameters.Count, methodCopy.Parameters.Count);
+				Assert.Equal(method.ReturnType.Type, methodCopy.ReturnType.Type);
+				IMethodBody body = (IMethodBody)method.Body;
+				IMethodBody bodyCopy = (IMethodBody)methodCopy.Body;
+				Assert.IsType<MethodBody>(bodyCopy);
+				Assert.Equal(body.MaxStack, bodyCopy.MaxStack);
+				Assert.Equal(body.LocalVariables.Count, bodyCopy.LocalVariables.Count);
+				Assert.Equal(body.ExceptionHandlers.Count, bodyCopy.ExceptionHandlers.Count);
+				Assert.Equal(body.Instructions.Count, bodyCopy.Instructions.Count);
+				for (int j = 0; j < body.Instructions.Count; j++)
+				{
+					Assert.IsType<Instruction>(bodyCopy.Instructions[j]);
+					Assert.Equal(body.Instructions[j].Offset, bodyCopy.Instructions[j].Offset);
+					Assert.Equal(body.Instructions[j].Code, bodyCopy.Instructions[j].Code);
+					Assert.Equal(body.Instructions[j].Value, bodyCopy.Instructions[j].Value);
+				}
+				instructions += body.Instructions.Count;
+			}
+			Assert.True(instructions > 0);
+
+			// Accessors are the copied methods themselves.
+			Assert.Equal(circle.Properties.Count, copy.Properties.Count);
+			foreach (IPropertyDeclaration property in copy.Properties)
+			{
+				bool copied = false;
+				foreach (IMethodDeclaration method in copy.Methods)
+				{
+					copied |= (object)method == property.GetMethod;
+				}
+				Assert.True(copied);
+			}
+			Assert.Equal("Changed", copy.Events[0].Name);
+			Assert.Same(copy, ((IMethodDeclaration)copy.Events[0].AddMethod).DeclaringType);
+		}
+
+		// { if (c) { return 1; } return 2; }, which the return chain folder makes { return c ? 1 : 2; }
+		private static BlockStatement NewReturnChain()
+		{
+			MethodReturnStatement returnOne = new MethodReturnStatement();
+			returnOne.Expression = new LiteralExpression();
+			ConditionStatement condition = new ConditionStatement();
+			condition.Condition = new LiteralExpression();
+			condition.Then = NewBlock(returnOne);
+			condition.Else = NewBlock();
+			MethodReturnStatement returnTwo = new MethodReturnStatement();
+			returnTwo.Expression = new LiteralExpression();
+			return NewBlock(condition, returnTwo);
+		}
+
+		private static void AssertFolded(IBlockStatement block)
+		{
+			IMethodReturnStatement statement = (IMethodReturnStatement)Assert.Single(block.Statements);
+			Assert.IsAssignableFrom<IConditionExpression>(statement.Expression);
+		}
+
+		[Fact]
+		public void ReturnChainFolderFoldsTheBlocksOfEveryKindOfStatementAndOfAnonymousMethods()
+		{
+			WhileStatement whileStatement = new WhileStatement();
+			whileStatement.Condition = new LiteralExpression();
+			whileStatement.Body = NewReturnChain();
+			ConditionCase conditionCase = new ConditionCase();
+			conditionCase.Condition = new LiteralExpression();
+			conditionCase.Body = NewReturnChain();
+			SwitchStatement switchStatement = new SwitchStatement();
+			switchStatement.Expression = new LiteralExpression();
+			switchStatement.Cases.Add(conditionCase);
+			CatchClause catchClause = new CatchClause();
+			catchClause.Body = NewReturnChain();
+			TryCatchFinallyStatement tryStatement = new TryCatchFinallyStatement();
+			tryStatement.Try = NewReturnChain();
+			tryStatement.CatchClauses.Add(catchClause);
+			tryStatement.Finally = NewBlock();
+			tryStatement.Fault = NewBlock();
+			LabeledStatement labeled = new LabeledStatement();
+			labeled.Name = "label";
+			labeled.Statement = NewReturnChain();
+			ForEachStatement forEach = new ForEachStatement(-1);
+			forEach.Variable = new VariableDeclaration();
+			forEach.Expression = new LiteralExpression();
+			forEach.Body = NewReturnChain();
+			DoStatement doStatement = new DoStatement();
+			doStatement.Condition = new LiteralExpression();
+			doStatement.Body = NewReturnChain();
+			AnonymousMethodExpression anonymousMethod = new AnonymousMethodExpression();
+			anonymousMethod.Body = NewReturnChain();
+			anonymousMethod.ReturnType = new MethodReturnType();
+			anonymousMethod.ReturnType.Type = Int32Type;
+			DelegateInvokeExpression invoke = new DelegateInvokeExpression();
+			invoke.Target = anonymousMethod;
+			ConditionExpression choice = new ConditionExpression();
+			choice.Condition = new LiteralExpression();
+			choice.Then = new LiteralExpression();
+			choice.Else = invoke;
+			MethodDeclaration method = NewMethod(new TypeDeclaration(), "Run", NewBlock(
+				whileStatement, switchStatement, tryStatement, labeled, forEach, doStatement, NewStatement(choice)));
+
+			new ReturnChainFolder().TransformMethodDeclaration(method);
+
+			AssertFolded(whileStatement.Body);
+			AssertFolded(conditionCase.Body);
+			AssertFolded(tryStatement.Try);
+			AssertFolded(catchClause.Body);
+			AssertFolded((IBlockStatement)labeled.Statement);
+			AssertFolded(forEach.Body);
+			AssertFolded(doStatement.Body);
+			AssertFolded(anonymousMethod.Body);
+			Assert.Equal(7, ((IBlockStatement)method.Body).Statements.Count);
 		}
 	}
 }
