@@ -10,7 +10,7 @@ namespace Reflector.CodeModel.Memory
 	/// Expression node for a two-operand operator, which also records offsets that were folded away
 	/// while building it.
 	/// </summary>
-	public sealed class BinaryExpression : Expression, IBinaryExpression
+	public sealed class BinaryExpression : Expression, IBinaryExpression, IElidedOffsetInfo
 	{
 		public BinaryExpression()
 		{

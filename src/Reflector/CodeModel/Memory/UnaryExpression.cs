@@ -10,7 +10,7 @@ namespace Reflector.CodeModel.Memory
 	/// Expression node for a single-operand operator; it keeps elided offsets in the same way as
 	/// the binary node.
 	/// </summary>
-	public sealed class UnaryExpression : Expression, IUnaryExpression
+	public sealed class UnaryExpression : Expression, IUnaryExpression, IElidedOffsetInfo
 	{
 		public UnaryExpression()
 		{
