@@ -557,7 +557,7 @@ namespace CSharpOutput {
             // argument of the matching name and field type, is written; any other property writes
             // nothing.
             foreach (ICustomAttribute attribute in value.Attributes) {
-                IMethodReference constructor = attribute.Constructor.Resolve();
+                IMethodReference constructor = attribute.Constructor;
                 ITypeReference attributeType = constructor.DeclaringType as ITypeReference;
                 if (((attributeType != null) && (attributeType.Name == Resources2.StringTable.adu(0x55cb))) && (attribute.Arguments.Count == 1)) {
                     IExpression argument = attribute.Arguments[0];
@@ -608,7 +608,7 @@ namespace CSharpOutput {
             // A type whose attribute matches and that has a nested type of the matching name is
             // written as a single declaration listing its cases, and the method stops there.
             foreach (ICustomAttribute attribute in value.Attributes) {
-                IMethodReference constructor = attribute.Constructor.Resolve();
+                IMethodReference constructor = attribute.Constructor;
                 ITypeReference attributeType = constructor.DeclaringType as ITypeReference;
                 if (((attributeType != null) && (attributeType.Name == Resources2.StringTable.adu(0x55cb))) && (attribute.Arguments.Count == 1)) {
                     IExpression argument = attribute.Arguments[0];

@@ -41,7 +41,12 @@ namespace App.Metadata
 
             public System.Collections.IEnumerator GetEnumerator()
             {
-                // Throws if the type cannot be resolved, unlike the indexer, which returns null.
+                // A type without generic arguments has nothing to list, resolved or not. Otherwise
+                // this throws if the type cannot be resolved, unlike the indexer, which returns null.
+                if (this.count == 0)
+                {
+                    return new Reflector.CodeModel.IType[0].GetEnumerator();
+                }
                 return this.typeReference.Resolve().GenericArguments.GetEnumerator();
             }
 
