@@ -236,9 +236,11 @@ namespace CodeModelCopying
 
 		public virtual void VisitTypeReference(ITypeReference value)
 		{
-			foreach (IType genericArgument in value.GenericArguments)
+			// By index: the loader's enumerator throws for a type that cannot be resolved.
+			ITypeCollection genericArguments = value.GenericArguments;
+			for (int i = 0; i < genericArguments.Count; i++)
 			{
-				VisitType(genericArgument);
+				VisitType(genericArguments[i]);
 			}
 		}
 

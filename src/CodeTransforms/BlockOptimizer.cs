@@ -3,6 +3,7 @@ using System.Collections;
 using CodeModelCopying;
 using CodeTransforms;
 using Reflector.CodeModel;
+using Reflector.CodeModel.Assembly;
 using Reflector.CodeModel.Memory;
 
 /// <summary>
@@ -689,7 +690,7 @@ internal sealed class BlockOptimizer
 						catchClause.Condition = this.filterCondition;
 						if (handler.CatchType == null)
 						{
-							variable.VariableType = PatternMatcher.FindType(this.declaringType, "System", "Object");
+							variable.VariableType = PatternMatcher.FindType(this.declaringType, ElementType.Object);
 						}
 					}
 					catchClause.Body = this.TranslateBlock(handler.HandlerOffset, handlerEnd, variable);
@@ -1277,18 +1278,18 @@ internal sealed class BlockOptimizer
 				return true;
 			}
 
-			case 0x67: case 0xB3: case 0x82: this.PushConversion("SByte", offset); return true;
-			case 0x68: case 0xB5: case 0x83: this.PushConversion("Int16", offset); return true;
-			case 0x69: case 0xB7: case 0x84: this.PushConversion("Int32", offset); return true;
-			case 0x6A: case 0xB9: case 0x85: this.PushConversion("Int64", offset); return true;
-			case 0xD2: case 0xB4: case 0x86: this.PushConversion("Byte", offset); return true;
-			case 0xD1: case 0xB6: case 0x87: this.PushConversion("UInt16", offset); return true;
-			case 0x6D: case 0xB8: case 0x88: this.PushConversion("UInt32", offset); return true;
-			case 0x6E: case 0xBA: case 0x89: this.PushConversion("UInt64", offset); return true;
-			case 0x6B: this.PushConversion("Single", offset); return true;
-			case 0x6C: case 0x76: this.PushConversion("Double", offset); return true;
-			case 0xD3: case 0xD4: case 0x8A: this.PushConversion("IntPtr", offset); return true;
-			case 0xE0: case 0xD5: case 0x8B: this.PushConversion("UIntPtr", offset); return true;
+			case 0x67: case 0xB3: case 0x82: this.PushConversion(ElementType.SByte, offset); return true;
+			case 0x68: case 0xB5: case 0x83: this.PushConversion(ElementType.Int16, offset); return true;
+			case 0x69: case 0xB7: case 0x84: this.PushConversion(ElementType.Int32, offset); return true;
+			case 0x6A: case 0xB9: case 0x85: this.PushConversion(ElementType.Int64, offset); return true;
+			case 0xD2: case 0xB4: case 0x86: this.PushConversion(ElementType.Byte, offset); return true;
+			case 0xD1: case 0xB6: case 0x87: this.PushConversion(ElementType.UInt16, offset); return true;
+			case 0x6D: case 0xB8: case 0x88: this.PushConversion(ElementType.UInt32, offset); return true;
+			case 0x6E: case 0xBA: case 0x89: this.PushConversion(ElementType.UInt64, offset); return true;
+			case 0x6B: this.PushConversion(ElementType.Single, offset); return true;
+			case 0x6C: case 0x76: this.PushConversion(ElementType.Double, offset); return true;
+			case 0xD3: case 0xD4: case 0x8A: this.PushConversion(ElementType.IntPtr, offset); return true;
+			case 0xE0: case 0xD5: case 0x8B: this.PushConversion(ElementType.UIntPtr, offset); return true;
 
 			case 0x73: // newobj
 				this.TranslateObjectCreate((IMethodReference)value, block, offset);
@@ -1390,7 +1391,7 @@ internal sealed class BlockOptimizer
 				PropertyReference length = new PropertyReference();
 				length.Name = "Length";
 				length.DeclaringType = PatternMatcher.FindType(this.declaringType, "System", "Array");
-				length.PropertyType = PatternMatcher.FindType(this.declaringType, "System", "Int32");
+				length.PropertyType = PatternMatcher.FindType(this.declaringType, ElementType.Int32);
 				PropertyReferenceExpression propertyReference = new PropertyReferenceExpression();
 				propertyReference.Target = this.Pop();
 				propertyReference.Property = length;
@@ -1495,7 +1496,7 @@ internal sealed class BlockOptimizer
 			{
 				StackAllocateExpression stackAllocate = new StackAllocateExpression();
 				stackAllocate.Expression = this.Pop();
-				stackAllocate.Type = PatternMatcher.FindType(this.declaringType, "System", "Byte");
+				stackAllocate.Type = PatternMatcher.FindType(this.declaringType, ElementType.Byte);
 				stackAllocate.IlOffset = offset;
 				this.Push(stackAllocate);
 				return true;
@@ -1846,18 +1847,18 @@ internal sealed class BlockOptimizer
 	/// <summary>
 	/// The length of an array is an Int32 in C#, so its conversion to Int32 is not written.
 	/// </summary>
-	private void PushConversion(string name, int offset)
+	private void PushConversion(ElementType elementType, int offset)
 	{
 		IExpression expression = this.Pop();
 		IPropertyReferenceExpression propertyReference = expression as IPropertyReferenceExpression;
-		if ((name == "Int32" || name == "IntPtr") && propertyReference != null && propertyReference.Property.Name == "Length")
+		if ((elementType == ElementType.Int32 || elementType == ElementType.IntPtr) && propertyReference != null && propertyReference.Property.Name == "Length")
 		{
 			this.Push(expression);
 			return;
 		}
 		CastExpression cast = new CastExpression();
 		cast.Expression = expression;
-		cast.TargetType = PatternMatcher.FindType(this.declaringType, "System", name);
+		cast.TargetType = PatternMatcher.FindType(this.declaringType, elementType);
 		cast.IlOffset = offset;
 		this.Push(cast);
 	}
@@ -1956,7 +1957,7 @@ internal sealed class BlockOptimizer
 		{
 			return true;
 		}
-		return PatternMatcher.MatchTypeName(this.GetExpressionType(expression), "System", "Boolean");
+		return PatternMatcher.GetElementType(this.GetExpressionType(expression)) == ElementType.Boolean;
 	}
 
 	/// <summary>
@@ -1988,15 +1989,18 @@ internal sealed class BlockOptimizer
 		{
 			return false;
 		}
+		ElementType elementType = PatternMatcher.GetElementType(type);
+		if (elementType != ElementType.End)
+		{
+			return elementType == ElementType.String || elementType == ElementType.Object;
+		}
 		ITypeDeclaration declaration = typeReference.Resolve();
 		if (declaration != null && declaration.BaseType != null && declaration.BaseType.Namespace == "System" && (declaration.BaseType.Name == "ValueType" || declaration.BaseType.Name == "Enum"))
 		{
 			return false;
 		}
-		return !(typeReference.Namespace == "System" && declaration == null && Array.IndexOf(primitiveNames, typeReference.Name) != -1);
+		return !(declaration == null && PatternMatcher.MatchTypeName(typeReference, "System", "Decimal"));
 	}
-
-	private static readonly string[] primitiveNames = new string[] { "Boolean", "Char", "SByte", "Byte", "Int16", "UInt16", "Int32", "UInt32", "Int64", "UInt64", "Single", "Double", "Decimal", "IntPtr", "UIntPtr" };
 
 	private IType GetExpressionType(IExpression expression)
 	{
@@ -2017,7 +2021,7 @@ internal sealed class BlockOptimizer
 
 	private static bool IsVoid(IType type)
 	{
-		return type == null || PatternMatcher.MatchTypeName(type, "System", "Void");
+		return type == null || PatternMatcher.GetElementType(type) == ElementType.Void;
 	}
 
 	private static bool IsDelegateType(IType type)

@@ -590,7 +590,7 @@ namespace CodeTransforms
 				for (int i = 0; i < indices.Count; i++)
 				{
 					ICastExpression cast = indices[i] as ICastExpression;
-					if (cast != null && (PatternMatcher.MatchTypeName(cast.TargetType, "System", "IntPtr") || PatternMatcher.MatchTypeName(cast.TargetType, "System", "UIntPtr")))
+					if (cast != null && (PatternMatcher.GetElementType(cast.TargetType) == Reflector.CodeModel.Assembly.ElementType.IntPtr || PatternMatcher.GetElementType(cast.TargetType) == Reflector.CodeModel.Assembly.ElementType.UIntPtr))
 					{
 						indices[i] = cast.Expression;
 					}

@@ -736,25 +736,22 @@ namespace CodeTransforms
                 {
                     return A_1;
                 }
-                if (typeReference.Namespace == "System")
+                switch (PatternMatcher.GetElementType(typeReference))
                 {
-                    switch (typeReference.Name)
-                    {
-                        case "Boolean":
-                            return this.NormalizeBoolLiteral(literal);
-                        case "Char":
-                            return this.NormalizeCharLiteral(literal);
-                        case "Single":
-                            return this.NormalizeFloatLiteral(literal);
-                        case "Double":
-                            return this.NormalizeDoubleLiteral(literal);
-                        case "UInt32":
-                            return this.NormalizeUIntLiteral(literal);
-                        case "UInt64":
-                            return this.NormalizeULongLiteral(literal);
-                        case "IntPtr":
-                            return this.NormalizeZeroLiteral(literal);
-                    }
+                    case Reflector.CodeModel.Assembly.ElementType.Boolean:
+                        return this.NormalizeBoolLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.Char:
+                        return this.NormalizeCharLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.Single:
+                        return this.NormalizeFloatLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.Double:
+                        return this.NormalizeDoubleLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.UInt32:
+                        return this.NormalizeUIntLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.UInt64:
+                        return this.NormalizeULongLiteral(literal);
+                    case Reflector.CodeModel.Assembly.ElementType.IntPtr:
+                        return this.NormalizeZeroLiteral(literal);
                 }
                 ITypeDeclaration declaration = typeReference.Resolve();
                 if (declaration != null && declaration.BaseType != null && PatternMatcher.MatchTypeName(declaration.BaseType, "System", "Enum"))

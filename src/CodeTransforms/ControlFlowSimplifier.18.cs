@@ -307,7 +307,7 @@ namespace CodeTransforms
 						if (reference != null)
 						{
 							IVariableDeclaration key = reference.Variable.Resolve();
-							if (key != null && !variableValues.Contains(key) && method.Parameters[i].Name != null)
+							if (key != null && !variableValues.Contains(key) && !string.IsNullOrEmpty(method.Parameters[i].Name))
 							{
 								variableValues[key] = method.Parameters[i].Name;
 							}

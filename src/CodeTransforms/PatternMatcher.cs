@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 
 using Reflector.CodeModel;
+using Reflector.CodeModel.Assembly;
 using Reflector.CodeModel.Memory;
 using CodeModelCopying;
 
@@ -1278,33 +1279,28 @@ namespace CodeTransforms
 			{
 				return expression;
 			}
-			ITypeReference typeReference = type as ITypeReference;
-			if (typeReference == null || typeReference.Namespace != "System")
-			{
-				return expression;
-			}
 			long value = Convert.ToInt64(literal.Value, CultureInfo.InvariantCulture);
 			object converted = null;
-			switch (typeReference.Name)
+			switch (GetElementType(type))
 			{
-				case "Boolean":
+				case ElementType.Boolean:
 					if (value == 0 || value == 1)
 					{
 						converted = value != 0;
 					}
 					break;
-				case "Char":
+				case ElementType.Char:
 					converted = (char)value;
 					break;
-				case "SByte": converted = (sbyte)value; break;
-				case "Byte": converted = (byte)value; break;
-				case "Int16": converted = (short)value; break;
-				case "UInt16": converted = (ushort)value; break;
-				case "UInt32": converted = (uint)value; break;
-				case "Int64": converted = value; break;
-				case "UInt64": converted = (ulong)value; break;
-				case "Single": converted = (float)value; break;
-				case "Double": converted = (double)value; break;
+				case ElementType.SByte: converted = (sbyte)value; break;
+				case ElementType.Byte: converted = (byte)value; break;
+				case ElementType.Int16: converted = (short)value; break;
+				case ElementType.UInt16: converted = (ushort)value; break;
+				case ElementType.UInt32: converted = (uint)value; break;
+				case ElementType.Int64: converted = value; break;
+				case ElementType.UInt64: converted = (ulong)value; break;
+				case ElementType.Single: converted = (float)value; break;
+				case ElementType.Double: converted = (double)value; break;
 			}
 			if (converted == null)
 			{
@@ -1319,26 +1315,21 @@ namespace CodeTransforms
 		/// </summary>
 		public static ILiteralExpression hku(BinaryReader reader, IType type)
 		{
-			ITypeReference typeReference = type as ITypeReference;
-			if (typeReference == null || typeReference.Namespace != "System")
-			{
-				return null;
-			}
 			object value = null;
-			switch (typeReference.Name)
+			switch (GetElementType(type))
 			{
-				case "Boolean": value = reader.ReadBoolean(); break;
-				case "Char": value = reader.ReadChar(); break;
-				case "SByte": value = reader.ReadSByte(); break;
-				case "Byte": value = reader.ReadByte(); break;
-				case "Int16": value = reader.ReadInt16(); break;
-				case "UInt16": value = reader.ReadUInt16(); break;
-				case "Int32": value = reader.ReadInt32(); break;
-				case "UInt32": value = reader.ReadUInt32(); break;
-				case "Int64": value = reader.ReadInt64(); break;
-				case "UInt64": value = reader.ReadUInt64(); break;
-				case "Single": value = reader.ReadSingle(); break;
-				case "Double": value = reader.ReadDouble(); break;
+				case ElementType.Boolean: value = reader.ReadBoolean(); break;
+				case ElementType.Char: value = reader.ReadChar(); break;
+				case ElementType.SByte: value = reader.ReadSByte(); break;
+				case ElementType.Byte: value = reader.ReadByte(); break;
+				case ElementType.Int16: value = reader.ReadInt16(); break;
+				case ElementType.UInt16: value = reader.ReadUInt16(); break;
+				case ElementType.Int32: value = reader.ReadInt32(); break;
+				case ElementType.UInt32: value = reader.ReadUInt32(); break;
+				case ElementType.Int64: value = reader.ReadInt64(); break;
+				case ElementType.UInt64: value = reader.ReadUInt64(); break;
+				case ElementType.Single: value = reader.ReadSingle(); break;
+				case ElementType.Double: value = reader.ReadDouble(); break;
 				default: return null;
 			}
 			return CreateLiteral(value);
@@ -1369,7 +1360,7 @@ namespace CodeTransforms
 			{
 				foreach (IAssemblyReference assemblyReference in module.AssemblyReferences)
 				{
-					if (assemblyReference.Name == "mscorlib" || assemblyReference.Name == "netstandard" || assemblyReference.Name == "System.Runtime")
+					if (assemblyReference.Name == Resources2.StringTable.GetString(1467) || assemblyReference.Name == Resources2.StringTable.GetString(23456))
 					{
 						library = assemblyReference;
 						break;
@@ -1382,6 +1373,34 @@ namespace CodeTransforms
 			typeReference.Owner = library;
 			return typeReference;
 		}
+
+		/// <summary>
+		/// A primitive type under the names that the loader gives it.
+		/// </summary>
+		public static ITypeReference FindType(ITypeDeclaration context, ElementType elementType)
+		{
+			int index = Array.IndexOf(primitiveElementTypes, elementType);
+			return FindType(context, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(primitiveNames[index]));
+		}
+
+		/// <summary>
+		/// The element type of a primitive type, by the names that the loader gives it; End for
+		/// any other type.
+		/// </summary>
+		public static ElementType GetElementType(IType type)
+		{
+			for (int index = 0; index < primitiveNames.Length; index++)
+			{
+				if (MatchTypeName(type, Resources2.StringTable.GetString(16598), Resources2.StringTable.GetString(primitiveNames[index])))
+				{
+					return primitiveElementTypes[index];
+				}
+			}
+			return ElementType.End;
+		}
+
+		private static readonly int[] primitiveNames = new int[] { 21644, 23313, 23425, 23326, 23335, 23344, 23353, 23362, 23371, 23380, 23389, 23398, 23407, 23416, 23434, 23443, 1210 };
+		private static readonly ElementType[] primitiveElementTypes = new ElementType[] { ElementType.Void, ElementType.Boolean, ElementType.Char, ElementType.SByte, ElementType.Byte, ElementType.Int16, ElementType.UInt16, ElementType.Int32, ElementType.UInt32, ElementType.Int64, ElementType.UInt64, ElementType.Single, ElementType.Double, ElementType.String, ElementType.IntPtr, ElementType.UIntPtr, ElementType.Object };
 
 		public static bool AreTypesEquivalent(IType left, IType right)
 		{
@@ -1528,7 +1547,7 @@ namespace CodeTransforms
 			}
 			if (expression is ICanCastExpression)
 			{
-				return FindType(context, "System", "Boolean");
+				return FindType(context, ElementType.Boolean);
 			}
 			if (expression is ITypeOfExpression)
 			{
@@ -1536,14 +1555,14 @@ namespace CodeTransforms
 			}
 			if (expression is ISizeOfExpression)
 			{
-				return FindType(context, "System", "Int32");
+				return FindType(context, ElementType.Int32);
 			}
 			if (expression is IUnaryExpression)
 			{
 				IUnaryExpression unary = (IUnaryExpression)expression;
 				if (unary.Operator == UnaryOperator.BooleanNot)
 				{
-					return FindType(context, "System", "Boolean");
+					return FindType(context, ElementType.Boolean);
 				}
 				return InferExpressionType(unary.Expression, context);
 			}
@@ -1562,7 +1581,7 @@ namespace CodeTransforms
 					case BinaryOperator.GreaterThanOrEqual:
 					case BinaryOperator.BooleanAnd:
 					case BinaryOperator.BooleanOr:
-						return FindType(context, "System", "Boolean");
+						return FindType(context, ElementType.Boolean);
 				}
 				IType type = InferExpressionType(binary.Left, context);
 				return (type != null) ? type : InferExpressionType(binary.Right, context);
@@ -1577,6 +1596,12 @@ namespace CodeTransforms
 				if (value is byte[])
 				{
 					return null;
+				}
+				TypeCode code = Type.GetTypeCode(value.GetType());
+				if (code >= TypeCode.Boolean && code <= TypeCode.Double)
+				{
+					// The type codes run in the order of the element types, one below them.
+					return FindType(context, (ElementType)(code - 1));
 				}
 				return FindType(context, "System", value.GetType().Name);
 			}
