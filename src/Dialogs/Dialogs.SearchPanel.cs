@@ -508,7 +508,7 @@ namespace Dialogs
 			public SearchBox()
 			{
 				this.scope = SearchPanel.SearchScope.Names;
-				this.images = StaticHelper.GetImages();
+				this.images = StaticHelper.GetImageList();
 				this.textBox = new System.Windows.Forms.TextBox();
 				this.textBox.TabIndex = 1;
 				this.textBox.Dock = DockStyle.Fill;
@@ -780,7 +780,7 @@ namespace Dialogs
 				base.FullRowSelect = true;
 				base.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Clickable;
 				base.HideSelection = false;
-				base.SmallImageList = StaticHelper.GetImages();
+				base.SmallImageList = StaticHelper.GetImageList();
 			}
 
 			protected override void OnColumnClick(System.Windows.Forms.ColumnClickEventArgs e)
@@ -845,7 +845,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = value.Name;
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());
@@ -868,7 +868,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = MemberNameFormatter.GetDisplayName(value);
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());
@@ -891,7 +891,7 @@ namespace Dialogs
 			{
 				base.Value = value;
 				base.ImageIndex = VisibilityColorizer.GetImageIndex(value);
-				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetColor(value));
+				base.ForeColor = System.Drawing.Color.FromArgb(VisibilityColorizer.GetMemberVisibilityColor(value));
 				base.Text = value.Name;
 				base.SubItems.Add(MemberNameFormatter.GetFullName(value.DeclaringType as ITypeReference));
 				base.SubItems.Add(MemberNameFormatter.GetModule(value.DeclaringType as ITypeReference).ToString());

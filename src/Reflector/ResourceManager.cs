@@ -1,7 +1,7 @@
 namespace Reflector
 {
 	/// <summary>
-	/// The program's named strings, read from Resources.resx.
+	/// The program's named strings, read from Resources/Strings.resx.
 	/// </summary>
 	internal static class ResourceManager
 	{
