@@ -1064,11 +1064,14 @@ namespace App.Metadata
 			}
 		}
 		/// <summary>
-		/// The full metadata model is built once. m_typeDefinitions being set is the guard, so a
-		/// failure partway through is retried on the next call.
+		/// The full metadata model is built once, under the module's lock, since views load it
+		/// from background threads too. m_typeDefinitions being set is the guard, so a failure
+		/// partway through is retried on the next call.
 		/// </summary>
 		private void LoadMetadata()
 		{
+			lock (m_syncRoot)
+			{
 			if (m_typeDefinitions == null)
 			{
 				// Pointer tables, type specs and method specs must be read before the numbered
@@ -1092,6 +1095,7 @@ namespace App.Metadata
 				this.LoadMetadataStep10();
 				this.LoadMetadataStep11();
 				this.LoadMetadataStep12();
+			}
 			}
 		}
 		private void ReadFieldPointers()
