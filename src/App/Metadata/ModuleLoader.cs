@@ -1072,30 +1072,30 @@ namespace App.Metadata
 		{
 			lock (m_syncRoot)
 			{
-			if (m_typeDefinitions == null)
-			{
-				// Pointer tables, type specs and method specs must be read before the numbered
-				// steps, which rely on these arrays to resolve rows and tokens.
-				this.ReadFieldPointers();
-				this.ReadMethodPointers();
-				this.ReadPropertyPointers();
-				this.ReadEventPointers();
-				this.ReadParameterPointers();
-				this.ReadTypeSpecs();
-				this.ReadMethodSpecs();
-				this.LoadMetadataStep1();
-				this.LoadMetadataStep2();
-				this.LoadMetadataStep3();
-				this.LoadMetadataStep4();
-				this.LoadMetadataStep5();
-				this.LoadMetadataStep6();
-				this.LoadMetadataStep7();
-				this.LoadMetadataStep8();
-				this.LoadMetadataStep9();
-				this.LoadMetadataStep10();
-				this.LoadMetadataStep11();
-				this.LoadMetadataStep12();
-			}
+				if (m_typeDefinitions == null)
+				{
+					// Pointer tables, type specs and method specs must be read before the numbered
+					// steps, which rely on these arrays to resolve rows and tokens.
+					this.ReadFieldPointers();
+					this.ReadMethodPointers();
+					this.ReadPropertyPointers();
+					this.ReadEventPointers();
+					this.ReadParameterPointers();
+					this.ReadTypeSpecs();
+					this.ReadMethodSpecs();
+					this.LoadMetadataStep1();
+					this.LoadMetadataStep2();
+					this.LoadMetadataStep3();
+					this.LoadMetadataStep4();
+					this.LoadMetadataStep5();
+					this.LoadMetadataStep6();
+					this.LoadMetadataStep7();
+					this.LoadMetadataStep8();
+					this.LoadMetadataStep9();
+					this.LoadMetadataStep10();
+					this.LoadMetadataStep11();
+					this.LoadMetadataStep12();
+				}
 			}
 		}
 		private void ReadFieldPointers()
