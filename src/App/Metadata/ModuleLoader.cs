@@ -1064,34 +1064,38 @@ namespace App.Metadata
 			}
 		}
 		/// <summary>
-		/// The full metadata model is built once. m_typeDefinitions being set is the guard, so a
-		/// failure partway through is retried on the next call.
+		/// The full metadata model is built once, under the module's lock, since views load it
+		/// from background threads too. m_typeDefinitions being set is the guard, so a failure
+		/// partway through is retried on the next call.
 		/// </summary>
 		private void LoadMetadata()
 		{
-			if (m_typeDefinitions == null)
+			lock (m_syncRoot)
 			{
-				// Pointer tables, type specs and method specs must be read before the numbered
-				// steps, which rely on these arrays to resolve rows and tokens.
-				this.ReadFieldPointers();
-				this.ReadMethodPointers();
-				this.ReadPropertyPointers();
-				this.ReadEventPointers();
-				this.ReadParameterPointers();
-				this.ReadTypeSpecs();
-				this.ReadMethodSpecs();
-				this.LoadMetadataStep1();
-				this.LoadMetadataStep2();
-				this.LoadMetadataStep3();
-				this.LoadMetadataStep4();
-				this.LoadMetadataStep5();
-				this.LoadMetadataStep6();
-				this.LoadMetadataStep7();
-				this.LoadMetadataStep8();
-				this.LoadMetadataStep9();
-				this.LoadMetadataStep10();
-				this.LoadMetadataStep11();
-				this.LoadMetadataStep12();
+				if (m_typeDefinitions == null)
+				{
+					// Pointer tables, type specs and method specs must be read before the numbered
+					// steps, which rely on these arrays to resolve rows and tokens.
+					this.ReadFieldPointers();
+					this.ReadMethodPointers();
+					this.ReadPropertyPointers();
+					this.ReadEventPointers();
+					this.ReadParameterPointers();
+					this.ReadTypeSpecs();
+					this.ReadMethodSpecs();
+					this.LoadMetadataStep1();
+					this.LoadMetadataStep2();
+					this.LoadMetadataStep3();
+					this.LoadMetadataStep4();
+					this.LoadMetadataStep5();
+					this.LoadMetadataStep6();
+					this.LoadMetadataStep7();
+					this.LoadMetadataStep8();
+					this.LoadMetadataStep9();
+					this.LoadMetadataStep10();
+					this.LoadMetadataStep11();
+					this.LoadMetadataStep12();
+				}
 			}
 		}
 		private void ReadFieldPointers()
