@@ -373,7 +373,7 @@ namespace CSharpOutput
 				// constraints and the return type come from that method, not from the type.
 				if (MemberNameFormatter.IsDelegate(type))
 				{
-					IMethodDeclaration method = MemberNameFormatter.GetMethod(type, "");
+					IMethodDeclaration method = MemberNameFormatter.GetMethod(type, "Invoke");
 					string functionType = "void";
 					bool explictReturnType = false;
 					// IsType accepts System.Void whether the root namespace is System or

@@ -54,7 +54,7 @@ namespace CSharpOutput {
             // falls through to a fixed placeholder at the end.
             if (expression is ILiteralExpression) {
                 ILiteralExpression literal = expression as ILiteralExpression;
-                output.Write(literal.Value.ToString());
+                output.Write((literal.Value != null) ? literal.Value.ToString() : "null");
                 return;
             }
             if (expression is IBinaryExpression) {
