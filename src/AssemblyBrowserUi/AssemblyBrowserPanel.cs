@@ -908,6 +908,51 @@ namespace AssemblyBrowserUi
 				}
 			}
 
+			/// <summary>
+			/// Starts LoadChildren on a background thread.
+			/// </summary>
+			public void Load(IWindowManager windowManager, IAssemblyManager assemblyManager)
+			{
+				int selectedImageIndex;
+				this.windowManager = windowManager;
+				this.assemblyManager = assemblyManager;
+				base.SelectedImageIndex = (selectedImageIndex = 165);
+				base.ImageIndex = selectedImageIndex;
+				this.asyncResult = new MethodInvoker(this.LoadChildren).BeginInvoke(null, null);
+			}
+
+			/// <summary>
+			/// Called by LoadChildren when it is done: the nodes, sorted, replace the placeholder
+			/// on the tree's UI thread. A cancelled load posts nothing.
+			/// </summary>
+			protected void PostChildren(ArrayList nodes)
+			{
+				if (!this.IsCancelRequested())
+				{
+					nodes.Sort();
+					this.SetProgress(100);
+					TreeView treeView = base.TreeView;
+					if (treeView != null)
+					{
+						treeView.BeginInvoke(new SetChildrenDelegate(this.SetChildren), new object[] { nodes.ToArray(typeof(TreeNode)) });
+					}
+				}
+			}
+
+			/// <summary>
+			/// The assemblies a search covers: the given one, or else every loaded assembly.
+			/// </summary>
+			protected IAssembly[] GetAssemblies(IAssembly assembly)
+			{
+				if (assembly != null)
+				{
+					return new IAssembly[] { assembly };
+				}
+				IAssembly[] assemblies = new IAssembly[this.assemblyManager.Assemblies.Count];
+				this.assemblyManager.Assemblies.CopyTo(assemblies, 0);
+				return assemblies;
+			}
+
 			private void UpdateProgressBar(int value)
 			{
 				// The first update creates the progress bar and adds it to the status bar. This

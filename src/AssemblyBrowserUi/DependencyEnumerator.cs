@@ -111,6 +111,14 @@ private sealed class TypeListEnumerator : IEnumerator, IItemCounter
 			return this.current.Current;
 		}
 	}
+
+	/// <summary>
+	/// The share of the types walked so far, in percent.
+	/// </summary>
+	public int GetCount()
+	{
+		return (this.types.Length == 0) ? 100 : Math.Max(this.index, 0) * 100 / this.types.Length;
+	}
 	private ITypeDeclaration[] types;
 
 	private int index;
@@ -537,7 +545,7 @@ private sealed class DependencyCollector
 					{
 						return OwnershipTester.Contains(container, (object)iTypeReference3);
 					}
-					return container.Equals(MemberNameFormatter.GetAssembly(iTypeReference2));
+					return container.Equals(MemberNameFormatter.GetAssemblyReference(iTypeReference2));
 				}
 			}
 			return false;
@@ -732,6 +740,15 @@ private sealed class DependencyCollector
 	public bool IsForeign()
 	{
 		return this.isForeign;
+	}
+
+	/// <summary>
+	/// The progress in percent of a walk over types; a method's list gives none.
+	/// </summary>
+	public int GetCount()
+	{
+		IItemCounter counter = this.inner as IItemCounter;
+		return (counter != null) ? counter.GetCount() : 0;
 	}
 
 	private object owner;

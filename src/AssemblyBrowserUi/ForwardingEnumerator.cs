@@ -5,10 +5,12 @@ namespace AssemblyBrowserUi
 	/// </summary>
 	internal sealed class ForwardingEnumerator : System.Collections.IEnumerator
 	{
-		/// <summary>
-		/// Never assigned in this file; every member dereferences it.
-		/// </summary>
 		private System.Collections.IEnumerator inner;
+
+		public ForwardingEnumerator(System.Collections.IEnumerator inner)
+		{
+			this.inner = inner;
+		}
 
 		// <summary>
 		// Sets the enumerator to its initial position, which is before the first element in the collection.

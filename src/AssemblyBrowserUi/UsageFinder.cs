@@ -586,5 +586,51 @@ namespace AssemblyBrowserUi
 			}
 			return false;
 		}
+
+		/// <summary>
+		/// The type and all the types nested in it, at any depth: the code that can reach the
+		/// type's private members.
+		/// </summary>
+		private static ITypeDeclaration[] GetContainingTypes(ITypeDeclaration type)
+		{
+			ArrayList types = new ArrayList();
+			types.Add(type);
+			foreach (ITypeDeclaration nestedType in type.NestedTypes)
+			{
+				types.AddRange(GetContainingTypes(nestedType));
+			}
+			return (ITypeDeclaration[])types.ToArray(typeof(ITypeDeclaration));
+		}
+
+		/// <summary>
+		/// The assembly of a type, or of a member's declaring type.
+		/// </summary>
+		private static IAssemblyReference GetAssemblyReference(object member)
+		{
+			IMemberReference memberReference = member as IMemberReference;
+			return MemberNameFormatter.GetAssemblyReference((memberReference != null) ? memberReference.DeclaringType : (IType)member);
+		}
+
+		/// <summary>
+		/// Whether the assembly is the given one or one of its modules references it.
+		/// </summary>
+		private static bool ReferencesAssembly(IAssembly assembly, IAssemblyReference assemblyReference)
+		{
+			if (assembly.Equals(assemblyReference))
+			{
+				return true;
+			}
+			foreach (IModule module in assembly.Modules)
+			{
+				foreach (IAssemblyReference reference in module.AssemblyReferences)
+				{
+					if (reference.Equals(assemblyReference))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
 	}
 }

@@ -244,6 +244,15 @@ namespace Configuration2
 			return null;
 		}
 
+		/// <summary>
+		/// Whether a method reference that is not equal to the method still names it: a call
+		/// through a generic type instance or a derived type resolves to the method.
+		/// </summary>
+		public static bool MatchesMethod(IMethodReference method, IMethodReference reference)
+		{
+			return (method.Name == reference.Name) && method.Equals(reference.Resolve());
+		}
+
 		public static IMethodDeclaration GetAddMethod(IEventDeclaration value)
 		{
 			return (value.AddMethod != null) ? value.AddMethod.Resolve() : null;

@@ -16,6 +16,8 @@ namespace Configuration2
 		/// When false, fields, methods, properties and events are not yielded.
 		/// </summary>
 		private bool analyzeExtendedMembers;
+		private int typesTaken;
+		private int typeCount;
 
 		// <summary>
 		// Initializes a new instance of the <see cref="TypeMemberEnumerator"/> class.
@@ -77,6 +79,16 @@ namespace Configuration2
 		{
 			this.typeEnumerator.Reset();
 			this.memberEnumerator = null;
+			this.typesTaken = 0;
+			this.typeCount = this.typeEnumerator.GetCount();
+		}
+
+		/// <summary>
+		/// The share of the types walked so far, in percent.
+		/// </summary>
+		public int GetCount()
+		{
+			return (this.typeCount == 0) ? 100 : this.typesTaken * 100 / this.typeCount;
 		}
 
 		// <summary>
@@ -94,6 +106,7 @@ namespace Configuration2
 				if (this.typeEnumerator.MoveNext())
 				{
 					Reflector.CodeModel.ITypeDeclaration type = (Reflector.CodeModel.ITypeDeclaration)this.typeEnumerator.Current;
+					this.typesTaken++;
 					System.Collections.ArrayList objects = new System.Collections.ArrayList(0);
 					if (this.analyzeMembers)
 					{
