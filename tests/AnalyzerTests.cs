@@ -109,7 +109,7 @@ namespace Security.Tests
 				Assert.Contains(constructorDependsOn, text => text.StartsWith("count : "));
 			}
 		}
-	
+
 		/// <summary>
 		/// The names of the items that use the member, and every item the finder walks.
 		/// </summary>
