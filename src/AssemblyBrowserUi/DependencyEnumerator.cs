@@ -113,11 +113,11 @@ private sealed class TypeListEnumerator : IEnumerator, IItemCounter
 	}
 
 	/// <summary>
-	/// The number of types walked.
+	/// The share of the types walked so far, in percent.
 	/// </summary>
 	public int GetCount()
 	{
-		return this.types.Length;
+		return (this.types.Length == 0) ? 100 : Math.Max(this.index, 0) * 100 / this.types.Length;
 	}
 	private ITypeDeclaration[] types;
 
@@ -737,18 +737,18 @@ private sealed class DependencyCollector
 		}
 	}
 
+	public bool IsForeign()
+	{
+		return this.isForeign;
+	}
+
 	/// <summary>
-	/// The number of types walked; a method counts as one.
+	/// The progress in percent of a walk over types; a method's list gives none.
 	/// </summary>
 	public int GetCount()
 	{
 		IItemCounter counter = this.inner as IItemCounter;
-		return (counter != null) ? counter.GetCount() : 1;
-	}
-
-	public bool IsForeign()
-	{
-		return this.isForeign;
+		return (counter != null) ? counter.GetCount() : 0;
 	}
 
 	private object owner;
