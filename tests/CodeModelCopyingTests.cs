@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
-using App.Metadata;
 using CodeModelCopying;
 using CodeTransforms;
 using CSharpOutput;
@@ -223,15 +221,12 @@ namespace Security.Tests
 			Assert.Same(fullModule, resourceCopy.Module);
 		}
 
-		private static CastExpression NewCast(string namespaceName, IExpression expression)
+		private static ICastExpression NewCast(string namespaceName, IExpression expression)
 		{
-			CastExpression cast = new CastExpression();
-			cast.TargetType = NewTypeReference(namespaceName, "T");
-			cast.Expression = expression;
-			return cast;
+			return PatternMatcher.CreateCastExpression(NewTypeReference(namespaceName, "T"), expression);
 		}
 
-		private static CastExpression NewCast(string namespaceName)
+		private static ICastExpression NewCast(string namespaceName)
 		{
 			return NewCast(namespaceName, new LiteralExpression());
 		}
@@ -243,11 +238,9 @@ namespace Security.Tests
 			return statement;
 		}
 
-		private static TypeReferenceExpression NewTypeTarget(string namespaceName)
+		private static ITypeReferenceExpression NewTypeTarget(string namespaceName)
 		{
-			TypeReferenceExpression target = new TypeReferenceExpression();
-			target.Type = NewTypeReference(namespaceName, "T");
-			return target;
+			return PatternMatcher.CreateTypeReferenceExpression(NewTypeReference(namespaceName, "T"));
 		}
 
 		[Fact]
@@ -398,15 +391,7 @@ namespace Security.Tests
 		[Fact]
 		public void ModelCopierCopiesALoadedTypeWithItsMembersAndMethodBodies()
 		{
-			IAssembly assembly = new AssemblyManager().LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.dll"));
-			ITypeDeclaration circle = null;
-			foreach (ITypeDeclaration type in assembly.Modules[0].Types)
-			{
-				if (type.Name == "Circle")
-				{
-					circle = type;
-				}
-			}
+			ITypeDeclaration circle = TestSupport.FindType(TestSupport.LoadSample(), "Circle");
 
 			ITypeDeclaration copy = new ModelCopier().TransformTypeDeclaration(circle);
 

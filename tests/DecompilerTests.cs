@@ -1,44 +1,27 @@
 using System;
 using System.Collections;
-using System.IO;
+using CodeTransforms;
 using Configuration2;
 using Reflector;
 using Reflector.CodeModel;
 using Reflector.CodeModel.Memory;
 using Xunit;
+using TextFormatter = CSharpOutput.CSharpLanguage3.CSharpWriter.StringFormatter;
 
 namespace Security.Tests
 {
 	public class DecompilerTests
 	{
-		private static readonly IAssembly SampleAssembly = new App.Metadata.AssemblyManager().LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.dll"));
+		private static readonly IAssembly SampleAssembly = TestSupport.LoadSample();
 
 		private static IMethodDeclaration Method(string typeName, string methodName)
 		{
-			foreach (ITypeDeclaration type in SampleAssembly.Modules[0].Types)
-			{
-				if (type.Name == typeName)
-				{
-					foreach (IMethodDeclaration method in type.Methods)
-					{
-						if (method.Name == methodName)
-						{
-							return method;
-						}
-					}
-				}
-			}
-			return null;
+			return MemberNameFormatter.GetMethod(TestSupport.FindType(SampleAssembly, typeName), methodName);
 		}
 
-		/// <summary>
-		/// The translator that the program gets for a language that translates; the version value
-		/// sorts after every threshold, so every simplification is on.
-		/// </summary>
 		private static IMethodDeclaration Translate(string typeName, string methodName)
 		{
-			ITranslator translator = new TranslatorManager(null).CreateDisassembler("s1", "s99999");
-			return translator.TranslateMethodDeclaration(Method(typeName, methodName));
+			return TestSupport.NewTranslator().TranslateMethodDeclaration(Method(typeName, methodName));
 		}
 
 		private static ArrayList Statements(IMethodDeclaration method)
@@ -99,7 +82,7 @@ namespace Security.Tests
 			}
 
 			IMethodDeclaration area = Method("Circle", "get_Area");
-			Assert.IsAssignableFrom<IMethodReturnStatement>(((IBlockStatement)new TranslatorManager(null).CreateDisassembler("s1", "s99999").TranslateMethodDeclaration(area).Body).Statements[0]);
+			Assert.IsAssignableFrom<IMethodReturnStatement>(((IBlockStatement)TestSupport.NewTranslator().TranslateMethodDeclaration(area).Body).Statements[0]);
 
 			string text = Write(Translate("Calculator", "Describe"));
 			Assert.DoesNotContain("goto", text);
@@ -178,6 +161,29 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void AValueOfNoKnownTypeLeftOnTheStackGivesItsVariableTheTypeOfTheNextValueStoredIntoIt()
+		{
+			// string.Concat(count.ToString(), count == 1 ? " item" : null): the null is stored
+			// first into the variable that joins the two branches.
+			IMethodDeclaration method = Translate("Calculator", "Suffix");
+			foreach (IStatement statement in OfKind(method, typeof(IExpressionStatement)))
+			{
+				IVariableDeclarationExpression declaration = ((IExpressionStatement)statement).Expression as IVariableDeclarationExpression;
+				if (declaration != null)
+				{
+					Assert.Equal("String", ((ITypeReference)declaration.Variable.VariableType).Name);
+				}
+			}
+			Assert.Contains("Concat(", Write(method));
+		}
+
+		[Fact]
+		public void AnObjectCreationWithNothingFoldedIntoItKeepsNoInitializer()
+		{
+			Assert.Contains("new StreamReader(path)" + Resources2.StringTable.GetString(28237), Write(Translate("Calculator", "ReadFirstLine")));
+		}
+
+		[Fact]
 		public void SwitchKeepsOnlyItsCasesAndLeavesTheDefaultPathAfterIt()
 		{
 			// The jumps to the cases' code leave that code unreachable; it must be dropped, not
@@ -224,23 +230,23 @@ namespace Security.Tests
 			flag.Name = "flag";
 			flag.Symbol = true;
 			BinaryExpression greater = new BinaryExpression();
-			greater.Left = Argument(a);
+			greater.Left = PatternMatcher.CreateParameterReference(a);
 			greater.Operator = BinaryOperator.GreaterThan;
-			greater.Right = Argument(b);
+			greater.Right = PatternMatcher.CreateParameterReference(b);
 			AssignExpression assign = new AssignExpression();
-			assign.Target = Variable(flag);
+			assign.Target = PatternMatcher.CreateVariableReferenceExpression(flag);
 			assign.Expression = greater;
 			ExpressionStatement store = new ExpressionStatement();
 			store.Expression = assign;
 			ConditionStatement test = new ConditionStatement();
-			test.Condition = Variable(flag);
+			test.Condition = PatternMatcher.CreateVariableReferenceExpression(flag);
 			test.Then = new BlockStatement();
 			test.Else = new BlockStatement();
 			MethodReturnStatement returnA = new MethodReturnStatement();
-			returnA.Expression = Argument(a);
+			returnA.Expression = PatternMatcher.CreateParameterReference(a);
 			test.Then.Statements.Add(returnA);
 			MethodReturnStatement returnB = new MethodReturnStatement();
-			returnB.Expression = Argument(b);
+			returnB.Expression = PatternMatcher.CreateParameterReference(b);
 			BlockStatement body = new BlockStatement();
 			body.Statements.Add(store);
 			body.Statements.Add(test);
@@ -251,20 +257,6 @@ namespace Security.Tests
 
 			Assert.Equal(2, body.Statements.Count);
 			Assert.Equal(BinaryOperator.GreaterThan, ((IBinaryExpression)((IConditionStatement)body.Statements[0]).Condition).Operator);
-		}
-
-		private static IExpression Argument(IParameterDeclaration parameter)
-		{
-			ArgumentReferenceExpression reference = new ArgumentReferenceExpression();
-			reference.Parameter = parameter;
-			return reference;
-		}
-
-		private static IExpression Variable(IVariableDeclaration variable)
-		{
-			VariableReferenceExpression reference = new VariableReferenceExpression();
-			reference.Variable = variable;
-			return reference;
 		}
 
 		private sealed class ExpressionCounter : CodeModelCopying.CodeModelWalker
@@ -287,24 +279,6 @@ namespace Security.Tests
 				this.Statements.Add(value);
 				base.VisitStatement(value);
 			}
-		}
-
-		private sealed class TextFormatter : IFormatter
-		{
-			private readonly System.Text.StringBuilder text = new System.Text.StringBuilder();
-
-			public void Write(string value) { this.text.Append(value); }
-			public void WriteKeyword(string value) { this.Write(value); }
-			public void WriteLiteral(string value) { this.Write(value); }
-			public void WriteComment(string value) { this.Write(value); }
-			public void WriteDeclaration(string value) { this.Write(value); }
-			public void WriteDeclaration(string value, object target) { this.Write(value); }
-			public void WriteReference(string value, string description, object target) { this.Write(value); }
-			public void WriteIndent() { }
-			public void WriteOutdent() { }
-			public void WriteLine() { this.text.Append('\n'); }
-			public void WriteProperty(string name, string value) { }
-			public override string ToString() { return this.text.ToString(); }
 		}
 	}
 }

@@ -1,59 +1,18 @@
 using System;
-using System.IO;
 using System.Security.Policy;
 using Configuration2;
 using CSharpOutput;
 using Reflector.CodeModel;
-using App.Metadata;
 using Reflector;
 using Reflector.CodeModel.Memory;
 using Xunit;
+using static Security.Tests.TestSupport;
+using TextFormatter = CSharpOutput.CSharpLanguage3.CSharpWriter.StringFormatter;
 
 namespace Security.Tests
 {
 	public class LanguageTests
 	{
-		/// <summary>
-		/// Collects the text a writer produces, two spaces per indent level.
-		/// </summary>
-		private sealed class TextFormatter : IFormatter
-		{
-			private readonly StringWriter writer = new StringWriter();
-			private int indent;
-			private bool lineStart = true;
-
-			public override string ToString()
-			{
-				return this.writer.ToString();
-			}
-
-			public void Write(string value)
-			{
-				if (this.lineStart)
-				{
-					this.writer.Write(new string(' ', Math.Max(0, this.indent) * 2));
-					this.lineStart = false;
-				}
-				this.writer.Write(value);
-			}
-
-			public void WriteDeclaration(string value) { this.Write(value); }
-			public void WriteDeclaration(string value, object target) { this.Write(value); }
-			public void WriteComment(string value) { this.Write(value); }
-			public void WriteLiteral(string value) { this.Write(value); }
-			public void WriteKeyword(string value) { this.Write(value); }
-			public void WriteReference(string value, string description, object target) { this.Write(value); }
-			public void WriteProperty(string name, string value) { }
-			public void WriteIndent() { this.indent++; }
-			public void WriteOutdent() { this.indent--; }
-
-			public void WriteLine()
-			{
-				this.writer.WriteLine();
-				this.lineStart = true;
-			}
-		}
-
 		/// <summary>
 		/// A configuration that hands a writer delegate to the language.
 		/// </summary>
@@ -91,8 +50,6 @@ namespace Security.Tests
 
 		private static readonly string On = Resources2.StringTable.GetString(12733);
 
-		private static readonly string SamplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.dll");
-
 		/// <summary>
 		/// The options the views turn on: attributes, namespace types, type members, method
 		/// bodies, and the same for the writers with their own option names.
@@ -112,42 +69,18 @@ namespace Security.Tests
 			return configuration;
 		}
 
-		private static ITypeDeclaration FindType(IAssembly assembly, string name)
-		{
-			foreach (ITypeDeclaration type in assembly.Modules[0].Types)
-			{
-				if (type.Name == name)
-				{
-					return type;
-				}
-			}
-			return null;
-		}
-
-		private static IMethodDeclaration FindMethod(ITypeDeclaration type, string name)
-		{
-			foreach (IMethodDeclaration method in type.Methods)
-			{
-				if (method.Name == name)
-				{
-					return method;
-				}
-			}
-			return null;
-		}
-
 		/// <summary>
 		/// Writes the sample assembly, its Point type and Calculator.Max with the language, as
 		/// the views do: a language that translates is handed the translated code model.
 		/// </summary>
 		private static string Write(ILanguage language)
 		{
-			IAssembly assembly = new AssemblyManager().LoadFile(SamplePath);
+			IAssembly assembly = LoadSample();
 			ITypeDeclaration type = FindType(assembly, "Point");
-			IMethodDeclaration method = FindMethod(FindType(assembly, "Calculator"), "Max");
+			IMethodDeclaration method = MemberNameFormatter.GetMethod(FindType(assembly, "Calculator"), "Max");
 			if (language.Translate)
 			{
-				ITranslator translator = new TranslatorManager(null).CreateDisassembler("s1", "s99999");
+				ITranslator translator = NewTranslator();
 				assembly = translator.TranslateAssembly(assembly, false);
 				type = translator.TranslateTypeDeclaration(type, true, true);
 				method = translator.TranslateMethodDeclaration(method);
@@ -247,14 +180,34 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void TheCSharpWriterKeepsTheBracesOfABlockOfSeveralStatementsAndClosesTheBracketsItOpens()
+		{
+			// "if (...) { index = i; break; }": unbraced, the break would leave the loop every time.
+			TextFormatter formatter = new TextFormatter();
+			IMethodDeclaration method = MemberNameFormatter.GetMethod(FindType(LoadSample(), "Calculator"), "FirstNegative");
+			new CSharpLanguage().GetWriter(formatter, NewConfiguration()).WriteMethodDeclaration(NewTranslator().TranslateMethodDeclaration(method));
+			string text = formatter.ToString();
+			text = text.Substring(text.IndexOf("if"));
+			Assert.InRange(text.IndexOf(Resources2.StringTable.GetString(300)), 0, text.IndexOf("break"));
+
+			// A float that is not finite.
+			LiteralExpression value = new LiteralExpression();
+			value.Value = float.NaN;
+			formatter = new TextFormatter();
+			new CSharpLanguage().GetWriter(formatter, NewConfiguration()).WriteExpression(value);
+			text = formatter.ToString();
+			Assert.Equal(text.Split('(').Length, text.Split(')').Length);
+		}
+
+		[Fact]
 		public void IlLanguageWritesTheAssemblyATypeWithItsMembersAndAMethodBodyAsInstructions()
 		{
-			IAssembly assembly = new AssemblyManager().LoadFile(SamplePath);
+			IAssembly assembly = LoadSample();
 			TextFormatter formatter = new TextFormatter();
 			ILanguageWriter writer = new IlLanguage().GetWriter(formatter, NewConfiguration());
 			writer.WriteAssembly(assembly);
 			writer.WriteTypeDeclaration(FindType(assembly, "Circle"));
-			writer.WriteMethodDeclaration(FindMethod(FindType(assembly, "Calculator"), "Parse"));
+			writer.WriteMethodDeclaration(MemberNameFormatter.GetMethod(FindType(assembly, "Calculator"), "Parse"));
 			string text = Plain(formatter.ToString());
 
 			// The assembly header with its version, and Circle with its field, property and event,
@@ -288,11 +241,11 @@ namespace Security.Tests
 
 		[Theory]
 		[InlineData(1, new string[] { "Point", "X = x;", "return string.Format(", "int Max(int a, int b)", "if (a > b)", "return a;", "return b;" })]
-		[InlineData(2, new string[] { "public struct Point", "this.X = x", "Max(out a:int,out b:int)=>int", "if ((a > b))", "return a", "return b" })]
-		[InlineData(3, new string[] { "public Point = struct", "def Point._ctor(x : int, y : int);", "self.X := x;", "delegate Calculator.Max(a : int, b : int) : int;", "if (a > b) then", "Result := a;\n    exit", "Result := b\n" })]
+		[InlineData(2, new string[] { "public struct Point", "this.X = x", "Max(a:int,b:int)=>int", "if ((a > b))", "return a", "return b" })]
+		[InlineData(3, new string[] { "public Point = struct", "def Point._ctor(x : int, y : int);", "self.X := x;", "delegate Calculator.Max(a : int, b : int) : int;", "if (a > b) then", "Result := a;\n        exit", "Result := b\n" })]
 		[InlineData(4, new string[] { "Point", "int Max(int a, int b);" })]
-		[InlineData(5, new string[] { "Point", "self.X := x;", "Calculator.Max(a : int", "if (a > b) then", "Result := a;\n    exit" })]
-		[InlineData(6, new string[] { "Max a b", "if (a", "then a else b", "\n  s21626 " })]
+		[InlineData(5, new string[] { "Point", "self.X := x;", "Calculator.Max(a : int", "if (a > b) then", "Result := a;\n        exit" })]
+		[InlineData(6, new string[] { "Max a b", "if (a", "then a else b", "\n    s21626 " })]
 		public void EachLanguageWritesTheAssemblyATypeAndAMethodInItsOwnForm(int index, string[] fragments)
 		{
 			string text = Plain(Write(NewLanguages()[index]));

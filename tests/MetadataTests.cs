@@ -2,44 +2,15 @@ using System;
 using System.IO;
 using System.Text;
 using App.Metadata;
+using Configuration2;
 using Reflector.CodeModel;
 using Xunit;
+using static Security.Tests.TestSupport;
 
 namespace Security.Tests
 {
 	public class MetadataTests
 	{
-		private static readonly string SamplePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.dll");
-
-		private static IAssembly LoadSample()
-		{
-			return new AssemblyManager().LoadFile(SamplePath);
-		}
-
-		private static ITypeDeclaration FindType(IAssembly assembly, string name)
-		{
-			foreach (ITypeDeclaration type in assembly.Modules[0].Types)
-			{
-				if (type.Name == name)
-				{
-					return type;
-				}
-			}
-			return null;
-		}
-
-		private static IMethodDeclaration FindMethod(ITypeDeclaration type, string name)
-		{
-			foreach (IMethodDeclaration method in type.Methods)
-			{
-				if (method.Name == name)
-				{
-					return method;
-				}
-			}
-			return null;
-		}
-
 		private static string Names(System.Collections.IEnumerable members)
 		{
 			StringBuilder text = new StringBuilder();
@@ -67,7 +38,7 @@ namespace Security.Tests
 			Assert.Equal(3, ((ILiteralExpression) circle.Fields[0].Initializer).Value);
 			Assert.Equal("get_Area", circle.Properties[0].GetMethod.Name);
 			Assert.Equal("add_Changed", circle.Events[0].AddMethod.Name);
-			Assert.Equal("radius", FindMethod(circle, ".ctor").Parameters[0].Name);
+			Assert.Equal("radius", MemberNameFormatter.GetMethod(circle, ".ctor").Parameters[0].Name);
 
 			IEmbeddedResource note = null;
 			foreach (IResource resource in sample.Resources)
@@ -79,7 +50,7 @@ namespace Security.Tests
 			}
 			Assert.StartsWith("A text resource of the sample assembly.", Encoding.UTF8.GetString(note.Value));
 
-			IInstructionCollection instructions = ((IMethodBody) FindMethod(circle, "Touch").Body).Instructions;
+			IInstructionCollection instructions = ((IMethodBody) MemberNameFormatter.GetMethod(circle, "Touch").Body).Instructions;
 			Assert.Equal("Changed", ((IFieldReference) instructions[1].Value).Name);
 			Assert.Equal(0x2A, instructions[instructions.Count - 1].Code);
 		}
@@ -225,7 +196,7 @@ namespace Security.Tests
 		{
 			IAssembly sample = LoadSample();
 			ITypeDeclaration box = FindType(sample, "Box");
-			IMethodDeclaration map = FindMethod(box, "Map");
+			IMethodDeclaration map = MemberNameFormatter.GetMethod(box, "Map");
 
 			ITypeReference function = (ITypeReference) map.Parameters[0].ParameterType;
 			Assert.Equal("Func", function.GenericType.Name);
@@ -235,10 +206,10 @@ namespace Security.Tests
 			Assert.Equal(0, ((IGenericArgument) map.ReturnType.Type).Position);
 
 			ITypeDeclaration calculator = FindType(sample, "Calculator");
-			Assert.IsAssignableFrom<IReferenceTypeConstraint>(((IGenericParameter) FindMethod(calculator, "First").GenericArguments[0]).Constraints[0]);
-			IArrayType values = (IArrayType) FindMethod(calculator, "Sum").Parameters[0].ParameterType;
+			Assert.IsAssignableFrom<IReferenceTypeConstraint>(((IGenericParameter) MemberNameFormatter.GetMethod(calculator, "First").GenericArguments[0]).Constraints[0]);
+			IArrayType values = (IArrayType) MemberNameFormatter.GetMethod(calculator, "Sum").Parameters[0].ParameterType;
 			Assert.Equal(0, values.Dimensions.Count);
-			Assert.Equal(FindMethod(calculator, "Max").ReturnType.Type, values.ElementType);
+			Assert.Equal(MemberNameFormatter.GetMethod(calculator, "Max").ReturnType.Type, values.ElementType);
 
 			Assert.True(FindType(sample, "Point").ValueType);
 			Assert.True(FindType(sample, "Color").ValueType);
@@ -275,11 +246,11 @@ namespace Security.Tests
 			ITypeDeclaration calculator = FindType(LoadSample(), "Calculator");
 
 			// ldarg.0, ldarg.1, ble.s, ldarg.0, ret, ldarg.1, ret: the second branch follows a ret.
-			IInstructionCollection max = ((IMethodBody) FindMethod(calculator, "Max").Body).Instructions;
+			IInstructionCollection max = ((IMethodBody) MemberNameFormatter.GetMethod(calculator, "Max").Body).Instructions;
 			Assert.Equal(7, max.Count);
 			Assert.Equal(max[5].Offset, max[2].Value);
 
-			IInstructionCollection describe = ((IMethodBody) FindMethod(calculator, "Describe").Body).Instructions;
+			IInstructionCollection describe = ((IMethodBody) MemberNameFormatter.GetMethod(calculator, "Describe").Body).Instructions;
 			int[] targets = null;
 			IInstruction two = null;
 			foreach (IInstruction instruction in describe)
@@ -290,7 +261,7 @@ namespace Security.Tests
 			Assert.Equal(3, targets.Length);
 			Assert.Equal(two.Offset, targets[2]);
 
-			IExceptionHandlerCollection handlers = ((IMethodBody) FindMethod(calculator, "Parse").Body).ExceptionHandlers;
+			IExceptionHandlerCollection handlers = ((IMethodBody) MemberNameFormatter.GetMethod(calculator, "Parse").Body).ExceptionHandlers;
 			Assert.Equal(2, handlers.Count);
 			Assert.Equal(ExceptionHandlerType.Catch, handlers[0].Type);
 			Assert.Equal("FormatException", ((ITypeReference) handlers[0].CatchType).Name);
@@ -304,11 +275,11 @@ namespace Security.Tests
 		{
 			IAssemblyManager manager = new AssemblyManager();
 			manager.Symbols = true;
-			IMethodBody sum = (IMethodBody) FindMethod(FindType(manager.LoadFile(SamplePath), "Calculator"), "Sum").Body;
+			IMethodBody sum = (IMethodBody) MemberNameFormatter.GetMethod(FindType(manager.LoadFile(SamplePath), "Calculator"), "Sum").Body;
 
 			Assert.Equal("total", sum.LocalVariables[0].Name);
 			Assert.Equal("i", sum.LocalVariables[1].Name);
-			IMethodBody unnamed = (IMethodBody) FindMethod(FindType(LoadSample(), "Calculator"), "Sum").Body;
+			IMethodBody unnamed = (IMethodBody) MemberNameFormatter.GetMethod(FindType(LoadSample(), "Calculator"), "Sum").Body;
 			Assert.NotEqual(unnamed.LocalVariables[0].Name, unnamed.LocalVariables[1].Name);
 			Assert.NotEqual("total", unnamed.LocalVariables[0].Name);
 		}

@@ -489,6 +489,7 @@ namespace CSharpOutput
                 formatter.WriteReference(typeName, string.Empty, null);
                 formatter.Write(".");
                 formatter.WriteLiteral(rightLiteral);
+                formatter.Write(")");
             }
 
             /// <summary>

@@ -1929,8 +1929,8 @@ namespace CSharpOutput
                 }
                 Reflector.CodeModel.IType parameterType = value.ParameterType;
                 Reflector.CodeModel.IPointerType pointerType = parameterType as Reflector.CodeModel.IPointerType;
-                // Every typed parameter gets a direction keyword: "ref" for by-ref and pointer
-                // types, and "out" for all other types.
+                // By-ref and pointer types get the direction keyword "ref"; a parameter passed by
+                // value gets none.
                 if (parameterType != null)
                 {
                     Reflector.CodeModel.IReferenceType referenceType = parameterType as Reflector.CodeModel.IReferenceType;
@@ -1939,13 +1939,8 @@ namespace CSharpOutput
                         formatter.WriteKeyword(System.String.Intern("ref"));
                         formatter.Write(System.String.Intern(" "));
                     }
-                    else
-                    {
-                        formatter.WriteKeyword(System.String.Intern("out"));
-                        formatter.Write(System.String.Intern(" "));
-                    }
                 }
-                // An OutAttribute adds another "out" after the one above.
+                // An OutAttribute adds "out" after the keyword above.
                 if (outAttribute != null)
                 {
                     formatter.WriteKeyword(System.String.Intern("out"));

@@ -573,8 +573,8 @@ namespace CSharpOutput {
             }
 
             /// <summary>
-            /// Writes the body of a control statement. Braces are left out only when the block is
-            /// non-empty and ends in a return, goto, break or throw, and no statement in it assigns
+            /// Writes the body of a control statement. Braces are left out only when the block
+            /// holds one statement, a return, goto, break or throw, and no statement in it assigns
             /// to a variable declaration. A declaration must keep its braces, because C# does not
             /// allow a declaration as an embedded statement. With omitLine set, the unbraced form
             /// ends without a trailing line break, so the caller can continue on the same line.
@@ -586,7 +586,7 @@ namespace CSharpOutput {
                 IExpressionStatement expressionStatement = null;
                 IAssignExpression assignExpression = null;
                 IVariableDeclarationExpression variableDeclaration = null;
-                if (blockStatement.Statements.Count > 0) {
+                if (blockStatement.Statements.Count == 1) {
                     lastStatement = blockStatement.Statements[blockStatement.Statements.Count - 1];
                     if ((lastStatement is IMethodReturnStatement) 
                                 || (lastStatement is IGotoStatement) 
@@ -618,8 +618,8 @@ namespace CSharpOutput {
                         }
                     }
                 }
-                // Braced form. It is also used for an empty block and for any block whose last
-                // statement is not one of the four jump kinds.
+                // Braced form. It is also used for an empty block, a block of several statements
+                // and a block whose statement is not one of the four jump kinds.
                 formatter.Write(StringTable.GetString(300));
                 formatter.WriteLine();
                 formatter.WriteIndent();

@@ -860,7 +860,8 @@ internal sealed class BlockOptimizer
 
 	/// <summary>
 	/// Values still on the stack where control moves to the offset are stored in the variables
-	/// that hold the stack on entry there, and the stack then reads those variables.
+	/// that hold the stack on entry there, and the stack then reads those variables. A variable
+	/// made for a value of no known type (null) takes the type of a later value stored into it.
 	/// </summary>
 	private void SpillTo(int offset, IBlockStatement block)
 	{
@@ -889,6 +890,10 @@ internal sealed class BlockOptimizer
 			IVariableReferenceExpression reference = value as IVariableReferenceExpression;
 			if (reference == null || reference.Variable.Resolve() != entry[i])
 			{
+				if (entry[i].VariableType == null)
+				{
+					entry[i].VariableType = this.GetExpressionType(value);
+				}
 				this.AddAssignment(block, this.CreateVariableReference(entry[i], value.IlOffset), value, value.IlOffset);
 				this.stack[i] = this.CreateVariableReference(entry[i], value.IlOffset);
 			}

@@ -131,8 +131,8 @@ namespace CodeTransforms
 								objectCreateExpression = (assignExpression.Expression as Reflector.CodeModel.IObjectCreateExpression);
 								if (variableReferenceExpression != null && objectCreateExpression != null)
 								{
-									// An empty initializer is attached to every matching creation,
-									// even when no following assignment is folded into it.
+									// The initializer is made before the following assignments are
+									// folded into it, and dropped again when none is.
 									if (objectCreateExpression.Initializer == null)
 									{
 										objectCreateExpression.Initializer = new Reflector.CodeModel.Memory.BlockExpression();
@@ -189,6 +189,10 @@ namespace CodeTransforms
 											break;
 										}
 										num2++;
+									}
+									if (objectCreateExpression.Initializer.Expressions.Count == 0)
+									{
+										objectCreateExpression.Initializer = null;
 									}
 								}
 							}

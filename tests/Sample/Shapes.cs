@@ -231,6 +231,11 @@ namespace Sample
 			return string.Concat(count.ToString(), count == 1 ? " item" : " items");
 		}
 
+		public static string Suffix(int count)
+		{
+			return string.Concat(count.ToString(), count == 1 ? " item" : null);
+		}
+
 		public static string Sign(int x, bool verbose)
 		{
 			return x > 0 && verbose ? "positive" : (x < 0 || !verbose ? "other" : "zero");
