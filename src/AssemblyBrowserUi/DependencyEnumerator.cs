@@ -113,11 +113,11 @@ private sealed class TypeListEnumerator : IEnumerator, IItemCounter
 	}
 
 	/// <summary>
-	/// How far the walk has got, in percent of the types.
+	/// The share of the types walked so far, in percent.
 	/// </summary>
 	public int GetCount()
 	{
-		return (this.types.Length == 0) ? 100 : (System.Math.Max(this.index, 0) * 100) / this.types.Length;
+		return (this.types.Length == 0) ? 100 : Math.Max(this.index, 0) * 100 / this.types.Length;
 	}
 	private ITypeDeclaration[] types;
 
@@ -737,19 +737,18 @@ private sealed class DependencyCollector
 		}
 	}
 
+	public bool IsForeign()
+	{
+		return this.isForeign;
+	}
+
 	/// <summary>
-	/// How far the walk has got, in percent; a method's references are collected at once, so
-	/// they count as none done until the walk ends.
+	/// The progress in percent of a walk over types; a method's list gives none.
 	/// </summary>
 	public int GetCount()
 	{
 		IItemCounter counter = this.inner as IItemCounter;
 		return (counter != null) ? counter.GetCount() : 0;
-	}
-
-	public bool IsForeign()
-	{
-		return this.isForeign;
 	}
 
 	private object owner;

@@ -201,22 +201,6 @@ namespace Configuration2
 		}
 
 		/// <summary>
-		/// Whether a method reference calls the method declaration: the same declaring type, the
-		/// generic definition of an instance type counting as the type, and the same name, arity
-		/// and signature.
-		/// </summary>
-		public static bool MatchesMethod(IMethodReference declaration, IMethodReference reference)
-		{
-			IType declaringType = reference.DeclaringType;
-			ITypeReference typeReference = declaringType as ITypeReference;
-			if ((typeReference != null) && (typeReference.GenericType != null))
-			{
-				declaringType = typeReference.GenericType;
-			}
-			return AssemblyUtilities.TypeEquals(declaration.DeclaringType, declaringType) && AssemblyUtilities.MatchesDeclaration(reference, declaration);
-		}
-
-		/// <summary>
 		/// The assembly that holds a type: the owner chain is followed through nested types and
 		/// modules; arrays, pointers and modifiers give their element type's assembly.
 		/// </summary>
@@ -310,6 +294,15 @@ namespace Configuration2
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Whether a method reference that is not equal to the method still names it: a call
+		/// through a generic type instance or a derived type resolves to the method.
+		/// </summary>
+		public static bool MatchesMethod(IMethodReference method, IMethodReference reference)
+		{
+			return (method.Name == reference.Name) && method.Equals(reference.Resolve());
 		}
 
 		public static IMethodDeclaration GetAddMethod(IEventDeclaration value)

@@ -73,18 +73,18 @@ namespace Configuration2
 		// <summary>
 		// Sets the enumerator to its initial position, which is before the first element in the collection.
 		// </summary>
-		/// <summary>
-		/// How far the walk of the types has got, in percent.
-		/// </summary>
-		public int GetCount()
-		{
-			return this.typeEnumerator.GetCount();
-		}
-
 		public void Reset()
 		{
 			this.typeEnumerator.Reset();
 			this.memberEnumerator = null;
+		}
+
+		/// <summary>
+		/// The share of the types walked so far, in percent.
+		/// </summary>
+		public int GetCount()
+		{
+			return this.typeEnumerator.GetCount();
 		}
 
 		// <summary>
