@@ -34,19 +34,6 @@ namespace Security.Tests
 		}
 
 		/// <summary>
-		/// Where the test assembly was built, not where the runner copied it to.
-		/// </summary>
-		private static string TestAssemblyPath
-		{
-			get { return new Uri(typeof(ShellTests).Assembly.CodeBase).LocalPath; }
-		}
-
-		private static string SamplePath
-		{
-			get { return Path.Combine(Path.GetDirectoryName(TestAssemblyPath), "Sample.dll"); }
-		}
-
-		/// <summary>
 		/// The settings file the shell reads when no option names one: beside the program.
 		/// </summary>
 		private static string SettingsPath
@@ -62,7 +49,7 @@ namespace Security.Tests
 			ConfigurationManager settings = new ConfigurationManager();
 			PathGroupCollection groups = new PathGroupCollection();
 			groups.LoadConfiguration(settings);
-			groups.Selected.Locations.Add(SamplePath);
+			groups.Selected.Locations.Add(TestSupport.SamplePath);
 			groups.SaveConfiguration(settings);
 			settings.Save(SettingsPath);
 		}
@@ -110,7 +97,7 @@ namespace Security.Tests
 		{
 			// The runner's own arguments reach the shell as files to open, and the path of the
 			// test assembly among them is relative to the folder the runner was started in.
-			string location = TestAssemblyPath;
+			string location = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Security.Tests.dll");
 			foreach (string argument in Environment.GetCommandLineArgs())
 			{
 				if (!Path.IsPathRooted(argument) && location.EndsWith(Path.DirectorySeparatorChar + argument))
