@@ -514,7 +514,11 @@ namespace Configuration2 {
                     createParams.ClassName = "ToolBarWindow32";
                     // The bar is created directly as a child of the host window, so the host's
                     // handle must already exist. Reading host.Handle here forces it to be created.
-                    createParams.Parent = host.Handle;
+                    // The base constructor already asks for these parameters, before the host is
+                    // set.
+                    if (host != null) {
+                        createParams.Parent = host.Handle;
+                    }
                     createParams.ExStyle = 0;
                     createParams.Style = 1442840576;
                     createParams.Style |= 76;

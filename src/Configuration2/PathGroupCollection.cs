@@ -83,7 +83,7 @@ namespace Configuration2
 		/// <summary>
 		/// Reads the groups from the settings: the section AssemblyLists names them under the keys
 		/// "0", "1" and so on, and the selected one under Selected; each group's files are in
-		/// its own section. Without a stored group an empty unnamed one is created, so a group is
+		/// its own section. Without a stored group the built-in groups are taken, so a group is
 		/// always selected.
 		/// </summary>
 		public void LoadConfiguration( IConfigurationManager configurationManager )
@@ -101,7 +101,10 @@ namespace Configuration2
 			}
 			if ( this.addins.Count == 0 )
 			{
-				this.Add( string.Empty );
+				foreach ( PathGroup group in CreateDefault() )
+				{
+					this.Add( group );
+				}
 			}
 			this.Select( this[ configuration.GetProperty( "Selected", string.Empty ) ] );
 			if ( this.selected == null )
