@@ -14,7 +14,7 @@ namespace Configuration2
 	{
 		private string location;
 		private Assembly assembly;
-		private ArrayList packages = new ArrayList();
+		private PackageCollection packages = new PackageCollection();
 
 		public PluginAssembly(string location, Assembly assembly)
 		{
@@ -51,7 +51,7 @@ namespace Configuration2
 			}
 		}
 
-		public ICollection GetAddins()
+		public IPackageCollection GetAddins()
 		{
 			return this.packages;
 		}
@@ -63,6 +63,22 @@ namespace Configuration2
 				package.Unload();
 			}
 			this.packages.Clear();
+		}
+
+		private sealed class PackageCollection : CollectionBase, IPackageCollection
+		{
+			public void Add(IPackage package)
+			{
+				base.List.Add(package);
+			}
+
+			public IPackage this[int index]
+			{
+				get
+				{
+					return (IPackage)base.List[index];
+				}
+			}
 		}
 	}
 
