@@ -1,8 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Configuration2;
+using Dialogs;
+using Fusion;
+using Microsoft.Win32;
+using Reflector.AddinInstallation;
+using VisualStudioAddinSetup;
 using Reflector;
 using Reflector.CodeModel;
 using Resources2;
@@ -134,6 +141,155 @@ namespace Security.Tests
 				{
 					ShellSupport.Close(manager, window);
 				}
+			});
+		}
+
+		// Visual Studio is not on this machine: the keys of an edition are written into Mono's
+		// file-based registry, with its user folder in a temporary folder.
+		private static string VersionKey(VisualStudioVersion version)
+		{
+			return StringTable.GetString(0x2268) + StringTable.GetString(0x21bb + 5 * (int)version);
+		}
+
+		private static string RegisterEdition(VisualStudioVersion version, string userFolder)
+		{
+			using (RegistryKey machine = Registry.LocalMachine.CreateSubKey(VersionKey(version)))
+			{
+				machine.SetValue(StringTable.GetString(0x2253), "installed");
+				machine.Flush();
+			}
+			using (RegistryKey user = Registry.CurrentUser.CreateSubKey(VersionKey(version)))
+			{
+				user.SetValue(StringTable.GetString(0x21ce), userFolder);
+				user.Flush();
+			}
+			return Path.Combine(Path.Combine(userFolder, StringTable.GetString(0x21eb)), StringTable.GetString(0x21f4));
+		}
+
+		// A manifest in the shape the installer reads back: its assembly element names the add-in.
+		private static void WriteManifest(string path, string assemblyPath)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, "<" + StringTable.GetString(0x221a) + ">" + assemblyPath + "</" + StringTable.GetString(0x221a) + ">");
+		}
+
+		/// <summary>
+		/// Starts the program with one option as its own process, as the setup of the add-in
+		/// starts it, and waits for it to end.
+		/// </summary>
+		private static int RunProgram(string option)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Security.exe") + "\" " + option);
+			start.UseShellExecute = false;
+			using (Process process = Process.Start(start))
+			{
+				process.WaitForExit();
+				return process.ExitCode;
+			}
+		}
+
+		[Fact]
+		public void ValidateAndCommitFindTheEditionsOfTheStandInAndCommitRemovesOnlyThisAddinsManifestsAndTheStorage()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "vs-standin-" + Guid.NewGuid().ToString("N"));
+			// The add-in and the file beside it that mark the add-in as registered.
+			string addin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.GetString(0x1cb7));
+			string registered = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.GetString(0x1ca6));
+			string storage = Path.Combine(StorageManager.GetStorageRoot(), StringTable.adu(7069));
+			try
+			{
+				File.WriteAllText(addin, string.Empty);
+				File.WriteAllText(registered, string.Empty);
+				string ours = RegisterEdition(VisualStudioVersion.VS2008, Path.Combine(folder, "2008"));
+				WriteManifest(ours, addin);
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPaths.GetUserKeyPath()))
+				{
+					key.DeleteValue(StringTable.GetString(0x1cdc), false);
+					key.Flush();
+				}
+
+				// Validate finds the edition's manifest already there; every start then installs.
+				Assert.Equal(0, RunProgram("-" + StringTable.GetString(10699)));
+				Assert.True(File.Exists(ours));
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryPaths.GetUserKeyPath()))
+				{
+					string entry = StringTable.GetString(0x1cfd) + Fusion.EmbeddedResourceReader.ReadEmbeddedText() + StringTable.GetString(0x1cfd);
+					Assert.StartsWith(entry, (string)key.GetValue(StringTable.GetString(0x1cdc)));
+				}
+
+				string foreign = RegisterEdition(VisualStudioVersion.VS2010, Path.Combine(folder, "2010"));
+				WriteManifest(foreign, "/elsewhere/addin.dll");
+				Directory.CreateDirectory(Path.Combine(storage, "cached"));
+				Assert.Equal(0, RunProgram("-" + StringTable.GetString(10682)));
+				Assert.False(File.Exists(ours));
+				Assert.True(File.Exists(foreign));
+				Assert.Empty(Directory.GetFileSystemEntries(storage));
+			}
+			finally
+			{
+				foreach (VisualStudioVersion version in Enum.GetValues(typeof(VisualStudioVersion)))
+				{
+					Registry.LocalMachine.DeleteSubKeyTree(VersionKey(version), false);
+					Registry.CurrentUser.DeleteSubKeyTree(VersionKey(version), false);
+				}
+				File.Delete(addin);
+				File.Delete(registered);
+				if (Directory.Exists(folder))
+				{
+					Directory.Delete(folder, true);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A setup that only records what the dialog asks of it.
+		/// </summary>
+		private sealed class RecordingSetup : IVisualStudioSetup
+		{
+			public Hashtable Settings = new Hashtable();
+			public List<string> Calls = new List<string>();
+
+			public bool IsRegistered() { return true; }
+			public void Install() { }
+			public void InstallFor(VisualStudioVersion version) { this.Calls.Add("install " + version); }
+			public IDictionary GetSettings() { return this.Settings; }
+			public int GetInstallCount() { return 0; }
+			public void UninstallFor(VisualStudioVersion version) { this.Calls.Add("uninstall " + version); }
+			public void Commit() { }
+			public bool Validate() { return false; }
+		}
+
+		private static List<CheckBox> CheckBoxes(Control control, List<CheckBox> found)
+		{
+			foreach (Control child in control.Controls)
+			{
+				if (child is CheckBox)
+				{
+					found.Add((CheckBox)child);
+				}
+				CheckBoxes(child, found);
+			}
+			return found;
+		}
+
+		[Fact]
+		public void TheInstallDialogsOkInstallsForTheNewlyCheckedEditionsAndRemovesTheUnchecked()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				RecordingSetup setup = new RecordingSetup();
+				setup.Settings[VisualStudioVersion.VS2005] = true;
+				setup.Settings[VisualStudioVersion.VS2008] = false;
+				setup.Settings[VisualStudioVersion.VS2010] = true;
+				using (VisualStudioInstallDialog dialog = new VisualStudioInstallDialog(setup))
+				{
+					dialog.Show();
+					List<CheckBox> editions = CheckBoxes(dialog, new List<CheckBox>());
+					editions[0].Checked = false;
+					editions[1].Checked = true;
+					((Button)dialog.AcceptButton).PerformClick();
+				}
+				Assert.Equal(new string[] { "uninstall VS2005", "install VS2008" }, setup.Calls);
 			});
 		}
 	}

@@ -92,8 +92,31 @@ namespace Dialogs
 			base.Dispose(disposing);
 		}
 
+		/// <summary>
+		/// OK installs for each checked version that has no manifest yet and removes the manifest
+		/// of each unchecked one, then keeps the option.
+		/// </summary>
 		private void OnButtonClick(object sender, EventArgs e)
 		{
+			if (mSetup.IsRegistered())
+			{
+				IDictionary settings=mSetup.GetSettings();
+				foreach (VisualStudioVersion version in Enum.GetValues(typeof(VisualStudioVersion)))
+				{
+					if (settings.Contains(version)&&(byq(version).Checked!=(bool)settings[version]))
+					{
+						if (byq(version).Checked)
+						{
+							mSetup.InstallFor(version);
+						}
+						else
+						{
+							mSetup.UninstallFor(version);
+						}
+					}
+				}
+			}
+			hc.SetOption(mOptionCheckBox.Checked);
 		}
 
 		/// <summary>
@@ -189,6 +212,21 @@ namespace Dialogs
 		{
 			Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Fusion.RegistryPaths.GetUserKeyPath());
 			return (key!=null)&&(key.GetValue("AddinOption")!=null);
+		}
+
+		public static void SetOption(bool value)
+		{
+			using (Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.GetUserKeyPath()))
+			{
+				if (value)
+				{
+					key.SetValue("AddinOption", 1);
+				}
+				else
+				{
+					key.DeleteValue("AddinOption", false);
+				}
+			}
 		}
 	}
 }
