@@ -202,11 +202,9 @@ namespace Security.Tests
 				File.WriteAllText(registered, string.Empty);
 				string ours = RegisterEdition(VisualStudioVersion.VS2008, Path.Combine(folder, "2008"));
 				WriteManifest(ours, addin);
-				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPaths.GetUserKeyPath()))
-				{
-					key.DeleteValue(StringTable.GetString(0x1cdc), false);
-					key.Flush();
-				}
+				// Deleting the program's key also drops this process's copy of it, so the value
+				// that the program's own process writes is read back from the registry's files.
+				Registry.CurrentUser.DeleteSubKeyTree(RegistryPaths.GetUserKeyPath(), false);
 
 				// Validate finds the edition's manifest already there; every start then installs.
 				Assert.Equal(0, RunProgram("-" + StringTable.GetString(10699)));
