@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Configuration2;
 using Dialogs;
@@ -288,6 +290,70 @@ namespace Security.Tests
 					((Button)dialog.AcceptButton).PerformClick();
 				}
 				Assert.Equal(new string[] { "uninstall VS2005", "install VS2008" }, setup.Calls);
+			});
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct CopyData
+		{
+			public IntPtr Data;
+			public int Length;
+			public IntPtr Buffer;
+		}
+
+		/// <summary>
+		/// What WindowMessageSender sends to the window it finds: the text as UTF-16 in a
+		/// WM_COPYDATA message. The answer is 1 when the window took the text.
+		/// </summary>
+		private static int SendCopyData(Form window, string text)
+		{
+			char[] chars = text.ToCharArray();
+			CopyData data = new CopyData();
+			data.Length = chars.Length * 2;
+			data.Buffer = Marshal.AllocHGlobal(data.Length);
+			Marshal.Copy(chars, 0, data.Buffer, chars.Length);
+			IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CopyData)));
+			Marshal.StructureToPtr(data, pointer, false);
+			try
+			{
+				object[] arguments = new object[] { Message.Create(window.Handle, 0x4A, IntPtr.Zero, pointer) };
+				typeof(Form).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, arguments);
+				return ((Message)arguments[0]).Result.ToInt32();
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(pointer);
+				Marshal.FreeHGlobal(data.Buffer);
+			}
+		}
+
+		[Fact]
+		public void TheRunningWindowOpensTheFilesThatASecondStartHandsOver()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				ShellSupport.WriteSettings();
+				Form window;
+				ApplicationManager manager = ShellSupport.Start(out window);
+				try
+				{
+					// Mono carries no window message from one process to another, so the messages
+					// that the second start sends (each file, then "come to the front") are handed
+					// to the running window's message handler here.
+					Assert.Equal(1, SendCopyData(window, StringTable.adu(42832) + AddinPath));
+					Assert.Equal(1, SendCopyData(window, StringTable.adu(42807)));
+					Assert.Equal(0, SendCopyData(window, "unknown"));
+					List<string> names = new List<string>();
+					foreach (IAssembly assembly in ((IAssemblyManager)manager.GetService(typeof(IAssemblyManager))).Assemblies)
+					{
+						names.Add(assembly.Name);
+					}
+					Assert.Contains("SampleAddin", names);
+				}
+				finally
+				{
+					ShellSupport.Close(manager, window);
+				}
 			});
 		}
 	}
