@@ -93,9 +93,9 @@ namespace Security.Tests
 		}
 
 		/// <summary>
-		/// Closes the first dialog of the given type that opens, keeping its text.
+		/// Closes the first dialog that opens and matches, after reading it.
 		/// </summary>
-		private static System.Windows.Forms.Timer CloseWhenShown(Type dialogType, Action<Form> read)
+		private static System.Windows.Forms.Timer CloseWhenShown(Predicate<Form> dialog, Action<Form> read)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
@@ -103,7 +103,7 @@ namespace Security.Tests
 			{
 				foreach (Form form in Application.OpenForms)
 				{
-					if (dialogType.IsInstanceOfType(form) && form.Visible)
+					if (form.Visible && dialog(form))
 					{
 						timer.Stop();
 						read(form);
@@ -125,7 +125,7 @@ namespace Security.Tests
 				// A missing file, an assembly without add-ins and a second copy of an add-in.
 				WriteAddinSettings(missing, TestSupport.SamplePath, AddinPath, AddinPath);
 				string[] report = null;
-				CloseWhenShown(typeof(ErrorDialog), delegate(Form dialog)
+				CloseWhenShown(delegate(Form form) { return form is ErrorDialog; }, delegate(Form dialog)
 				{
 					report = dialog.Controls[0].Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 				});
@@ -353,6 +353,30 @@ namespace Security.Tests
 				finally
 				{
 					ShellSupport.Close(manager, window);
+				}
+			});
+		}
+
+		[Fact]
+		public void WhenNoMailProgramTakesTheMailTheSendFormSaysWhyAndStaysOpenForAnotherTry()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				using (MessageForm form = new MessageForm())
+				{
+					form.Recipient = "support@example.org";
+					form.Subject = "Subject";
+					form.Body = "Body";
+					form.Show();
+					// Mono opens no mailto: URL, so the mail goes nowhere, least of all to the
+					// network; the form reports it in a message box of its own.
+					bool told = false;
+					CloseWhenShown(delegate(Form dialog) { return dialog.Owner == form; }, delegate(Form dialog) { told = true; });
+					((Button)form.AcceptButton).PerformClick();
+					ShellSupport.Pump();
+					Assert.True(told);
+					Assert.True(form.Visible);
+					Assert.True(((Button)form.AcceptButton).Enabled);
 				}
 			});
 		}
