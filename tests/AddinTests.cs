@@ -92,6 +92,23 @@ namespace Security.Tests
 			});
 		}
 
+		[Fact]
+		public void AStartWithoutAddinsLoadsNoneAndKeepsTheirListOnClose()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				WriteAddinSettings(AddinPath);
+				Form window;
+				ApplicationManager manager = ShellSupport.Start(out window, true);
+				ILanguageManager languages = (ILanguageManager)manager.GetService(typeof(ILanguageManager));
+				Assert.DoesNotContain("Sample", LanguageNames(languages));
+				ShellSupport.Close(manager, window);
+				ConfigurationManager saved = new ConfigurationManager();
+				saved.Load(ShellSupport.SettingsPath);
+				Assert.Equal(AddinPath, saved[StringTable.GetString(13091)].GetProperty("0"));
+			});
+		}
+
 		/// <summary>
 		/// Closes the first dialog that opens and matches, after reading it.
 		/// </summary>

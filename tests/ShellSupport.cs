@@ -96,7 +96,7 @@ namespace Security.Tests
 		/// Starts the shell as Main does, with the main window shown, which loads the assembly
 		/// list.
 		/// </summary>
-		public static ApplicationManager Start(out Form window)
+		public static ApplicationManager Start(out Form window, bool noAddins = false)
 		{
 			// The runner's own arguments reach the shell as files to open, and the path of the
 			// test assembly among them is relative to the folder the runner was started in.
@@ -108,7 +108,7 @@ namespace Security.Tests
 					Environment.CurrentDirectory = location.Substring(0, location.Length - argument.Length);
 				}
 			}
-			ApplicationManager manager = new ApplicationManager(null);
+			ApplicationManager manager = new ApplicationManager(null, noAddins);
 			window = (Form)manager.GetService(typeof(IWindowManager));
 			window.Show();
 			Pump();

@@ -37,6 +37,7 @@ namespace Configuration2
         private bool m_ready = true;
         private IList m_items = null;
         private NoticeBar m_noticeBar;
+        private bool m_noAddins;
 
         internal AppShell(IWindowManager windowManager, bool noAddins)
         {
@@ -399,6 +400,7 @@ namespace Configuration2
 
                 // Add-ins are skipped when noAddins is set, but the saved language is still
                 // restored. A language that only an add-in provides then stays unmatched.
+                m_noAddins = noAddins;
                 if (!noAddins)
                 {
                     this.LoadPluginWindows();
@@ -1862,12 +1864,16 @@ namespace Configuration2
 
         /// <summary>
         /// Keeps the open assemblies, the add-ins and the active language in the settings, unloads
-        /// the add-ins and writes the settings file.
+        /// the add-ins and writes the settings file. The list of add-ins stays as it was when they
+        /// were not loaded.
         /// </summary>
         private void OnWindowClosed(object sender, EventArgs e)
         {
             this.SaveAssemblyList();
-            this.SavePluginAppLocations();
+            if (!m_noAddins)
+            {
+                this.SavePluginAppLocations();
+            }
             this.SyncActiveLanguageConfiguration();
             this.UnloadPluginWindows();
             m_configurationManager.Save(m_settings);
