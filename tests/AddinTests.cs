@@ -11,10 +11,10 @@ using Dialogs;
 using Fusion;
 using Microsoft.Win32;
 using Reflector.AddinInstallation;
-using VisualStudioAddinSetup;
 using Reflector;
 using Reflector.CodeModel;
 using Resources2;
+using VisualStudioAddinSetup;
 using Xunit;
 
 namespace Security.Tests
@@ -89,77 +89,6 @@ namespace Security.Tests
 				ConfigurationManager saved = new ConfigurationManager();
 				saved.Load(ShellSupport.SettingsPath);
 				Assert.Equal(AddinPath, saved[StringTable.GetString(13091)].GetProperty("0"));
-			});
-		}
-
-		[Fact]
-		public void AStartWithoutAddinsLoadsNoneAndKeepsTheirListOnClose()
-		{
-			ShellSupport.RunOnUiThread(delegate()
-			{
-				WriteAddinSettings(AddinPath);
-				Form window;
-				ApplicationManager manager = ShellSupport.Start(out window, true);
-				ILanguageManager languages = (ILanguageManager)manager.GetService(typeof(ILanguageManager));
-				Assert.DoesNotContain("Sample", LanguageNames(languages));
-				ShellSupport.Close(manager, window);
-				ConfigurationManager saved = new ConfigurationManager();
-				saved.Load(ShellSupport.SettingsPath);
-				Assert.Equal(AddinPath, saved[StringTable.GetString(13091)].GetProperty("0"));
-			});
-		}
-
-		/// <summary>
-		/// Closes the first dialog that opens and matches, after reading it.
-		/// </summary>
-		private static System.Windows.Forms.Timer CloseWhenShown(Predicate<Form> dialog, Action<Form> read)
-		{
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate(object sender, EventArgs e)
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (form.Visible && dialog(form))
-					{
-						timer.Stop();
-						read(form);
-						form.Close();
-						return;
-					}
-				}
-			};
-			timer.Start();
-			return timer;
-		}
-
-		[Fact]
-		public void AddinsThatFailToLoadAreReportedTogetherInOneDialogAndTheOthersStillLoad()
-		{
-			ShellSupport.RunOnUiThread(delegate()
-			{
-				string missing = Path.Combine(Path.GetTempPath(), "missing-addin.dll");
-				// A missing file, an assembly without add-ins and a second copy of an add-in.
-				WriteAddinSettings(missing, TestSupport.SamplePath, AddinPath, AddinPath);
-				string[] report = null;
-				CloseWhenShown(delegate(Form form) { return form is ErrorDialog; }, delegate(Form dialog)
-				{
-					report = dialog.Controls[0].Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-				});
-				Form window;
-				ApplicationManager manager = ShellSupport.Start(out window);
-				try
-				{
-					Assert.Equal(3, report.Length);
-					Assert.StartsWith(missing + ": ", report[0]);
-					Assert.StartsWith(TestSupport.SamplePath + ": ", report[1]);
-					Assert.StartsWith(AddinPath + ": ", report[2]);
-					Assert.Single(LanguageNames((ILanguageManager)manager.GetService(typeof(ILanguageManager))).FindAll(delegate(string name) { return name == "Sample"; }));
-				}
-				finally
-				{
-					ShellSupport.Close(manager, window);
-				}
 			});
 		}
 
@@ -258,58 +187,6 @@ namespace Security.Tests
 			}
 		}
 
-		/// <summary>
-		/// A setup that only records what the dialog asks of it.
-		/// </summary>
-		private sealed class RecordingSetup : IVisualStudioSetup
-		{
-			public Hashtable Settings = new Hashtable();
-			public List<string> Calls = new List<string>();
-
-			public bool IsRegistered() { return true; }
-			public void Install() { }
-			public void InstallFor(VisualStudioVersion version) { this.Calls.Add("install " + version); }
-			public IDictionary GetSettings() { return this.Settings; }
-			public int GetInstallCount() { return 0; }
-			public void UninstallFor(VisualStudioVersion version) { this.Calls.Add("uninstall " + version); }
-			public void Commit() { }
-			public bool Validate() { return false; }
-		}
-
-		private static List<CheckBox> CheckBoxes(Control control, List<CheckBox> found)
-		{
-			foreach (Control child in control.Controls)
-			{
-				if (child is CheckBox)
-				{
-					found.Add((CheckBox)child);
-				}
-				CheckBoxes(child, found);
-			}
-			return found;
-		}
-
-		[Fact]
-		public void TheInstallDialogsOkInstallsForTheNewlyCheckedEditionsAndRemovesTheUnchecked()
-		{
-			ShellSupport.RunOnUiThread(delegate()
-			{
-				RecordingSetup setup = new RecordingSetup();
-				setup.Settings[VisualStudioVersion.VS2005] = true;
-				setup.Settings[VisualStudioVersion.VS2008] = false;
-				setup.Settings[VisualStudioVersion.VS2010] = true;
-				using (VisualStudioInstallDialog dialog = new VisualStudioInstallDialog(setup))
-				{
-					dialog.Show();
-					List<CheckBox> editions = CheckBoxes(dialog, new List<CheckBox>());
-					editions[0].Checked = false;
-					editions[1].Checked = true;
-					((Button)dialog.AcceptButton).PerformClick();
-				}
-				Assert.Equal(new string[] { "uninstall VS2005", "install VS2008" }, setup.Calls);
-			});
-		}
-
 		[StructLayout(LayoutKind.Sequential)]
 		private struct CopyData
 		{
@@ -374,6 +251,29 @@ namespace Security.Tests
 			});
 		}
 
+		/// <summary>
+		/// Closes the first dialog that opens and matches, after reading it.
+		/// </summary>
+		private static void CloseWhenShown(Predicate<Form> dialog, Action<Form> read)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form.Visible && dialog(form))
+					{
+						timer.Stop();
+						read(form);
+						form.Close();
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
 		[Fact]
 		public void WhenNoMailProgramTakesTheMailTheSendFormSaysWhyAndStaysOpenForAnotherTry()
 		{
@@ -385,8 +285,8 @@ namespace Security.Tests
 					form.Subject = "Subject";
 					form.Body = "Body";
 					form.Show();
-					// Mono opens no mailto: URL, so the mail goes nowhere, least of all to the
-					// network; the form reports it in a message box of its own.
+					// Mono starts no program for a mailto: URL, so the mail reaches no mail program
+					// and no network; the form says so in a message box that it owns.
 					bool told = false;
 					CloseWhenShown(delegate(Form dialog) { return dialog.Owner == form; }, delegate(Form dialog) { told = true; });
 					((Button)form.AcceptButton).PerformClick();
@@ -395,6 +295,105 @@ namespace Security.Tests
 					Assert.True(form.Visible);
 					Assert.True(((Button)form.AcceptButton).Enabled);
 				}
+			});
+		}
+
+		[Fact]
+		public void AddinsThatFailToLoadAreReportedTogetherInOneDialogAndTheOthersStillLoad()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				string missing = Path.Combine(Path.GetTempPath(), "missing-addin.dll");
+				// A missing file, an assembly without add-ins and a second copy of an add-in.
+				WriteAddinSettings(missing, TestSupport.SamplePath, AddinPath, AddinPath);
+				string[] report = null;
+				CloseWhenShown(delegate(Form form) { return form is ErrorDialog; }, delegate(Form dialog)
+				{
+					report = dialog.Controls[0].Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+				});
+				Form window;
+				ApplicationManager manager = ShellSupport.Start(out window);
+				try
+				{
+					Assert.Equal(3, report.Length);
+					Assert.StartsWith(missing + ": ", report[0]);
+					Assert.StartsWith(TestSupport.SamplePath + ": ", report[1]);
+					Assert.StartsWith(AddinPath + ": ", report[2]);
+					Assert.Single(LanguageNames((ILanguageManager)manager.GetService(typeof(ILanguageManager))).FindAll(delegate(string name) { return name == "Sample"; }));
+				}
+				finally
+				{
+					ShellSupport.Close(manager, window);
+				}
+			});
+		}
+
+		[Fact]
+		public void AStartWithoutAddinsLoadsNoneAndKeepsTheirListOnClose()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				WriteAddinSettings(AddinPath);
+				Form window;
+				ApplicationManager manager = ShellSupport.Start(out window, true);
+				ILanguageManager languages = (ILanguageManager)manager.GetService(typeof(ILanguageManager));
+				Assert.DoesNotContain("Sample", LanguageNames(languages));
+				ShellSupport.Close(manager, window);
+				ConfigurationManager saved = new ConfigurationManager();
+				saved.Load(ShellSupport.SettingsPath);
+				Assert.Equal(AddinPath, saved[StringTable.GetString(13091)].GetProperty("0"));
+			});
+		}
+
+		/// <summary>
+		/// A setup that only records what the dialog asks of it.
+		/// </summary>
+		private sealed class RecordingSetup : IVisualStudioSetup
+		{
+			public Hashtable Settings = new Hashtable();
+			public List<string> Calls = new List<string>();
+
+			public bool IsRegistered() { return true; }
+			public void Install() { }
+			public void InstallFor(VisualStudioVersion version) { this.Calls.Add("install " + version); }
+			public IDictionary GetSettings() { return this.Settings; }
+			public int GetInstallCount() { return 0; }
+			public void UninstallFor(VisualStudioVersion version) { this.Calls.Add("uninstall " + version); }
+			public void Commit() { }
+			public bool Validate() { return false; }
+		}
+
+		private static List<CheckBox> CheckBoxes(Control control, List<CheckBox> found)
+		{
+			foreach (Control child in control.Controls)
+			{
+				if (child is CheckBox)
+				{
+					found.Add((CheckBox)child);
+				}
+				CheckBoxes(child, found);
+			}
+			return found;
+		}
+
+		[Fact]
+		public void TheInstallDialogsOkInstallsForTheNewlyCheckedEditionsAndRemovesTheUnchecked()
+		{
+			ShellSupport.RunOnUiThread(delegate()
+			{
+				RecordingSetup setup = new RecordingSetup();
+				setup.Settings[VisualStudioVersion.VS2005] = true;
+				setup.Settings[VisualStudioVersion.VS2008] = false;
+				setup.Settings[VisualStudioVersion.VS2010] = true;
+				using (VisualStudioInstallDialog dialog = new VisualStudioInstallDialog(setup))
+				{
+					dialog.Show();
+					List<CheckBox> editions = CheckBoxes(dialog, new List<CheckBox>());
+					editions[0].Checked = false;
+					editions[1].Checked = true;
+					((Button)dialog.AcceptButton).PerformClick();
+				}
+				Assert.Equal(new string[] { "uninstall VS2005", "install VS2008" }, setup.Calls);
 			});
 		}
 	}
