@@ -1975,11 +1975,16 @@ namespace Configuration2
             {
                 new LinkOpener(assemblyBrowser.ActiveItem).Open();
             }
+            else if (path == StringTable.GetString(12398))
+            {
+                m_windowManager.Windows[StringTable.GetString(9437)].Visible = true;
+                ((AssemblyBrowserPanel) m_windowManager.Windows[StringTable.GetString(9437)].Content).Add(assemblyBrowser.ActiveItem);
+            }
         }
 
         /// <summary>
-        /// The commands of the shell; help on an item needs one that has help, and the web search
-        /// needs an active item.
+        /// The commands of the shell; help on an item needs one that has help, the web search
+        /// needs an active item, and the analyzer an active item of a kind that it takes.
         /// </summary>
         public bool IsPathRegistered(string path)
         {
@@ -1991,6 +1996,11 @@ namespace Configuration2
             if (path == StringTable.GetString(11257))
             {
                 return assemblyBrowser.ActiveItem != null;
+            }
+            if (path == StringTable.GetString(12398))
+            {
+                object item = assemblyBrowser.ActiveItem;
+                return (item is ITypeReference) || (item is IMemberReference) || (item is IAssemblyReference) || (item is IModuleReference) || (item is INamespace);
             }
             return (path == StringTable.GetString(10909)) || (path == StringTable.GetString(10938)) || (path == StringTable.GetString(10967)) || (path == StringTable.GetString(10996)) || (path == StringTable.GetString(11025)) || (path == StringTable.GetString(11050)) || (path == StringTable.GetString(11079)) || (path == StringTable.GetString(11104)) || (path == StringTable.GetString(11158)) || (path == StringTable.GetString(11187));
         }
