@@ -267,7 +267,9 @@ namespace Configuration2
 				{
 					if (iLanguage.Translate)
 					{
-						ITranslator iTranslator = this.translatorManager.CreateDisassembler(null, null);
+						// The translated copy keeps the documentation, which the writer
+						// configuration asks for, at the optimization chosen for the export.
+						ITranslator iTranslator = this.translatorManager.CreateDisassembler(Resources2.StringTable.adu(23943), this.outputName);
 						iTypeDeclaration = iTranslator.TranslateTypeDeclaration(iTypeDeclaration, true, true);
 					}
 

@@ -163,12 +163,12 @@ namespace Dialogs
 
 		/// <summary>
 		/// Marshals the line to the UI thread and blocks until it is written, so log lines keep
-		/// their order.
+		/// their order. On the UI thread itself the line is written at once (Mono's EndInvoke
+		/// there would wait for ever).
 		/// </summary>
 		private void WriteLine(string value)
 		{
-			IAsyncResult asyncResult = this.BeginInvoke(new LineWriter(this.WriteLineInternal), new object[] { value });
-			this.EndInvoke(asyncResult);
+			this.Invoke(new LineWriter(this.WriteLineInternal), new object[] { value });
 		}
 
 		public void SetOperation(AssemblyExporter value)

@@ -122,7 +122,8 @@ namespace App.Tree
 		}
 
 		/// <summary>
-		/// Besides the commands of every node, an assembly node closes its assembly.
+		/// Besides the commands of every node, an assembly node closes its assembly and exports
+		/// it to source files.
 		/// </summary>
 		public override void RegisterPath(string path)
 		{
@@ -130,12 +131,16 @@ namespace App.Tree
 			{
 				this.Close();
 			}
+			if (path == StringTable.GetString(12477))
+			{
+				this.ExportAssembly();
+			}
 			base.RegisterPath(path);
 		}
 
 		public override bool IsPathRegistered(string path)
 		{
-			return (path == "serShowFileProperties") || base.IsPathRegistered(path);
+			return (path == "serShowFileProperties") || (path == StringTable.GetString(12477)) || base.IsPathRegistered(path);
 		}
 
 		public override string GetLabel()
