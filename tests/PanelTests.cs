@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using App.Tree;
@@ -83,7 +84,10 @@ namespace Security.Tests
 						if (done)
 						{
 							timer.Stop();
-							dialog.Close();
+							if (dialog.Visible)
+							{
+								dialog.Close();
+							}
 						}
 						return;
 					}
@@ -183,6 +187,62 @@ namespace Security.Tests
 				{
 					Directory.Delete(folder, true);
 				}
+			});
+		}
+
+		[Fact]
+		public void OpenFromTheCacheListsFiltersAndOpensCachedAssemblies()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyManager assemblyManager = (IAssemblyManager)manager.GetService(typeof(IAssemblyManager));
+				int step = 0;
+				int all = 0;
+				WhileShown<AssemblyCacheDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(10938)); }, delegate(AssemblyCacheDialog dialog)
+				{
+					ListView list = Find<ListView>(dialog, delegate(ListView view) { return true; });
+					TextBox filter = Find<TextBox>(dialog, delegate(TextBox box) { return true; });
+					Button open = (Button)dialog.AcceptButton;
+					switch (step)
+					{
+						case 0:
+							if (list.Items.Count == 0)
+							{
+								return false;
+							}
+							// Every word of the filter must be found in a column; a word found
+							// nowhere leaves the list empty and nothing to open.
+							all = list.Items.Count;
+							filter.Text = "accessibility nowhere";
+							step++;
+							return false;
+						case 1:
+							if (list.Items.Count != 0)
+							{
+								return false;
+							}
+							Assert.False(open.Enabled);
+							filter.Text = "ACCESSIBILITY";
+							step++;
+							return false;
+						case 2:
+							if (list.Items.Count == 0 || list.Items.Count == all)
+							{
+								return false;
+							}
+							foreach (ListViewItem item in list.Items)
+							{
+								Assert.Equal("Accessibility", item.Text);
+							}
+							Assert.False(open.Enabled);
+							list.Items[0].Selected = true;
+							Assert.True(open.Enabled);
+							open.PerformClick();
+							return true;
+					}
+					return true;
+				});
+				Assert.Contains(assemblyManager.Assemblies.Cast<IAssembly>(), assembly => assembly.Name == "Accessibility");
 			});
 		}
 	}
