@@ -66,7 +66,7 @@ namespace Security.Tests
 			timer.Interval = 50;
 			timer.Tick += delegate(object sender, EventArgs e)
 			{
-				foreach (Form form in Application.OpenForms)
+				foreach (Form form in new ArrayList(Application.OpenForms))
 				{
 					T dialog = form as T;
 					if (dialog != null && dialog.Visible)
@@ -243,6 +243,192 @@ namespace Security.Tests
 					return true;
 				});
 				Assert.Contains(assemblyManager.Assemblies.Cast<IAssembly>(), assembly => assembly.Name == "Accessibility");
+			});
+		}
+
+		/// <summary>
+		/// Runs the action, answering each message box that it shows.
+		/// </summary>
+		private static void Answering(DialogResult answer, Action action)
+		{
+			int asked = 0;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+				{
+					if (form.Visible && form.GetType().Name == "MessageBoxForm")
+					{
+						asked++;
+						form.DialogResult = answer;
+					}
+				}
+			};
+			timer.Start();
+			action();
+			timer.Stop();
+			Assert.Equal(1, asked);
+		}
+
+		private static Button FindButton(Control dialog, string key)
+		{
+			return Find<Button>(dialog, delegate(Button button) { return button.Text == Resources.GetString(key); });
+		}
+
+		/// <summary>
+		/// Raises the list's after-label-edit event as the list does when an edit ends, and tells
+		/// whether the new name was taken.
+		/// </summary>
+		private static bool Rename(ListView list, int index, string name)
+		{
+			LabelEditEventArgs e = new LabelEditEventArgs(index, name);
+			typeof(ListView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { e });
+			if (!e.CancelEdit)
+			{
+				list.Items[index].Text = name;
+			}
+			return !e.CancelEdit;
+		}
+
+		[Fact]
+		public void TheListsDialogCreatesRenamesAndSwitchesLists()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyManager assemblyManager = (IAssemblyManager)manager.GetService(typeof(IAssemblyManager));
+				string first = null;
+				int step = 0;
+				WhileShown<PathsDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(10967)); }, delegate(PathsDialog dialog)
+				{
+					ListView list = Find<ListView>(dialog, delegate(ListView view) { return true; });
+					switch (step++)
+					{
+						case 0:
+							// A new list gets the first free default name and is chosen; a blank
+							// name is not taken.
+							Assert.Single(list.Items);
+							first = list.Items[0].Text;
+							FindButton(dialog, "Browser.AddInManagerBox.Add").PerformClick();
+							Assert.Equal("List 1", list.Items[1].Text);
+							Assert.True(list.Items[1].Selected);
+							Assert.False(Rename(list, 1, "  "));
+							Assert.True(Rename(list, 1, "Mine"));
+							((Button)dialog.AcceptButton).PerformClick();
+							return false;
+						default:
+							// The chosen list is empty: the program offers the built-in list,
+							// which is declined here.
+							Assert.False(FindButton(dialog, "Browser.AddInManagerBox.Add").Visible);
+							Assert.Single(list.Items);
+							return true;
+					}
+				});
+				Assert.Equal(2, step);
+				Assert.Empty(assemblyManager.Assemblies);
+				Assert.EndsWith(" - Mine", window.Text);
+
+				PathGroupCollection groups = new PathGroupCollection();
+				groups.LoadConfiguration((IConfigurationManager)manager.GetService(typeof(IConfigurationManager)));
+				Assert.Equal("Mine", groups.Selected.Name);
+				Assert.NotNull(groups[first]);
+				Assert.Contains(TestSupport.SamplePath, groups[first].Locations.Cast<string>());
+			});
+		}
+
+		[Fact]
+		public void RemovingTheLastListAsksAndLeavesTheBuiltInList()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyManager assemblyManager = (IAssemblyManager)manager.GetService(typeof(IAssemblyManager));
+				WhileShown<PathsDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(10967)); }, delegate(PathsDialog dialog)
+				{
+					ListView list = Find<ListView>(dialog, delegate(ListView view) { return true; });
+					Button remove = FindButton(dialog, "Browser.AddInManagerBox.Remove");
+					FindButton(dialog, "Browser.AddInManagerBox.Add").PerformClick();
+					Rename(list, 1, "Mine");
+
+					// Each removal asks first; the list after the removed one, or else the one
+					// before it, is chosen next.
+					Answering(DialogResult.No, delegate() { remove.PerformClick(); });
+					Assert.Equal(2, list.Items.Count);
+					Answering(DialogResult.Yes, delegate() { remove.PerformClick(); });
+					Assert.Single(list.Items);
+					Assert.True(list.Items[0].Selected);
+					Answering(DialogResult.Yes, delegate() { remove.PerformClick(); });
+					Assert.Empty(list.Items);
+					Assert.False(remove.Enabled);
+					((Button)dialog.AcceptButton).PerformClick();
+					return true;
+				});
+
+				// With no list left the program takes the built-in list again.
+				PathGroupCollection groups = new PathGroupCollection();
+				groups.LoadConfiguration((IConfigurationManager)manager.GetService(typeof(IConfigurationManager)));
+				Assert.Equal(PathGroupCollection.CreateDefault().Selected.Name, groups.Selected.Name);
+				Assert.Contains(assemblyManager.Assemblies.Cast<IAssembly>(), assembly => assembly.Name == "mscorlib");
+				Assert.DoesNotContain(assemblyManager.Assemblies.Cast<IAssembly>(), assembly => assembly.Name == "Sample");
+			});
+		}
+
+		[Fact]
+		public void UnloadingClosesTheChosenAssembliesOnly()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyManager assemblyManager = (IAssemblyManager)manager.GetService(typeof(IAssemblyManager));
+				int count = assemblyManager.Assemblies.Count;
+				WhileShown<AssemblyListDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(10996)); }, delegate(AssemblyListDialog dialog)
+				{
+					ListView list = Find<ListView>(dialog, delegate(ListView view) { return true; });
+					Assert.Equal(count, list.Items.Count);
+					foreach (ListViewItem item in list.Items)
+					{
+						item.Selected = item.Text == "Sample";
+					}
+					((Button)dialog.AcceptButton).PerformClick();
+					return true;
+				});
+				Assert.Equal(count - 1, assemblyManager.Assemblies.Count);
+				Assert.Null(ShellSupport.FindType(manager, "Circle"));
+			});
+		}
+
+		[Fact]
+		public void TheBookmarkedItemsListGoesToAnItemAndForgetsIt()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyBrowser browser = (IAssemblyBrowser)manager.GetService(typeof(IAssemblyBrowser));
+				IListNotifier bookmarks = (IListNotifier)manager.GetService(typeof(IListNotifier));
+				ITypeDeclaration circle = ShellSupport.FindType(manager, "Circle");
+				bookmarks.GetItems().Add(new CodeIdentifier(circle).Identifier);
+
+				Registry(manager).RegisterPath(StringTable.GetString(11050));
+				ShellSupport.Pump();
+				IWindow pane = Window(manager, 10780);
+				Assert.True(pane.Visible);
+				ListView list = (ListView)pane.Content;
+				Assert.Single(list.Items);
+				Assert.Equal("Circle", list.Items[0].Text);
+
+				// Going to the item makes it the active item and hides the list.
+				list.Items[0].Selected = true;
+				list.ContextMenu.MenuItems[0].PerformClick();
+				Assert.Same(circle, browser.ActiveItem);
+				Assert.False(pane.Visible);
+
+				// The list is kept in the settings; unloading an entry takes it out.
+				IConfiguration saved = ((IConfigurationManager)manager.GetService(typeof(IConfigurationManager)))[StringTable.GetString(10759)];
+				Assert.Equal(new CodeIdentifier(circle).Identifier, saved.GetProperty("0"));
+				pane.Visible = true;
+				ShellSupport.Pump();
+				list.Items[0].Selected = true;
+				list.ContextMenu.MenuItems[2].PerformClick();
+				Assert.Empty(list.Items);
+				Assert.Empty(bookmarks.GetItems());
+				Assert.False(saved.HasProperty("0"));
 			});
 		}
 	}

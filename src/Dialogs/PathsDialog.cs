@@ -278,12 +278,11 @@ namespace Dialogs
 		}
 
 		/// <summary>
-		/// A list must be chosen to accept, and one must stay to remove another.
+		/// Only a chosen list can be removed; the last one too, which leaves none chosen.
 		/// </summary>
 		private void OnListViewSelectedIndexChanged( object sender, EventArgs e )
 		{
-			((Button) this.AcceptButton).Enabled = this.addinListView.SelectedItems.Count == 1;
-			this.addinRemoveButton.Enabled = ( this.addinListView.SelectedItems.Count == 1 ) && ( this.addinListView.Items.Count > 1 );
+			this.addinRemoveButton.Enabled = this.addinListView.SelectedItems.Count == 1;
 		}
 
 		private void OnAddButtonClick( object sender, EventArgs e )
