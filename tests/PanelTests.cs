@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using App.Tree;
@@ -12,6 +13,7 @@ using Dialogs;
 using Reflector;
 using Reflector.CodeModel;
 using Resources2;
+using Ui;
 using Xunit;
 
 namespace Security.Tests
@@ -429,6 +431,122 @@ namespace Security.Tests
 				Assert.Empty(list.Items);
 				Assert.Empty(bookmarks.GetItems());
 				Assert.False(saved.HasProperty("0"));
+			});
+		}
+
+		private static ListViewItem PageItem<T>(PropertyPagesDialog dialog)
+		{
+			foreach (ListViewItem item in Find<ListView>(dialog, delegate(ListView view) { return true; }).Items)
+			{
+				if (item.Tag is T)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheOptionsShowTheChosenPageAndTheProgramReloadsWithTheCommittedOnes()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				ILanguageManager languages = (ILanguageManager)manager.GetService(typeof(ILanguageManager));
+				IAssemblyManager assemblyManager = (IAssemblyManager)manager.GetService(typeof(IAssemblyManager));
+				IAssemblyBrowser browser = (IAssemblyBrowser)manager.GetService(typeof(IAssemblyBrowser));
+				ILanguage il = languages.Languages[0];
+				Assert.NotSame(il, languages.ActiveLanguage);
+				Assert.True(assemblyManager.Symbols);
+				browser.ActiveItem = ShellSupport.FindType(manager, "Circle");
+				WhileShown<PropertyPagesDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(11158)); }, delegate(PropertyPagesDialog dialog)
+				{
+					// The first page shows; choosing another shows that one alone.
+					Control language = (Control)PageItem<LanguageOptionsPage>(dialog).Tag;
+					Control proxy = (Control)PageItem<PasswordPage>(dialog).Tag;
+					Assert.True(language.Visible);
+					PageItem<PasswordPage>(dialog).Selected = true;
+					Assert.True(proxy.Visible);
+					Assert.False(language.Visible);
+
+					Find<ComboBox>(language, delegate(ComboBox box) { return box.Items.Contains(il.Name); }).SelectedIndex = 0;
+					Find<CheckBox>(language, delegate(CheckBox box) { return true; }).Checked = false;
+					Control font = (Control)PageItem<FontPropertyPage>(dialog).Tag;
+					Find<ComboBox>(font, delegate(ComboBox box) { return box.Items.Contains("14"); }).SelectedItem = "14";
+					((Button)dialog.AcceptButton).PerformClick();
+					return true;
+				});
+
+				// The program reloads the assemblies with the new options and finds the active
+				// item again.
+				Assert.Same(il, languages.ActiveLanguage);
+				Assert.False(assemblyManager.Symbols);
+				Assert.Equal(14, window.Font.SizeInPoints);
+				ITypeDeclaration circle = ShellSupport.FindType(manager, "Circle");
+				Assert.Same(circle, browser.ActiveItem);
+				ShellSupport.Pump();
+				Assert.Contains("Circle", ShellSupport.GetCodeViewText(window));
+			});
+		}
+
+		[Fact]
+		public void TheProxyPageKeepsTheUserAndPasswordEncodedAndAppliesThem()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IConfiguration saved = ((IConfigurationManager)manager.GetService(typeof(IConfigurationManager)))[StringTable.GetString(42597)];
+				Uri destination = new Uri("http://example.com/");
+				for (int pass = 0; pass < 3; pass++)
+				{
+					WhileShown<PropertyPagesDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(11158)); }, delegate(PropertyPagesDialog dialog)
+					{
+						Control proxy = (Control)PageItem<PasswordPage>(dialog).Tag;
+						TextBox[] boxes = new TextBox[3];
+						int count = 0;
+						foreach (Control control in proxy.Controls)
+						{
+							if (control is TextBox)
+							{
+								boxes[count++] = (TextBox)control;
+							}
+						}
+						RadioButton custom = Find<RadioButton>(proxy, delegate(RadioButton button) { return button.Text == StringTable.GetString(42731); });
+						if (pass == 1)
+						{
+							// What was committed shows again.
+							Assert.True(custom.Checked);
+							Assert.Equal("proxy.example:8080", boxes[0].Text);
+							Assert.Equal("user", boxes[1].Text);
+							Assert.Equal("pass word", boxes[2].Text);
+						}
+						custom.Checked = true;
+						boxes[0].Text = (pass == 2) ? string.Empty : "proxy.example:8080";
+						boxes[1].Text = "user";
+						boxes[2].Text = "pass word";
+						((Button)dialog.AcceptButton).PerformClick();
+						return true;
+					});
+					Assert.NotEqual("user", saved.GetProperty(StringTable.GetString(42623)));
+					Assert.NotEqual("pass word", saved.GetProperty(StringTable.GetString(42632)));
+					NetworkCredential credential = WebRequest.DefaultWebProxy.Credentials.GetCredential(destination, "Basic");
+					Assert.Equal("user", credential.UserName);
+					Assert.Equal("pass word", credential.Password);
+					// A given proxy without an address sends the requests direct.
+					Assert.Equal((pass == 2) ? destination : new Uri("http://proxy.example:8080/"), WebRequest.DefaultWebProxy.GetProxy(destination));
+				}
+			});
+		}
+
+		[Fact]
+		public void ABadFontSizeIsToldAndTheSizesFoundAreKept()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IConfigurationManager configuration = (IConfigurationManager)manager.GetService(typeof(IConfigurationManager));
+				IProgressDialog view = Find<CodeTextView>(window, delegate(CodeTextView control) { return true; });
+				new FontPropertyPage(configuration, (IWindowManager)window, view, null, "20");
+				Assert.Equal(20, window.Font.SizeInPoints);
+				Answering(DialogResult.OK, delegate() { new FontPropertyPage(configuration, (IWindowManager)window, view, null, "large"); });
+				Assert.Equal(SystemInformation.MenuFont.SizeInPoints, window.Font.SizeInPoints);
 			});
 		}
 	}

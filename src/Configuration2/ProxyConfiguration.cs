@@ -385,7 +385,9 @@ namespace Configuration2
 			}
 			else if (setting1 == Resources2.StringTable.GetString(41053))
 			{
-				proxy = new AutoWebProxy(new WebProxy(AutoWebProxy.ParseProxyUri(setting2)), false, null, TimeSpan.MaxValue);
+				// A given proxy without an address is no address (ParseProxyUri's null), so the
+				// requests go direct.
+				proxy = new AutoWebProxy(new WebProxy(AutoWebProxy.ParseProxyUri((setting2.Length == 0) ? null : setting2)), false, null, TimeSpan.MaxValue);
 			}
 			else
 			{
