@@ -123,6 +123,63 @@ namespace Security.Tests
 			return null;
 		}
 
+		/// <summary>
+		/// Runs the action, answering each message box that it shows.
+		/// </summary>
+		private static void Answering(DialogResult answer, Action action)
+		{
+			int asked = 0;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+				{
+					if (form.Visible && form.GetType().Name == "MessageBoxForm")
+					{
+						asked++;
+						form.DialogResult = answer;
+					}
+				}
+			};
+			timer.Start();
+			action();
+			timer.Stop();
+			Assert.Equal(1, asked);
+		}
+
+		private static Button FindButton(Control dialog, string key)
+		{
+			return Find<Button>(dialog, delegate(Button button) { return button.Text == Resources.GetString(key); });
+		}
+
+		/// <summary>
+		/// Raises the list's after-label-edit event as the list does when an edit ends, and tells
+		/// whether the new name was taken.
+		/// </summary>
+		private static bool Rename(ListView list, int index, string name)
+		{
+			LabelEditEventArgs e = new LabelEditEventArgs(index, name);
+			typeof(ListView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { e });
+			if (!e.CancelEdit)
+			{
+				list.Items[index].Text = name;
+			}
+			return !e.CancelEdit;
+		}
+
+		private static ListViewItem PageItem<T>(PropertyPagesDialog dialog)
+		{
+			foreach (ListViewItem item in Find<ListView>(dialog, delegate(ListView view) { return true; }).Items)
+			{
+				if (item.Tag is T)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
 		[Fact]
 		public void TheAnalyzerCommandShowsTheAnalyzerWithTheActiveItem()
 		{
@@ -140,6 +197,12 @@ namespace Security.Tests
 				Assert.True(analyzer.Visible);
 				TreeView tree = (TreeView)analyzer.Content.Controls[0];
 				Assert.Equal("Circle", tree.Nodes[0].Text);
+
+				// A resource is nothing the analyzer takes.
+				IModule module = (IModule)ShellSupport.FindType(manager, "Circle").Owner;
+				browser.ActiveItem = module.Assembly.Resources[0];
+				Assert.IsAssignableFrom<IResource>(browser.ActiveItem);
+				Assert.False(registry.IsPathRegistered(analyze));
 			});
 		}
 
@@ -182,6 +245,9 @@ namespace Security.Tests
 					Assert.Contains("Circle", source);
 					Assert.Contains("<summary>A circle.</summary>", source);
 					Assert.Single(Directory.GetFiles(folder, "AssemblyInfo*"));
+					// A type whose name can't be a file name (<Module>) is written under a GUID.
+					Guid guid;
+					Assert.Contains(Directory.GetFiles(folder), file => Path.GetFileName(file).Length > 36 && Guid.TryParse(Path.GetFileName(file).Substring(0, 36), out guid));
 					Assert.True(File.Exists(Path.Combine(folder, "Sample.Note.txt")));
 					Assert.EndsWith("Done." + Environment.NewLine, log);
 				}
@@ -246,51 +312,6 @@ namespace Security.Tests
 				});
 				Assert.Contains(assemblyManager.Assemblies.Cast<IAssembly>(), assembly => assembly.Name == "Accessibility");
 			});
-		}
-
-		/// <summary>
-		/// Runs the action, answering each message box that it shows.
-		/// </summary>
-		private static void Answering(DialogResult answer, Action action)
-		{
-			int asked = 0;
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate(object sender, EventArgs e)
-			{
-				foreach (Form form in new ArrayList(Application.OpenForms))
-				{
-					if (form.Visible && form.GetType().Name == "MessageBoxForm")
-					{
-						asked++;
-						form.DialogResult = answer;
-					}
-				}
-			};
-			timer.Start();
-			action();
-			timer.Stop();
-			Assert.Equal(1, asked);
-		}
-
-		private static Button FindButton(Control dialog, string key)
-		{
-			return Find<Button>(dialog, delegate(Button button) { return button.Text == Resources.GetString(key); });
-		}
-
-		/// <summary>
-		/// Raises the list's after-label-edit event as the list does when an edit ends, and tells
-		/// whether the new name was taken.
-		/// </summary>
-		private static bool Rename(ListView list, int index, string name)
-		{
-			LabelEditEventArgs e = new LabelEditEventArgs(index, name);
-			typeof(ListView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { e });
-			if (!e.CancelEdit)
-			{
-				list.Items[index].Text = name;
-			}
-			return !e.CancelEdit;
 		}
 
 		[Fact]
@@ -432,18 +453,6 @@ namespace Security.Tests
 				Assert.Empty(bookmarks.GetItems());
 				Assert.False(saved.HasProperty("0"));
 			});
-		}
-
-		private static ListViewItem PageItem<T>(PropertyPagesDialog dialog)
-		{
-			foreach (ListViewItem item in Find<ListView>(dialog, delegate(ListView view) { return true; }).Items)
-			{
-				if (item.Tag is T)
-				{
-					return item;
-				}
-			}
-			return null;
 		}
 
 		[Fact]
