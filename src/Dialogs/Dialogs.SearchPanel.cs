@@ -471,6 +471,12 @@ namespace Dialogs
 
 			private bool MatchesValue(object value)
 			{
+				// The short form of a 32-bit constant (code 31) holds its operand as a signed
+				// byte; it is compared as the number it stands for.
+				if (value is sbyte)
+				{
+					value = (int)(sbyte)value;
+				}
 				if (value is string)
 				{
 					string[] values = new string[]
