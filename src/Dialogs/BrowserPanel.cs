@@ -266,6 +266,12 @@ namespace Dialogs
                 ITranslator translator = language.Translate ? this.translatorManager.CreateDisassembler(null, null) : null;
                 Configuration2.LanguageWriterConfiguration configuration = new Configuration2.LanguageWriterConfiguration(this.configurationManager[Resources2.StringTable.GetString(10840)]);
                 configuration.Visibility = this.visibilityConfiguration;
+                // The documentation choice that puts the documentation into the code (the
+                // translator then keeps it) turns on the writers' documentation flag.
+                if (this.configurationManager[Resources2.StringTable.GetString(10840)].GetProperty(Resources2.StringTable.GetString(23909), Resources2.StringTable.GetString(23930)) == Resources2.StringTable.GetString(23943))
+                {
+                    configuration[Resources2.StringTable.GetString(11401)] = Resources2.StringTable.GetString(12733);
+                }
                 ILanguageWriter writer = CreateWriter(language, this.progressDialog, configuration, translator);
                 if (item is IAssembly)
                 {

@@ -234,8 +234,9 @@ namespace Dialogs
             if (method.GenericArguments.Count != 0)
             {
                 int count = method.GenericArguments.Count;
-                // Example: a method with two generic arguments named "Map" becomes "Map`2".
-                return (method.Name + "`" + count.ToString(CultureInfo.InvariantCulture));
+                // Example: a method with two generic arguments named "Map" becomes "Map``2", as
+                // documentation identifiers write it.
+                return (method.Name + "``" + count.ToString(CultureInfo.InvariantCulture));
             }
             return method.Name;
         }

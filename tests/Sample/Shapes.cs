@@ -60,6 +60,11 @@ namespace Sample
 			get { return count; }
 		}
 
+		/// <summary>Raises <see cref="Changed"/>.</summary>
+		/// <seealso cref="Area"/>
+		/// <seealso cref="Precision"/>
+		/// <seealso cref="Builder.Build"/>
+		/// <seealso cref="Calculator.First{T}(IList{T})"/>
 		public void Touch()
 		{
 			EventHandler handler = this.Changed;
