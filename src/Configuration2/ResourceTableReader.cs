@@ -25,7 +25,7 @@ namespace Configuration2
 
             int form = reader.ReadInt32();
             // A form above 1 skips a length-prefixed header block; otherwise the header must name
-            // a parameter collection type.
+            // the standard resource reader type.
             if (form > 1)
                 reader.BaseStream.Seek(reader.ReadInt32(), SeekOrigin.Current);
             else
@@ -33,7 +33,7 @@ namespace Configuration2
                 reader.ReadInt32();
                 string type = reader.ReadString();
                 reader.ReadString();
-                if (! type.StartsWith("Reflector.IO.ParameterCollection"))
+                if (! type.StartsWith("System.Resources.ResourceReader"))
                     throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, "Format unsupported: {0}", type));
             }
 

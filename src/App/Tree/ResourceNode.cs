@@ -49,6 +49,23 @@ namespace App.Tree
 			writer.WriteResource(this.GetResource());
 		}
 
+		/// <summary>
+		/// Besides the commands of every node, a resource node saves its resource to a file.
+		/// </summary>
+		public override void RegisterPath(string path)
+		{
+			if (path == StringTable.GetString(12477))
+			{
+				this.SaveResource();
+			}
+			base.RegisterPath(path);
+		}
+
+		public override bool IsPathRegistered(string path)
+		{
+			return ((path == StringTable.GetString(12477)) && this.CanSave()) || base.IsPathRegistered(path);
+		}
+
 		public void LoadContent()
 		{
 			this.ShowContent();
