@@ -1971,6 +1971,10 @@ namespace Configuration2
             {
                 new LinkNode(assemblyBrowser.ActiveItem).OpenDocs();
             }
+            else if (path == StringTable.GetString(11327))
+            {
+                new AboutDialog().ShowDialog(m_windowManager as IWin32Window);
+            }
             else if (path == StringTable.GetString(11257))
             {
                 new LinkOpener(assemblyBrowser.ActiveItem).Open();
@@ -1987,6 +1991,10 @@ namespace Configuration2
             if (path == StringTable.GetString(11224))
             {
                 return new LinkNode(assemblyBrowser.ActiveItem).Enabled;
+            }
+            if (path == StringTable.GetString(11327))
+            {
+                return true;
             }
             if (path == StringTable.GetString(11257))
             {
