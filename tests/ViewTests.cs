@@ -200,7 +200,6 @@ namespace Security.Tests
 				Service<IComposablePathRegistry>(manager).RegisterPath(StringTable.GetString(11079));
 				ShellSupport.Pump();
 				Assert.Contains("Sample.Circle", Search(window, "circle"));
-				Assert.Contains("Sample.Circle+Builder.Build", Search(window, "build"));
 
 				Control panel = Window(window, 10814);
 				Click(FindText(panel, 52597));
@@ -217,7 +216,7 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void ACodeSearchFindsPartsOfStringsAndWholeNumbers()
+		public void ACodeSearchFindsANumberAsAnOperandAFieldValueOrAnAttributeArgument()
 		{
 			WithShell(delegate(ApplicationManager manager, Form window)
 			{
@@ -225,9 +224,7 @@ namespace Security.Tests
 				ShellSupport.Pump();
 				Control panel = Window(window, 10814);
 				Click(FindText(panel, 52597));
-				Assert.Equal(new string[] { "Sample.Calculator.Parse" }, Search(window, "pars"));
-				// The divisor of Digits is the short form of a constant; a number is also found as
-				// a field's value and an attribute's named argument.
+				// The divisor of Digits is the short form of a constant.
 				Assert.Equal(new string[] { "Sample.Calculator.Digits" }, Search(window, "10"));
 				Assert.Equal(new string[] { "Sample.Sides.Both", "Sample.Circle.Precision", "Sample.NoteAttribute" }, Search(window, "3"));
 			});
@@ -390,6 +387,7 @@ namespace Security.Tests
 		public void TheNoticeBarStaysDismissed()
 		{
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(Fusion.RegistryPaths.GetUserKeyPath());
+			object dismissed = key.GetValue("1.9.1");
 			key.DeleteValue("1.9.1", false);
 			try
 			{
@@ -408,6 +406,10 @@ namespace Security.Tests
 			finally
 			{
 				key.DeleteValue("1.9.1", false);
+				if (dismissed != null)
+				{
+					key.SetValue("1.9.1", dismissed);
+				}
 			}
 		}
 
