@@ -325,8 +325,8 @@ namespace Security.Tests
 				string file = Path.Combine(Path.GetTempPath(), "Note" + Guid.NewGuid().ToString("N") + ".txt");
 				try
 				{
-					Assert.True(registry.IsPathRegistered(StringTable.GetString(12477)));
-					WhileShown<Form>(delegate() { registry.RegisterPath(StringTable.GetString(12477)); }, delegate(Form dialog)
+					Assert.True(registry.IsPathRegistered(StringTable.GetString(12523)));
+					WhileShown<Form>(delegate() { registry.RegisterPath(StringTable.GetString(12523)); }, delegate(Form dialog)
 					{
 						Find<ComboBox>(dialog, delegate(ComboBox box) { return box.Text == "Sample.Note.txt"; }).Text = file;
 						Find<Button>(dialog, delegate(Button button) { return button.Text == "Save"; }).PerformClick();

@@ -54,7 +54,7 @@ namespace App.Tree
 		/// </summary>
 		public override void RegisterPath(string path)
 		{
-			if (path == StringTable.GetString(12477))
+			if (path == StringTable.GetString(12523))
 			{
 				this.SaveResource();
 			}
@@ -63,7 +63,7 @@ namespace App.Tree
 
 		public override bool IsPathRegistered(string path)
 		{
-			return ((path == StringTable.GetString(12477)) && this.CanSave()) || base.IsPathRegistered(path);
+			return ((path == StringTable.GetString(12523)) && this.CanSave()) || base.IsPathRegistered(path);
 		}
 
 		public void LoadContent()
