@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using App.Metadata;
 using CodeTransforms;
 using Configuration2;
 using Reflector;
@@ -259,14 +262,51 @@ namespace Security.Tests
 			Assert.Equal(BinaryOperator.GreaterThan, ((IBinaryExpression)((IConditionStatement)body.Statements[0]).Condition).Operator);
 		}
 
+		[Fact]
+		public void ALambdaCachedInAFieldOfItsClassComesOutAsAnAnonymousMethod()
+		{
+			// The passes know the lambda that a compiler caches in a static field of the declaring
+			// class and compiles into a method named after the one that holds it ("<Evens>m__0"),
+			// as Mono's mcs does; the current C# compiler's class of cached lambdas is not known.
+			string folder = Path.Combine(Path.GetTempPath(), "lambda-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string source = Path.Combine(folder, "Lambdas.cs");
+			string output = Path.Combine(folder, "Lambdas.dll");
+			File.WriteAllText(source, "using System.Linq; public class Calculator { public static int[] Evens(int[] values) { return values.Where(x => x % 2 == 0).ToArray(); } }");
+			ProcessStartInfo start = new ProcessStartInfo("mcs", "-target:library \"-out:" + output + "\" \"" + source + "\"");
+			start.UseShellExecute = false;
+			using (Process process = Process.Start(start))
+			{
+				process.WaitForExit();
+			}
+			IMethodDeclaration evens = MemberNameFormatter.GetMethod(TestSupport.FindType(new AssemblyManager().LoadFile(output), "Calculator"), "Evens");
+
+			IMethodDeclaration method = TestSupport.NewTranslator().TranslateMethodDeclaration(evens);
+			ExpressionCounter counter = new ExpressionCounter();
+			counter.VisitStatement((IStatement)method.Body);
+			Assert.Equal(1, counter.AnonymousMethods);
+			Assert.Equal(0, counter.DelegateCreations);
+			string text = Write(method);
+			Assert.Contains("delegate(", text);
+			Assert.Contains("(x % 2) == 0", text);
+			Assert.DoesNotContain("m__0", text);
+		}
+
 		private sealed class ExpressionCounter : CodeModelCopying.CodeModelWalker
 		{
 			public int DelegateCreations;
+			public int AnonymousMethods;
 
 			public override void VisitDelegateCreateExpression(IDelegateCreateExpression value)
 			{
 				this.DelegateCreations++;
 				base.VisitDelegateCreateExpression(value);
+			}
+
+			public override void VisitAnonymousMethodExpression(IAnonymousMethodExpression value)
+			{
+				this.AnonymousMethods++;
+				base.VisitAnonymousMethodExpression(value);
 			}
 		}
 

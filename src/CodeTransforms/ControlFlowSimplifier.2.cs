@@ -589,8 +589,8 @@ namespace CodeTransforms
 
             private IAnonymousMethodExpression BuildAnonymousMethod(ITypeReference type, IMethodReference methodReference, int ilOffset)
             {
-                // Only a method that matches the dynamic site's target accessor is inlined; for
-                // any other method null is returned and the caller keeps the delegate.
+                // Only a method that the compiler generated for the method being rewritten is
+                // inlined; for any other method null is returned and the caller keeps the delegate.
                 if (PatternMatcher.IsMatchingAccessor(methodReference, (IMethodDeclaration) GetCurrentMethod()))
                 {
                     IMethodDeclaration methodDeclaration = methodReference.Resolve();
@@ -674,7 +674,8 @@ namespace CodeTransforms
                 IFieldReferenceExpression fieldReference = expresion as IFieldReferenceExpression;
                 if (fieldReference != null)
                 {
-                    return PatternMatcher.IsGeneratedNamePattern(fieldReference.Field.Name);
+                    IFieldDeclaration field = fieldReference.Field.Resolve();
+                    return (field != null) && (PatternMatcher.FindAttribute(field, "System.Runtime.CompilerServices", "CompilerGeneratedAttribute") != null);
                 }
                 IVariableReferenceExpression variableReference = expresion as IVariableReferenceExpression;
                 if (variableReference != null)

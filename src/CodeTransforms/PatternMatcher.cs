@@ -316,10 +316,11 @@ namespace CodeTransforms
 		{
 			string eventName = event_.Name;
 
-			// Accessor names of the form "<Name>..." are cut back to "<Name>" so they prefix-match
-			// the field; a plain name is wrapped in angle brackets. Example: "Changed" becomes
-			// "<Changed>", matching "<Changed>k__BackingField". A ">" without a leading "<" leaves
-			// the name untouched.
+			// A method that the compiler generates for a method's anonymous method is named
+			// "<Name>...", and so is one generated inside that one: a name of the form "<Name>..."
+			// is cut back to "<Name>", a plain name is wrapped in angle brackets. Example: "Evens"
+			// becomes "<Evens>", matching "<Evens>m__0". A ">" without a leading "<" leaves the
+			// name untouched.
 			int index = eventName.IndexOf(">");
 			if (index != -1)
 			{
@@ -333,8 +334,7 @@ namespace CodeTransforms
 
 			if (method.Name.StartsWith(eventName))
 			{
-				if (method.Name.IndexOf("BackingField") >= 0)
-					return true;
+				return true;
 			}
 
 			return false;
