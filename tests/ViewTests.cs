@@ -19,8 +19,9 @@ using Xunit;
 namespace Security.Tests
 {
 	/// <summary>
-	/// The search panel, the documentation, the resource preview and save, and the about box,
-	/// notice bar and web links, each started from the running program's commands.
+	/// The search panel, the code window, the tree's base types, the documentation, the resource
+	/// preview and save, and the about box, notice bar and web links, each started from the
+	/// running program's commands.
 	/// </summary>
 	public class ViewTests
 	{
@@ -216,6 +217,50 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void AWordTypedWhileTheLastKeysResultsComeInListsItsMatches()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				Service<IComposablePathRegistry>(manager).RegisterPath(StringTable.GetString(11079));
+				ShellSupport.Pump();
+				Control panel = Window(window, 10814);
+				TextBox box = Find<TextBox>(panel, delegate(TextBox control) { return true; });
+				// Each next key comes as the first results of the last key's search are listed.
+				Find<ListView>(panel, delegate(ListView control) { return true; }).SelectedIndexChanged += delegate(object sender, EventArgs e)
+				{
+					box.BeginInvoke(new MethodInvoker(delegate()
+					{
+						if (box.Text.Length < "Greet".Length)
+						{
+							box.AppendText("Greet".Substring(box.Text.Length, 1));
+						}
+					}));
+				};
+				// A search that stalls spins in the panel's own message loop, which only an exception
+				// leaves.
+				bool stalled = false;
+				System.Windows.Forms.Timer stall = new System.Windows.Forms.Timer();
+				stall.Interval = 20000;
+				stall.Tick += delegate(object sender, EventArgs e)
+				{
+					stall.Stop();
+					stalled = true;
+					throw new TimeoutException();
+				};
+				stall.Start();
+				box.AppendText("G");
+				for (int i = 0; i < 1000 && box.Text != "Greet"; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(10);
+				}
+				Assert.Equal(new string[] { "Sample.Calculator.Greet" }, Search(window, "Greet"));
+				stall.Stop();
+				Assert.False(stalled);
+			});
+		}
+
+		[Fact]
 		public void ACodeSearchFindsANumberAsAnOperandAFieldValueOrAnAttributeArgument()
 		{
 			WithShell(delegate(ApplicationManager manager, Form window)
@@ -276,6 +321,48 @@ namespace Security.Tests
 					targets.Add(((ITypeReference)member.DeclaringType).Name + "." + member.Name);
 				}
 				Assert.Equal(new string[] { "Circle.Changed", "Circle.Area", "Circle.Precision", "Builder.Build", "Calculator.First" }, targets);
+			});
+		}
+
+		[Fact]
+		public void ABaseTypeUnderBaseTypesKeepsItsOwnBaseTypesWhenExpanded()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				IAssemblyBrowser browser = Service<IAssemblyBrowser>(manager);
+				TreeView tree = (TreeView)browser;
+				browser.ActiveItem = ShellSupport.FindType(manager, "Point");
+				tree.SelectedNode.Expand();
+				TreeNode baseTypes = tree.SelectedNode.Nodes[0];
+				Assert.Equal("Base Types", baseTypes.Text);
+				baseTypes.Expand();
+				TreeNode valueType = baseTypes.Nodes[0];
+				Assert.Equal("ValueType", valueType.Text);
+				valueType.Expand();
+				Assert.Equal("Object", valueType.Nodes[0].Text);
+			});
+		}
+
+		[Fact]
+		public void TheCodeWindowWritesTheActiveMethodWithItsBodyDecompiledOrDisassembled()
+		{
+			WithShell(delegate(ApplicationManager manager, Form window)
+			{
+				foreach (IMethodDeclaration method in ShellSupport.FindType(manager, "Calculator").Methods)
+				{
+					if (method.Name == "Greet")
+					{
+						Service<IAssemblyBrowser>(manager).ActiveItem = method;
+					}
+				}
+				Service<IComposablePathRegistry>(manager).RegisterPath(StringTable.GetString(12348));
+				ShellSupport.Pump();
+				Assert.Contains("Hello, ", ShellSupport.GetCodeViewText(Window(window, 9954)));
+
+				ILanguageManager languages = Service<ILanguageManager>(manager);
+				languages.ActiveLanguage = languages.Languages[0];
+				ShellSupport.Pump();
+				Assert.Contains("ldstr", ShellSupport.GetCodeViewText(Window(window, 9954)));
 			});
 		}
 

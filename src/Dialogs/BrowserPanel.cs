@@ -266,6 +266,8 @@ namespace Dialogs
                 ITranslator translator = language.Translate ? this.translatorManager.CreateDisassembler(null, null) : null;
                 Configuration2.LanguageWriterConfiguration configuration = new Configuration2.LanguageWriterConfiguration(this.configurationManager[Resources2.StringTable.GetString(10840)]);
                 configuration.Visibility = this.visibilityConfiguration;
+                // A method is written with its body.
+                configuration[Resources2.StringTable.GetString(11551)] = Resources2.StringTable.GetString(12733);
                 // The documentation choice that puts the documentation into the code (the
                 // translator then keeps it) turns on the writers' documentation flag.
                 if (this.configurationManager[Resources2.StringTable.GetString(10840)].GetProperty(Resources2.StringTable.GetString(23909), Resources2.StringTable.GetString(23930)) == Resources2.StringTable.GetString(23943))
@@ -275,43 +277,43 @@ namespace Dialogs
                 ILanguageWriter writer = CreateWriter(language, this.progressDialog, configuration, translator);
                 if (item is IAssembly)
                 {
-                    writer.WriteAssembly((IAssembly)item);
+                    writer.WriteAssembly((translator != null) ? translator.TranslateAssembly((IAssembly)item, false) : (IAssembly)item);
                 }
                 else if (item is IAssemblyReference)
                 {
-                    writer.WriteAssemblyReference((IAssemblyReference)item);
+                    writer.WriteAssemblyReference((translator != null) ? translator.TranslateAssemblyReference((IAssemblyReference)item) : (IAssemblyReference)item);
                 }
                 else if (item is IModule)
                 {
-                    writer.WriteModule((IModule)item);
+                    writer.WriteModule((translator != null) ? translator.TranslateModule((IModule)item, false) : (IModule)item);
                 }
                 else if (item is IModuleReference)
                 {
-                    writer.WriteModuleReference((IModuleReference)item);
+                    writer.WriteModuleReference((translator != null) ? translator.TranslateModuleReference((IModuleReference)item) : (IModuleReference)item);
                 }
                 else if (item is INamespace)
                 {
-                    writer.WriteNamespace((INamespace)item);
+                    writer.WriteNamespace((translator != null) ? translator.TranslateNamespace((INamespace)item, false) : (INamespace)item);
                 }
                 else if (item is ITypeDeclaration)
                 {
-                    writer.WriteTypeDeclaration((ITypeDeclaration)item);
+                    writer.WriteTypeDeclaration((translator != null) ? translator.TranslateTypeDeclaration((ITypeDeclaration)item, false, false) : (ITypeDeclaration)item);
                 }
                 else if (item is IFieldDeclaration)
                 {
-                    writer.WriteFieldDeclaration((IFieldDeclaration)item);
+                    writer.WriteFieldDeclaration((translator != null) ? translator.TranslateFieldDeclaration((IFieldDeclaration)item) : (IFieldDeclaration)item);
                 }
                 else if (item is IMethodDeclaration)
                 {
-                    writer.WriteMethodDeclaration((IMethodDeclaration)item);
+                    writer.WriteMethodDeclaration((translator != null) ? translator.TranslateMethodDeclaration((IMethodDeclaration)item) : (IMethodDeclaration)item);
                 }
                 else if (item is IPropertyDeclaration)
                 {
-                    writer.WritePropertyDeclaration((IPropertyDeclaration)item);
+                    writer.WritePropertyDeclaration((translator != null) ? translator.TranslatePropertyDeclaration((IPropertyDeclaration)item) : (IPropertyDeclaration)item);
                 }
                 else if (item is IEventDeclaration)
                 {
-                    writer.WriteEventDeclaration((IEventDeclaration)item);
+                    writer.WriteEventDeclaration((translator != null) ? translator.TranslateEventDeclaration((IEventDeclaration)item) : (IEventDeclaration)item);
                 }
             }
             this.progressDialog.Start();

@@ -1286,10 +1286,15 @@ namespace Dialogs
 			// Waits until the previous batch has been applied on the UI thread before posting
 			// another, so that batches arrive in order and at most one is queued. This runs on the
 			// search thread; calling it on the UI thread would spin for ever, because the pending
-			// BeginInvoke could never run.
-			while (this.updateResult != null && !this.updateResult.IsCompleted)
+			// BeginInvoke could never run. A cancelled search stops waiting and posts nothing: the
+			// next search, started from that batch's own DoEvents, waits for this one to end.
+			while (this.updateResult != null && !this.updateResult.IsCompleted && (this.searchVersion == this.cancelVersion))
 			{
 				Thread.Sleep(1);
+			}
+			if (this.searchVersion != this.cancelVersion)
+			{
+				return;
 			}
 			// The batch is copied to an array and the shared list cleared, so the caller can keep
 			// filling the same ArrayList while the UI thread adds this snapshot.

@@ -39,7 +39,8 @@ namespace App.Tree
 		}
 
 		/// <summary>
-		/// Shows the type's name, icon and colour, without children.
+		/// Shows the type's name, icon and colour, without children. The node above builds its
+		/// children, so it counts as loaded and an expansion keeps them.
 		/// </summary>
 		private void cdz()
 		{
@@ -47,6 +48,7 @@ namespace App.Tree
 			this.SelectedImageIndex = this.ImageIndex = VisibilityColorizer.GetImageIndex(this.context);
 			this.ForeColor = Color.FromArgb(VisibilityColorizer.GetTypeVisibilityColor(this.context));
 			this.Nodes.Clear();
+			this.OnLoading(System.EventArgs.Empty);
 		}
 
 		/// <summary>
