@@ -225,29 +225,35 @@ namespace Security.Tests
 				ShellSupport.Pump();
 				Control panel = Window(window, 10814);
 				TextBox box = Find<TextBox>(panel, delegate(TextBox control) { return true; });
-				// Each next key comes as the first results of the last key's search are listed.
+				// The rest of the word comes in one burst, a key a message, as the first results of
+				// the first key's search are listed, so keys arrive while the search waits for the
+				// last one.
+				bool typed = false;
 				Find<ListView>(panel, delegate(ListView control) { return true; }).SelectedIndexChanged += delegate(object sender, EventArgs e)
 				{
-					box.BeginInvoke(new MethodInvoker(delegate()
+					foreach (char key in typed ? string.Empty : "reet")
 					{
-						if (box.Text.Length < "Greet".Length)
-						{
-							box.AppendText("Greet".Substring(box.Text.Length, 1));
-						}
-					}));
+						box.BeginInvoke(new MethodInvoker(delegate() { box.AppendText(key.ToString()); }));
+					}
+					typed = true;
 				};
-				// A search that stalls spins in the panel's own message loop, which only an exception
-				// leaves.
+				// A search that stalls spins in the panel's own message loops, which only exceptions
+				// leave. A timer whose tick throws ticks no more, so each throw starts the next one.
 				bool stalled = false;
-				System.Windows.Forms.Timer stall = new System.Windows.Forms.Timer();
-				stall.Interval = 20000;
-				stall.Tick += delegate(object sender, EventArgs e)
+				EventHandler stall = null;
+				stall = delegate(object sender, EventArgs e)
 				{
-					stall.Stop();
 					stalled = true;
+					System.Windows.Forms.Timer next = new System.Windows.Forms.Timer();
+					next.Interval = 1000;
+					next.Tick += stall;
+					next.Start();
 					throw new TimeoutException();
 				};
-				stall.Start();
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+				timer.Interval = 20000;
+				timer.Tick += stall;
+				timer.Start();
 				box.AppendText("G");
 				for (int i = 0; i < 1000 && box.Text != "Greet"; i++)
 				{
@@ -255,7 +261,7 @@ namespace Security.Tests
 					Thread.Sleep(10);
 				}
 				Assert.Equal(new string[] { "Sample.Calculator.Greet" }, Search(window, "Greet"));
-				stall.Stop();
+				timer.Stop();
 				Assert.False(stalled);
 			});
 		}

@@ -1200,16 +1200,26 @@ namespace Dialogs
 		/// <summary>
 		/// Searches the loaded assemblies with the current text and scope in the background,
 		/// after the search under way stops: code searches the literals, the other scopes the
-		/// names.
+		/// names. A key handled while it waits starts a newer search, which is left running in
+		/// its place.
 		/// </summary>
 		private void Search()
 		{
 			this.Cancel();
-			while ((this.searchResult != null) && !this.searchResult.IsCompleted)
+			System.IAsyncResult cancelled = this.searchResult;
+			while ((cancelled != null) && !cancelled.IsCompleted)
 			{
 				Application.DoEvents();
 			}
+			if (this.searchResult != cancelled)
+			{
+				return;
+			}
 			this.ResetColumns();
+			if (this.searchResult != cancelled)
+			{
+				return;
+			}
 			this.matcher = (this.searchScope == SearchPanel.SearchScope.Code) ? (SearchPanel.IQueryMatcher)new SearchPanel.CodeSearchQuery(this.searchText, this.exactMatch) : new SearchPanel.NameSearchQuery(this.searchText, this.exactMatch);
 			IAssembly[] assemblies = new IAssembly[this.assemblyManager.Assemblies.Count];
 			this.assemblyManager.Assemblies.CopyTo(assemblies, 0);
