@@ -164,6 +164,9 @@ namespace App.Metadata
 			catch (DirectoryNotFoundException)
 			{
 			}
+			catch (IOException)
+			{
+			}
 			catch (ArgumentException)
 			{
 			}
