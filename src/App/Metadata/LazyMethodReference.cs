@@ -556,9 +556,14 @@ namespace App.Metadata
 
             public IEnumerator GetEnumerator()
             {
-                // Enumeration needs a resolvable method; if Resolve returns null the cast succeeds
-                // on null and the member access throws NullReferenceException.
-                return ((IGenericArgumentProvider) this.method.Resolve()).GenericArguments.GetEnumerator();
+                // Enumeration needs a resolvable method; if Resolve returns null the enumeration
+                // is empty.
+                IMethodDeclaration declaration = this.method.Resolve();
+                if (declaration == null)
+                {
+                    return EmptyEnumerator.GetInstance();
+                }
+                return ((IGenericArgumentProvider) declaration).GenericArguments.GetEnumerator();
             }
 
             public void Clear()
