@@ -97,7 +97,7 @@ namespace Security.Tests
 					// The shell's own commands are always there; the tree's history and the
 					// active node's commands come and go.
 					Assert.True(registry.IsPathRegistered(StringTable.GetString(11104)));
-					Assert.False(registry.IsPathRegistered(back));
+					Assert.False(registry.IsPathRegistered(forward));
 					Assert.False(registry.IsPathRegistered("unknown"));
 
 					ITypeDeclaration circle = ShellSupport.FindType(manager, "Circle");
@@ -109,7 +109,7 @@ namespace Security.Tests
 					Assert.True(registry.IsPathRegistered(activate));
 
 					registry.RegisterPath(back);
-					Assert.NotSame(color, tree.ActiveItem);
+					Assert.Same(circle, tree.ActiveItem);
 					Assert.True(registry.IsPathRegistered(forward));
 
 					// Activating the active node shows the code window, which writes the item.

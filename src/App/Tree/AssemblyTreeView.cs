@@ -802,12 +802,13 @@ namespace App.Tree {
 
         /// <summary>
         /// The node that was selected before the jump is recorded first, so Back returns to where
-        /// the user came from. SelectNode never records the target itself here. The target is
-        /// recorded only if the selection raises OnAfterSelect with a known action.
+        /// the user came from. SelectNode then records the target itself, because a selection made
+        /// in code raises OnAfterSelect with an unknown action, which is not recorded there.
         /// </summary>
         private void SelectNode(TreeNode node) {
             this.RecordNavigation(base.SelectedNode);
             base.SelectedNode = node;
+            this.RecordNavigation(node);
             base.Focus();
         }
 
