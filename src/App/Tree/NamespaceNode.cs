@@ -55,6 +55,7 @@ namespace App.Tree
 			int index = 0;
 			if (this.IsExpanded)
 			{
+				this.Namespace.Types.AddRange(types);
 				visibilityConfiguration = (IVisibilityConfiguration)this.GetService(typeof(IVisibilityConfiguration));
 				foreach (ITypeDeclaration tempType in types)
 				{
