@@ -184,8 +184,8 @@ namespace CSharpOutput {
         // because C# allows none there.
         if (!declaringType.Interface) {
           if (!IsExplicitInterfaceImplementation(method)) {
-            // Special-name ".ctor" methods get no visibility text at all.
-            if ((method.SpecialName && (method.Name == ".ctor"))) {
+            // Special-name ".cctor" methods get no visibility text at all.
+            if ((method.SpecialName && (method.Name == ".cctor"))) {
               return;
             }
             visibility = method.Visibility;
