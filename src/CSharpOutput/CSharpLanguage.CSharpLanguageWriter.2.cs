@@ -364,7 +364,7 @@ namespace CSharpOutput
                     }
                     else if (float.IsPositiveInfinity(floatValue))
                     {
-                        this.WriteNonFiniteLiteral(formatter, "float", "NaN", "JSFloat");
+                        this.WriteNonFiniteLiteral(formatter, "float", "PositiveInfinity", "JSFloat");
                     }
                     else if (float.IsNegativeInfinity(floatValue))
                     {
@@ -387,7 +387,7 @@ namespace CSharpOutput
                     }
                     else if (double.IsPositiveInfinity(doubleValue))
                     {
-                        this.WriteNonFiniteLiteral(formatter, "float", "NaN", "JSNumber");
+                        this.WriteNonFiniteLiteral(formatter, "float", "PositiveInfinity", "JSNumber");
                     }
                     else if (double.IsNegativeInfinity(doubleValue))
                     {
@@ -398,7 +398,7 @@ namespace CSharpOutput
                         // "R" gives a round-trippable string. A whole value such as 3.0 prints as
                         // "3", so ".0" is added to give "3.0" and keep the literal a double
                         // instead of an int.
-                        formatter.WriteLiteral(doubleValue.ToString("R", CultureInfo.InvariantCulture) + ((doubleValue == ((double) ((int) doubleValue))) ? ".0" : string.Empty));
+                        formatter.WriteLiteral(doubleValue.ToString("R", CultureInfo.InvariantCulture) + ((doubleValue == ((double) ((long) doubleValue))) ? ".0" : string.Empty));
                     }
                 }
                 else if (expression.Value is decimal)
