@@ -480,10 +480,10 @@ namespace CSharpOutput
 
 					foreach (ITypeReference @interface in type.Interfaces)
 					{
-						// The first interface uses " : " when no base class was written; after
+						// The first interface uses "(" when no base class was written; after
 						// that each one uses ", ". Every interface sets colon, so the closing ")"
 						// is balanced below.
-						this.Formatter.Write(colon ? ", " : " : ");
+						this.Formatter.Write(colon ? ", " : "(");
 						this.WriteType(@interface, this.Formatter);
 						colon = true;
 					}
@@ -1906,9 +1906,11 @@ namespace CSharpOutput
 				{
 					formatter.Write(" */ = ");
 					this.WriteExpression(expression.Initializer, formatter);
-					formatter.Write(")");
 				}
-				formatter.Write(")");
+				else
+				{
+					formatter.Write(" */");
+				}
 			}
 
 			private void WriteBlockExpression(IBlockExpression expression, IFormatter formatter)
@@ -3879,6 +3881,12 @@ namespace CSharpOutput
 									break;
 								case '\'':
 									writer.Write("\\'");
+									break;
+								case '"':
+									writer.Write("\\\"");
+									break;
+								case '\\':
+									writer.Write("\\\\");
 									break;
 								case '\0':
 									writer.Write("\\0");
