@@ -978,11 +978,11 @@ namespace CSharpOutput
 								// A local is renamed when its name is null, empty, or equal to the
 								// name of any earlier local. For example, locals "a", "b", "a"
 								// keep the first two names, and the third gets the generated
-								// prefix plus 2. The first local is never compared, because the
-								// inner loop is empty for i = 0.
-								for (int j = 0; j < i; j++)
+								// prefix plus 2. The first local is never compared, because there
+								// is no earlier local for i = 0.
+								for (int j = 0; j <= i; j++)
 								{
-									if (text == null || text.Length == 0 || text.Equals(localVariables[j].Name))
+									if (text == null || text.Length == 0 || (j < i && text.Equals(localVariables[j].Name)))
 									{
 										text = Resources2.StringTable.GetString(34421) + i.ToString(CultureInfo.InvariantCulture);
 										// Only renamed locals are recorded. The operand writer
