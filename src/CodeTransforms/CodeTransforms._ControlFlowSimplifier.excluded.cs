@@ -158,7 +158,7 @@ namespace CodeTransforms
 				IExpression right = this.RewriteExpression( arguments[1] );
 				// Both arguments are rewritten before the count is checked, so a call with fewer
 				// than two arguments fails on the index, not on this test. A null rewrite of
-				// either operand rules out the binary form but still allows the three-argument
+				// either operand rules out both the binary form and the three-argument
 				// static-call form.
 				if ( arguments.Count == 2 && left != null && right != null )
 				{
@@ -173,7 +173,7 @@ namespace CodeTransforms
 				}
 				// The third argument must be a cast of a methodof with exactly two parameters and
 				// no instance, so it can be invoked statically as Method(left, right).
-				if ( arguments.Count == 3 )
+				if ( arguments.Count == 3 && left != null && right != null )
 				{
 					ICastExpression cast = arguments[2] as ICastExpression;
 					if ( cast != null && PatternMatcher.MatchTypeName( cast.TargetType, Resources2.StringTable.GetString( 30767 ), Resources2.StringTable.GetString( 68325 ) ) )
