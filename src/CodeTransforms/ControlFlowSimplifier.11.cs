@@ -419,13 +419,14 @@ namespace CodeTransforms
 												if (nextGoto != null && nextGoto.Name.Equals(defaultGoto.Name))
 												{
 													IExpression negated = PatternMatcher.NegateCondition(next.Condition);
-													if (negated != null)
+													IExpression caseCondition = negated != null ? ExtractCaseCondition(negated, nextVariable) : null;
+													if (caseCondition != null)
 													{
 														IGotoStatement gotoLabel = new GotoStatement();
 														gotoLabel.Name = label.Name;
 														gotoLabel.IlOffset = -2;
 														IConditionCase conditionCase = new ConditionCase();
-														conditionCase.Condition = ExtractCaseCondition(negated, nextVariable);
+														conditionCase.Condition = caseCondition;
 														conditionCase.Body = new BlockStatement();
 														conditionCase.Body.Statements.Add(gotoLabel);
 														ISwitchStatement newSwitch = new SwitchStatement();
