@@ -392,7 +392,7 @@ namespace CodeTransforms {
             }
 
             public override IStatement TransformBlockStatement(IBlockStatement value) {
-                // Depth counts nesting of blocks during this pass; it is restored before base
+                // Depth counts nesting of blocks during this pass; it is restored after base
                 // recursion so the whole subtree is processed at the right level.
                 nestingDepth++;
                 for (int i = 0; i < value.Statements.Count; i++) {
@@ -584,8 +584,9 @@ namespace CodeTransforms {
                         }
                     }
                 }
+                IStatement result = base.TransformBlockStatement(value);
                 nestingDepth--;
-                return base.TransformBlockStatement(value);
+                return result;
             }
         }
     }
