@@ -229,11 +229,11 @@ namespace CodeTransforms
 												// method name is folded, and only when the
 												// variable's declared type passes
 												// ImplementsEnumerator.
-												if (methodReferenceExpression != null && ((Reflector.CodeModel.IMemberReference)methodReferenceExpression.Method).Name == Resources2.StringTable.GetString(27164))
+												if (methodReferenceExpression != null && variableReferenceExpression2.Equals(methodReferenceExpression.Target) && ((Reflector.CodeModel.IMemberReference)methodReferenceExpression.Method).Name == Resources2.StringTable.GetString(27164))
 												{
-													// The call's own target is not compared with the
-													// created variable; any matching call directly after
-													// the creation is folded.
+													// The call's own target must be the created
+													// variable; only such a call directly after the
+													// creation is folded.
 													typeReference = (variableReferenceExpression2.Variable.Resolve().VariableType as Reflector.CodeModel.ITypeReference);
 													if (typeReference != null && PatternMatcher.ImplementsEnumerator(typeReference.GenericType))
 													{
