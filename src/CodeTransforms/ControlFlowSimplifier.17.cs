@@ -470,6 +470,7 @@ namespace CodeTransforms
 											continue;
 										}
 										blockStatement.Statements.RemoveAt(i);
+										i--;
 										continue;
 									}
 									else if (this.assignmentDepth == 0 && this.trackedVariables.Contains(variable))
