@@ -327,7 +327,7 @@ namespace CodeTransforms
                                     IVariableDeclaration delegateVariable = new VariableDeclaration();
                                     delegateVariable.Name = field.Name;
                                     delegateVariable.VariableType = field.FieldType;
-                                    delegateVariable.Identifier = identifierCounter++;
+                                    delegateVariable.Identifier = identifierCounter--;
                                     delegateVariable.Symbol = true;
                                     delegateVariable.IntroducedViaAnonymousMethod = true;
                                     IVariableDeclarationExpression delegateDeclarationExpression = new
