@@ -374,7 +374,7 @@ namespace CodeTransforms {
 							}
 						}
 
-						if (PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(68537), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27814), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27722), 0, 2)) {
+						if (PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(68537), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27722), 0, 4) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27722), 0, 2)) {
 							var left = RewriteExpression(invoke.Arguments[0]);
 							var right = RewriteExpression(invoke.Arguments[1]);
 
@@ -390,7 +390,7 @@ namespace CodeTransforms {
 							}
 						}
 
-						if (PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(68542), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27814), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27722), 0, 4)) {
+						if (PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(68542), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27814), 0, 2) || PatternMatcher.IsInvokeOfMethod(invoke, StringTable.GetString(63954), 0, StringTable.GetString(27814), 0, 4)) {
 							var left = RewriteExpression(invoke.Arguments[0]);
 							var right = RewriteExpression(invoke.Arguments[1]);
 
