@@ -18,12 +18,12 @@ namespace CodeTransforms
 				{
 					IQueryExpression iqueryExpression = expression as IQueryExpression;
 					// A query whose source is itself a query is folded into a continuation of the
-					// inner one, but only when the outer body has no continuation yet, so nothing
+					// inner one, but only when the inner body has no continuation yet, so nothing
 					// is overwritten.
 					if (iqueryExpression != null && iqueryExpression.From.Expression is IQueryExpression)
 					{
 						IQueryExpression queryExpression = iqueryExpression.From.Expression as IQueryExpression;
-						if (iqueryExpression.Body.Continuation == null)
+						if (queryExpression.Body.Continuation == null)
 						{
 							IQueryContinuation iqueryContinuation = new QueryContinuation();
 							iqueryContinuation.Variable = iqueryExpression.From.Variable;
