@@ -186,6 +186,10 @@ namespace CodeTransforms
 								break;
 							}
 						}
+						else
+						{
+							continue;
+						}
 
 						bool all = true;
 						foreach (ICatchClause @catch in @try.CatchClauses)
