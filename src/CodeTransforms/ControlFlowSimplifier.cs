@@ -679,8 +679,8 @@ namespace CodeTransforms
                         break;
                     }
 
-                    // Any reference to base or to a constructor argument stops hoisting, because a
-                    // field initializer cannot see either.
+                    // Any reference to this, base or a constructor argument stops hoisting, because
+                    // a field initializer cannot see any of them.
                     if (HasSideEffects(expression.Expression))
                     {
                         break;
@@ -823,6 +823,12 @@ namespace CodeTransforms
                 {
                     referencesThis = true;
                     base.VisitArgumentReferenceExpression(expression);
+                }
+
+                public override void VisitThisReferenceExpression(IThisReferenceExpression expression)
+                {
+                    referencesThis = true;
+                    base.VisitThisReferenceExpression(expression);
                 }
 
                 private bool referencesThis = false;
