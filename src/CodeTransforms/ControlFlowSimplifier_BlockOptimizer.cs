@@ -44,7 +44,7 @@ namespace CodeTransforms
                                     var switchStatement = statement.Then.Statements[0] as ISwitchStatement;
                                     // A literal the switch already has a case for would give two
                                     // cases for one value, so that shape is left alone.
-                                    if (switchStatement != null && !PatternMatcher.ContainsCaseFor(switchStatement, literalExpression))
+                                    if (switchStatement != null && variableReference.Equals(switchStatement.Expression) && !PatternMatcher.ContainsCaseFor(switchStatement, literalExpression))
                                     {
                                         var conditionCase = new ConditionCase();
                                         conditionCase.Condition = literalExpression;
