@@ -67,10 +67,10 @@ namespace Configuration2
                 base.Dispose(disposing);
                 if (disposing && (this.listNotifier != null))
                 {
-                    // This adds handlers again rather than removing them, so the list keeps
-                    // references to this view after disposal.
-                    this.listNotifier.AddListChangedHandler(new EventHandler(this.OnChanged_AssemblyPath));
-                    this.listNotifier.AddItemAddedHandler(new EventHandler(this.OnAdded_AssemblyPath));
+                    // Removes the handlers so the list keeps no references to this view after
+                    // disposal.
+                    this.listNotifier.RemoveListChangedHandler(new EventHandler(this.OnChanged_AssemblyPath));
+                    this.listNotifier.RemoveItemAddedHandler(new EventHandler(this.OnAdded_AssemblyPath));
                 }
             }
             catch (Exception exc)

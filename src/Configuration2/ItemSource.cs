@@ -228,6 +228,11 @@ namespace Configuration2
             this.itemAdded += handler;
         }
 
+        public void RemoveItemAddedHandler(EventHandler handler)
+        {
+            this.itemAdded -= handler;
+        }
+
         /// <summary>
         /// Reads the list from the section's "0", "1", ... entries; from then on every change is
         /// written back to the section.

@@ -459,6 +459,7 @@ namespace Configuration2
 	    [MethodImpl(MethodImplOptions.Synchronized), SpecialName]
 	    void RemoveListChangedHandler(EventHandler handler);
 	    void AddItemAddedHandler(EventHandler handler);
+	    void RemoveItemAddedHandler(EventHandler handler);
 	}
 
 	internal interface IStringCollection2 : ICollection, IEnumerable
