@@ -116,8 +116,9 @@ namespace Configuration2
             {
                 long position = reader.BaseStream.Position;
                 string line = reader.ReadLine();
+                bool indented = line.StartsWith("\t");
                 line = line.Trim();
-                if ((line.Length > 0) && !line.StartsWith("\t"))
+                if ((line.Length > 0) && !indented)
                 {
                     // A line without a name before its opening quote is stored under its
                     // zero-based line index. A colon only counts as a separator when it comes
