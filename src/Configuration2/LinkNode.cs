@@ -26,7 +26,7 @@ namespace Configuration2
 
         /// <summary>
         /// True only when the item is visible outside its assembly and its keyword starts with
-        /// "vb." or "cs.".
+        /// "system." or "microsoft.".
         /// </summary>
         public bool Enabled
         {
@@ -40,12 +40,12 @@ namespace Configuration2
                     // an empty one (an unrecognized object) both disable the command.
                     if (helpKeyword != null && helpKeyword.Length > 0)
                     {
-                        if (helpKeyword.StartsWith("vb."))
+                        if (helpKeyword.StartsWith("system."))
                         {
                             return true;
                         }
 
-                        if (helpKeyword.StartsWith("cs."))
+                        if (helpKeyword.StartsWith("microsoft."))
                         {
                             return true;
                         }
