@@ -373,20 +373,34 @@ namespace Configuration2
 				// an InvalidCastException here.
 				foreach (CommandBarItemBase item in range)
 				{
-					m_items.Add(item);
+					Add(item);
 				}
 			}
 
 			public void Insert(int index, ICommandBarItem item)
 			{
 				m_items.Insert(index, item);
+
+				MenuItem menuItem = item as MenuItem;
+
+				if (menuItem != null)
+				{
+					int menuIndex = 0;
+					for (int i = 0; i < index; i++)
+					{
+						MenuItem previous = m_items[i] as MenuItem;
+						if (previous != null && m_menu.MenuItems.Contains(previous))
+							menuIndex++;
+					}
+					m_menu.MenuItems.Add(menuIndex, menuItem);
+				}
 			}
 
 			public ICommandBarSeparator InsertSeparator(int index)
 			{
 				ICommandBarSeparator separator = null;
 				separator = new SeparatorItem();
-				m_items.Insert(index, separator);
+				Insert(index, separator);
 				return separator;
 			}
 
@@ -439,8 +453,13 @@ namespace Configuration2
 
 			public void RemoveAt(int index)
 			{
+				MenuItem menuItem = m_items[index] as MenuItem;
 				m_items.RemoveAt(index);
-				m_menu.MenuItems.RemoveAt(index);
+
+				if (menuItem != null)
+				{
+					m_menu.MenuItems.Remove(menuItem);
+				}
 			}
 
 			public void Remove(ICommandBarItem item)
