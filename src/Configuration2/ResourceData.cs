@@ -41,6 +41,7 @@ namespace Configuration2
 							}
 							else
 							{
+								stream.Position = fileResource.Offset;
 								BinaryReader reader = new BinaryReader(stream);
 								int length = reader.ReadInt32();
 								data = new byte[checked((uint)length)];
