@@ -804,6 +804,11 @@ namespace Dialogs
 								numberTerm = (XmlElement)parts[num4];
 								this.WriteNodes(numberTerm);
 							}
+							parts = DocumentationControl.XmlDocumentFormatter.GetChildren(numberItem, StringTable.GetString(50414));
+							for (num4 = 0; num4 < parts.Length; num4++)
+							{
+								this.WriteNodes(parts[num4]);
+							}
 							this.writer.Write(StringTable.GetString(50517));
 						}
 						this.writer.Write(StringTable.GetString(50556));
