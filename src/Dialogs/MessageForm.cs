@@ -88,7 +88,7 @@ namespace Dialogs
 			this.sendButton.Location = new Point(275,298);
 			this.sendButton.Size = new Size(75,23);
 			this.sendButton.Text = StringTable.GetString(50626);
-			this.sendButton.DialogResult = DialogResult.OK;
+			this.sendButton.DialogResult = DialogResult.None;
 			this.sendButton.Click += new EventHandler(this.SendButton_Click);
 			this.sendButton.NotifyDefault(true);
 			this.Controls.Add(this.sendButton);
@@ -242,6 +242,7 @@ namespace Dialogs
 				Application.DoEvents();
 				if (flag)
 				{
+					this.DialogResult = DialogResult.OK;
 					this.Close();
 				}
 			}
