@@ -97,6 +97,10 @@ namespace Dialogs
 		{
 			this.Cancel();
 			base.OnClosing(e);
+			if (!e.Cancel)
+			{
+				Application.Idle -= new EventHandler(this.OnIdle);
+			}
 		}
 
 		/// <summary>
