@@ -119,16 +119,16 @@ namespace Editing
 			try
 			{
 				rect = new BorderRect();
-				bounds = this.control.Bounds;
+				bounds = this.control.ClientRectangle;
 				rect.Left = bounds.Left;
-				bounds = this.control.Bounds;
+				bounds = this.control.ClientRectangle;
 				rect.Top = bounds.Top;
-				bounds = this.control.Bounds;
+				bounds = this.control.ClientRectangle;
 				rect.Bottom = bounds.Bottom;
-				bounds = this.control.Bounds;
+				bounds = this.control.ClientRectangle;
 				rect.Right = bounds.Right;
-				// Passes the control's bounds in parent coordinates together with its handle as
-				// the host window.
+				// Passes the control's client area in its own coordinates together with its handle
+				// as the host window.
 				this.inPlaceObject.DoVerb(verb, IntPtr.Zero, this, 0, this.control.Handle, rect);
 			}
 			catch (Exception e)
