@@ -126,7 +126,7 @@ namespace Reflector
 					value = value.Substring(0, value.Length - 1);
 				}
 
-				string[] parts = value.Split('/');
+				string[] parts = SplitParts(value);
 				if (parts.Length > 0)
 				{
 					assembly = parts[0];
@@ -138,12 +138,12 @@ namespace Reflector
 							// "resource//" and "module//" mark parts[1] as a module or resource
 							// name rather than a type name, matching the prefixes written by
 							// Identifier.
-							module = parts[1].Substring(9);
+							module = parts[1].Substring(10);
 							identifierType = IdentifierKind.Resource;
 						}
 						else if (parts[1].StartsWith("module//"))
 						{
-							module = parts[1].Substring(7);
+							module = parts[1].Substring(8);
 							identifierType = IdentifierKind.Module;
 						}
 						else
@@ -157,12 +157,12 @@ namespace Reflector
 								// are not confused with fields of the same name and type.
 								if (parts[2].StartsWith("property//"))
 								{
-									member = parts[2].Substring(9);
+									member = parts[2].Substring(10);
 									identifierType = IdentifierKind.Property;
 								}
 								else if (parts[2].StartsWith("event//"))
 								{
-									member = parts[2].Substring(6);
+									member = parts[2].Substring(7);
 									identifierType = IdentifierKind.Event;
 								}
 								else if (parts[2].IndexOf("(") != -1 && parts[2].IndexOf(")") != -1)
@@ -923,6 +923,27 @@ namespace Reflector
 			}
 
 			return new object[] { typeDeclaration };
+		}
+
+		private static string[] SplitParts(string value)
+		{
+			ArrayList list = new ArrayList();
+			int start = 0;
+			for (int index = 0; index < value.Length; index++)
+			{
+				if (value[index] == '/')
+				{
+					if ((index + 1 < value.Length) && (value[index + 1] == '/'))
+					{
+						index++;
+						continue;
+					}
+					list.Add(value.Substring(start, index - start));
+					start = index + 1;
+				}
+			}
+			list.Add(value.Substring(start));
+			return (string[]) list.ToArray(typeof(string));
 		}
 
 		private IAssemblyReference GetAssemblyReference(string identifier, IAssemblyManager assemblyManager)
