@@ -76,14 +76,19 @@ namespace Reflector.CodeModel.Memory
 		}
 
 		/// <summary>
-		/// Hashes the collection object, so two equal blocks with separate collections may hash
-		/// differently.
+		/// Combines the count and the element hashes, so two equal blocks hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
 			try
 			{
-				return ((System.Object)this.Expressions).GetHashCode();
+				int count = ((System.Collections.ICollection)this.Expressions).Count;
+				int hash = count;
+				for (int i = 0; i < count; i++)
+				{
+					hash = unchecked(hash * 31 + this.Expressions[i].GetHashCode());
+				}
+				return hash;
 			}
 			catch (Exception ex)
 			{

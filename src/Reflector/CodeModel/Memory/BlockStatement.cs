@@ -63,7 +63,7 @@ namespace Reflector.CodeModel.Memory
 		
 		public override int GetHashCode()
 		{
-			return this.Statements.GetHashCode();
+			return this.Statements.Count;
 		}
 
 		public override string ToString()
