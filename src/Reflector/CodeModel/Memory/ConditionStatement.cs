@@ -103,8 +103,8 @@ namespace Reflector.CodeModel.Memory
 
         /// <summary>
         /// Equal when the other object is any IConditionStatement with equal condition, then-block
-        /// and else-block. Each part is compared by calling Equals on this object's part, so a null
-        /// part here throws instead of returning false.
+        /// and else-block. Each part is compared with object.Equals, so two null parts are equal
+        /// and a null part is unequal to a non-null one.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -118,15 +118,15 @@ namespace Reflector.CodeModel.Memory
                     {
                         return false;
                     }
-                    if (!this.Condition.Equals(statement.Condition))
+                    if (!object.Equals(this.Condition, statement.Condition))
                     {
                         return false;
                     }
-                    if (!this.Then.Equals(statement.Then))
+                    if (!object.Equals(this.Then, statement.Then))
                     {
                         return false;
                     }
-                    if (!this.Else.Equals(statement.Else))
+                    if (!object.Equals(this.Else, statement.Else))
                     {
                         return false;
                     }
