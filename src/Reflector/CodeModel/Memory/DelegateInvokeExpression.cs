@@ -161,9 +161,9 @@ namespace Reflector.CodeModel.Memory
                 try
                 {
                     startIlOffset = this.har.StartIlOffset;
-                    // This reads the field directly, not the Arguments property, so it throws if
-                    // Arguments has never been read.
-                    enumerator = this.has.GetEnumerator();
+                    // This reads the Arguments property, so a list that was never read is created
+                    // empty first.
+                    enumerator = this.Arguments.GetEnumerator();
                     try
                     {
                         while (enumerator.MoveNext())
