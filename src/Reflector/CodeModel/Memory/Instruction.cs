@@ -81,9 +81,9 @@ namespace Reflector.CodeModel.Memory
 			using(StringWriter writer = new StringWriter(CultureInfo.InvariantCulture))
 			{
 				writer.Write("IL_");
-				writer.Write(this.offset.ToString("{0:x4}", CultureInfo.InvariantCulture));
+				writer.Write(this.offset.ToString("x4", CultureInfo.InvariantCulture));
 				writer.Write(": ");
-				writer.Write(this.code.ToString("{0:x4}", CultureInfo.InvariantCulture));
+				writer.Write(this.code.ToString("x4", CultureInfo.InvariantCulture));
 
 				// The operand part, with its separator, is written only when there is an operand.
 				if(value != null)
