@@ -112,9 +112,8 @@ namespace Reflector.CodeModel.Memory
 
 		public override int GetHashCode()
 		{
-			// Hashes on DelegateType, which Equals does not check, so a null DelegateType throws
-			// here.
-			return this.DelegateType.GetHashCode();
+			// Based only on what Equals compares, so equal anonymous methods give equal hashes.
+			return this.Parameters.Count;
 		}
 
 		public override string ToString()

@@ -93,9 +93,8 @@ namespace Reflector.CodeModel.Memory
 		}
 		public override int GetHashCode()
 		{
-			// Hashing Body while Equals ignores it means equal lambdas can give different hashes;
-			// Body must be non-null.
-			return this.Body.GetHashCode();
+			// Based only on what Equals compares, so equal lambdas give equal hashes.
+			return this.Parameters.Count;
 		}
 		public override string ToString()
 		{
