@@ -74,13 +74,13 @@ namespace Reflector.CodeModel.Memory
         }
 
         /// <summary>
-        /// This throws for a return without a value, even though Equals handles that case.
+        /// A return without a value hashes to zero, matching how Equals handles that case.
         /// </summary>
         public override int GetHashCode()
         {
             try
             {
-                return this.Expression.GetHashCode();
+                return this.Expression != null ? this.Expression.GetHashCode() : 0;
             } catch (Exception exP_8309)
             {
                 ExceptionReporter.Report(exP_8309, 8309, this);
