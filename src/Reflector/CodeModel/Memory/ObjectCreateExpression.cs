@@ -167,13 +167,13 @@ namespace Reflector.CodeModel.Memory
         }
         
         /// <summary>
-        /// This throws when Constructor is null, even though Equals allows a null constructor.
+        /// A null Constructor hashes to zero, since Equals allows a null constructor.
         /// </summary>
         public override int GetHashCode()
         {
             try
             {
-                return this.Constructor.GetHashCode();
+                return this.Constructor == null ? 0 : this.Constructor.GetHashCode();
             } catch (Exception exP_8409)
             {
                 ExceptionReporter.Report(exP_8409, 8409, this);
