@@ -73,11 +73,13 @@ namespace Reflector.CodeModel.Memory
 		}
 
 		/// <summary>
-		/// Reference hash, while Equals compares by value.
+		/// Value hash built from the element type and the modifier, matching Equals.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int elementHash = (this.elementType != null) ? this.elementType.GetHashCode() : 0;
+			int modifierHash = (this.modifier != null) ? this.modifier.GetHashCode() : 0;
+			return elementHash ^ modifierHash;
 		}
 
 		public override string ToString()
