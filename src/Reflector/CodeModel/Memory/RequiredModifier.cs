@@ -70,12 +70,13 @@ namespace Reflector.CodeModel.Memory
 		}
 
 		/// <summary>
-		/// Hash is by reference while Equals compares by value, so equal instances can hash
-		/// differently.
+		/// Hash is derived from the element type and the modifier, so equal instances hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int elementHash = (this.elementType != null) ? this.elementType.GetHashCode() : 0;
+			int modifierHash = (this.modifier != null) ? this.modifier.GetHashCode() : 0;
+			return elementHash ^ modifierHash;
 		}
 
 		public override string ToString()
