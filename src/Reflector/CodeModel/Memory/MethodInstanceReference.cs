@@ -161,14 +161,15 @@ namespace Reflector.CodeModel.Memory
 		/// </summary>
 		public IMethodDeclaration Resolve()
 		{
-			if (this.resolvedMethod == null || !this.resolvedMethod.IsAlive)
+			IMethodDeclaration methodDeclaration2 = (this.resolvedMethod == null) ? null : (IMethodDeclaration)this.resolvedMethod.Target;
+			if (methodDeclaration2 == null)
 			{
 				IMethodDeclaration methodDeclaration = this.GenericMethod.Resolve();
 				if (methodDeclaration == null)
 				{
 					return null;
 				}
-				IMethodDeclaration methodDeclaration2 = new MethodInstanceDeclaration();
+				methodDeclaration2 = new MethodInstanceDeclaration();
 				((IMethodReference)methodDeclaration2).GenericMethod = methodDeclaration;
 				((IGenericArgumentProvider)methodDeclaration2).GenericArguments.AddRange(this.genericArguments);
 				ITypeReference typeReference = this.DeclaringType as ITypeReference;
@@ -178,9 +179,9 @@ namespace Reflector.CodeModel.Memory
 				}
 				this.resolvedMethod = new WeakReference(methodDeclaration2);
 			}
-			// Target is read again after IsAlive; the object can be collected between the check
-			// and this read.
-			return (IMethodDeclaration)this.resolvedMethod.Target;
+			// The local variable holds the declaration strongly, so it cannot be collected before
+			// it is returned.
+			return methodDeclaration2;
 		}
 
 		public override bool Equals(object obj)

@@ -147,7 +147,8 @@ namespace Reflector.CodeModel.Memory
 		{
 			// The declaration is rebuilt whenever the weak target is missing or collected, so two
 			// calls may return different objects.
-			if ((this.m_target == null) || !this.m_target.IsAlive)
+			ITypeDeclaration target = (this.m_target == null) ? null : (ITypeDeclaration)this.m_target.Target;
+			if (target == null)
 			{
 				ITypeDeclaration genericType = this.GenericType.Resolve();
 				if (genericType == null)
@@ -156,14 +157,14 @@ namespace Reflector.CodeModel.Memory
 					// case.
 					return null;
 				}
-				ITypeDeclaration target = new TypeInstanceDeclaration();
+				target = new TypeInstanceDeclaration();
 				target.GenericType = genericType;
 				target.GenericArguments.AddRange(this.GenericArguments);
 				this.m_target = new WeakReference(target);
 			}
-			// Read through m_target just after it is set, so the new target is still held by the
-			// local variable and cannot have been collected yet.
-			return (ITypeDeclaration)this.m_target.Target;
+			// The local variable holds the target strongly, so it cannot be collected before it
+			// is returned.
+			return target;
 		}
 
 		public override string ToString()
