@@ -197,6 +197,11 @@ namespace Security.Tests
 			new CSharpLanguage().GetWriter(formatter, NewConfiguration()).WriteExpression(value);
 			text = formatter.ToString();
 			Assert.Equal(text.Split('(').Length, text.Split(')').Length);
+			// Positive infinity is not written as NaN.
+			value.Value = float.PositiveInfinity;
+			formatter = new TextFormatter();
+			new CSharpLanguage().GetWriter(formatter, NewConfiguration()).WriteExpression(value);
+			Assert.NotEqual(text, formatter.ToString());
 		}
 
 		[Fact]
@@ -240,7 +245,7 @@ namespace Security.Tests
 		}
 
 		[Theory]
-		[InlineData(1, new string[] { "Point", "X = x;", "return string.Format(", "int Max(int a, int b)", "if (a > b)", "return a;", "return b;" })]
+		[InlineData(1, new string[] { "Point", "public s21644 .ctor(int x, int y)", "X = x;", "return string.Format(", "int Max(int a, int b)", "if (a > b)", "return a;", "return b;" })]
 		[InlineData(2, new string[] { "public struct Point", "this.X = x", "Max(a:int,b:int)=>int", "if ((a > b))", "return a", "return b" })]
 		[InlineData(3, new string[] { "public Point = struct", "def Point._ctor(x : int, y : int);", "self.X := x;", "delegate Calculator.Max(a : int, b : int) : int;", "if (a > b) then", "Result := a;\n        exit", "Result := b\n" })]
 		[InlineData(4, new string[] { "Point", "int Max(int a, int b);" })]

@@ -399,6 +399,12 @@ namespace Security.Tests
 			// An identifier of no member resolves to nothing, and a link to it selects nothing.
 			Assert.Null(new MemberIdentifier("M:Sample.Circle.Missing").Resolve(assemblyManager));
 			Assert.Null(new CodeIdentifier("P:Sample.Missing.Area").Resolve(assemblyManager, null));
+			// The identifier that a bookmark keeps of a property or an event leads back to it.
+			ITypeDeclaration circle = TestSupport.FindType(assemblyManager.Assemblies[0], "Circle");
+			foreach (IMemberReference member in new IMemberReference[] { circle.Properties[0], circle.Events[0] })
+			{
+				Assert.Equal(member.Name, ((IMemberReference)new CodeIdentifier(new CodeIdentifier(member).Identifier).Resolve(assemblyManager, null)).Name);
+			}
 		}
 
 		[Fact]
