@@ -25,8 +25,8 @@ namespace Dialogs
 			this.contextMenu = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(20979));
 			this.contextMenu.Items.AddButton(StringTable.GetString(9458), ImageStrip.GetIcon4(), new EventHandler(OnCopyClick), Keys.Control | Keys.C);
 			this.contextMenu.Items.AddSeparator();
-			this.contextMenu.Items.AddButton(StringTable.GetString(46982), ImageStrip.GetIcon10(), new EventHandler(OnRedoClick));
-			this.contextMenu.Items.AddButton(StringTable.GetString(47007), ImageStrip.GetIcon11(), new EventHandler(OnUndoClick), Keys.Control | Keys.P);
+			this.contextMenu.Items.AddButton(StringTable.GetString(46982), ImageStrip.GetIcon10(), new EventHandler(OnPrintPreviewClick));
+			this.contextMenu.Items.AddButton(StringTable.GetString(47007), ImageStrip.GetIcon11(), new EventHandler(OnPrintClick), Keys.Control | Keys.P);
 		}
 
 		/// <summary>
@@ -151,14 +151,14 @@ namespace Dialogs
 			this.editor.Copy();
 		}
 
-		private void OnUndoClick(object sender, EventArgs e)
+		private void OnPrintClick(object sender, EventArgs e)
 		{
-			this.editor.Undo();
+			this.editor.Print();
 		}
 
-		private void OnRedoClick(object sender, EventArgs e)
+		private void OnPrintPreviewClick(object sender, EventArgs e)
 		{
-			this.editor.Redo();
+			this.editor.PrintPreview();
 		}
 
 		private void OnEditorMessage(object sender, MessageEventArgs e)

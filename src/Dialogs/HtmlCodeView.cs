@@ -55,8 +55,8 @@ namespace Dialogs
 			contextMenu = commandBarManager.CommandBars.AddContextMenu(StringTable.GetString(50735));
 			contextMenu.Items.AddButton(StringTable.GetString(9458), ImageStrip.GetIcon4(), new EventHandler(this.CopyClick), Keys.Control | Keys.C);
 			contextMenu.Items.AddSeparator();
-			contextMenu.Items.AddButton(StringTable.GetString(46982), ImageStrip.GetIcon10(), new EventHandler(this.RedoClick));
-			contextMenu.Items.AddButton(StringTable.GetString(47007), ImageStrip.GetIcon11(), new EventHandler(this.UndoClick), Keys.Control | Keys.P);
+			contextMenu.Items.AddButton(StringTable.GetString(46982), ImageStrip.GetIcon10(), new EventHandler(this.PrintPreviewClick));
+			contextMenu.Items.AddButton(StringTable.GetString(47007), ImageStrip.GetIcon11(), new EventHandler(this.PrintClick), Keys.Control | Keys.P);
 		}
 
 		public void Reset()
@@ -171,14 +171,14 @@ namespace Dialogs
 			base.Controls.Add(editor);
 		}
 
-		private void UndoClick(object sender, EventArgs e)
+		private void PrintClick(object sender, EventArgs e)
 		{
-			editor.Undo();
+			editor.Print();
 		}
 
-		private void RedoClick(object sender, EventArgs e)
+		private void PrintPreviewClick(object sender, EventArgs e)
 		{
-			editor.Redo();
+			editor.PrintPreview();
 		}
 
 		/// <summary>

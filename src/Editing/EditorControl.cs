@@ -231,7 +231,7 @@ namespace Editing
 			this.RunCommand(EditorCommand.Copy);
 		}
 
-		public void Undo()
+		public void Print()
 		{
 			try
 			{
@@ -244,7 +244,7 @@ namespace Editing
 			}
 		}
 
-		public void Redo()
+		public void PrintPreview()
 		{
 			try
 			{
