@@ -471,7 +471,7 @@ namespace CSharpOutput
 						this.formatter.WriteKeyword(Resources2.StringTable.GetString(30504));
 						this.formatter.Write(Resources2.StringTable.GetString(186));
 					}
-					this.dvb(value, this.formatter);
+					this.WriteTypeLayout(value, this.formatter);
 					// These attribute checks turn attributes into declaration keywords. The same
 					// attributes are left out of the custom attribute listing.
 					if (this.FindCustomAttribute(value, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(31774)) != null)
@@ -725,7 +725,7 @@ namespace CSharpOutput
 				{
 					this.formatter.WriteKeyword(Resources2.StringTable.GetString(34269));
 					this.formatter.Write(Resources2.StringTable.GetString(21201));
-					this.duy(customAttribute.Arguments[0], customAttribute.Arguments, this.formatter);
+					this.WriteNativeType(customAttribute.Arguments[0], customAttribute.Arguments, this.formatter);
 					this.formatter.Write(Resources2.StringTable.GetString(3103));
 					this.formatter.Write(Resources2.StringTable.GetString(186));
 				}
@@ -740,9 +740,9 @@ namespace CSharpOutput
 					this.WriteExpression(value.Initializer, this.formatter);
 				}
 				this.formatter.WriteLine();
-				// Field attributes pass through dvu first, and the attribute block is opened only
+				// Field attributes pass through GetListedAttributes first, and the attribute block is opened only
 				// when something remains after that.
-				ICollection attributeCollection = this.dvu(value.Attributes);
+				ICollection attributeCollection = this.GetListedAttributes(value.Attributes);
 				if (this.configuration[Resources2.StringTable.GetString(11435)] == Resources2.StringTable.GetString(12733) && attributeCollection.Count != 0)
 				{
 					this.formatter.Write(Resources2.StringTable.GetString(300));
@@ -832,7 +832,7 @@ namespace CSharpOutput
 						this.formatter.WriteKeyword(Resources2.StringTable.GetString(34338));
 						this.formatter.Write(Resources2.StringTable.GetString(186));
 					}
-					this.duv(value, this.formatter);
+					this.WritePlatformInvoke(value, this.formatter);
 					this.WriteCallingConvention(value, this.formatter);
 					this.WriteType(value.ReturnType.Type, this.formatter, true);
 					this.formatter.Write(Resources2.StringTable.GetString(186));
@@ -841,15 +841,15 @@ namespace CSharpOutput
 					{
 						this.formatter.WriteKeyword(Resources2.StringTable.GetString(34269));
 						this.formatter.Write(Resources2.StringTable.GetString(21201));
-						this.duy(customAttribute.Arguments[0], customAttribute.Arguments, this.formatter);
+						this.WriteNativeType(customAttribute.Arguments[0], customAttribute.Arguments, this.formatter);
 						this.formatter.Write(Resources2.StringTable.GetString(3103));
 						this.formatter.Write(Resources2.StringTable.GetString(186));
 					}
 					this.formatter.WriteDeclaration(value.Name, value);
 					this.WriteGenericArguments(value, this.formatter);
 					this.WriteParameters(value.Parameters, this.formatter, this.configuration);
-					this.duw(value, this.formatter);
-					this.dux(value, this.formatter);
+					this.WriteCodeType(value, this.formatter);
+					this.WriteManagedFlags(value, this.formatter);
 					this.formatter.WriteLine();
 					this.formatter.Write(Resources2.StringTable.GetString(300));
 					this.formatter.WriteLine();
@@ -876,7 +876,7 @@ namespace CSharpOutput
 					for (int i = 0; i < value.Parameters.Count; i++)
 					{
 						IParameterDeclaration parameterDeclaration = value.Parameters[i];
-						ICollection attributeCollection = this.dvu(parameterDeclaration.Attributes);
+						ICollection attributeCollection = this.GetListedAttributes(parameterDeclaration.Attributes);
 						ILiteralExpression literalExpression = this.GetDefaultValue(parameterDeclaration);
 						// A parameter directive is written when the parameter has a default value,
 						// or when attributes are shown and it carries any attributes that pass the
@@ -1005,7 +1005,7 @@ namespace CSharpOutput
 								// The tooltip is the mnemonic plus its numeric code. A description
 								// from the embedded opcode table is appended only when one exists
 								// for that mnemonic.
-								string text2 = this.dwe(instruction.Code);
+								string text2 = this.GetOpCodeName(instruction.Code);
 								string text3 = text2 + Resources2.StringTable.GetString(1304) + instruction.Code.ToString(Resources2.StringTable.GetString(31724), CultureInfo.InvariantCulture) + Resources2.StringTable.GetString(3103);
 								if (IlLanguageWriter.opCodeDescriptions.Contains(text2))
 								{
@@ -1019,7 +1019,7 @@ namespace CSharpOutput
 									this.formatter.Write(Resources2.StringTable.GetString(22080));
 								}
 								this.formatter.Write(Resources2.StringTable.GetString(186));
-								switch (this.dwf(instruction.Code))
+								switch (this.GetOperandKind(instruction.Code))
 								{
 									case OperandKind.Integer:
 									case OperandKind.ShortInteger:
@@ -1626,7 +1626,7 @@ namespace CSharpOutput
 					this.WriteType(functionPointer.ReturnType.Type, formatter, writeClassKeyword);
 					formatter.Write(Resources2.StringTable.GetString(186));
 					formatter.Write(Resources2.StringTable.GetString(18809));
-					this.duu(functionPointer, formatter);
+					this.WriteParameterTypes(functionPointer, formatter);
 					return;
 				}
 				IGenericParameter genericParameter = type as IGenericParameter;
@@ -1712,7 +1712,7 @@ namespace CSharpOutput
 				this.WriteType(methodReference.DeclaringType, formatter, false, false);
 				formatter.Write(Resources2.StringTable.GetString(21322));
 				this.WriteMethodName(methodReference, formatter);
-				this.duu(methodReference, formatter);
+				this.WriteParameterTypes(methodReference, formatter);
 			}
 
 			private void WriteMethodName(IMethodReference methodReference, IFormatter formatter)
@@ -1778,7 +1778,7 @@ namespace CSharpOutput
 					formatter.Write(Resources2.StringTable.GetString(186));
 					formatter.WriteKeyword(Resources2.StringTable.GetString(34269));
 					formatter.Write(Resources2.StringTable.GetString(21201));
-					this.duy(customAttribute.Arguments[0], customAttribute.Arguments, formatter);
+					this.WriteNativeType(customAttribute.Arguments[0], customAttribute.Arguments, formatter);
 					formatter.Write(Resources2.StringTable.GetString(3103));
 				}
 				// Unnamed parameters are written as the type alone.
@@ -1875,9 +1875,9 @@ namespace CSharpOutput
 						text2 = text2 + Resources2.StringTable.GetString(31489) + typeReference.GenericArguments.Count.ToString(CultureInfo.InvariantCulture);
 					}
 				}
-				// Building the description calls dvd, and that happens only when the caller wants
+				// Building the description calls GetTypeFullName, and that happens only when the caller wants
 				// a tooltip.
-				string text3 = withDescription ? this.dvd(typeReference) : string.Empty;
+				string text3 = withDescription ? this.GetTypeFullName(typeReference) : string.Empty;
 				IType genericType = typeReference.GenericType;
 				// An instantiated generic links to its generic definition and is followed by its
 				// argument list. Otherwise the reference links to the type itself.
@@ -2238,12 +2238,12 @@ namespace CSharpOutput
 				}
 				if (value is ITypeReferenceExpression)
 				{
-					this.dvh(value as ITypeReferenceExpression, formatter);
+					this.WriteTypeReferenceExpression(value as ITypeReferenceExpression, formatter);
 					return;
 				}
 				if (value is IFieldReferenceExpression)
 				{
-					this.dvi(value as IFieldReferenceExpression, formatter);
+					this.WriteFieldReferenceExpression(value as IFieldReferenceExpression, formatter);
 					return;
 				}
 				if (value is IArrayCreateExpression)
@@ -2505,7 +2505,7 @@ namespace CSharpOutput
 			/// The mnemonic of an opcode. The volatile prefix is given without its trailing dot,
 			/// which the body writer adds itself; an unknown code is given as its number.
 			/// </summary>
-			private string dwe(int code)
+			private string GetOpCodeName(int code)
 			{
 				if (!IlLanguageWriter.opCodes.Contains(code))
 				{
@@ -2519,7 +2519,7 @@ namespace CSharpOutput
 			/// The operand kind of an opcode; OperandKind follows the numbering of the instruction
 			/// set's operand types. An unknown code gets a comment in place of its operand.
 			/// </summary>
-			private OperandKind dwf(int code)
+			private OperandKind GetOperandKind(int code)
 			{
 				if (!IlLanguageWriter.opCodes.Contains(code))
 				{
@@ -2531,7 +2531,7 @@ namespace CSharpOutput
 			/// <summary>
 			/// The parameter types of a method signature or function pointer, in the list brackets.
 			/// </summary>
-			private void duu(IMethodSignature signature, IFormatter formatter)
+			private void WriteParameterTypes(IMethodSignature signature, IFormatter formatter)
 			{
 				formatter.Write(Resources2.StringTable.GetString(21201));
 				for (int i = 0; i < signature.Parameters.Count; i++)
@@ -2549,7 +2549,7 @@ namespace CSharpOutput
 			/// Layout and string format of a type, from its layout pseudo-attribute: the layout kind
 			/// is the first argument, the char set a named one. A type without it is auto ansi.
 			/// </summary>
-			private void dvb(ITypeDeclaration value, IFormatter formatter)
+			private void WriteTypeLayout(ITypeDeclaration value, IFormatter formatter)
 			{
 				string layout = "auto";
 				string charSet = "ansi";
@@ -2587,7 +2587,7 @@ namespace CSharpOutput
 			/// The platform-invoke clause of a method with the import pseudo-attribute: the library
 			/// and, when it is named, the entry point.
 			/// </summary>
-			private void duv(IMethodDeclaration value, IFormatter formatter)
+			private void WritePlatformInvoke(IMethodDeclaration value, IFormatter formatter)
 			{
 				ICustomAttribute customAttribute = this.FindCustomAttribute(value, Resources2.StringTable.GetString(9771), Resources2.StringTable.GetString(9812));
 				if (customAttribute != null && customAttribute.Arguments.Count > 0)
@@ -2632,7 +2632,7 @@ namespace CSharpOutput
 			/// <summary>
 			/// The code type of a method body: cil, native, optil or runtime.
 			/// </summary>
-			private void duw(IMethodDeclaration value, IFormatter formatter)
+			private void WriteCodeType(IMethodDeclaration value, IFormatter formatter)
 			{
 				formatter.Write(Resources2.StringTable.GetString(186));
 				formatter.WriteKeyword(new string[] { "cil", "native", "optil", "runtime" }[this.GetImplementationFlags(value) & 3]);
@@ -2641,7 +2641,7 @@ namespace CSharpOutput
 			/// <summary>
 			/// Managed or unmanaged, then the keywords of the other implementation flags.
 			/// </summary>
-			private void dux(IMethodDeclaration value, IFormatter formatter)
+			private void WriteManagedFlags(IMethodDeclaration value, IFormatter formatter)
 			{
 				int flags = this.GetImplementationFlags(value);
 				formatter.Write(Resources2.StringTable.GetString(186));
@@ -2662,7 +2662,7 @@ namespace CSharpOutput
 			/// The native type of a marshalling pseudo-attribute: its first argument, a number or
 			/// an enum member, then a fixed size when one is given.
 			/// </summary>
-			private void duy(IExpression value, IExpressionCollection arguments, IFormatter formatter)
+			private void WriteNativeType(IExpression value, IExpressionCollection arguments, IFormatter formatter)
 			{
 				ILiteralExpression literalExpression = value as ILiteralExpression;
 				if (literalExpression != null)
@@ -2698,7 +2698,7 @@ namespace CSharpOutput
 			/// The attributes left for the custom attribute listing of a field or parameter: those
 			/// written as marshal clauses, parameter keywords or default values are taken out.
 			/// </summary>
-			private ICollection dvu(ICustomAttributeCollection attributes)
+			private ICollection GetListedAttributes(ICustomAttributeCollection attributes)
 			{
 				ArrayList list = new ArrayList();
 				foreach (ICustomAttribute customAttribute in attributes)
@@ -2712,12 +2712,12 @@ namespace CSharpOutput
 				return list;
 			}
 
-			private string dvd(ITypeReference typeReference)
+			private string GetTypeFullName(ITypeReference typeReference)
 			{
 				return MemberNameFormatter.GetFullName(typeReference);
 			}
 
-			private void dvh(ITypeReferenceExpression expression, IFormatter formatter)
+			private void WriteTypeReferenceExpression(ITypeReferenceExpression expression, IFormatter formatter)
 			{
 				this.WriteType(expression.Type, formatter, false, false);
 			}
@@ -2726,7 +2726,7 @@ namespace CSharpOutput
 			/// A field reference in an attribute argument or initializer: its target, or else its
 			/// declaring type, then the field name.
 			/// </summary>
-			private void dvi(IFieldReferenceExpression expression, IFormatter formatter)
+			private void WriteFieldReferenceExpression(IFieldReferenceExpression expression, IFormatter formatter)
 			{
 				if (expression.Target != null)
 				{
@@ -2869,7 +2869,7 @@ namespace CSharpOutput
 			}
 
 			/// <summary>
-			/// These values must match the operand kinds returned by dwf. They are not sequential:
+			/// These values must match the operand kinds returned by GetOperandKind. They are not sequential:
 			/// ShortInteger is 15, and 8 is not used.
 			/// </summary>
 			internal enum OperandKind
