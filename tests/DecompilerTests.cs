@@ -73,6 +73,7 @@ namespace Security.Tests
 				new string[] { "SumAll", "IWhileStatement" },
 				new string[] { "ReadFirstLine", "ITryCatchFinallyStatement" },
 				new string[] { "Increment", "ITryCatchFinallyStatement" },
+				new string[] { "Release", "ITryCatchFinallyStatement" },
 				new string[] { "Evens", "IMethodReturnStatement" },
 				new string[] { "Sign", "IConditionStatement" },
 			};

@@ -202,6 +202,20 @@ namespace Security.Tests
 			formatter = new TextFormatter();
 			new CSharpLanguage().GetWriter(formatter, NewConfiguration()).WriteExpression(value);
 			Assert.NotEqual(text, formatter.ToString());
+
+			// A protected internal field and nested type take the same access keyword.
+			ITypeDeclaration shelf = FindType(LoadSample(), "Shelf");
+			formatter = new TextFormatter();
+			new CSharpLanguage().GetWriter(formatter, new LanguageWriterConfiguration(null)).WriteFieldDeclaration(shelf.Fields[0]);
+			string space = Resources2.StringTable.GetString(186);
+			string keyword = formatter.ToString().Substring(0, formatter.ToString().IndexOf(space));
+			formatter = new TextFormatter();
+			new CSharpLanguage().GetWriter(formatter, new LanguageWriterConfiguration(null)).WriteTypeDeclaration(shelf.NestedTypes[0]);
+			Assert.StartsWith(keyword + space, formatter.ToString());
+			// A private protected method is not written as protected internal.
+			formatter = new TextFormatter();
+			new CSharpLanguage2().GetWriter(formatter, NewConfiguration()).WriteMethodDeclaration(MemberNameFormatter.GetMethod(shelf, "Stock"));
+			Assert.DoesNotContain("protected internal", formatter.ToString());
 		}
 
 		[Fact]

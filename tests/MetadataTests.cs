@@ -164,7 +164,7 @@ namespace Security.Tests
 		public void Win32ResourcesReadBackWithTheirNamesAndLanguages()
 		{
 			IUnmanagedResourceCollection resources = new Reflector.CodeModel.Memory.UnmanagedResourceCollection();
-			foreach (object[] key in new object[][] { new object[] { "PNG", "LOGO", 1033 }, new object[] { 16, 1, 0 }, new object[] { 16, 1, 1031 } })
+			foreach (object[] key in new object[][] { new object[] { 16, 1, 1031 }, new object[] { "PNG", "LOGO", 1033 }, new object[] { 16, 1, 0 } })
 			{
 				IUnmanagedResource resource = new Reflector.CodeModel.Memory.UnmanagedResource();
 				resource.Type = key[0];

@@ -542,6 +542,16 @@ namespace Security.Tests
 					// A given proxy without an address sends the requests direct.
 					Assert.Equal((pass == 2) ? destination : new Uri("http://proxy.example:8080/"), WebRequest.DefaultWebProxy.GetProxy(destination));
 				}
+
+				// Cancelling a switch to a direct connection loads the saved user back.
+				Control page = null;
+				WhileShown<PropertyPagesDialog>(delegate() { Registry(manager).RegisterPath(StringTable.GetString(11158)); }, delegate(PropertyPagesDialog dialog)
+				{
+					page = (Control)PageItem<PasswordPage>(dialog).Tag;
+					Find<RadioButton>(page, delegate(RadioButton button) { return button.Text == StringTable.GetString(42645); }).Checked = true;
+					return true;
+				});
+				Assert.NotNull(Find<TextBox>(page, delegate(TextBox box) { return box.Text == "user"; }));
 			});
 		}
 

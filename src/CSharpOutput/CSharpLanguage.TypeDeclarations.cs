@@ -119,10 +119,10 @@ namespace CSharpOutput
 							formatter.WriteKeyword(Resources2.StringTable.adu(28638));
 							break;
 						case TypeVisibility.NestedFamilyAndAssembly:
-							formatter.WriteKeyword(Resources2.StringTable.adu(30850));
+							formatter.WriteKeyword(Resources2.StringTable.adu(30875));
 							break;
 						case TypeVisibility.NestedFamilyOrAssembly:
-							formatter.WriteKeyword(Resources2.StringTable.adu(30875));
+							formatter.WriteKeyword(Resources2.StringTable.adu(30850));
 							break;
 						default:
 							throw new NotSupportedException();

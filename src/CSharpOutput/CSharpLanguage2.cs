@@ -2218,9 +2218,7 @@ namespace CSharpOutput
                                 formatter.WriteKeyword(System.String.Intern("protected internal"));
                                 break;
                             case Reflector.CodeModel.MethodVisibility.FamilyAndAssembly:
-                                // FamilyAndAssembly is written as "protected internal" here.
-                                // Fields, events and types write "internal" for the same value.
-                                formatter.WriteKeyword(System.String.Intern("protected internal"));
+                                formatter.WriteKeyword(System.String.Intern("internal"));
                                 break;
                             default:
                                 throw new System.NotSupportedException();

@@ -222,7 +222,7 @@ namespace CodeTransforms
 									// The element variable must have exactly the element's type.
 									// This avoids changing the meaning through a conversion the
 									// foreach would hide.
-									if (type2.Equals(type3) && IsElementAccess(assignExpression6.Expression, indexReference, variableReferenceExpression3, type2))
+									if (type2 != null && type2.Equals(type3) && IsElementAccess(assignExpression6.Expression, indexReference, variableReferenceExpression3, type2))
 									{
 										IVariableDeclaration variableDeclaration5 = variableReferenceExpression4.Variable.Resolve();
 										UsageCounter usageCounter5 = new UsageCounter();
@@ -234,10 +234,6 @@ namespace CodeTransforms
 										// disappear into the foreach.
 										if (!VariableUsageChecker.IsUsedElsewhere(variableReferenceExpression3.Variable.Resolve(), forStatement.Body.Statements[0], method) && !VariableUsageChecker.IsUsedElsewhere(indexReference.Variable.Resolve(), forStatement.Body.Statements[0], method))
 										{
-											// The variable is recorded as promoted before any
-											// cloning. It stays recorded even when a clone
-											// replaces it below.
-											promotedVariables.Add(variableDeclaration5);
 											// Counts are taken before the clone. A mismatch means
 											// the element variable is also used outside the loop,
 											// so uses inside the loop body are moved to a clone.
@@ -246,6 +242,10 @@ namespace CodeTransforms
 												variableDeclaration5 = CloneVariable(variableReferenceExpression4.Variable.Resolve());
 												new ContinuationAppender(variableReferenceExpression4, PatternMatcher.CreateVariableReferenceExpression(variableDeclaration5)).TransformBlockStatement(forStatement.Body);
 											}
+											// The variable is recorded as promoted after any
+											// cloning, so an element variable that is also used
+											// outside the loop keeps its declaration.
+											promotedVariables.Add(variableDeclaration5);
 											IForEachStatement forEachStatement3 = new ForEachStatement(forStatement.Condition.StartIlOffset);
 											forEachStatement3.Variable = variableDeclaration5;
 											forEachStatement3.Expression = assignExpression5.Expression;
@@ -404,7 +404,7 @@ namespace CodeTransforms
 								// Second shape: a flag set to false, then a try whose first
 								// statement acquires with two arguments, the second being the
 								// flag's address.
-								if (variableReferenceExpression != null && literalExpression != null && literalExpression.Value is bool && !(bool)literalExpression.Value)
+								if (variableReferenceExpression != null && literalExpression != null && literalExpression.Value is bool && !(bool)literalExpression.Value && tryCatchFinallyStatement2.Try.Statements.Count > 0)
 								{
 									IExpressionStatement expressionStatement4 = tryCatchFinallyStatement2.Try.Statements[0] as IExpressionStatement;
 									if (expressionStatement4 != null && PatternMatcher.IsMethodInvokeOf(expressionStatement4.Expression, Resources2.StringTable.GetString(68888), Resources2.StringTable.GetString(68913), 0, Resources2.StringTable.GetString(68926), 0, 2))

@@ -251,12 +251,17 @@ namespace Configuration2
 
         /// <summary>
         /// Direct mode uses no proxy, so the address and credentials are cleared and disabled. This
-        /// handler runs both when the button is checked and when it is unchecked.
+        /// handler runs both when the button is checked and when it is unchecked, and acts only when
+        /// it is checked, so loading another mode keeps the loaded address and credentials.
         /// </summary>
         private void OnDirectCheckedChanged(object A_1, EventArgs A_2)
         {
             try
             {
+                if (!this.directButton.Checked)
+                {
+                    return;
+                }
                 this.addressTextBox.Text = string.Empty;
                 this.addressTextBox.Enabled = false;
                 this.addressTextBox.ReadOnly = false;
@@ -274,12 +279,16 @@ namespace Configuration2
 
         /// <summary>
         /// The default proxy mode takes no address of its own, so all fields are cleared and
-        /// disabled.
+        /// disabled when it is checked.
         /// </summary>
         private void OnDefaultProxyCheckedChanged(object A_1, EventArgs A_2)
         {
             try
             {
+                if (!this.defaultProxyButton.Checked)
+                {
+                    return;
+                }
                 this.addressTextBox.Enabled = false;
                 this.userNameTextBox.Enabled = false;
                 this.passwordTextBox.Enabled = false;

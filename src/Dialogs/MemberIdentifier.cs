@@ -93,7 +93,7 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Display form: a method such as "Foo`2" becomes "Foo&lt;,&gt;", and a bare type returns
+        /// Display form: a method such as "Foo``2" becomes "Foo&lt;,&gt;", and a bare type returns
         /// its type text.
         /// </summary>
         public string Text

@@ -142,7 +142,7 @@ namespace Dialogs
 						case 11:
 							try {
 								ShowImage(new Icon(stream).ToBitmap());
-							} catch (ArgumentOutOfRangeException ex) {
+							} catch (ArgumentException ex) {
 								MessageBox.Show(null, ex.Message, Configuration2.Localizer.Localize(Resources2.StringTable.GetString(9073)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							}
 							break;
@@ -228,7 +228,7 @@ namespace Dialogs
 				panel.Value = image;
 				return;
 			}
-			panel.Value = new Bitmap(image.Width, image.Height);
+			panel.Value = new Bitmap(image);
 		}
 
 		private System.Windows.Forms.Control ActiveView

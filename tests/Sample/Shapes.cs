@@ -109,6 +109,30 @@ namespace Sample
 			return total;
 		}
 
+		public static string LastWord(string[] words)
+		{
+			string word = null;
+			string[] list = words;
+			for (int i = 0; i < list.Length; i++)
+			{
+				word = list[i];
+				Console.Write(word);
+			}
+			return word;
+		}
+
+		public static void Release()
+		{
+			bool taken = false;
+			try
+			{
+			}
+			finally
+			{
+				Console.WriteLine(taken);
+			}
+		}
+
 		public static int CountDown(int n)
 		{
 			int steps = 0;
@@ -278,6 +302,19 @@ namespace Sample
 		public TResult Map<TResult>(Func<T, TResult> map)
 		{
 			return map(this.value);
+		}
+	}
+
+	public class Shelf
+	{
+		protected internal int Count;
+
+		protected internal class Slot
+		{
+		}
+
+		private protected void Stock()
+		{
 		}
 	}
 

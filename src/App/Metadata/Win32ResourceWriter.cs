@@ -229,9 +229,9 @@ namespace App.Metadata
             }
 
             DirectoryNode tree = new DirectoryNode( 0 );
-            for ( int i = 0; i < this.UnmanagedResources.Count; i++ )
+            for ( int i = 0; i < resources.Length; i++ )
             {
-                tree.AddResource( this.UnmanagedResources[ i ], ( int ) dataOffsets[ this.UnmanagedResources[ i ] ] );
+                tree.AddResource( resources[ i ], ( int ) dataOffsets[ resources[ i ] ] );
             }
 
             // Adds 16 bytes per resource to delta, the size of one data entry.
@@ -512,7 +512,8 @@ namespace App.Metadata
 		#region private class ResourceKeyComparer
 
         /// <summary>
-        /// Orders resources by Name, then Type, Language and CodePage.
+        /// Orders resources by Type, then Name, Language and CodePage, the order of the directory
+        /// levels, so that each directory table comes out sorted.
         /// </summary>
         private sealed class ResourceKeyComparer : IComparer
         {
@@ -521,13 +522,13 @@ namespace App.Metadata
                 IUnmanagedResource resourceX = ( IUnmanagedResource ) x;
                 IUnmanagedResource resourceY = ( IUnmanagedResource ) y;
 
-                int compare = CompareKeys( resourceX.Name, resourceY.Name );
+                int compare = CompareKeys( resourceX.Type, resourceY.Type );
                 if ( compare != 0 )
                 {
                     return compare;
                 }
 
-                int compareX = CompareKeys( resourceX.Type, resourceY.Type );
+                int compareX = CompareKeys( resourceX.Name, resourceY.Name );
                 if ( compareX != 0 )
                 {
                     return compareX;
@@ -545,8 +546,8 @@ namespace App.Metadata
             }
 
             /// <summary>
-            /// IDs sort before names; any key that is neither int nor string, null included,
-            /// throws.
+            /// Names sort before IDs, as a directory table lists its named entries first; any key
+            /// that is neither int nor string, null included, throws.
             /// </summary>
             private static int CompareKeys( object x, object y )
             {
@@ -559,11 +560,11 @@ namespace App.Metadata
 
                 if ( x is int && y is string) 
                 {
-                    return -1;
+                    return 1;
                 }
                 if ( x is string && y is int )
                 {
-                    return 1;
+                    return -1;
                 }
 
                 throw new NotSupportedException( );
