@@ -109,18 +109,6 @@ namespace Sample
 			return total;
 		}
 
-		public static string LastWord(string[] words)
-		{
-			string word = null;
-			string[] list = words;
-			for (int i = 0; i < list.Length; i++)
-			{
-				word = list[i];
-				Console.Write(word);
-			}
-			return word;
-		}
-
 		public static void Release()
 		{
 			bool taken = false;
